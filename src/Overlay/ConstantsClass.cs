@@ -1,0 +1,33 @@
+namespace Overlay
+{
+	public enum Bandwidth
+	{
+		/// <summary>
+		/// Member order sets the underlying values, starting at zero.
+		/// </summary>
+		Narrowband, Wideband,SuperWideband,Fullband,Automatic,
+	}
+
+	public static class AudioDefaults
+	{
+		public const int SampleRate = 48000;
+		public const int ChannelCount = 1;
+		/// <summary>
+		/// At 48000 samples per second, 960 samples make a 20 ms frame.
+		/// </summary>
+		public const int FrameSize = 960;
+		public const int BitrateStandard = 128000;
+		public const int BitrateHigh = 256000;
+		public const int RetryCount = 10;
+	}
+
+	public enum ChannelLayout
+	{
+		Mono, Stereo,
+	}
+
+	public enum StreamDirection
+	{
+		Input, Output,
+	}
+}

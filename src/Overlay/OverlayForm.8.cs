@@ -1,0 +1,773 @@
+using System;
+using System.Windows.Forms;
+
+namespace Overlay;
+
+public partial class OverlayForm : Form
+{
+	/// <summary>
+	/// Rebuilds the particle array for effect style type, sized by Intensity clamped to 0..100 (at
+	/// 50, style 1 gets (int)(600*0.5) = 300 particles). Styles 10, 14, 27, 28 and any unlisted
+	/// type leave particles null with ParticleCount 0, which StepFrame treats as nothing to move.
+	/// </summary>
+	private void BuildScene(int type)
+	{
+		// StepFrame branches on hoverIndex, so it must match the style just built, or the frame
+		// logic runs against particles seeded for another style.
+		hoverIndex = type;
+		lastIntensityPercent = Intensity;
+		int width = canvas.Width;
+		int height = canvas.Height;
+		// Clamping here keeps every count between zero and the style's base, so the (int) casts
+		// never go negative; at 0 every array is empty.
+		float scale = Math.Clamp(Intensity, 0, 100) / 100f;
+		switch (type)
+		{
+			case 1:
+				ParticleCount = (int)(600f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i1 = 0; i1 < ParticleCount; i1++)
+				{
+					particles[i1] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 3.5f + (float)random.NextDouble() * 2f,
+						cjo = 13f + (float)random.NextDouble() * 7f,
+						cjp = 0.5882353f,
+						cjq = 14f + (float)random.NextDouble() * 12f,
+						cjs = 0f,
+						cjr = 0f
+					};
+				}
+				break;
+
+			case 2:
+				ParticleCount = (int)(200f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i2 = 0; i2 < ParticleCount; i2++)
+				{
+					particles[i2] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 0f,
+						cjo = 1f + (float)random.NextDouble() * 2f,
+						cjp = 0.7058824f,
+						cjq = 2f + (float)random.NextDouble() * 2f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjr = 0f
+					};
+				}
+				break;
+
+			case 3:
+				ParticleCount = (int)(120f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i3 = 0; i3 < ParticleCount; i3++)
+				{
+					particles[i3] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 0.5f + (float)random.NextDouble() * 1f,
+						cjo = 1f + (float)random.NextDouble() * 1f,
+						cjp = 0.5882353f,
+						cjq = 0f,
+						cjt = 3f + (float)random.NextDouble() * 3f,
+						cju = 2f + (float)random.NextDouble() * 1f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjr = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 4:
+				ParticleCount = (int)(110f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i4 = 0; i4 < ParticleCount; i4++)
+				{
+					particles[i4] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
+						cjo = -0.35f - (float)random.NextDouble() * 0.4f,
+						cjp = 0.5f,
+						cjq = 1f + (float)random.NextDouble() * 2f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 5:
+				ParticleCount = (int)(110f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i5 = 0; i5 < ParticleCount; i5++)
+				{
+					particles[i5] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 0.6f + (float)random.NextDouble() * 1.2f,
+						cjo = 1.2f + (float)random.NextDouble() * 1.3f,
+						cjp = 0.82f,
+						cjt = 4f + (float)random.NextDouble() * 4f,
+						cju = 2.5f + (float)random.NextDouble() * 1.5f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjq = (float)random.NextDouble()
+					};
+				}
+				break;
+
+			case 6:
+				ParticleCount = (int)(95f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i6 = 0; i6 < ParticleCount; i6++)
+				{
+					particles[i6] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.5f + (float)random.NextDouble() * 1f,
+						cjo = -0.5f + (float)random.NextDouble() * 1f,
+						cjp = 1f,
+						cjq = 1.5f + (float)random.NextDouble() * 2f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 29:
+				ParticleCount = (int)(70f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i29 = 0; i29 < ParticleCount; i29++)
+				{
+					particles[i29] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
+						cjo = -0.4f + (float)random.NextDouble() * 0.8f,
+						cjq = 12f + (float)random.NextDouble() * 24f,
+						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjp = 0.5f + (float)random.NextDouble() * 0.4f
+					};
+				}
+				// Styles 29 and 7 reset flashLevel so a flash left over from the previous style
+				// does not carry into the new one.
+				flashLevel = 0f;
+				break;
+
+			case 7:
+				ParticleCount = (int)(600f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i7 = 0; i7 < ParticleCount; i7++)
+				{
+					particles[i7] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 4f + (float)random.NextDouble() * 2f,
+						cjo = 16f + (float)random.NextDouble() * 8f,
+						cjp = 0.627451f,
+						cjq = 16f + (float)random.NextDouble() * 12f
+					};
+				}
+				flashLevel = 0f;
+				break;
+
+			case 8:
+				ParticleCount = (int)(80f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i8 = 0; i8 < ParticleCount; i8++)
+				{
+					particles[i8] = new Particle
+					{
+						cjl = random.Next(0, Math.Max(1, width)),
+						cjm = random.Next(0, Math.Max(1, height)),
+						cjn = -0.5f + (float)random.NextDouble() * 1f,
+						cjo = -0.3f + (float)random.NextDouble() * 0.6f,
+						cjp = 0.6f + (float)random.NextDouble() * 0.4f,
+						cjq = 55f + (float)random.NextDouble() * 85f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 9:
+				ParticleCount = (int)(140f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i9 = 0; i9 < ParticleCount; i9++)
+				{
+					particles[i9] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = 0f,
+						cjo = 0f,
+						cjp = 0.4f + (float)random.NextDouble() * 0.6f,
+						cjq = 0.8f + (float)random.NextDouble() * 1.6f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				// Clearing burstLife makes style 9 wait for a fresh random burst instead of
+				// continuing an old one.
+				burstLife = 0f;
+				break;
+
+			case 10:
+				// Style 10 has no particles; resetting fadeProgress restarts its fade-in from 0.
+				ParticleCount = 0;
+				particles = null;
+				fadeProgress = 0f;
+				break;
+
+			case 11:
+				ParticleCount = (int)(90f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i11 = 0; i11 < ParticleCount; i11++)
+				{
+					particles[i11] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
+						cjo = -0.5f - (float)random.NextDouble() * 0.7f,
+						cjp = 0.7f + (float)random.NextDouble() * 0.3f,
+						cjq = 2.5f + (float)random.NextDouble() * 2.5f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 12:
+				ParticleCount = (int)(90f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i12 = 0; i12 < ParticleCount; i12++)
+				{
+					particles[i12] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
+						cjo = 1.5f + (float)random.NextDouble() * 2.5f,
+						cjp = 0.4f + (float)random.NextDouble() * 0.4f,
+						cjq = 1f + (float)random.NextDouble() * 2f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 13:
+				ParticleCount = (int)(320f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i13 = 0; i13 < ParticleCount; i13++)
+				{
+					// Style 13 only sets cjp here; its positions are handled by UpdateParticles,
+					// which StepFrame calls in place of the shared loop.
+					particles[i13] = new Particle
+					{
+						cjp = 0f
+					};
+				}
+				break;
+
+			case 14:
+				ParticleCount = 0;
+				particles = null;
+				break;
+
+			case 27:
+				ParticleCount = 0;
+				particles = null;
+				break;
+
+			case 28:
+				ParticleCount = 0;
+				particles = null;
+				break;
+
+			case 15:
+				ParticleCount = (int)(60f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i15 = 0; i15 < ParticleCount; i15++)
+				{
+					particles[i15] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 6f + (float)random.NextDouble() * 4f,
+						cjo = 12f + (float)random.NextDouble() * 6f,
+						cjp = 0.55f + (float)random.NextDouble() * 0.45f,
+						cjq = 28f + (float)random.NextDouble() * 30f
+					};
+				}
+				break;
+
+			case 16:
+				ParticleCount = (int)(30f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i16 = 0; i16 < ParticleCount; i16++)
+				{
+					particles[i16] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -1f + (float)random.NextDouble() * 2f,
+						cjo = -0.6f + (float)random.NextDouble() * 1.2f,
+						cjp = 1f,
+						cjq = 4f + (float)random.NextDouble() * 3f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjr = (float)random.NextDouble()
+					};
+				}
+				break;
+
+			case 17:
+				ParticleCount = (int)(35f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i17 = 0; i17 < ParticleCount; i17++)
+				{
+					particles[i17] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.2f + (float)random.NextDouble() * 0.4f,
+						cjo = -0.8f - (float)random.NextDouble() * 0.8f,
+						cjp = 0.9f,
+						cjq = 10f + (float)random.NextDouble() * 8f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjr = (float)random.NextDouble()
+					};
+				}
+				break;
+
+			case 18:
+				ParticleCount = (int)(200f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i18 = 0; i18 < ParticleCount; i18++)
+				{
+					particles[i18] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = 1.5f + (float)random.NextDouble() * 2f,
+						cjo = 0.2f + (float)random.NextDouble() * 0.5f,
+						cjp = 0.3f + (float)random.NextDouble() * 0.4f,
+						cjq = 1.5f + (float)random.NextDouble() * 2.5f
+					};
+				}
+				break;
+
+			case 19:
+				ParticleCount = (int)(350f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i19 = 0; i19 < ParticleCount; i19++)
+				{
+					particles[i19] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 3.5f + (float)random.NextDouble() * 2f,
+						cjo = 13f + (float)random.NextDouble() * 7f,
+						cjp = 0.5882353f,
+						cjq = 12f + (float)random.NextDouble() * 10f
+					};
+				}
+				break;
+
+			case 20:
+				ParticleCount = (int)(28f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i20 = 0; i20 < ParticleCount; i20++)
+				{
+					particles[i20] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
+						cjo = -0.7f - (float)random.NextDouble() * 0.8f,
+						cjp = 0.7f + (float)random.NextDouble() * 0.3f,
+						cjq = 8f + (float)random.NextDouble() * 8f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 21:
+				ParticleCount = (int)(30f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i21 = 0; i21 < ParticleCount; i21++)
+				{
+					particles[i21] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
+						cjo = -0.8f - (float)random.NextDouble() * 0.9f,
+						cjp = 0.8f + (float)random.NextDouble() * 0.2f,
+						cjq = 8f + (float)random.NextDouble() * 6f,
+						cjr = (float)random.NextDouble(),
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 22:
+				ParticleCount = (int)(160f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i22 = 0; i22 < ParticleCount; i22++)
+				{
+					particles[i22] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = -1f + (float)random.NextDouble() * 2f,
+						cjo = 1.5f + (float)random.NextDouble() * 2.5f,
+						cjt = 3f + (float)random.NextDouble() * 4f,
+						cju = 5f + (float)random.NextDouble() * 5f,
+						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjq = (float)random.NextDouble(),
+						cjp = 0.9f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 23:
+				ParticleCount = (int)(350f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i23 = 0; i23 < ParticleCount; i23++)
+				{
+					particles[i23] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 6f + (float)random.NextDouble() * 5f,
+						cjo = 5f + (float)random.NextDouble() * 5f,
+						cjp = 0.85f,
+						cjq = 2f + (float)random.NextDouble() * 3f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 24:
+				ParticleCount = (int)(45f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i24 = 0; i24 < ParticleCount; i24++)
+				{
+					particles[i24] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, height),
+						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
+						cjo = -0.6f - (float)random.NextDouble() * 0.9f,
+						cjp = 0.6f + (float)random.NextDouble() * 0.3f,
+						cjq = 8f + (float)random.NextDouble() * 14f,
+						cjr = (float)random.NextDouble(),
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 25:
+				ParticleCount = (int)(14f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i25 = 0; i25 < ParticleCount; i25++)
+				{
+					particles[i25] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(0, Math.Max(1, (int)(height * 0.5f))),
+						cjn = 1.5f + (float)random.NextDouble() * 2f,
+						cjo = 0f,
+						cjp = 1f,
+						cjq = 6f + (float)random.NextDouble() * 7f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			case 26:
+				ParticleCount = (int)(130f * scale);
+				particles = new Particle[ParticleCount];
+				for (int i26 = 0; i26 < ParticleCount; i26++)
+				{
+					particles[i26] = new Particle
+					{
+						cjl = random.Next(0, width),
+						cjm = random.Next(-height, height),
+						cjn = 0.5f + (float)random.NextDouble() * 1.2f,
+						cjo = 1f + (float)random.NextDouble() * 1.2f,
+						cjt = 3f + (float)random.NextDouble() * 3f,
+						cju = 2f + (float)random.NextDouble() * 1.5f,
+						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
+						cjq = (float)random.NextDouble(),
+						cjp = 0.85f,
+						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+					};
+				}
+				break;
+
+			default:
+				ParticleCount = 0;
+				particles = null;
+				break;
+		}
+		// Recording the count lets later code tell whether the scene matches the current
+		// intensity.
+		lastParticleCount = ParticleCount;
+	}
+	/// <summary>
+	/// Sets the target intensity as a 0..1 fraction (75 gives 0.75); with immediate,
+	/// smoothedIntensity jumps there instead of easing toward it.
+	/// </summary>
+	public void SetIntensity(int percent, bool immediate)
+	{
+		Intensity2 = Math.Clamp(percent, 0, 100) / 100f;
+		if (immediate)
+		{
+			smoothedIntensity = Intensity2;
+		}
+	}
+
+	/// <summary>
+	/// Advances one animation frame. Styles 13 and 16 use their own update paths and return early;
+	/// style 10's fade still advances even though it has no particles.
+	/// </summary>
+	private void StepFrame()
+	{
+		if (hoverIndex == 10 && fadeProgress < 1f)
+		{
+			// 0.012 per frame reaches full fade after about 84 frames, capped at 1.
+			fadeProgress = Math.Min(1f, fadeProgress + 0.012f);
+		}
+		if (hoverIndex == 13)
+		{
+			UpdateParticles();
+			return;
+		}
+		if (hoverIndex == 16)
+		{
+			MoveParticles();
+			return;
+		}
+		if (particles == null || ParticleCount == 0)
+		{
+			return;
+		}
+		int width = canvas.Width;
+		int height = canvas.Height;
+		// time grows 0.05 per animationPhase step, and it drives all sway and sine terms below.
+		float time = (float)animationPhase * 0.05f;
+		int pointerX = dragX;
+		int pointerY = dragY;
+		float deltaX = 0f;
+		float deltaY = 0f;
+		// The first frame has no earlier pointer, so the drag delta stays zero instead of jumping
+		// by the whole pointer position.
+		if (hasPreviousPointer)
+		{
+			deltaX = pointerX - previousPointerX;
+			deltaY = pointerY - previousPointerY;
+			// Capping the per-frame pointer delta at ±28 px stops a fast drag from flinging every
+			// particle across the screen.
+			deltaX = Math.Clamp(deltaX, -28f, 28f);
+			deltaY = Math.Clamp(deltaY, -28f, 28f);
+		}
+		previousPointerX = pointerX;
+		previousPointerY = pointerY;
+		hasPreviousPointer = true;
+		deltaX *= 0.85f;
+		deltaY *= 0.85f;
+		// A gust decays 5% per frame and snaps to zero below 0.05; a 0.4% chance per frame starts
+		// a new gust of 3..7.
+		gust *= 0.95f;
+		if (gust < 0.05f)
+		{
+			gust = 0f;
+		}
+		if (random.NextDouble() < 0.004)
+		{
+			gust = 3f + (float)random.NextDouble() * 4f;
+		}
+		// The base sway swings ±1.2 on a slow sine, roughly a 25 s period at 0.0125 rad per frame,
+		// and the current gust adds to it.
+		float sway = (float)Math.Sin(time * 0.25f) * 1.2f + gust;
+		for (int i = 0; i < ParticleCount; i++)
+		{
+			// ref updates the array element in place; Particle is probably a struct, and a plain
+			// copy would then drop every change.
+			ref Particle particle = ref particles[i];
+			particle.cjl += particle.cjn;
+			particle.cjm += particle.cjo;
+			// Subtracting the pointer delta moves particles opposite to the drag.
+			particle.cjl -= deltaX;
+			particle.cjm -= deltaY;
+			switch (hoverIndex)
+			{
+				case 2:
+					particle.cjl += (float)Math.Sin(time + particle.cjs) * 2f;
+					particle.cjl += sway * 0.5f;
+					break;
+				case 3:
+				case 5:
+				case 22:
+				case 26:
+					particle.cjl += (float)Math.Sin(time + particle.cjs) * 4f;
+					particle.cjl += sway;
+					// cjr is advanced as a spin angle, and gusts make it turn faster.
+					particle.cjr += 0.02f + gust * 0.01f;
+					break;
+				case 23:
+					particle.cjl += sway * 1.5f;
+					particle.cjl += (float)Math.Sin(time * 2f + particle.cjs) * 1.5f;
+					break;
+				case 20:
+				case 21:
+				case 24:
+					particle.cjl += (float)Math.Sin(time * 0.6f + particle.cjs) * 1.2f;
+					break;
+				case 11:
+					particle.cjl += (float)Math.Sin(time * 0.7f + particle.cjs) * 1.6f;
+					particle.cjl += sway * 0.7f;
+					break;
+				case 17:
+					particle.cjl += (float)Math.Sin(time * 0.5f + particle.cjs) * 0.8f;
+					break;
+				case 4:
+					particle.cjl += (float)Math.Sin(time + particle.cjs) * 0.8f;
+					break;
+				case 6:
+					particle.cjl += (float)Math.Sin(time + particle.cjs) * 1.2f;
+					particle.cjm += (float)Math.Cos(time * 0.8f + particle.cjs) * 0.8f;
+					break;
+				case 8:
+					particle.cjl += (float)Math.Sin(time * 0.3f + particle.cjs) * 0.5f;
+					particle.cjm += (float)Math.Cos(time * 0.22f + particle.cjs) * 0.35f;
+					break;
+				case 29:
+					particle.cjr += 0.09f;
+					particle.cjl += (float)Math.Sin(time * 0.8f + particle.cjs) * 1.4f;
+					particle.cjm += (float)Math.Cos(time * 0.7f + particle.cjs) * 1.0f;
+					break;
+			}
+
+			// Style 8 wraps on a 300 px margin beyond every edge, so its large particles (cjq
+			// 55..140) leave the view fully before they reappear on the other side; it skips the
+			// generic respawn below.
+			if (hoverIndex == 8)
+			{
+				if (particle.cjl > width + 300)
+				{
+					particle.cjl = -300f;
+				}
+				else if (particle.cjl < -300f)
+				{
+					particle.cjl = width + 300;
+				}
+
+				if (particle.cjm > height + 300)
+				{
+					particle.cjm = -300f;
+				}
+				else if (particle.cjm < -300f)
+				{
+					particle.cjm = height + 300;
+				}
+				continue;
+			}
+
+			// A particle falling past the bottom respawns just above the top at a random x.
+			if (particle.cjm > height + 20)
+			{
+				particle.cjm = random.Next(-50, 0);
+				particle.cjl = random.Next(0, width);
+			}
+
+			// Only the rising styles respawn from the bottom; falling styles keep their y above
+			// the top, since they were seeded there on purpose.
+			if (particle.cjm < -20f
+				&& (hoverIndex == 4 || hoverIndex == 6 || hoverIndex == 11 || hoverIndex == 17
+					|| hoverIndex == 20 || hoverIndex == 21 || hoverIndex == 24 || hoverIndex == 29))
+			{
+				particle.cjm = height + random.Next(0, 20);
+				particle.cjl = random.Next(0, width);
+			}
+
+			// Horizontal wrap uses a 20 px margin, so the particle reenters just off the opposite
+			// edge.
+			if (particle.cjl > width + 20)
+			{
+				particle.cjl = random.Next(-20, 0);
+			}
+
+			if (particle.cjl < -20f)
+			{
+				particle.cjl = width + random.Next(0, 20);
+			}
+		}
+
+		// Flash for style 7: it decays 12% per frame, and a 0.4% chance per frame sets it back to
+		// 0.55.
+		if (hoverIndex == 7)
+		{
+			flashLevel *= 0.88f;
+			if (flashLevel < 0.02f)
+			{
+				flashLevel = 0f;
+			}
+
+			if (random.NextDouble() < 0.004)
+			{
+				flashLevel = 0.55f;
+			}
+			return;
+		}
+
+		// Style 29 flashes more often (3% per frame) but fainter, at 0.3..0.6, and fades faster.
+		if (hoverIndex == 29)
+		{
+			flashLevel *= 0.8f;
+			if (flashLevel < 0.02f)
+			{
+				flashLevel = 0f;
+			}
+
+			if (random.NextDouble() < 0.03)
+			{
+				flashLevel = 0.3f + (float)random.NextDouble() * 0.3f;
+			}
+			return;
+		}
+
+		if (hoverIndex == 9)
+		{
+			// A live bolt moves by its velocity and dies after 50 frames (1 / 0.02).
+			if (burstLife > 0f)
+			{
+				burstX += burstVelocityX;
+				burstY += burstVelocityY;
+				burstLife -= 0.02f;
+			}
+			else if (random.NextDouble() < 0.006)
+			{
+				// The bolt starts in the left-to-middle band of the width and the top 30% of the
+				// height, so its downward-right path stays mostly on screen.
+				burstX = random.Next((int)(width * 0.1f), (int)(width * 0.7f));
+				burstY = random.Next(0, Math.Max(1, (int)(height * 0.3f)));
+				// An angle of 0.55..0.9 rad (about 32..52°) with positive cos and sin always heads
+				// the bolt down and to the right.
+				float angle = 0.55f + (float)random.NextDouble() * 0.35f;
+				float speed = 18f + (float)random.NextDouble() * 12f;
+				burstVelocityX = (float)Math.Cos(angle) * speed;
+				burstVelocityY = (float)Math.Sin(angle) * speed;
+				burstLife = 1f;
+			}
+		}
+	}
+}
