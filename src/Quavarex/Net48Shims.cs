@@ -1,0 +1,45 @@
+// What net48 lacks and no served package (Polyfill, System.Memory, ...) gives: the smallest shims.
+using System.Threading;
+
+namespace System
+{
+    internal static class Net48Shims
+    {
+        extension(Environment)
+        {
+            public static long TickCount64 => Diagnostics.Stopwatch.GetTimestamp() * 1000 / Diagnostics.Stopwatch.Frequency;
+        }
+
+        extension(IntPtr)
+        {
+            public static IntPtr Zero => IntPtr.Zero;
+        }
+    }
+}
+
+namespace System.Buffers
+{
+    internal static class SearchValues
+    {
+        public static SearchValues<string> Create(ReadOnlySpan<string> values, StringComparison comparison) => new SearchValues<string>(values.ToArray(), comparison);
+    }
+
+    public sealed class SearchValues<T>
+    {
+        internal readonly string[] Values;
+        internal readonly StringComparison Comparison;
+
+        internal SearchValues(string[] values, StringComparison comparison) { Values = values; Comparison = comparison; }
+    }
+
+    internal static class SearchValuesExtensions
+    {
+        public static bool ContainsAny(this ReadOnlySpan<char> span, SearchValues<string> values)
+        {
+            string text = span.ToString();
+            foreach (string value in values.Values)
+                if (text.IndexOf(value, values.Comparison) >= 0) return true;
+            return false;
+        }
+    }
+}
