@@ -41,7 +41,7 @@ namespace Dialogs
         private string currentThreadKey;
         private Panel selectedThreadPanel;
         private Panel bottomSpacer;
-        private StreamDirection viewMode;
+        private ChatViewMode viewMode;
         private bool suggestionsVisible;
         private string contextThreadKey;
         private NoteEntry contextMessage;
@@ -690,7 +690,7 @@ namespace Dialogs
             {
                 // The form reloads data each time it becomes visible, choosing the group or the
                 // private-message source to match the current tab.
-                if (viewMode == StreamDirection.Group)
+                if (viewMode == ChatViewMode.Group)
                 {
                     GameActions.dcl();
                     return;
@@ -1515,7 +1515,7 @@ namespace Dialogs
             }
             // In group mode the sent text is added as a local bubble right away, with id 0, before
             // any server echo. The group preview and time are also updated locally.
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1860,7 +1860,7 @@ namespace Dialogs
 
         private void OnAttachButtonClick(object sender, EventArgs e)
         {
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1905,7 +1905,7 @@ namespace Dialogs
 
         private void OnDragDrop(object sender, DragEventArgs e)
         {
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1965,7 +1965,7 @@ namespace Dialogs
                 }
                 // The mode and selection are checked again after the await, because the user may
                 // have switched tab or thread while compressing.
-                if (viewMode == StreamDirection.Group && selectedGroupId.HasValue)
+                if (viewMode == ChatViewMode.Group && selectedGroupId.HasValue)
                 {
                     GameActions.dbo(selectedGroupId.Value, base64);
                     OverlayForm.Instance().cce(StringTable.mzx());
@@ -2142,7 +2142,7 @@ namespace Dialogs
             }
             // The group list is redrawn only while its tab is showing. Otherwise the data is just
             // stored.
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 RefreshGroupList();
             }
@@ -2205,7 +2205,7 @@ namespace Dialogs
                 AddMessageBubble(message);
                 RequestScrollToBottom();
             }
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 RefreshGroupList();
             }
@@ -2287,7 +2287,7 @@ namespace Dialogs
                 selectedGroupId = null;
                 ClearControls(messagePanel);
             }
-            if (viewMode == StreamDirection.Group)
+            if (viewMode == ChatViewMode.Group)
             {
                 RefreshGroupList();
             }
@@ -2295,12 +2295,12 @@ namespace Dialogs
 
         private void OnMessagesTabClick(object sender, EventArgs e)
         {
-            SwitchMode(StreamDirection.Message);
+            SwitchMode(ChatViewMode.Message);
         }
 
         private void OnGroupsTabClick(object sender, EventArgs e)
         {
-            SwitchMode(StreamDirection.Group);
+            SwitchMode(ChatViewMode.Group);
         }
 
         private void OnCreateGroupClick(object sender, EventArgs e)
@@ -2312,7 +2312,7 @@ namespace Dialogs
             }
         }
 
-        private void SwitchMode(StreamDirection mode)
+        private void SwitchMode(ChatViewMode mode)
         {
             // Re-selecting the current tab does nothing, so no reload or clearing happens.
             if (viewMode == mode)
@@ -2320,7 +2320,7 @@ namespace Dialogs
                 return;
             }
             viewMode = mode;
-            if (mode == StreamDirection.Message)
+            if (mode == ChatViewMode.Message)
             {
                 messagesTabButton.BackColor = Color.FromArgb(76, 175, 80);
                 messagesTabButton.ForeColor = Color.White;

@@ -30,4 +30,28 @@ namespace Overlay
 	{
 		Input, Output,
 	}
+
+	/// <summary>
+	/// Kind of a floating status note (NotificationHub); the board colours each note by its kind.
+	/// </summary>
+	public enum StatusKind
+	{
+		Narrowband, Mediumband, Wideband, Fullband, Gold = Narrowband, Heal = Mediumband,
+	}
+
+	/// <summary>
+	/// The colour theme of the panels (ThemeColors); the options window calls the same two themes Modern and Classic.
+	/// </summary>
+	public enum ThemeStyle
+	{
+		Dark, Light, Modern = Dark, Classic = Light,
+	}
+
+	/// <summary>
+	/// Which list the chat window shows: private message threads or group chats.
+	/// </summary>
+	public enum ChatViewMode
+	{
+		Message, Group,
+	}
 }

@@ -491,7 +491,7 @@ public partial class OverlayForm : Form
         StringBuilder themeNightModeEnabled = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString362(), StringTable.GetString363(), themeNightModeEnabled, 255, Application.StartupPath + StringTable.GetString330());
         // The theme comparison ignores case, unlike the flag checks above, which compare exactly.
-        ThemeColors.SetTheme(themeNightModeEnabled.ToString().Equals(StringTable.GetString364(), StringComparison.OrdinalIgnoreCase) ? ChannelLayout.Dark : ChannelLayout.Light);
+        ThemeColors.SetTheme(themeNightModeEnabled.ToString().Equals(StringTable.GetString364(), StringComparison.OrdinalIgnoreCase) ? ThemeStyle.Dark : ThemeStyle.Light);
 
         StringBuilder sClusterDataOpening19 = new StringBuilder(255);
         // Font options are read from a second INI file in the startup folder, though still under

@@ -593,18 +593,18 @@ public partial class OverlayForm : Form
 					Color4 value;
 					switch(statusEffect.GetKind())
 					{
-						case Bandwidth.Narrowband:
+						case StatusKind.Narrowband:
 							// Color follows the effect kind. Alpha comes from the effect, so each
 							// label can fade on its own.
 							value = new Color4(1f, 0.85f, 0f, statusEffect.GetAlpha());
 							break;
-						case Bandwidth.Mediumband:
+						case StatusKind.Mediumband:
 							value = new Color4(0f, 1f, 0f, statusEffect.GetAlpha());
 							break;
-						case Bandwidth.Wideband:
+						case StatusKind.Wideband:
 							value = new Color4(1f, 0f, 0f, statusEffect.GetAlpha());
 							break;
-						case Bandwidth.Fullband:
+						case StatusKind.Fullband:
 							value = new Color4(1f, 0.65f, 0f, statusEffect.GetAlpha());
 							break;
 						default:

@@ -24,9 +24,9 @@ public class TimedEntry
     public float Opacity { get; set; }
     public DateTime Created { get; set; }
     public float Duration { get; set; }
-    public Bandwidth Kind { get; set; }
+    public StatusKind Kind { get; set; }
 
-    public TimedEntry(long key, string message, Bandwidth kind = Bandwidth.Heal, float duration = 1.5f)
+    public TimedEntry(long key, string message, StatusKind kind = StatusKind.Heal, float duration = 1.5f)
     {
         this.Key = key;
         this.Message = message;
@@ -104,7 +104,7 @@ public class NotificationHub
     {
     }
 
-    public void Add(long key, string message, Bandwidth kind = Bandwidth.Heal)
+    public void Add(long key, string message, StatusKind kind = StatusKind.Heal)
     {
         lock (this.syncRoot)
         {
@@ -123,7 +123,7 @@ public class NotificationHub
         // Zero and negative counts add no note.
         if (count > 0)
         {
-            this.Add(key, $"{StringTable.AmountPrefix()}{count}", Bandwidth.Heal);
+            this.Add(key, $"{StringTable.AmountPrefix()}{count}", StatusKind.Heal);
         }
     }
 
@@ -132,7 +132,7 @@ public class NotificationHub
         // Non-positive amounts add no note. Amounts use Gold, where counts use Heal.
         if (amount > 0L)
         {
-            this.Add(key, StringTable.AmountPrefix() + amount.ToString(StringTable.AmountFormat()), Bandwidth.Gold);
+            this.Add(key, StringTable.AmountPrefix() + amount.ToString(StringTable.AmountFormat()), StatusKind.Gold);
         }
     }
 

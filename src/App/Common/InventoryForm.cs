@@ -1,6 +1,6 @@
 namespace App.Common
 {
-	public class OverlayForm : BaseForm
+	public class InventoryForm : BaseForm
 	{
 		private System.ComponentModel.IContainer components;
 
@@ -9,7 +9,7 @@ namespace App.Common
 
 
 		public Overlay.InfoPanel Input;
-		public OverlayForm()
+		public InventoryForm()
 		{
 			InitializeComponent();
 			WindowDarkMode.ApplyDarkMode(this);
