@@ -140,7 +140,7 @@ public class AwardDetailForm : BaseForm
         // changes state.
         string name = this.nameTextBox.Text;
         OverlayForm.RestoreWindow(OverlayForm.GetHelpForm());
-        OverlayForm.GetHelpForm().Search(name);
+        OverlayForm.GetHelpForm().OpenThread(name);
         this.Visible = false;
     }
 

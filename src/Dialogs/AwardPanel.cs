@@ -198,12 +198,10 @@ namespace Dialogs
                 panel.Height = bottomY;
             }
 
-            Color ogiColor = panel.BackColor;
-            // The hover colour brightens each channel by 20, capped at 255. It uses the colour
-            // from when the panel was created, so it goes out of date after hide or show changes
-            // BackColor.
-            panel.MouseEnter += (s, a) => panel.BackColor = Color.FromArgb(Math.Min(255, ogiColor.R + 20), Math.Min(255, ogiColor.G + 20), Math.Min(255, ogiColor.B + 20));
-            panel.MouseLeave += (s, a) => panel.BackColor = ogiColor;
+            // The hover colour brightens each channel by 20, capped at 255. It starts from the
+            // row's current colour, so it stays right after hide or show changes BackColor.
+            panel.MouseEnter += (s, a) => { Color ogiColor = GET_COLORS(data); panel.BackColor = Color.FromArgb(Math.Min(255, ogiColor.R + 20), Math.Min(255, ogiColor.G + 20), Math.Min(255, ogiColor.B + 20)); };
+            panel.MouseLeave += (s, a) => panel.BackColor = GET_COLORS(data);
 
             if (isEditMode)
             {
@@ -217,8 +215,8 @@ namespace Dialogs
             // at the icon or labels would not highlight or drag the row.
             foreach (Control child in panel.Controls)
             {
-                child.MouseEnter += (s, a) => panel.BackColor = Color.FromArgb(Math.Min(255, ogiColor.R + 20), Math.Min(255, ogiColor.G + 20), Math.Min(255, ogiColor.B + 20));
-                child.MouseLeave += (s, a) => panel.BackColor = ogiColor;
+                child.MouseEnter += (s, a) => { Color ogiColor = GET_COLORS(data); panel.BackColor = Color.FromArgb(Math.Min(255, ogiColor.R + 20), Math.Min(255, ogiColor.G + 20), Math.Min(255, ogiColor.B + 20)); };
+                child.MouseLeave += (s, a) => panel.BackColor = GET_COLORS(data);
                 if (isEditMode)
                 {
                     child.MouseDown += (s, a) => ControlDrag(panel, a);

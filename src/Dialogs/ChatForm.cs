@@ -66,9 +66,9 @@ namespace Dialogs
         private SplitContainer splitContainer;
         private Panel listPanel;
         private Label listHeaderLabel;
-        private FlowPanel threadListPanel;
+        private DoubleBufferedFlowPanel threadListPanel;
         private Panel chatPanel;
-        private FlowPanel messagePanel;
+        private DoubleBufferedFlowPanel messagePanel;
         private Panel inputPanel;
         private Button attachButton;
         private TextBox messageTextBox;
@@ -304,7 +304,7 @@ namespace Dialogs
                 {
                     // The result of this call is discarded; it is only invoked ahead of the
                     // popup's first show. Any exception is ignored so priming still continues.
-                    OverlayForm.GetItemLogForm().fnl();
+                    OverlayForm.GetItemLogForm().GetAllNames();
                 }
                 catch
                 {
@@ -397,7 +397,7 @@ namespace Dialogs
             {
                 // Each candidate source sits in its own try, so a failure in one still leaves the
                 // names from the others.
-                foreach (string name in OverlayForm.GetItemLogForm().fnl())
+                foreach (string name in OverlayForm.GetItemLogForm().GetAllNames())
                 {
                     names.Add(name);
                 }
@@ -792,7 +792,7 @@ namespace Dialogs
             {
                 time = DateTime.Now;
             }
-            OverlayForm.Instance().cce(StringTable.mzk());
+            OverlayForm.Instance().PlaySoundAsync(StringTable.mzk());
             AddMessage(threadKey, text, false, messageId, time, messageType, imageData);
         }
 
@@ -947,6 +947,12 @@ namespace Dialogs
         private void RefreshThreadList()
         {
             UpdateUnreadBadge();
+            // The list panel is shared with the Groups tab, so threads are drawn only while the
+            // Messages tab shows; the badge above still counts them.
+            if (viewMode != ChatViewMode.Message)
+            {
+                return;
+            }
             List<NoteGroup> list = threads.Values.OrderByDescending(thread => thread.GetModifiedAt()).ToList();
             // The state string records every input that affects the rendered list: tab, selection,
             // panel width, count and each thread's signature. When nothing changes, the rebuild is
@@ -1523,7 +1529,7 @@ namespace Dialogs
                     return;
                 }
                 GameActions.dbn(selectedGroupId.Value, text);
-                OverlayForm.Instance().cce(StringTable.mzx());
+                OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 NoteEntry message = new NoteEntry();
                 message.SetId(0L);
                 message.SetTitle(StringTable.mzj());
@@ -1547,7 +1553,7 @@ namespace Dialogs
                     return;
                 }
                 GameActions.dbj(currentThreadKey, text);
-                OverlayForm.Instance().cce(StringTable.mzx());
+                OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 // For private messages, AddMessage adds the bubble and updates the thread list.
                 // The id of 0 means the message has no server id yet.
                 AddMessage(currentThreadKey, text, true, 0L, null, 0, null);
@@ -1563,6 +1569,9 @@ namespace Dialogs
                 Invoke(new Action(() => OpenThread(threadKey)));
                 return;
             }
+            // A thread is shown in the Messages tab, so opening one from the Groups tab switches
+            // tabs first.
+            SwitchMode(ChatViewMode.Message);
             // Opening an unknown key creates an empty thread, so a conversation can start with
             // someone who has no history.
             if (!threads.ContainsKey(threadKey))
@@ -1968,7 +1977,7 @@ namespace Dialogs
                 if (viewMode == ChatViewMode.Group && selectedGroupId.HasValue)
                 {
                     GameActions.dbo(selectedGroupId.Value, base64);
-                    OverlayForm.Instance().cce(StringTable.mzx());
+                    OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     NoteEntry message = new NoteEntry();
                     message.SetId(0L);
                     message.SetTitle(StringTable.mzj());
@@ -1988,7 +1997,7 @@ namespace Dialogs
                 else if (!string.IsNullOrEmpty(currentThreadKey))
                 {
                     GameActions.dbk(currentThreadKey, base64);
-                    OverlayForm.Instance().cce(StringTable.mzx());
+                    OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     AddMessage(currentThreadKey, StringTable.kkr(), true, 0L, DateTime.Now, 1, base64);
                 }
             }
@@ -2186,7 +2195,7 @@ namespace Dialogs
                     group.geg(group.gei() + 1);
                 }
             }
-            OverlayForm.Instance().cce(StringTable.mzk());
+            OverlayForm.Instance().PlaySoundAsync(StringTable.mzk());
             if (selectedGroupId == noteId)
             {
                 if (!DateTime.TryParse(timeText, out DateTime time))
@@ -2320,6 +2329,9 @@ namespace Dialogs
                 return;
             }
             viewMode = mode;
+            // Both lists share one panel, so the cached states are dropped and the tab's list is
+            // always rebuilt.
+            threadListState = groupListState = StringTable.GetString31();
             if (mode == ChatViewMode.Message)
             {
                 messagesTabButton.BackColor = Color.FromArgb(76, 175, 80);
@@ -2361,8 +2373,8 @@ namespace Dialogs
             List<Note> list = groups.Values.OrderByDescending(group => group.gek()).ToList();
             string state = $"{viewMode}{StringTable.kaa()}{selectedGroupId}{StringTable.kaa()}{threadListPanel.ClientSize.Width}{StringTable.kaa()}{list.Count}{StringTable.kaa()}"
                 + string.Join(StringTable.kaa(), list.Select(GetGroupSignature));
-            // Groups use their own cached state, separate from threads, so switching tabs forces a
-            // rebuild whenever the stored state belongs to the other list.
+            // Groups use their own cached state, separate from threads; SwitchMode drops both, so
+            // switching tabs always rebuilds.
             if (state == groupListState && threadListPanel.Controls.Count == list.Count)
             {
                 threadListPanel.HorizontalScroll.Enabled = false;
@@ -2628,9 +2640,9 @@ namespace Dialogs
             splitContainer = new SplitContainer();
             listPanel = new Panel();
             listHeaderLabel = new Label();
-            threadListPanel = new FlowPanel();
+            threadListPanel = new DoubleBufferedFlowPanel();
             chatPanel = new Panel();
-            messagePanel = new FlowPanel();
+            messagePanel = new DoubleBufferedFlowPanel();
             inputPanel = new Panel();
             attachButton = new Button();
             messageTextBox = new TextBox();

@@ -1,3 +1,5 @@
+using System;
+
 namespace Dialogs
 {
     public class CountdownForm : App.Common.BaseForm
@@ -100,7 +102,7 @@ namespace Dialogs
                        };
             // Sends an encoded stop command before the pause flag is cleared below.
             Overlay.OverlayForm.Instance().ValidateAsync(Overlay.DictionaryEncoder.Encode(stop));
-            Overlay.OverlayForm.GetSettingsForm().ItemsView.RefreshView();
+            Overlay.OverlayForm.GetSettingsForm().Candidates.Refresh();
             Overlay.OverlayForm.Instance().isPaused = false;
             this.Visible = false;
             b.Cancel = true;

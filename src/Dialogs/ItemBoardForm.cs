@@ -66,7 +66,7 @@ namespace Dialogs
 
         private static string GetImageBaseUrl()
         {
-            return AppPaths.abe();
+            return AppPaths.GetAssetBaseUrl();
         }
 
         private bool IsFavorite(LevelProgress a)
@@ -912,13 +912,14 @@ namespace Dialogs
                     string[] array = File.ReadAllLines(_aliasesPath);
                     for (int i = 0; i < array.Length; i++)
                     {
-                        string[] array2 = array[i].Split(new char[]
+                        string[] array2 = array[i].Split(new string[]
                         {
-                            '='
-                        });
-                        // A line that does not split on '=' into exactly two non-blank parts is
-                        // dropped, including values that contain another '='. A later line for the
-                        // same key overwrites an earlier one.
+                            StringTable.kej()
+                        }, StringSplitOptions.None);
+                        // A line that does not split on the separator SaveAliases writes into
+                        // exactly two non-blank parts is dropped, including values that contain
+                        // the separator again. A later line for the same key overwrites an earlier
+                        // one.
                         if (array2.Length == 2 && !string.IsNullOrWhiteSpace(array2[0]) && !string.IsNullOrWhiteSpace(array2[1]))
                         {
                             _aliases[array2[0]] = array2[1];

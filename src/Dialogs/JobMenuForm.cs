@@ -51,7 +51,7 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Returns the WorkIds saved as a comma list in the settings file; an empty value gives an
+        /// Returns the WorkIds saved as a separated list in the settings file; an empty value gives an
         /// empty list and parts that are not integers are skipped.
         /// </summary>
         private static List<int> LoadJobOrder()
@@ -71,9 +71,8 @@ namespace Dialogs
             if (string.IsNullOrWhiteSpace(text))
                 return order;
 
-            // Parsing splits on a comma, so the separator used by SaveJobOrder has to stay
-            // compatible with it.
-            foreach (var part in text.Split(','))
+            // Parsing splits on the separator SaveJobOrder joins with.
+            foreach (var part in text.Split(new[] { StringTable.GetString387() }, StringSplitOptions.None))
             {
                 if (int.TryParse(part.Trim(), out var workId))
                     order.Add(workId);
@@ -134,7 +133,7 @@ namespace Dialogs
                 // rows of 7, e.g. WorkId 2 at level 3 gives frame 2 + 2 * 7 - 1 = 15.
                 if (workId <= 7)
                 {
-                    tiles.GetFrame(0, workId + (level - 1) * 7 - 1).DrawTo(JobIconBox);
+                    tiles.GetFrame(0, workId + (level - 1) * 7 - 1).DisplayIn(JobIconBox);
                 }
                 else
                 {
@@ -201,17 +200,17 @@ namespace Dialogs
                     if (job.WorkId == 4)
                     {
                         work = StringTable.GetString2087();
-                        OverlayForm.GetRankingForm().JobLevel = job.Level;
+                        OverlayForm.GetRankingForm().unlockedSlotCount = job.Level;
                     }
                     if (job.WorkId == 5)
                     {
                         work = StringTable.GetString2088();
-                        OverlayForm.GetPartyForm().JobLevel = job.Level;
+                        OverlayForm.GetPartyForm().slotsUnlocked = job.Level;
                     }
                     if (job.WorkId == 6)
                     {
                         work = StringTable.GetString2089();
-                        OverlayForm.GetGuildForm().JobLevel = job.Level;
+                        OverlayForm.GetGuildForm().unlockedSlotCount = job.Level;
                     }
                     if (job.WorkId == 7) work = StringTable.GetString1528();
 
@@ -365,7 +364,7 @@ namespace Dialogs
                         DictionaryEncoder.Encode(request)
                     );
                     OverlayForm.GetRankingForm().Show();
-                    OverlayForm.GetRankingForm().RefreshContent();
+                    OverlayForm.GetRankingForm().ResetGame();
                 }
                 if (selectedWorkId ==5)
                 {
@@ -378,7 +377,7 @@ namespace Dialogs
                         DictionaryEncoder.Encode(request)
                     );
                     OverlayForm.GetPartyForm().Show();
-                    OverlayForm.GetPartyForm().RefreshContent();
+                    OverlayForm.GetPartyForm().ResetGame();
                 }
                 if (selectedWorkId ==6)
                 {
@@ -391,7 +390,7 @@ namespace Dialogs
                         DictionaryEncoder.Encode(request)
                     );
                     OverlayForm.GetGuildForm().Show();
-                    OverlayForm.GetGuildForm().RefreshContent();
+                    OverlayForm.GetGuildForm().ResetGame();
                 }
                 if (selectedWorkId == 7)
                 {
@@ -532,7 +531,7 @@ namespace Dialogs
         private void OnBattleButtonClick(object sender, EventArgs e)
         {
             Visible = false;
-            OverlayForm.GetBattleForm().RefreshContent();
+            OverlayForm.GetBattleForm().Reset();
             OverlayForm.GetBattleForm().Show();
         }
 

@@ -75,6 +75,244 @@ namespace Dialogs
         }
 
         /// <summary>
+        /// Sends one request of this window to the server: its type, the profile's id (0 before a
+        /// profile has loaded), a number (the id of the row it acts on, or a choice) and a value.
+        /// The server answers with ShowResult or ShowError, and a success refreshes the window.
+        /// </summary>
+        private void SendRequest(string type, int id, string value)
+        {
+            Dictionary<string, string> request = new Dictionary<string, string>
+            {
+                { StringTable.GetString426(), type },
+                { StringTable.GetString1520(), (Profile?.Priority ?? 0).ToString() },
+                { StringTable.GetString2387(), id.ToString() },
+                { StringTable.GetString428(), value }
+            };
+            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(request));
+        }
+
+        private bool HasProfile()
+        {
+            if (Profile == null)
+            {
+                MessageDialog.ShowMessage(StringTable.GetProfileMissingText(), StringTable.GetProfileMissingTitle());
+                return false;
+            }
+            return true;
+        }
+
+        /// <summary>The rule selected in the rule list, or null.</summary>
+        private Rating SelectedRule()
+        {
+            return pagesList.SelectedItems.Count > 0 ? pagesList.SelectedItems[0].Tag as Rating : null;
+        }
+
+        private void SendRuleRequest(string type)
+        {
+            Rating rule = SelectedRule();
+            if (rule != null) SendRequest(type, rule.Code, rule.Name);
+        }
+
+        private void SendListingRequest(string type)
+        {
+            if (selectedList.SelectedItems.Count > 0 && selectedList.SelectedItems[0].Tag is EventRecord record)
+                SendRequest(type, record.Key, record.GetTitle());
+        }
+
+        /// <summary>The macro selected in the macro list, or null.</summary>
+        private ScriptRecord SelectedMacro()
+        {
+            int index = macroCombo.SelectedIndex;
+            return index >= 0 && index < Scripts.Count ? Scripts[index] : null;
+        }
+
+        // The loading panel creates the profile from the typed name and the chosen kind.
+        private void OnAddClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardCreateType(), sortCombo.SelectedIndex, searchBox.Text.Trim()); }
+
+        // The move button shows the current visibility, so a click asks for the other one.
+        private void OnMoveClick(object? s, EventArgs a)
+        {
+             if (!HasProfile()) return;
+             SendRequest(StringTable.LeaderboardVisibilityType(), 0, (!Profile.Verbose).ToString().ToLower());
+        }
+
+        private void OnRemoveClick(object? s, EventArgs a)
+        {
+             if (!HasProfile()) return;
+             if (MessageDialog.ShowConfirm(StringTable.LeaderboardRemoveConfirmText(), StringTable.nvl()) == DialogResult.Yes)
+                 SendRequest(StringTable.LeaderboardRemoveType(), 0, Profile.Title);
+        }
+
+        private void OnSetLimitClick(object? s, EventArgs a)
+        {
+             if (!HasProfile()) return;
+             string text = MessageDialog.PromptInput(StringTable.LeaderboardLimitPromptText(), StringTable.noh(), Profile.Limit.ToString());
+             if (int.TryParse(text, out int limit) && limit >= 0)
+                 SendRequest(StringTable.LeaderboardLimitType(), 0, limit.ToString());
+        }
+
+        // The two boxes of the name-list panel add a name to the allowed list and to the blocked
+        // list.
+        private void OnBrowseClick(object? s, EventArgs a)
+        {
+             if (nameBox.Text.Trim().Length == 0) return;
+             SendRequest(StringTable.LeaderboardAllowType(), 0, nameBox.Text.Trim());
+             nameBox.Clear();
+        }
+
+        private void OnOpenClick(object? s, EventArgs a)
+        {
+             if (pathBox.Text.Trim().Length == 0) return;
+             SendRequest(StringTable.LeaderboardBlockType(), 0, pathBox.Text.Trim());
+             pathBox.Clear();
+        }
+
+        // The automatic run starts with the typed name and the chosen interval; while it runs, a
+        // new interval is sent at once.
+        private void OnMacroStartClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardAutoStartType(), (int)macroDelayInput.Value, macroNameBox.Text.Trim()); }
+
+        private void OnMacroStopClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardAutoStopType(), 0, StringTable.GetString31()); }
+
+        private void OnMacroDelayChanged(object? s, EventArgs a)
+        {
+             if (Profile != null && Profile.Enabled)
+                 SendRequest(StringTable.LeaderboardAutoDelayType(), (int)macroDelayInput.Value, macroNameBox.Text.Trim());
+        }
+
+        // The editor sets the selected entry's value from the box; cancel puts the entry's value
+        // back into the box.
+        private void OnEditorSaveClick(object? s, EventArgs a)
+        {
+             if (entryItem == null) return;
+             if (!long.TryParse(idLabel.Text.Trim(), out long value)) { UpdateDetails(); return; }
+             SendRequest(StringTable.LeaderboardEntryValueType(), entryItem.Id, value.ToString());
+        }
+
+        private void OnEditorCancelClick(object? s, EventArgs a) { UpdateDetails(); }
+
+        private void OnUndoClick(object? s, EventArgs a)
+        {
+             if (entryItem != null) SendRequest(StringTable.LeaderboardEntryUndoType(), entryItem.Id, entryItem.Title);
+        }
+
+        private void OnRedoClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardRedoType(), 0, StringTable.GetString31()); }
+
+        private void OnCategoryChanged(object? s, EventArgs a) { RebuildList(); }
+
+        /// <summary>
+        /// Asks the same request as the multi-select apply button, for the selected item alone and
+        /// the quantity in the box.
+        /// </summary>
+        private void OnApplyAmountClick(object? s, EventArgs a)
+        {
+             if (pageItem == null) { MessageDialog.ShowMessage(StringTable.GetString2865(), StringTable.GetString529()); return; }
+             int qty = (int)amountInput.Value;
+             long lineTotal = pageItem.Previous * qty;
+             if (MessageDialog.ShowConfirm(
+                     $"{StringTable.GetString2866()}{pageItem.Title}{StringTable.GetString2867()}{qty}{StringTable.GetString665()}{lineTotal.ToString(StringTable.GetString758())}{StringTable.GetString2868()}",
+                     StringTable.GetString848()) != DialogResult.Yes) return;
+             GameActions.RequestSellBulk(Profile?.Priority ?? 0, new List<(int skillId, int quantity)> { (pageItem.Id, qty) });
+        }
+
+        // The rule list's buttons act on the selected rule.
+        private void OnClearClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleClearType()); }
+
+        private void OnExportClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleExportType()); }
+
+        private void OnImportClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleImportType()); }
+
+        private void OnHistoryNextClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleNextType()); }
+
+        private void OnHistoryFirstClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleFirstType()); }
+
+        private void OnHistoryLastClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleLastType()); }
+
+        private void OnSortClick(object? s, EventArgs a) { SendRuleRequest(StringTable.LeaderboardRuleSortType()); }
+
+        // The listing list's two buttons act on the selected listing.
+        private void OnMoveUpClick(object? s, EventArgs a) { SendListingRequest(StringTable.LeaderboardListingUpType()); }
+
+        private void OnMoveDownClick(object? s, EventArgs a) { SendListingRequest(StringTable.LeaderboardListingDownType()); }
+
+        // Run and stop swap which of the two is enabled.
+        private void OnRunClick(object? s, EventArgs a)
+        {
+             SendRequest(StringTable.LeaderboardToolRunType(), 0, StringTable.GetString31());
+             runButton.Enabled = false;
+             stopButton.Enabled = true;
+        }
+
+        private void OnStopClick(object? s, EventArgs a)
+        {
+             SendRequest(StringTable.LeaderboardToolStopType(), 0, StringTable.GetString31());
+             stopButton.Enabled = false;
+             runButton.Enabled = true;
+        }
+
+        // Each panel of the history tab raises its own value by one step; RefreshDisplay enables
+        // a button only while its value is below its cap. The id tells the four apart.
+        private void OnHistoryExportClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardUpgradeType(), 1, StringTable.GetString31()); }
+
+        private void OnHistoryClearClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardUpgradeType(), 2, StringTable.GetString31()); }
+
+        private void OnHistoryRefreshClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardUpgradeType(), 3, StringTable.GetString31()); }
+
+        private void OnHistoryPrevClick(object? s, EventArgs a) { SendRequest(StringTable.LeaderboardUpgradeType(), 4, StringTable.GetString31()); }
+
+        /// <summary>
+        /// Fills the macro list from the loaded scripts. Save waits for an edit.
+        /// </summary>
+        private void RefreshMacros()
+        {
+             macroCombo.Items.Clear();
+             foreach (ScriptRecord script in Scripts)
+                 macroCombo.Items.Add(script.GetName());
+             if (macroCombo.Items.Count > 0) macroCombo.SelectedIndex = 0;
+             macroCountLabel.Text = $"{StringTable.GetString2983()}{Scripts.Count}{StringTable.GetString1346()}";
+             macroSaveButton.Enabled = false;
+        }
+
+        // The selected macro runs on the chosen target.
+        private void OnMacroRunClick(object? s, EventArgs a)
+        {
+             ScriptRecord macro = SelectedMacro();
+             if (macro != null) SendRequest(StringTable.LeaderboardMacroRunType(), macro.GetCode(), targetCombo.SelectedIndex.ToString());
+        }
+
+        private void OnMacroAddClick(object? s, EventArgs a)
+        {
+             string name = MessageDialog.PromptInput(StringTable.LeaderboardMacroNamePromptText(), StringTable.nyv(), StringTable.GetString31());
+             if (!string.IsNullOrWhiteSpace(name)) SendRequest(StringTable.LeaderboardMacroAddType(), 0, name.Trim());
+        }
+
+        // Edit takes the new name of the selected macro; Save sends it.
+        private void OnMacroEditClick(object? s, EventArgs a)
+        {
+             ScriptRecord macro = SelectedMacro();
+             if (macro == null) return;
+             string name = MessageDialog.PromptInput(StringTable.LeaderboardMacroNamePromptText(), StringTable.nyw(), macro.GetName());
+             if (string.IsNullOrWhiteSpace(name)) return;
+             macroNameLabel.Text = name.Trim();
+             macroSaveButton.Enabled = true;
+        }
+
+        private void OnMacroSaveClick(object? s, EventArgs a)
+        {
+             ScriptRecord macro = SelectedMacro();
+             if (macro == null) return;
+             SendRequest(StringTable.LeaderboardMacroSaveType(), macro.GetCode(), macroNameLabel.Text);
+             macroSaveButton.Enabled = false;
+        }
+
+        private void OnMacroDeleteClick(object? s, EventArgs a)
+        {
+             ScriptRecord macro = SelectedMacro();
+             if (macro == null) return;
+             if (MessageDialog.ShowConfirm(StringTable.LeaderboardMacroDeleteConfirmText(), StringTable.nyx()) == DialogResult.Yes)
+                 SendRequest(StringTable.LeaderboardMacroDeleteType(), macro.GetCode(), macro.GetName());
+        }
+
+        /// <summary>
         /// Holds one profile's settings, with every field readable and writable through a plain
         /// property and no checks on the values set.
         /// </summary>

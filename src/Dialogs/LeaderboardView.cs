@@ -628,6 +628,7 @@ namespace Dialogs
                         Scripts.Add(record);
                     }
                 }
+                RefreshMacros();
             }
             catch (Exception ex)
             {
@@ -734,6 +735,213 @@ namespace Dialogs
             {
                 MessageDialog.ShowMessage(StringTable.GetString2951() + ex.Message, StringTable.GetString773());
             }
+        }
+
+        /// <summary>
+        /// The reply to GameActions.RequestToolState: the profile's tools, each with its parts,
+        /// shown on the Tools tab.
+        /// </summary>
+        public void LoadToolState(JsonElement root)
+        {
+            try
+            {
+                Zones.Clear();
+                if (root.TryGetProperty(StringTable.LeaderboardToolsKey(), out JsonElement items))
+                {
+                    foreach (JsonElement item in items.EnumerateArray())
+                    {
+                        var record = new GroupRecord();
+                        record.SetId(ReadInt(item, StringTable.GetString2387()));
+                        record.SetName(ReadString(item, StringTable.LeaderboardToolNameKey()));
+                        record.SetSize(ReadInt(item, StringTable.LeaderboardToolSizeKey()));
+                        record.SetCode(ReadString(item, StringTable.LeaderboardToolCodeKey()));
+                        record.SetMode(ReadInt(item, StringTable.LeaderboardToolModeKey()));
+                        var parts = new List<ItemRecord>();
+                        if (item.TryGetProperty(StringTable.LeaderboardToolPartsKey(), out JsonElement partElements))
+                        {
+                            foreach (JsonElement partElement in partElements.EnumerateArray())
+                            {
+                                var part = new ItemRecord();
+                                part.SetId(ReadInt(partElement, StringTable.GetString2387()));
+                                part.SetTitle(ReadString(partElement, StringTable.LeaderboardPartTitleKey()));
+                                part.SetLabel(ReadString(partElement, StringTable.LeaderboardPartLabelKey()));
+                                part.SetRank(ReadInt(partElement, StringTable.LeaderboardPartRankKey()));
+                                part.SetCount(ReadInt(partElement, StringTable.LeaderboardPartCountKey()));
+                                part.SetDone(partElement.TryGetProperty(StringTable.LeaderboardPartDoneKey(), out JsonElement doneElement) && doneElement.GetBoolean());
+                                parts.Add(part);
+                            }
+                        }
+                        record.SetItems(parts);
+                        record.SetTotal(ReadLong(item, StringTable.LeaderboardToolTotalKey()));
+                        record.SetStart(ReadInt(item, StringTable.LeaderboardToolStartKey()));
+                        record.SetEnd(ReadInt(item, StringTable.LeaderboardToolEndKey()));
+                        record.SetText(ReadString(item, StringTable.LeaderboardToolTextKey()));
+                        record.SetFlags(ReadInt(item, StringTable.LeaderboardToolFlagsKey()));
+                        record.SetIsActive(item.TryGetProperty(StringTable.LeaderboardToolActiveKey(), out JsonElement activeElement) && activeElement.GetBoolean());
+                        Zones.Add(record);
+                    }
+                }
+                RebuildTools();
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.ShowMessage(StringTable.LeaderboardToolsError() + ex.Message, StringTable.GetString773());
+            }
+        }
+
+        /// <summary>
+        /// The targets of the Macros tab: the combo box shows each record's Describe text.
+        /// </summary>
+        public void LoadTargets(JsonElement root)
+        {
+            try
+            {
+                filterItems.Clear();
+                if (root.TryGetProperty(StringTable.LeaderboardTargetsKey(), out JsonElement items))
+                {
+                    foreach (JsonElement item in items.EnumerateArray())
+                    {
+                        var record = new EntryRecord();
+                        record.SetNumber(ReadInt(item, StringTable.GetString2387()));
+                        record.SetCaption(ReadString(item, StringTable.LeaderboardTargetCaptionKey()));
+                        record.SetSummary(ReadString(item, StringTable.LeaderboardTargetSummaryKey()));
+                        record.SetEntryLevel(ReadInt(item, StringTable.LeaderboardTargetLevelKey()));
+                        record.SetPrefix(ReadString(item, StringTable.LeaderboardTargetPrefixKey()));
+                        record.SetSuffix(ReadString(item, StringTable.LeaderboardTargetSuffixKey()));
+                        record.SetDepth(ReadInt(item, StringTable.LeaderboardTargetDepthKey()));
+                        record.SetIsLocked(item.TryGetProperty(StringTable.LeaderboardTargetLockedKey(), out JsonElement lockedElement) && lockedElement.GetBoolean());
+                        record.SetOwner(ReadString(item, StringTable.LeaderboardTargetOwnerKey()));
+                        record.SetIsVisible(item.TryGetProperty(StringTable.LeaderboardTargetVisibleKey(), out JsonElement visibleElement) && visibleElement.GetBoolean());
+                        filterItems.Add(record);
+                    }
+                }
+                targetCombo.Items.Clear();
+                targetCombo.Items.AddRange(filterItems.ToArray());
+                if (targetCombo.Items.Count > 0) targetCombo.SelectedIndex = 0;
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.ShowMessage(StringTable.LeaderboardTargetsError() + ex.Message, StringTable.GetString773());
+            }
+        }
+
+        public void LoadDefaults(JsonElement root)
+        {
+            try
+            {
+                var loaded = new DefaultValues();
+                loaded.SetEnabled(root.TryGetProperty(StringTable.LeaderboardDefaultsEnabledKey(), out JsonElement enabledElement) && enabledElement.GetBoolean());
+                loaded.SetTitle(ReadString(root, StringTable.LeaderboardDefaultsTitleKey()));
+                loaded.SetSubtitle(ReadString(root, StringTable.LeaderboardDefaultsSubtitleKey()));
+                loaded.SetOrder(ReadInt(root, StringTable.LeaderboardDefaultsOrderKey()));
+                loaded.SetStamp(ReadLong(root, StringTable.LeaderboardDefaultsStampKey()));
+                defaults = loaded;
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.ShowMessage(StringTable.LeaderboardDefaultsError() + ex.Message, StringTable.GetString773());
+            }
+        }
+
+        public void LoadFlags(JsonElement root)
+        {
+            try
+            {
+                var loaded = new FlagRecord();
+                loaded.SetIsSelected(root.TryGetProperty(StringTable.LeaderboardFlagsSelectedKey(), out JsonElement selectedElement) && selectedElement.GetBoolean());
+                loaded.SetPosition(ReadInt(root, StringTable.LeaderboardFlagsPositionKey()));
+                loaded.SetIsPinned(root.TryGetProperty(StringTable.LeaderboardFlagsPinnedKey(), out JsonElement pinnedElement) && pinnedElement.GetBoolean());
+                loaded.SetOffset(ReadInt(root, StringTable.LeaderboardFlagsOffsetKey()));
+                options = loaded;
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.ShowMessage(StringTable.LeaderboardFlagsError() + ex.Message, StringTable.GetString773());
+            }
+        }
+
+        // Each of these shows the text of its message in one label that nothing else fills.
+        public void LoadMacroInfo(JsonElement root) { LoadLabelText(root, macroLabel, StringTable.LeaderboardMacroInfoError()); }
+
+        public void LoadMacroStatus(JsonElement root) { LoadLabelText(root, macroStatus, StringTable.LeaderboardMacroStatusError()); }
+
+        public void LoadAutoDelay(JsonElement root) { LoadLabelText(root, macroDelayLabel, StringTable.LeaderboardAutoDelayError()); }
+
+        public void LoadThresholdNote(JsonElement root) { LoadLabelText(root, historySubtitle, StringTable.LeaderboardThresholdNoteError()); }
+
+        public void LoadBatchNote(JsonElement root) { LoadLabelText(root, historyTime, StringTable.LeaderboardBatchNoteError()); }
+
+        public void LoadFactorNote(JsonElement root) { LoadLabelText(root, historyCount, StringTable.LeaderboardFactorNoteError()); }
+
+        public void LoadMinimumNote(JsonElement root) { LoadLabelText(root, historyNote, StringTable.LeaderboardMinimumNoteError()); }
+
+        private void LoadLabelText(JsonElement root, Label label, string error)
+        {
+            try
+            {
+                label.Text = ReadString(root, StringTable.GetString499());
+            }
+            catch (Exception ex)
+            {
+                MessageDialog.ShowMessage(error + ex.Message, StringTable.GetString773());
+            }
+        }
+
+        /// <summary>
+        /// One row per tool, coloured by its mode. The selected tool is found again by its id, as
+        /// RebuildList does for the items.
+        /// </summary>
+        private void RebuildTools()
+        {
+            int selectedId = zoneItem?.GetId() ?? 0;
+            DisposeChildren(toolRow);
+            zoneItem = null;
+            foreach (GroupRecord zone in Zones)
+            {
+                var row = new Label { Text = zone.GetName(), Font = new System.Drawing.Font(StringTable.GetString101(), 9, FontStyle.Bold), ForeColor = zone.GetBadgeColor(), BackColor = Color.FromArgb(40, 50, 70), Size = new Size(390, 28), TextAlign = ContentAlignment.MiddleLeft, Margin = new Padding(3), Cursor = Cursors.Hand, Tag = zone };
+                row.Click += OnToolRowClick;
+                toolRow.Controls.Add(row);
+                if (zone.GetId() == selectedId)
+                {
+                    zoneItem = zone;
+                    row.BorderStyle = BorderStyle.FixedSingle;
+                }
+            }
+            toolTitle.Text = $"{StringTable.GetString2983()}{Zones.Count}{StringTable.GetString1346()}";
+            UpdateToolDetails();
+        }
+
+        private void OnToolRowClick(object sender, EventArgs e)
+        {
+            zoneItem = (GroupRecord)((Control)sender).Tag;
+            foreach (Control c in toolRow.Controls)
+                ((Label)c).BorderStyle = c == sender ? BorderStyle.FixedSingle : BorderStyle.None;
+            UpdateToolDetails();
+        }
+
+        /// <summary>
+        /// Run is enabled while the selected tool is idle and Stop while it runs; with no tool
+        /// selected both stay off.
+        /// </summary>
+        private void UpdateToolDetails()
+        {
+            runButton.Enabled = zoneItem != null && !zoneItem.GetIsActive();
+            stopButton.Enabled = zoneItem != null && zoneItem.GetIsActive();
+            if (zoneItem == null)
+            {
+                toolSubtitle.Text = StringTable.GetString3002();
+                toolStatus.Text = StringTable.GetString31();
+                toolHint.Text = StringTable.GetString31();
+                toolDetail.Text = StringTable.GetString31();
+                toolNote.Text = StringTable.GetString31();
+                return;
+            }
+            toolSubtitle.Text = zoneItem.GetName();
+            toolStatus.Text = zoneItem.GetText();
+            toolStatus.ForeColor = zoneItem.GetBadgeColor();
+            toolHint.Text = string.Join(StringTable.GetString72(), zoneItem.GetItems().Select(x => $"{x.GetTitle()}{StringTable.GetString80()}{x.GetCount()}"));
+            toolDetail.Text = $"{zoneItem.GetStart()}{StringTable.GetString80()}{zoneItem.GetEnd()}";
+            toolNote.Text = $"{zoneItem.GetTotal():N0}";
         }
 
         public void ShowResult(string action, bool success, string message)

@@ -3,8 +3,13 @@ using App.Strings;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.WinForms;
 using Overlay;
+using System;
+using System.Drawing;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 
 namespace Dialogs
@@ -74,7 +79,7 @@ namespace Dialogs
             MapPanel.Dock = DockStyle.Fill;
             KeyPreview = true;
             KeyDown += OnKeyDown;
-            if (Quavarex.Program.cym())
+            if (Quavarex.Program.UseCefSharp())
             {
                 InitializeCef();
             }
@@ -174,7 +179,7 @@ namespace Dialogs
             // but leaves the timer running.
             if (IsDisposed || !Visible || browserControl == null) return;
 
-            if (Quavarex.Program.cym())
+            if (Quavarex.Program.UseCefSharp())
             {
                 await InjectCefMapAsync();
             }
@@ -272,8 +277,8 @@ namespace Dialogs
 
             try
             {
-                var locatorNames = OverlayForm.GetItemLogForm()?.fnl();
-                var availableNames = OverlayForm.GetItemLogForm()?.fnn();
+                var locatorNames = OverlayForm.GetItemLogForm()?.GetAllNames();
+                var availableNames = OverlayForm.GetItemLogForm()?.GetFavoriteNames();
 
                 foreach (var kvp in OverlayForm.GameObjectMap())
                 {
@@ -348,7 +353,7 @@ namespace Dialogs
             if (browserControl == null) return;
             // Reset on every load, because a new page loses any earlier injected script.
             polyfillInjected = false;
-            if (Quavarex.Program.cym())
+            if (Quavarex.Program.UseCefSharp())
             {
                 LoadCef(file);
             }

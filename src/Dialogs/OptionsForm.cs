@@ -100,8 +100,8 @@ namespace Dialogs
             try
             {
                 Overlay.OverlayForm.GetSettingsForm().Visible = true;
-                // Reload bindings before focusing, so the view shows the current assignments.
-                Overlay.OverlayForm.GetSettingsForm().keyBindingView.ReloadBindings();
+                // Refresh the list before focusing, so the window shows the current assignments.
+                Overlay.OverlayForm.GetSettingsForm().Candidates.Refresh();
                 Overlay.OverlayForm.GetSettingsForm().Focus();
             }
             catch { }

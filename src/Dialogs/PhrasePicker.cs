@@ -345,7 +345,7 @@ namespace Dialogs
                 // The help window is restored before the phrase is shown, so it is visible when it
                 // is a minimised or hidden window.
                 OverlayForm.RestoreWindow(OverlayForm.GetHelpForm());
-                OverlayForm.GetHelpForm().ShowPhrase(phrase.Text);
+                OverlayForm.GetHelpForm().OpenThread(phrase.Text);
             }
         }
         private void OnFirstSendClick(object a, EventArgs b)

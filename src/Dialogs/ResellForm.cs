@@ -41,11 +41,11 @@ namespace Dialogs
             this.slot5.Item = null;
             var message = new Dictionary<string, string>
             {
-        [StringTable.jsk()] = StringTable.nhl(),
+        [StringTable.GetString426()] = StringTable.nhl(),
         [StringTable.lzm()] = StringTable.kkg()
             };
 
-            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(message));
+            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(message));
             this.Visible = false;
         }
 
@@ -123,12 +123,12 @@ namespace Dialogs
             this.slot5.Item = null;
             var message = new Dictionary<string, string>
             {
-        [StringTable.jsk()] = StringTable.nhm(),
+        [StringTable.GetString426()] = StringTable.nhm(),
         [StringTable.lzm()] = StringTable.kkg()
             };
 
-            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(message));
-            OverlayForm.GetSettingsForm().arc.hyk();
+            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(message));
+            OverlayForm.GetSettingsForm().Candidates.Refresh();
             this.Visible = false;
             // Without this the form would be disposed and later calls to show it or read its slots
             // would fail.

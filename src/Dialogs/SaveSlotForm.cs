@@ -78,20 +78,20 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Sizes the title and list from the client area of the base form's ois control, keeping a
+        /// Sizes the title and list from the client area of the base form's ContentPanel control, keeping a
         /// 12 pixel margin and a 42 pixel top band for the title. For a 300 by 380 area the list is
         /// 276 by 326.
         /// </summary>
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            if (base.ois == null || this.slotPanel == null)
+            if (base.ContentPanel == null || this.slotPanel == null)
             {
                 return;
             }
 
-            int width = base.ois.ClientSize.Width;
-            int height = base.ois.ClientSize.Height;
+            int width = base.ContentPanel.ClientSize.Width;
+            int height = base.ContentPanel.ClientSize.Height;
             this.titleLabel.Bounds = new Rectangle(12, 12, width - 24, 24);
             this.slotPanel.Bounds = new Rectangle(12, 42, width - 24, height - 42 - 12);
             this.ResizeRows();

@@ -84,14 +84,14 @@ public class StatusForm : BaseForm
             Location = new Point(12, 212),
             AutoSize = true
         };
-        ((Control?)ContentHost ?? this).Controls.Add(awardsHeaderLabel);
+        ((Control?)ContentPanel ?? this).Controls.Add(awardsHeaderLabel);
         awardPanel = new AwardPanel
         {
             Location = new Point(12, 237),
             Size = new Size(316, 195),
             EditMode = true
         };
-        ((Control?)ContentHost ?? this).Controls.Add(awardPanel);
+        ((Control?)ContentPanel ?? this).Controls.Add(awardPanel);
     }
 
     public async Task AssignAwardsAsync(List<Quavarex.Component.AwardData> awards)
@@ -116,7 +116,7 @@ public class StatusForm : BaseForm
         titleLabel.Text = $"{LevelNameOf(title_row)}{StringTable.GetString265()}{Instance().playerLevel}{StringTable.LevelSuffixText()}";
         winsLabel.Text = $"{Instance().comboCount}{StringTable.GetString80()}{Instance().matchCount}";
         streakLabel.Text = $"{Instance().winStreak}{StringTable.GetString80()}{Instance().maxWinStreak}";
-        moneyLabel.Text = Instance().money.ToString(StringTable.GetString71());
+        moneyLabel.Text = Instance().ScoreValue.ToString(StringTable.GetString71());
     }
 
     /// <summary>

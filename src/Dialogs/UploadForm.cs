@@ -510,7 +510,8 @@ namespace Dialogs
                     encoding = System.Text.Encoding.Latin1;
                     break;
                 case 1:
-                    encoding = System.Text.Encoding.Unicode;
+                    // The byte order mark at the start of the description picks the byte order.
+                    encoding = data.Length > 5 && data[4] == 0xFE && data[5] == 0xFF ? System.Text.Encoding.BigEndianUnicode : System.Text.Encoding.Unicode;
                     break;
                 case 2:
                     encoding = System.Text.Encoding.BigEndianUnicode;
@@ -576,7 +577,8 @@ namespace Dialogs
                     text = System.Text.Encoding.Latin1.GetString(data, index, data.Length - index);
                     break;
                 case 1:
-                    text = System.Text.Encoding.Unicode.GetString(data, index, data.Length - index);
+                    // The byte order mark picks the byte order: FE FF is big-endian, FF FE little-endian.
+                    text = (data.Length > 2 && data[1] == 0xFE && data[2] == 0xFF ? System.Text.Encoding.BigEndianUnicode : System.Text.Encoding.Unicode).GetString(data, index, data.Length - index);
                     break;
                 case 2:
                     text = System.Text.Encoding.BigEndianUnicode.GetString(data, index, data.Length - index);

@@ -442,7 +442,7 @@ namespace Overlay
                 using (Graphics g = Graphics.FromImage(newBmp))
                 {
                     // 绘制指定区域到新的图像
-                    g.DrawImage(bmp, new Rectangle(dx, dy, newBmp.Width, newBmp.Height),
+                    g.DrawImage(bmp, new Rectangle(0, 0, newBmp.Width, newBmp.Height),
                             srcRect, GraphicsUnit.Pixel);
                 }
 
@@ -457,7 +457,8 @@ namespace Overlay
                     // 合并新图像到旧图像
                     using (Graphics g = Graphics.FromImage(oldbmp))
                     {
-                        g.DrawImage(newBmp, new Point(0, 0));
+                        // The region is placed at (dx, dy) on the existing image.
+                        g.DrawImage(newBmp, new Point(dx, dy));
                     }
                     pic.Image = oldbmp;
                     newBmp.Dispose();

@@ -376,8 +376,8 @@ public class GamePreviewControl : UserControl {
                 folder = StringTable.GetString109();
             }
         }
-        var sprites = bank.akq((uint)fileIndex);
-        var frames = bank.aks((uint)fileIndex);
+        var sprites = bank.GetParts((uint)fileIndex);
+        var frames = bank.GetFrames((uint)fileIndex);
         if (sprites == null || sprites.Count == 0 || frames == null) {
             return;
         }
@@ -390,7 +390,7 @@ public class GamePreviewControl : UserControl {
         if (target.idxs < 0 || target.idxs >= frames.Count) {
             return;
         }
-        var animation = frames[target.idxs].aki();
+        var animation = frames[target.idxs].GetIds();
         if (animation.Length == 0) {
             // When the chosen facing has no animation, the facing and default animation are reset
             // to 2, but nothing is drawn until the next render.
@@ -412,7 +412,7 @@ public class GamePreviewControl : UserControl {
         try {
             // animationCount is taken modulo the animation length, so any non-negative count loops
             // over the frames.
-            foreach (var sprite in bank.akr((uint)fileIndex, animation[target.animationCount % animation.Length])) {
+            foreach (var sprite in bank.GetSprites((uint)fileIndex, animation[target.animationCount % animation.Length])) {
                 var spriteFrames = sprite.Frames;
                 // The part's preorder value selects the frame variant. It falls back to variant 0
                 // when there is only one variant or the value is out of range, so reset parts
@@ -424,7 +424,7 @@ public class GamePreviewControl : UserControl {
                 if (spriteFrames[variant] < 0) {
                     continue;
                 }
-                var source = index.ajg(spriteFrames[variant]);
+                var source = index.GetSource(spriteFrames[variant]);
                 if (source == null) {
                     continue;
                 }
@@ -450,9 +450,9 @@ public class GamePreviewControl : UserControl {
                 // a part number of at least 1, the colored flag set, and a color entry. Pure white
                 // means no tint.
                 if ((sprite.Id & 4u) is 4u) {
-                    pixels = spriteSheetCache[sheetPath].ajy(duration).ano((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
+                    pixels = spriteSheetCache[sheetPath].GetImage(duration).ExtractColorKeyRegion((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
                 } else {
-                    pixels = spriteSheetCache[sheetPath].ajy(duration).anl((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
+                    pixels = spriteSheetCache[sheetPath].GetImage(duration).ExtractPixels((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
                     if (pixels != null && pixels.Length > 0 && sprite.Height >= 1 && target.itemColord != null && (int)sprite.Height < target.itemColord.Length && target.itemColord[(int)sprite.Height] && target.itemColor != null && target.itemColor.TryGetValue((int)sprite.Height, out var color) && color != null) {
                         int blue = color.b;
                         int green = color.g;
@@ -823,20 +823,20 @@ public class GamePreviewControl : UserControl {
                 // A part counts as present when its key exists. The parsed value becomes both its
                 // frame variant and its stock. A parse failure skips the rest of that part but not
                 // the other parts.
-                if (DictionaryEncoder.cyv(root, StringTable.GetString114() + part + StringTable.GetString115())) {
+                if (DictionaryEncoder.HasProperty(root, StringTable.GetString114() + part + StringTable.GetString115())) {
                     itemPartCount++;
                     lastPart = part;
-                    CurrentObject.preorder[part] = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString114() + part + StringTable.GetString115()));
+                    CurrentObject.preorder[part] = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString114() + part + StringTable.GetString115()));
                     ItemStock[part] = CurrentObject.preorder[part];
                     itemParts.Add(part);
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString116() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].r = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString116() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString116() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].r = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString116() + part + StringTable.GetString115()));
                     }
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString117() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].g = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString117() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString117() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].g = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString117() + part + StringTable.GetString115()));
                     }
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString118() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].b = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString118() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString118() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].b = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString118() + part + StringTable.GetString115()));
                     }
                 }
             } catch {

@@ -157,7 +157,7 @@ namespace Overlay
                         CurrentSprite = ResourceLoader.GetTileSet(
                             StringTable.GetString57() + Item.fileName + StringTable.GetString56(), 0u);
 
-                    CurrentSprite.aje(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).amr(iconPictureBox);
+                    CurrentSprite.GetFrame(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).DisplayIn(iconPictureBox);
 
                     iconPictureBox.Invalidate();
                 }
@@ -314,9 +314,9 @@ namespace Overlay
                 // before the info panel is filled.
                 if (Mode == 4)
                 {
-                    OverlayForm.GetEventForm().ejv = SourceId;
-                    OverlayForm.GetEventForm().ekf.Text = "" + DisplayValue;
-                    OverlayForm.GetEventForm().ekm();
+                    OverlayForm.GetEventForm().SelectedIndex = SourceId;
+                    OverlayForm.GetEventForm().AmountBox.Text = "" + DisplayValue;
+                    OverlayForm.GetEventForm().RefreshSlots();
                 }
 
 
@@ -399,7 +399,7 @@ namespace Overlay
             var mouseArgs = (MouseEventArgs)e;
             if (mouseArgs.Button == MouseButtons.Left)
             {
-                OverlayForm.GetSettingsForm().arc.selectedIndex = SlotNumber;
+                OverlayForm.GetSettingsForm().Candidates.selectedIndex = SlotNumber;
                 if (Container != null)
                     Container.SelectIndex(SlotNumber);
                 else
@@ -414,7 +414,7 @@ namespace Overlay
                 {
                     if (Item != null && Item.state == StringTable.GetString83() && Mode == 6)
                     {
-                        ItemSlot? emptySlot = OverlayForm.GetSettingsForm()?.arc?.FindEmptySlot();
+                        ItemSlot? emptySlot = OverlayForm.GetSettingsForm()?.Candidates?.FindEmptySlot();
                         emptySlot?.ReceiveItem(Item);
                         return;
                     }
@@ -501,7 +501,7 @@ namespace Overlay
         {
             // True only when this slot belongs to the settings form's main inventory grid.
             return Container != null && OverlayForm.GetSettingsForm() != null &&
-                   Container == OverlayForm.GetSettingsForm().arc;
+                   Container == OverlayForm.GetSettingsForm().Candidates;
         }
 
         private bool IsReturnableState()
@@ -522,7 +522,7 @@ namespace Overlay
             {
                 if (Item == null) return;
                 // Finds the inventory slot by the item's num. If it is not found, nothing happens.
-                var slot = OverlayForm.GetSettingsForm()?.arc?.FindSlot(Item.num);
+                var slot = OverlayForm.GetSettingsForm()?.Candidates?.FindSlot(Item.num);
                 if (slot == null) return;
                 OverlayForm.Instance().scrollOffset = SourceId;
                 slot.ReceiveItem(Item);
@@ -544,23 +544,23 @@ namespace Overlay
         private static ItemSlot[]? FindOpenPanelSlots()
         {
             if (OverlayForm.GetFilterForm() != null && OverlayForm.GetFilterForm().Visible)
-                return OverlayForm.GetFilterForm().fjd();
+                return OverlayForm.GetFilterForm().GetSlots();
             if (OverlayForm.GetPartyForm() != null && OverlayForm.GetPartyForm().Visible)
-                return OverlayForm.GetPartyForm().eof();
+                return OverlayForm.GetPartyForm().GetSlots();
             if (OverlayForm.GetRankingForm() != null && OverlayForm.GetRankingForm().Visible)
-                return OverlayForm.GetRankingForm().ema();
+                return OverlayForm.GetRankingForm().GetSlots();
             if (OverlayForm.GetGuildForm() != null && OverlayForm.GetGuildForm().Visible)
-                return OverlayForm.GetGuildForm().eqf();
+                return OverlayForm.GetGuildForm().GetSlots();
             if (OverlayForm.GetPetForm() != null && OverlayForm.GetPetForm().Visible)
-                return OverlayForm.GetPetForm().esq();
+                return OverlayForm.GetPetForm().GetSlots();
             if (OverlayForm.GetStatsForm() != null && OverlayForm.GetStatsForm().Visible)
-                return OverlayForm.GetStatsForm().gli();
+                return OverlayForm.GetStatsForm().GetSlots();
             if (OverlayForm.GetEventForm() != null && OverlayForm.GetEventForm().Visible)
-                return OverlayForm.GetEventForm().ekl();
+                return OverlayForm.GetEventForm().GetSlots();
             if (OverlayForm.GetTradeForm() != null && OverlayForm.GetTradeForm().Visible)
-                return OverlayForm.GetTradeForm().gmp();
+                return OverlayForm.GetTradeForm().GetSlots();
             if (OverlayForm.GetBattleForm() != null && OverlayForm.GetBattleForm().Visible)
-                return OverlayForm.GetBattleForm().eus();
+                return OverlayForm.GetBattleForm().GetSlots();
             return null;
         }
 
@@ -746,7 +746,7 @@ namespace Overlay
                             // grid is only refreshed and nothing is transferred.
                             if (OverlayForm.Instance().isScoring)
                             {
-                                OverlayForm.GetSettingsForm().arc.Refresh();
+                                OverlayForm.GetSettingsForm().Candidates.Refresh();
                                 return;
                             }
 
@@ -759,9 +759,9 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString87();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            OverlayForm.GetFilterForm().fje();
+                            OverlayForm.GetFilterForm().LoadSlots();
                             GameActions.dbl(SourceId, item.num);
-                            OverlayForm.GetSettingsForm().arc.Refresh();
+                            OverlayForm.GetSettingsForm().Candidates.Refresh();
                         }
 
 
@@ -771,12 +771,12 @@ namespace Overlay
                             Item.state = StringTable.GetString88();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                             GameActions.dbr(item.num);
-                            OverlayForm.GetSettingsForm().arc.Refresh();
+                            OverlayForm.GetSettingsForm().Candidates.Refresh();
                             if (OverlayForm.GetBattleForm().Visible)
-                                OverlayForm.GetBattleForm().eut();
-                            OverlayForm.GetBattleForm().euo.aia = new GameObject();
-                            OverlayForm.GetBattleForm().euo.aib = Item;
-                            OverlayForm.GetBattleForm().euo.ais();
+                                OverlayForm.GetBattleForm().Reset();
+                            OverlayForm.GetBattleForm().Slots.CurrentObject = new GameObject();
+                            OverlayForm.GetBattleForm().Slots.CurrentItem = Item;
+                            OverlayForm.GetBattleForm().Slots.LoadItemDetails();
                         }
 
                         if (Mode == 2)
@@ -787,34 +787,34 @@ namespace Overlay
                             Item.state = StringTable.GetString89();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                             GameActions.dbs(SourceId, item.num);
-                            OverlayForm.GetSettingsForm().arc.Refresh();
+                            OverlayForm.GetSettingsForm().Candidates.Refresh();
 
 
                             if (OverlayForm.GetFilterForm().Visible)
-                                OverlayForm.GetFilterForm().fje();
+                                OverlayForm.GetFilterForm().LoadSlots();
 
                             if (OverlayForm.GetTradeForm().Visible)
-                                OverlayForm.GetTradeForm().gmq();
+                                OverlayForm.GetTradeForm().InitializeSlots();
 
-                            OverlayForm.GetTradeForm().gmq();
+                            OverlayForm.GetTradeForm().InitializeSlots();
                         }
 
                         if (Mode == 4)
                         {
                             if (item.type == 6)
                                 OverlayForm.CloseGameItemWindow(item.id);
-                            OverlayForm.GetEventForm().ejv = SourceId;
+                            OverlayForm.GetEventForm().SelectedIndex = SourceId;
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString53();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString53();
-                            GameActions.dbi(SourceId, item.num, 0L);
-                            OverlayForm.GetSettingsForm().arc.Refresh();
+                            GameActions.SetItemAmount(SourceId, item.num, 0L);
+                            OverlayForm.GetSettingsForm().Candidates.Refresh();
 
                             if (OverlayForm.GetEventForm().Visible)
-                                OverlayForm.GetEventForm().ekm();
+                                OverlayForm.GetEventForm().RefreshSlots();
 
-                            OverlayForm.GetEventForm().ekf.Text = StringTable.GetString31();
-                            OverlayForm.GetEventForm().ekf.Focus();
+                            OverlayForm.GetEventForm().AmountBox.Text = StringTable.GetString31();
+                            OverlayForm.GetEventForm().AmountBox.Focus();
                         }
 
                         if (Mode == 6)
@@ -830,7 +830,7 @@ namespace Overlay
                                     if (OverlayForm.GameItems.TryGetValue(item.num, out GameItem? existing) &&
                                         existing.state == StringTable.GetString52())
                                         existing.state = StringTable.GetString31();
-                                    OverlayForm.GetSettingsForm().arc.Refresh();
+                                    OverlayForm.GetSettingsForm().Candidates.Refresh();
                                     return;
                                 }
 
@@ -840,7 +840,7 @@ namespace Overlay
                                 Item.state = StringTable.GetString83();
                                 OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                                 GameActions.dbj(deck.hko, item.num, SlotNumber);
-                                OverlayForm.GetSettingsForm().arc.Refresh();
+                                OverlayForm.GetSettingsForm().Candidates.Refresh();
                             }
                         }
 
@@ -854,7 +854,7 @@ namespace Overlay
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                             GameActions.dcj(item.num, SlotNumber);
 
-                            OverlayForm.GetSettingsForm().arc.Refresh();
+                            OverlayForm.GetSettingsForm().Candidates.Refresh();
 
                             RefreshSlot();
                             Invalidate();
@@ -885,7 +885,7 @@ namespace Overlay
                                     else
                                         OverlayForm.GameItems[item.num].cnt -= 1;
                                     GameActions.dbm(SourceId, item.num);
-                                    OverlayForm.GetSettingsForm().arc.Refresh();
+                                    OverlayForm.GetSettingsForm().Candidates.Refresh();
                                     RefreshSlot();
                                     try
                                     {
@@ -896,7 +896,7 @@ namespace Overlay
                                     }
 
                                     Refresh();
-                                    OverlayForm.GetStatsForm().glj();
+                                    OverlayForm.GetStatsForm().ConfigureSlots();
                                     return;
                                 }
                             }
@@ -909,7 +909,7 @@ namespace Overlay
                                 else
                                     OverlayForm.GameItems[item.num].cnt -= 1;
                                 GameActions.dbn(SourceId, item.num);
-                                OverlayForm.GetSettingsForm().arc.Refresh();
+                                OverlayForm.GetSettingsForm().Candidates.Refresh();
                                 RefreshSlot();
                                 try
                                 {
@@ -923,16 +923,16 @@ namespace Overlay
                                 if (SubMode == 1)
                                 {
                                     if (OverlayForm.GetPartyForm().Visible)
-                                        OverlayForm.GetPartyForm().eog();
+                                        OverlayForm.GetPartyForm().ClearSlots();
 
                                     if (OverlayForm.GetGuildForm().Visible)
-                                        OverlayForm.GetGuildForm().eqg();
+                                        OverlayForm.GetGuildForm().RefreshSlots();
 
                                     if (OverlayForm.GetRankingForm().Visible)
-                                        OverlayForm.GetRankingForm().emb();
+                                        OverlayForm.GetRankingForm().RefreshSlots();
 
                                     if (OverlayForm.GetPetForm().Visible)
-                                        OverlayForm.GetPetForm().esr();
+                                        OverlayForm.GetPetForm().RefreshSlots();
                                 }
                             }
                     }
@@ -947,7 +947,7 @@ namespace Overlay
                     item.id = StringTable.GetString31();
 
                     if (OverlayForm.GetFilterForm().Visible)
-                        OverlayForm.GetFilterForm().fje();
+                        OverlayForm.GetFilterForm().LoadSlots();
                 }
                 else
                 {
@@ -959,8 +959,8 @@ namespace Overlay
                         GameActions.dbs(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
-                        OverlayForm.GetSettingsForm().arc.Refresh();
-                        OverlayForm.GetTradeForm().gmq();
+                        OverlayForm.GetSettingsForm().Candidates.Refresh();
+                        OverlayForm.GetTradeForm().InitializeSlots();
                     }
                     else if (item.state == StringTable.GetString88())
                     {
@@ -970,11 +970,11 @@ namespace Overlay
                         GameActions.dbr(-1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
-                        OverlayForm.GetSettingsForm().arc.Refresh();
-                        OverlayForm.GetBattleForm().eut();
-                        OverlayForm.GetBattleForm().euo.aia = new GameObject();
-                        OverlayForm.GetBattleForm().euo.aib = null;
-                        OverlayForm.GetBattleForm().euo.aio();
+                        OverlayForm.GetSettingsForm().Candidates.Refresh();
+                        OverlayForm.GetBattleForm().Reset();
+                        OverlayForm.GetBattleForm().Slots.CurrentObject = new GameObject();
+                        OverlayForm.GetBattleForm().Slots.CurrentItem = null;
+                        OverlayForm.GetBattleForm().Slots.ClearPreview();
                     }
                     else if (item.state == StringTable.GetString85())
                     {
@@ -987,8 +987,8 @@ namespace Overlay
                         GameActions.dbm(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
-                        OverlayForm.GetSettingsForm().arc.Refresh();
-                        OverlayForm.GetStatsForm().glj();
+                        OverlayForm.GetSettingsForm().Candidates.Refresh();
+                        OverlayForm.GetStatsForm().ConfigureSlots();
                     }
                     else if (item.state == StringTable.GetString84())
                     {
@@ -999,29 +999,29 @@ namespace Overlay
                         GameActions.dbn(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
-                        OverlayForm.GetSettingsForm().arc.Refresh();
+                        OverlayForm.GetSettingsForm().Candidates.Refresh();
                         if (OverlayForm.GetPartyForm().Visible)
-                            OverlayForm.GetPartyForm().eog();
+                            OverlayForm.GetPartyForm().ClearSlots();
 
                         if (OverlayForm.GetGuildForm().Visible)
-                            OverlayForm.GetGuildForm().eqg();
+                            OverlayForm.GetGuildForm().RefreshSlots();
 
                         if (OverlayForm.GetRankingForm().Visible)
-                            OverlayForm.GetRankingForm().emb();
+                            OverlayForm.GetRankingForm().RefreshSlots();
 
                         if (OverlayForm.GetPetForm().Visible)
-                            OverlayForm.GetPetForm().esr();
+                            OverlayForm.GetPetForm().RefreshSlots();
                     }
                     else if (item.state == StringTable.GetString53())
                     {
                         Item = (GameItem)item.Clone();
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbi(OverlayForm.Instance().scrollOffset, -1, 0L);
+                        GameActions.SetItemAmount(OverlayForm.Instance().scrollOffset, -1, 0L);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
-                        OverlayForm.GetSettingsForm().arc.Refresh();
-                        OverlayForm.GetEventForm().ekm();
+                        OverlayForm.GetSettingsForm().Candidates.Refresh();
+                        OverlayForm.GetEventForm().RefreshSlots();
                     }
                     else if (item.state == StringTable.GetString83())
                     {
@@ -1085,7 +1085,7 @@ namespace Overlay
                             return;
                         }
 
-                        GameActions.dbi(item.num, SlotNumber, 1);
+                        GameActions.MergeItems(item.num, SlotNumber, 1);
                     }
                 }
             }
@@ -1113,7 +1113,7 @@ namespace Overlay
                             return;
                         }
 
-                        GameActions.dbi(item.num, SlotNumber, 1);
+                        GameActions.MergeItems(item.num, SlotNumber, 1);
                     }
                 }
             }
@@ -1262,7 +1262,7 @@ namespace Overlay
             // Same test as IsInInventory. ReceiveItem in Mode 1 reads this flag to tell whether
             // the drag came from the main inventory grid.
             OverlayForm.Instance().isScoring = Container != null && OverlayForm.GetSettingsForm() != null &&
-                                               Container == OverlayForm.GetSettingsForm().arc;
+                                               Container == OverlayForm.GetSettingsForm().Candidates;
             // The start point is cleared before the drag begins. Mouse moves seen after the drag
             // ends then cannot start a second drag without a new press.
             dragStartPoint = null;

@@ -13,6 +13,12 @@ using System.Windows.Forms;
 namespace Overlay {
     public partial class MessageHandlers {
         private sealed partial class ActionCache {
+            internal static readonly ActionCache Instance = new ActionCache();
+            internal static Action<bool> OnSetBusy;
+            internal static Action<long> OnCountUpdated;
+            internal static Action<long> OnTimerTick;
+            internal static MethodInvoker OnHideStatus;
+
             /// <summary>
             /// Puts the overlay back to its idle state. Every item whose state differs from the
             /// GetString53 value is set to GetString31, so items in that one state keep it.
@@ -27,19 +33,19 @@ namespace Overlay {
                 // Each panel reset is wrapped separately, so one failing panel does not stop the
                 // resets of the others or the hiding steps below.
                 try {
-                    OverlayForm.GetPartyForm().eok();
+                    OverlayForm.GetPartyForm().ResetSlots();
                 }
                 catch { }
                 try {
-                    OverlayForm.GetGuildForm().eqi();
+                    OverlayForm.GetGuildForm().ClearSlots();
                 }
                 catch { }
                 try {
-                    OverlayForm.GetPetForm().esv();
+                    OverlayForm.GetPetForm().ClearSlots();
                 }
                 catch { }
                 try {
-                    OverlayForm.GetRankingForm().emd();
+                    OverlayForm.GetRankingForm().ClearSlots();
                 }
                 catch { }
                 // Hiding runs outside the try blocks, so the panels are hidden even when their
@@ -48,7 +54,7 @@ namespace Overlay {
                 OverlayForm.GetGuildForm().Visible = false;
                 OverlayForm.GetPetForm().Visible = false;
                 OverlayForm.GetRankingForm().Visible = false;
-                OverlayForm.GetSettingsForm().arc.hyk();
+                OverlayForm.GetSettingsForm().Candidates.Refresh();
             }
             /// <summary>
             /// Hides the window first so it disappears before the process ends. Environment.Exit(0)
@@ -69,16 +75,39 @@ namespace Overlay {
             internal void SendFlagUpdate(bool a) {
                 var responseData = new Dictionary<string, string>
                     {
-                        { StringTable.jsk(), StringTable.lvu() },
+                        { StringTable.GetString426(), StringTable.lvu() },
                         { StringTable.lvv(), a.ToString().ToLower() }
                     };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(responseData));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(responseData));
             }
             internal void RefreshScreen() => OverlayForm.ShowOverlayPanel();
             internal void UpdateVisibleSection() {
                 if (OverlayForm.GetOverlayPanel() != null && OverlayForm.GetOverlayPanel().Visible) {
-                    OverlayForm.GetOverlayPanel().gtd();
+                    OverlayForm.GetOverlayPanel().RequestRefresh();
                 }
+            }
+            internal void RestoreIfMinimized() => OverlayForm.RestoreWindow(OverlayForm.Instance());
+            internal int ReadInt(JsonElement a) => a.GetInt32();
+            internal void ShowRecordPanel() {
+                OverlayForm.GetListPanel().Visible = true;
+            }
+            internal void ShowHelpWindow() => OverlayForm.RestoreWindow(OverlayForm.GetHelpForm());
+            internal void ShowSecondaryPanel() {
+                OverlayForm.GetOptionsPanel().Visible = true;
+            }
+            /// <summary>
+            /// Each step of the map-value tween (ApplyMap) goes to the toolbar counter.
+            /// </summary>
+            internal void UpdateTimerDisplay(long a) => OverlayForm.Instance().SetCounter(a);
+            /// <summary>
+            /// Each step of the record-value tween (SaveRecord) goes to the options panel's amount.
+            /// </summary>
+            internal void UpdateTimerDisplay2(long a) => OverlayForm.GetOptionsPanel().SetTimeText(a);
+            /// <summary>
+            /// Ends the wait shown by BackgroundTaskContext.ShowCount.
+            /// </summary>
+            internal void SetLoadingText() {
+                OverlayForm.GetNoticeModel().WaitPanel.Visible = false;
             }
         }
 
@@ -96,7 +125,7 @@ namespace Overlay {
                 // the other fields were read.
                 if (!Payload.TryGetProperty(StringTable.lvx(), out var mkpype)) return;
 
-                OverlayForm.GetHelpForm().fym(r, mkpype, s, isSmallLine);
+                OverlayForm.GetHelpForm().LoadThreadMessages(r, mkpype, s, isSmallLine);
             }
         }
 
@@ -116,7 +145,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void HandleAuthToken() {
-                if (Payload.TryGetProperty(StringTable.lvy(), out var varEl)) OverlayForm.GetHelpForm()?.fym(varEl);
+                if (Payload.TryGetProperty(StringTable.lvy(), out var varEl)) OverlayForm.GetHelpForm()?.LoadNotes(varEl);
             }
         }
 
@@ -129,7 +158,7 @@ namespace Overlay {
                 string tExp = JsonPropertyReader.GetStringOrNull(Payload, StringTable.lwa()) ?? StringTable.GetString31();
                 if (!Payload.TryGetProperty(StringTable.lwb(), out var payloadEl)) return;
 
-                OverlayForm.GetHelpForm()?.fym(tDex, tName, tExp, payloadEl);
+                OverlayForm.GetHelpForm()?.ShowNoteSearchResults(tDex, tName, tExp, payloadEl);
             }
         }
 
@@ -148,7 +177,7 @@ namespace Overlay {
                 // not a string or null.
                 string fetchUrl = Payload.TryGetProperty(StringTable.kju(), out var r) ? r.GetString() : null;
 
-                OverlayForm.GetHelpForm()?.fym(dex, hash, name, expStr, raceDex, polyId, fetchUrl);
+                OverlayForm.GetHelpForm()?.AddNoteMessage(dex, hash, name, expStr, raceDex, polyId, fetchUrl);
                 // Passing 0 here bypasses the positive-only check in HandleCountdown.
                 OverlayForm.Instance().IncrementBadge(0);
             }
@@ -166,7 +195,7 @@ namespace Overlay {
                 // of a string.
                 if (!Payload.TryGetProperty(StringTable.lvx(), out var mkpype)) return;
 
-                OverlayForm.GetHelpForm()?.fym(dex, mkpype, discIndex, isSmallLine);
+                OverlayForm.GetHelpForm()?.LoadNoteMessages(dex, mkpype, discIndex, isSmallLine);
             }
         }
 
@@ -188,7 +217,7 @@ namespace Overlay {
             public int Amount;
 
             internal void HandleMoney() {
-                OverlayForm.GetHelpForm()?.fym(Amount);
+                OverlayForm.GetHelpForm()?.RemoveNote(Amount);
             }
         }
 
@@ -197,7 +226,7 @@ namespace Overlay {
 
             internal void HandleLogout() {
                 MessageDialog.ShowMessage(StringTable.lwh(), StringTable.jwj());
-                OverlayForm.GetHelpForm()?.fym(Reason);
+                OverlayForm.GetHelpForm()?.RemoveNote(Reason);
             }
         }
 
@@ -208,7 +237,7 @@ namespace Overlay {
                 // The disposed check keeps payloads from reaching a list panel that was already
                 // closed.
                 if (OverlayForm.GetListPanel() != null && !OverlayForm.GetListPanel().IsDisposed) {
-                    OverlayForm.GetListPanel().fkw(Payload);
+                    OverlayForm.GetListPanel().LoadRecords(Payload);
                 }
             }
         }
@@ -234,7 +263,7 @@ namespace Overlay {
             internal void ShowDialog3() {
                 // The callback delegate is cached in OnSetBusy by ??=, so every notice after the
                 // first reuses the same SendFlagUpdate delegate instead of creating a new one.
-                Services.EventHub.ivu(Text + StringTable.lwi(),
+                Services.EventHub.AskConsent(Text + StringTable.lwi(),
                     StringTable.lwj(),
                     ActionCache.OnSetBusy ??= ActionCache.Instance.SendFlagUpdate);
             }
@@ -247,7 +276,7 @@ namespace Overlay {
             internal void NotifySystem() {
                 // The overload taking a bool is the answer callback. It sends the user's choice
                 // back to the server together with this hint's RoomId.
-                Services.EventHub.ivu(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
+                Services.EventHub.AskConsent(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
             }
             /// <summary>
             /// Receives the dialog's result. The value is lowercased so the server gets "true" or
@@ -255,11 +284,11 @@ namespace Overlay {
             /// </summary>
             internal void NotifySystem(bool r) {
                 var ai = new Dictionary<string, string> {
-                            { StringTable.jsk(), StringTable.lwm() },
+                            { StringTable.GetString426(), StringTable.lwm() },
                             { StringTable.jsr(), RoomId },
                             { StringTable.lvv(), r.ToString().ToLower() }
                         };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(ai));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(ai));
             }
         }
 
@@ -297,7 +326,7 @@ namespace Overlay {
             public List<SearchRecord> SecondList;
 
             internal void ShowLists() {
-                OverlayForm.GetSkillForm().fct(FirstList, SecondList);
+                OverlayForm.GetSkillForm().ShowLists(FirstList, SecondList);
             }
         }
 
@@ -305,7 +334,7 @@ namespace Overlay {
             public List<SearchRecord> Items;
 
             internal void ShowList() {
-                OverlayForm.GetSkillForm().fct(Items);
+                OverlayForm.GetSkillForm().ShowLists(Items);
             }
         }
 
@@ -364,7 +393,7 @@ namespace Overlay {
             internal void HideWindow() {
                 // Hides the status panel and shows the notice only when that panel is visible and
                 // bound to this key. Otherwise the message is ignored.
-                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().fhl == Key) {
+                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().CurrentTitle == Key) {
                     OverlayForm.GetStatusPanel().Hide();
                     MessageDialog.ShowMessage(StringTable.lwo(), StringTable.lwp());
                 }
@@ -377,7 +406,7 @@ namespace Overlay {
             internal void ForwardGss() {
                 // These forwarders do nothing when no overlay panel exists, so payloads that
                 // arrive before it is created are dropped.
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gss(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadProfile(Payload);
             }
         }
 
@@ -385,7 +414,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGst() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gst(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadZones(Payload);
             }
         }
 
@@ -393,7 +422,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsu() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsu(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadCategories(Payload);
             }
         }
 
@@ -401,7 +430,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsv() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsv(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadItems(Payload);
             }
         }
 
@@ -409,7 +438,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsw() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsw(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadListings(Payload);
             }
         }
 
@@ -420,7 +449,7 @@ namespace Overlay {
             /// Removal goes through the network session using the current player id together with
             /// the item id.
             /// </summary>
-            internal void RemoveGameItem() => NetworkSession.hpk().hpk(OverlayForm.Instance().playerId, Id);
+            internal void RemoveGameItem() => NotificationHub.Instance.AddWithAmount(OverlayForm.Instance().playerId, Id);
         }
 
         private sealed class ForwardToPanelGssWithFlag {
@@ -429,7 +458,7 @@ namespace Overlay {
             public string Extra;
 
             internal void ForwardGssWithFlag() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gss(Text, Flag, Extra);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().ShowResult(Text, Flag, Extra);
             }
         }
 
@@ -437,7 +466,7 @@ namespace Overlay {
             public string Text;
 
             internal void ForwardGssText() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gss(Text);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().ShowError(Text);
             }
         }
 
@@ -445,7 +474,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsx() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsx(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadToolState(Payload);
             }
         }
 
@@ -453,7 +482,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsy() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsy(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadTargets(Payload);
             }
         }
 
@@ -461,7 +490,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsz() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsz(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadDefaults(Payload);
             }
         }
 
@@ -469,7 +498,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGta() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gta(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFlags(Payload);
             }
         }
 
@@ -477,7 +506,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtb() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtb(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroInfo(Payload);
             }
         }
 
@@ -485,7 +514,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtc() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtc(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroStatus(Payload);
             }
         }
 
@@ -493,7 +522,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtd() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtd(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadAutoDelay(Payload);
             }
         }
 
@@ -501,7 +530,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGte() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gte(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadThresholdNote(Payload);
             }
         }
 
@@ -509,7 +538,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtf() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtf(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadBatchNote(Payload);
             }
         }
 
@@ -526,7 +555,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtg() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtg(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFactorNote(Payload);
             }
         }
 
@@ -534,7 +563,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGth() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gth(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMinimumNote(Payload);
             }
         }
 
@@ -548,9 +577,9 @@ namespace Overlay {
                     if (MessageDialog.ShowConfirm(StringTable.lwt(), StringTable.lwu()) == DialogResult.Yes) {
                         var response = new Dictionary<string, string>
                             {
-                                { StringTable.jsk(), StringTable.lwv() }
+                                { StringTable.GetString426(), StringTable.lwv() }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lww()) {
@@ -559,10 +588,10 @@ namespace Overlay {
                     if (!string.IsNullOrEmpty(_i)) {
                         var response = new Dictionary<string, string>
                             {
-                                { StringTable.jsk(), StringTable.lwz() },
+                                { StringTable.GetString426(), StringTable.lwz() },
                                 { StringTable.lxa(), _i }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lxb()) {
@@ -573,18 +602,18 @@ namespace Overlay {
                     if (MessageDialog.ShowConfirm(__d, StringTable.lwy()) == DialogResult.Yes) {
                         var response = new Dictionary<string, string>
                             {
-                                { StringTable.jsk(), StringTable.lxd() },
+                                { StringTable.GetString426(), StringTable.lxd() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                     else {
                         var response = new Dictionary<string, string>
                             {
-                                { StringTable.jsk(), StringTable.lxe() },
+                                { StringTable.GetString426(), StringTable.lxe() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
             }
@@ -648,7 +677,7 @@ namespace Overlay {
             internal void ShowRoomList() {
                 // The flags are applied before the toolbar is shown, so it never appears with
                 // stale state.
-                OverlayForm.GetToolbarPanel().gis(Flags);
+                OverlayForm.GetToolbarPanel().LoadOptions(Flags);
                 OverlayForm.GetToolbarPanel().Visible = true;
             }
         }
@@ -660,7 +689,7 @@ namespace Overlay {
                 // Text is passed on only while the inventory form is open. Otherwise it is
                 // dropped.
                 if (OverlayForm.GetInventoryForm() != null && OverlayForm.GetInventoryForm().Visible) {
-                    OverlayForm.GetInventoryForm().gkf(Text);
+                    OverlayForm.GetInventoryForm().ShowDetailDialog(Text);
                 }
             }
         }
@@ -708,7 +737,7 @@ namespace Overlay {
                         HandleItemSync(rel);
                     }
                     OverlayForm.GetEventForm().Show();
-                    OverlayForm.GetEventForm().ekm();
+                    OverlayForm.GetEventForm().RefreshSlots();
                 }
                 else {
                     OverlayForm.bks = false;
@@ -753,10 +782,371 @@ namespace Overlay {
                 var sw = Stopwatch.StartNew();
                 await Task.Delay(Seconds);
                 try {
-                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv([], true, Label));
+                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode([], true, Label));
                 }
                 catch { }
             }
+        }
+
+        private static async Task ResetAllAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ResetAll));
+        }
+
+        private static async Task ExitAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ExitApplication2));
+        }
+
+        private static async Task LobbyAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ShowLobbyPanel));
+        }
+
+        private static async Task RefreshScreenAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.RefreshScreen));
+        }
+
+        private static async Task VisibleSectionAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.UpdateVisibleSection));
+        }
+
+        private static async Task ServerUpdateAsync(JsonElement element) {
+            ServerUpdateHandler handler = new ServerUpdateHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandleServerUpdate));
+        }
+
+        private static async Task CountdownAsync(JsonElement element) {
+            CountdownHandler handler = new CountdownHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandleCountdown));
+        }
+
+        private static async Task AuthTokenAsync(JsonElement element) {
+            AuthTokenHandler handler = new AuthTokenHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandleAuthToken));
+        }
+
+        private static async Task PlayerStatusAsync(JsonElement element) {
+            PlayerStatusHandler handler = new PlayerStatusHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandlePlayerStatus));
+        }
+
+        private static async Task MatchResultAsync(JsonElement element) {
+            ApplyPayloadContext context = new ApplyPayloadContext();
+            context.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.HandleMatchResult));
+        }
+
+        private static async Task RoomStatusAsync(JsonElement element) {
+            ApplyConfigContext context = new ApplyConfigContext();
+            context.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.HandleRoomStatus));
+        }
+
+        private static async Task ConfirmExitAsync(JsonElement element) {
+            ConfirmExitHandler handler = new ConfirmExitHandler();
+            handler.Title = JsonPropertyReader.GetStringOrNull(element, StringTable.TitleKey());
+            handler.Message = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            handler.ExitCode = JsonPropertyReader.GetIntOrZero(element, StringTable.CodeKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.ConfirmExit));
+        }
+
+        private static async Task MoneyAsync(JsonElement element) {
+            ActionArgs args = new ActionArgs();
+            args.Amount = JsonPropertyReader.GetIntOrZero(element, StringTable.kqa());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.HandleMoney));
+        }
+
+        private static async Task LogoutAsync(JsonElement element) {
+            LogoutHandler handler = new LogoutHandler();
+            handler.Reason = JsonPropertyReader.GetIntOrZero(element, StringTable.kqa());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandleLogout));
+        }
+
+        private static async Task ControlRefreshAsync(JsonElement element) {
+            ControlRefreshHandler handler = new ControlRefreshHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.RefreshControl));
+        }
+
+        private static async Task ConfirmShowAsync(JsonElement element) {
+            ConfirmShowHandler handler = new ConfirmShowHandler();
+            handler.Title = JsonPropertyReader.GetStringOrNull(element, StringTable.TitleKey());
+            handler.Message = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            handler.Caption = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+            handler.Id = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+            handler.Code = JsonPropertyReader.GetIntOrZero(element, StringTable.CodeKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.ConfirmShow));
+        }
+
+        private static async Task NoticeAsync(JsonElement element) {
+            NoticeArgs args = new NoticeArgs();
+            args.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.ShowDialog3));
+        }
+
+        private static async Task HintAsync(JsonElement element) {
+            HintArgs args = new HintArgs();
+            args.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            args.RoomId = JsonPropertyReader.GetStringOrNull(element, StringTable.jsr());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.NotifySystem));
+        }
+
+        private static async Task TableWindowAsync(JsonElement element) {
+            OpenTableWindowHandler handler = new OpenTableWindowHandler();
+            handler.Id = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+            handler.Name = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+            handler.Players = element.TryGetProperty(StringTable.ListKey(), out JsonElement players) ? players.Deserialize<List<App.Ui.ReminderForm.ReminderItem>>(ItemJsonOptions) : new List<App.Ui.ReminderForm.ReminderItem>();
+            handler.IsPrivate = JsonPropertyReader.GetBoolOrFalse(element, StringTable.PrivateKey());
+            handler.IsRanked = JsonPropertyReader.GetBoolOrFalse(element, StringTable.RankedKey());
+            handler.AllowSpectators = JsonPropertyReader.GetBoolOrFalse(element, StringTable.SpectatorsKey());
+            handler.StartTime = ReadDate(element);
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.OpenTableWindow));
+        }
+
+        private static async Task PlayerListsAsync(JsonElement element) {
+            PlayerListsPayload payload = new PlayerListsPayload();
+            payload.FirstList = ReadSearchRecords(element, StringTable.ListKey());
+            payload.SecondList = ReadSearchRecords(element, StringTable.DataKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ShowLists));
+        }
+
+        private static async Task OnlineListAsync(JsonElement element) {
+            OnlineListPayload payload = new OnlineListPayload();
+            payload.Items = ReadSearchRecords(element, StringTable.ListKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ShowList));
+        }
+
+        private static async Task RefreshDateAsync(JsonElement element) {
+            RefreshDateHandler handler = new RefreshDateHandler();
+            handler.Version = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+            handler.Date = ReadDate(element);
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.RefreshDate));
+        }
+
+        private static async Task ClearTimerAsync(JsonElement element) {
+            ClearTimerHandler handler = new ClearTimerHandler();
+            handler.Version = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.ClearTimer));
+        }
+
+        private static async Task CaptureCallAsync(JsonElement element) {
+            CaptureCallHandler handler = new CaptureCallHandler();
+            handler.Name = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+            handler.Caption = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+            handler.Items = ReadItems(element);
+            handler.Count = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());
+            handler.Tag = JsonPropertyReader.GetStringOrNull(element, StringTable.TagKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.CaptureCall));
+        }
+
+        private static async Task GameCatalogAsync(JsonElement element) {
+            GameCatalogPayload payload = new GameCatalogPayload();
+            payload.RoomKey = JsonPropertyReader.GetStringOrNull(element, StringTable.jsr());
+            payload.Items = ReadItems(element);
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.UpdateRoom));
+        }
+
+        private static async Task HideWindowAsync(JsonElement element) {
+            HideWindowHandler handler = new HideWindowHandler();
+            handler.Key = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString428());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HideWindow));
+        }
+
+        private static async Task PanelGssAsync(JsonElement element) {
+            ForwardToPanelGss forward = new ForwardToPanelGss();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGss));
+        }
+
+        private static async Task PanelGstAsync(JsonElement element) {
+            ForwardToPanelGst forward = new ForwardToPanelGst();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGst));
+        }
+
+        private static async Task PanelGsuAsync(JsonElement element) {
+            ForwardToPanelGsu forward = new ForwardToPanelGsu();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGsu));
+        }
+
+        private static async Task PanelGsvAsync(JsonElement element) {
+            ForwardToPanelGsv forward = new ForwardToPanelGsv();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGsv));
+        }
+
+        private static async Task PanelGswAsync(JsonElement element) {
+            ForwardToPanelGsw forward = new ForwardToPanelGsw();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGsw));
+        }
+
+        private static async Task AmountNoteAsync(JsonElement element) {
+            HeartbeatPayload payload = new HeartbeatPayload();
+            payload.Id = JsonPropertyReader.GetLongOrZero(element, StringTable.GetString428());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.RemoveGameItem));
+        }
+
+        private static async Task PanelResultAsync(JsonElement element) {
+            ForwardToPanelGssWithFlag forward = new ForwardToPanelGssWithFlag();
+            forward.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            forward.Flag = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+            forward.Extra = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGssWithFlag));
+        }
+
+        private static async Task PanelErrorAsync(JsonElement element) {
+            AlertPayload payload = new AlertPayload();
+            payload.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ForwardGssText));
+        }
+
+        private static async Task PanelGsxAsync(JsonElement element) {
+            ForwardToPanelGsx forward = new ForwardToPanelGsx();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGsx));
+        }
+
+        private static async Task PanelGsyAsync(JsonElement element) {
+            ForwardToPanelGsy forward = new ForwardToPanelGsy();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGsy));
+        }
+
+        private static async Task PanelGszAsync(JsonElement element) {
+            BoardPayload payload = new BoardPayload();
+            payload.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ForwardGsz));
+        }
+
+        private static async Task PanelGtaAsync(JsonElement element) {
+            CardPayload payload = new CardPayload();
+            payload.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ForwardGta));
+        }
+
+        private static async Task PanelGtbAsync(JsonElement element) {
+            DeckPayload payload = new DeckPayload();
+            payload.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(payload.ForwardGtb));
+        }
+
+        private static async Task PanelGtcAsync(JsonElement element) {
+            ForwardToPanelGtc forward = new ForwardToPanelGtc();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGtc));
+        }
+
+        private static async Task PanelGtdAsync(JsonElement element) {
+            ForwardToPanelGtd forward = new ForwardToPanelGtd();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGtd));
+        }
+
+        private static async Task PanelGteAsync(JsonElement element) {
+            DialogArgs args = new DialogArgs();
+            args.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.ForwardGte));
+        }
+
+        private static async Task PanelGtfAsync(JsonElement element) {
+            ForwardToPanelGtf forward = new ForwardToPanelGtf();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGtf));
+        }
+
+        private static async Task PanelNoticeAsync(JsonElement element) {
+            PanelArgs args = new PanelArgs();
+            args.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.ShowNotice));
+        }
+
+        private static async Task PanelGtgAsync(JsonElement element) {
+            ForwardToPanelGtg forward = new ForwardToPanelGtg();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGtg));
+        }
+
+        private static async Task PanelGthAsync(JsonElement element) {
+            ForwardToPanelGth forward = new ForwardToPanelGth();
+            forward.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(forward.ForwardGth));
+        }
+
+        private static async Task DialogChoiceAsync(JsonElement element) {
+            DialogChoiceHandler handler = new DialogChoiceHandler();
+            handler.Payload = element;
+            handler.Choice = JsonPropertyReader.GetStringOrNull(element, StringTable.GetActionKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.HandleDialogChoice));
+        }
+
+        private static async Task ItemPickerAsync(JsonElement element) {
+            ShowInfoDialogHandler handler = new ShowInfoDialogHandler();
+            handler.Payload = element;
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.ShowInfoDialog));
+        }
+
+        private static async Task GameStartAsync(JsonElement element) {
+            GameStartArgs args = new GameStartArgs();
+            args.Name = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+            args.Index = JsonPropertyReader.GetIntOrZero(element, StringTable.GetIndexKey());
+            args.SubIndex = JsonPropertyReader.GetIntOrZero(element, StringTable.GetSubIndexKey());
+            args.Level = JsonPropertyReader.GetIntOrZero(element, StringTable.GetLevelKey());
+            args.Slot = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.ShowInputDialog));
+        }
+
+        private static async Task ToolbarFlagsAsync(JsonElement element) {
+            FlagsState state = new FlagsState();
+            state.Flags = element.TryGetProperty(StringTable.FlagsKey(), out JsonElement flags) ? flags.Deserialize<Dictionary<string, bool>>() : new Dictionary<string, bool>();
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(state.ShowRoomList));
+        }
+
+        private static async Task InventoryTextAsync(JsonElement element) {
+            ShowChatHandler handler = new ShowChatHandler();
+            handler.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(handler.ShowChat));
+        }
+
+        private static async Task ReportAsync(JsonElement element) {
+            ReportState state = new ReportState();
+            state.Builder = new StringBuilder(JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499()));
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(state.ShowLog));
+        }
+
+        private static async Task ColoredMessageAsync(JsonElement element) {
+            ColorArgs args = new ColorArgs();
+            args.Title = JsonPropertyReader.GetStringOrNull(element, StringTable.TitleKey());
+            args.Body = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+            args.Footer = JsonPropertyReader.GetStringOrNull(element, StringTable.GetFooterKey());
+            args.Color = ColorTranslator.FromHtml(JsonPropertyReader.GetStringOrNull(element, StringTable.GetString88()));
+            args.Subtitle = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.ShowColoredMessage));
+        }
+
+        private static async Task EventWindowSyncAsync(JsonElement element) {
+            EnabledArgs args = new EnabledArgs();
+            args.Payload = element;
+            args.Pending = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.RunShutdownSequence));
+        }
+
+        private static async Task RemoveObjectAsync(JsonElement element) {
+            DelayedRemoveItemHandler handler = new DelayedRemoveItemHandler();
+            handler.DelayMs = JsonPropertyReader.GetIntOrZero(element, StringTable.DelayKey());
+            handler.Id = JsonPropertyReader.GetLongOrZero(element, StringTable.GetString428());
+            // Not awaited, so the wait does not hold up the messages behind this one.
+            _ = handler.RemoveItemAfterDelay();
+        }
+
+        private static async Task DelayedSendAsync(JsonElement element) {
+            BackgroundTask task = new BackgroundTask();
+            task.Seconds = JsonPropertyReader.GetIntOrZero(element, StringTable.DelayKey());
+            task.Label = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+            _ = task.RunDelayedTimer();
         }
     }
 }

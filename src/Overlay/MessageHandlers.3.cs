@@ -45,10 +45,10 @@ namespace Overlay
         bool flag = OverlayForm.GetStatusPanel().CurrentTitle != this.Title;
         if (flag)
         {
-          OverlayForm.GetStatusPanel().EntryList.SelectedIndex = -1;
-          OverlayForm.GetStatusPanel().SelectedId = -1L;
-          OverlayForm.GetStatusPanel().ScrollOffset = 0;
-          OverlayForm.GetStatusPanel().EntryList.SetScroll(0);
+          OverlayForm.GetStatusPanel().SaleGrid.SelectedIndex = -1;
+          OverlayForm.GetStatusPanel().SelectedSaleNo = -1L;
+          OverlayForm.GetStatusPanel().CurrentSalePage = 0;
+          OverlayForm.GetStatusPanel().SaleGrid.SetPage(0);
           OverlayForm.GetStatusPanel().CurrentTitle = this.Title;
         }
         // Modes 1 and 4 use the narrow 270-pixel layout; every other mode, including unknown
@@ -69,7 +69,7 @@ namespace Overlay
         OverlayForm.GetStatusPanel().Refresh();
         OverlayForm.GetStatusPanel().InfoBar.TitleLabel.Text = StringTable.GetString31();
         OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString31();
-        OverlayForm.GetStatusPanel().EntryList.RefreshEntries();
+        OverlayForm.GetStatusPanel().SaleGrid.RefreshTiles();
         // Reopening the last entry happens only for the same title and within 5000 ms of the last
         // close; LastCloseTicks is zeroed first so it fires at most once per close.
         if (!flag && OverlayForm.GetStatusPanel().LastCloseTicks != 0L && (Environment.TickCount64 - OverlayForm.GetStatusPanel().LastCloseTicks < 5000L))
@@ -87,7 +87,7 @@ namespace Overlay
 
       internal void ApplyTitle()
       {
-        OverlayForm.Instance().SendCommandText(this.Name);
+        OverlayForm.Instance().OnPopupCommand(this.Name);
       }
     }
 
@@ -133,7 +133,7 @@ namespace Overlay
       /// </summary>
       internal async void RunSetupAsync()
       {
-        await OverlayForm.GetChatLogForm().LoadSetupAsync(this.SetupJson, this.FirstId, this.SecondId, this.Count);
+        await OverlayForm.GetChatLogForm().LoadItemsAsync(this.SetupJson, this.FirstId, this.SecondId, this.Count);
         OverlayForm.RestoreWindow(OverlayForm.GetChatLogForm());
       }
     }
@@ -158,16 +158,16 @@ namespace Overlay
       {
         // Only the slot matching Index is cleared, and only if it has an entry; an Index outside 0
         // to 4 clears nothing but still refreshes.
-        if (OverlayForm.GetEventForm().Slot0.Entry != null && this.Index == 0)
-          OverlayForm.GetEventForm().Slot0.Entry.id = StringTable.GetString31();
-        if (OverlayForm.GetEventForm().Slot1.Entry != null && this.Index == 1)
-          OverlayForm.GetEventForm().Slot1.Entry.id = StringTable.GetString31();
-        if (OverlayForm.GetEventForm().Slot2.Entry != null && this.Index == 2)
-          OverlayForm.GetEventForm().Slot2.Entry.id = StringTable.GetString31();
-        if (OverlayForm.GetEventForm().Slot3.Entry != null && this.Index == 3)
-          OverlayForm.GetEventForm().Slot3.Entry.id = StringTable.GetString31();
-        if (OverlayForm.GetEventForm().Slot4.Entry != null && this.Index == 4)
-          OverlayForm.GetEventForm().Slot4.Entry.id = StringTable.GetString31();
+        if (OverlayForm.GetEventForm().FirstSlot.Item != null && this.Index == 0)
+          OverlayForm.GetEventForm().FirstSlot.Item.id = StringTable.GetString31();
+        if (OverlayForm.GetEventForm().SecondSlot.Item != null && this.Index == 1)
+          OverlayForm.GetEventForm().SecondSlot.Item.id = StringTable.GetString31();
+        if (OverlayForm.GetEventForm().ThirdSlot.Item != null && this.Index == 2)
+          OverlayForm.GetEventForm().ThirdSlot.Item.id = StringTable.GetString31();
+        if (OverlayForm.GetEventForm().FourthSlot.Item != null && this.Index == 3)
+          OverlayForm.GetEventForm().FourthSlot.Item.id = StringTable.GetString31();
+        if (OverlayForm.GetEventForm().FifthSlot.Item != null && this.Index == 4)
+          OverlayForm.GetEventForm().FifthSlot.Item.id = StringTable.GetString31();
         OverlayForm.GetEventForm().RefreshSlots();
       }
     }
@@ -184,16 +184,16 @@ namespace Overlay
       /// </summary>
       internal async void LoadPanelAsync()
       {
-        OverlayForm.GetInventoryForm().ItemId = JsonPropertyReader.GetIntOrZero(this.PanelJson, StringTable.GetIdKey());
-        OverlayForm.GetInventoryForm().NameLabel.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetNameKey());
-        OverlayForm.GetInventoryForm().DetailLabel.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetDetailKey());
-        OverlayForm.GetInventoryForm().RarityLabel.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetRarityKey());
+        OverlayForm.GetInventoryForm().AwardId = JsonPropertyReader.GetIntOrZero(this.PanelJson, StringTable.GetIdKey());
+        OverlayForm.GetInventoryForm().nameTextBox.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetNameKey());
+        OverlayForm.GetInventoryForm().rankTextBox.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetDetailKey());
+        OverlayForm.GetInventoryForm().dateTextBox.Text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetRarityKey());
         string text = JsonPropertyReader.GetStringOrNull(this.PanelJson, StringTable.GetNoteKey());
-        OverlayForm.GetInventoryForm().NoteLabel.Text = text ?? StringTable.GetString31();
+        OverlayForm.GetInventoryForm().sourceTextBox.Text = text ?? StringTable.GetString31();
         // No awards JSON clears the list rather than leaving awards from a previous item.
         if (string.IsNullOrEmpty(this.AwardsJson))
         {
-          OverlayForm.GetInventoryForm().ClearAwards();
+          OverlayForm.GetInventoryForm().RefreshList();
         }
         else
         {
@@ -205,7 +205,7 @@ namespace Overlay
               // Progress bars are turned off here, while the options panel loader turns them on.
               foreach (AwardData awardData in awardInfo)
                 awardData.ShowProgress = false;
-              await OverlayForm.GetInventoryForm().ShowAwardsAsync(awardInfo);
+              await OverlayForm.GetInventoryForm().LoadAwardsAsync(awardInfo);
             }
           }
           catch (Exception ex)
@@ -236,7 +236,7 @@ namespace Overlay
         bool autoSpeed = JsonPropertyReader.GetBoolOrFalse(this.ScreenJson, StringTable.GetResultFlag3());
         long useTime = JsonPropertyReader.GetLongOrZero(this.ScreenJson, StringTable.GetResultTimeKey());
         int fioritureEarly = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField7());
-        int fioritureImmediate = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetDetailKey());
+        int fioritureImmediate = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField8());
         int fioritureMiss = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField9());
         int totalNotes = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField10());
         int comboCount = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField11());
@@ -245,7 +245,7 @@ namespace Overlay
         string songName = JsonPropertyReader.GetStringOrNull(this.ScreenJson, StringTable.GetResultTextKey()) ?? StringTable.GetString31();
         // The result values are passed positionally, so their order must match the ShowResult
         // parameter list.
-        OverlayForm.GetQuestForm().ShowResult(recordHumanName, recordAccuracy, perfect, great, good, poor, miss, blindPoor, noAbility, autoMode, autoSpeed, useTime, fioritureEarly, fioritureImmediate, fioritureMiss, totalNotes, comboCount, blindMiss, songComplete, songName);
+        OverlayForm.GetQuestForm().ShowStatus(recordHumanName, recordAccuracy, perfect, great, good, poor, miss, blindPoor, noAbility, autoMode, autoSpeed, useTime, fioritureEarly, fioritureImmediate, fioritureMiss, totalNotes, comboCount, blindMiss, songComplete, songName);
         OverlayForm.GetQuestForm().Visible = true;
       }
     }
@@ -259,7 +259,7 @@ namespace Overlay
         // Items are dropped silently when the quest form is not available.
         if (OverlayForm.GetQuestForm() == null)
           return;
-        OverlayForm.GetQuestForm().ShowItems(this.Items);
+        OverlayForm.GetQuestForm().SetItems(this.Items);
       }
     }
 
@@ -319,6 +319,16 @@ namespace Overlay
     {
       internal partial struct DelayedTimerState : IAsyncStateMachine
       {
+        public int State;
+
+        public AsyncTaskMethodBuilder Builder;
+
+        public BackgroundTask Owner;
+
+        public TaskAwaiter DelayAwaiter;
+
+        public Stopwatch ElapsedTimer;
+
         /// <summary>
         /// Hand-expanded async state machine: State 0 means resuming after a 30 ms delay; any other
         /// value is the first entry, which starts the stopwatch. -2 marks completion, as in
@@ -372,15 +382,15 @@ namespace Overlay
               GameObject gameObject;
               if (OverlayForm.GameObjectMap().TryGetValue(owner.Seconds, out gameObject))
               {
-                // Screen position is derived from the object's origin minus the hover offset; OX
-                // is halved first, so OX 400 with HoverX 50 gives DX 150.
-                gameObject.DX = gameObject.OX / 2 - (int)OverlayForm.Instance().HoverX;
+                // Screen position is derived from the object's origin minus the hover offset, so
+                // OX 400 with HoverX 50 gives DX 350.
+                gameObject.DX = gameObject.OX - (int)OverlayForm.Instance().HoverX;
                 gameObject.DY = gameObject.OY - (int)OverlayForm.Instance().HoverY;
-                // Suppress runs only when the derived point lies inside the view, with zero
+                // The sound plays only when the derived point lies inside the view, with zero
                 // included on both axes, and the overlay is not locked.
                 if (gameObject.DX > -1 && gameObject.DX < OverlayForm.Instance().ViewWidth && gameObject.DY > -1 && gameObject.DY < OverlayForm.Instance().ViewHeight && !OverlayForm.Instance().IsLocked)
                 {
-                  OverlayForm.Instance().Suppress(owner.Label);
+                  OverlayForm.Instance().PlayEffectAsync(owner.Label);
                 }
               }
             }
@@ -404,6 +414,19 @@ namespace Overlay
         {
           this.Builder.SetStateMachine(stateMachine);
         }
+      }
+
+      /// <summary>
+      /// Starts DelayedTimerState: Seconds holds the object id and Label the sound name here.
+      /// </summary>
+      internal Task PlayWhenVisible()
+      {
+        DelayedTimerState stateMachine = new DelayedTimerState();
+        stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+        stateMachine.Owner = this;
+        stateMachine.State = -1;
+        stateMachine.Builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
       }
     }
 
@@ -508,7 +531,7 @@ namespace Overlay
         if (OverlayForm.Instance().SettingBuffer8.ToString() == StringTable.GetString159())
         {
           OverlayForm.Instance().SongTitle = this.TextValue;
-          OverlayForm.Instance().SetPendingText(OverlayForm.Instance().SongTitle);
+          OverlayForm.Instance().SetStatusText(OverlayForm.Instance().SongTitle);
         }
       }
     }
@@ -572,7 +595,7 @@ namespace Overlay
 
       internal void ApplyPosition()
       {
-        OverlayForm.Instance().DrawLeftGauge(this.PosX, this.PosY);
+        OverlayForm.Instance().SetProgress(this.PosX, this.PosY);
       }
     }
 
@@ -621,10 +644,10 @@ namespace Overlay
         int gain = this.NewScore - this.OldScore;
         if (gain > 0 && OverlayForm.Instance().playerId > 0L)
         {
-          NetworkSession.Current().SendScore(OverlayForm.Instance().playerId, gain);
+          NotificationHub.Instance.AddWithCount(OverlayForm.Instance().playerId, gain);
         }
 
-        OverlayForm.Instance().DrawRightGauge(this.NewScore, this.Level);
+        OverlayForm.Instance().SetBounds(this.NewScore, this.Level);
       }
     }
 
@@ -682,7 +705,7 @@ namespace Overlay
       {
         // Pinning and the notice are cleared before windows close, so the mode indicator reflects
         // the reset state.
-        OverlayForm.Instance().SetPinned(false);
+        OverlayForm.Instance().EndDrag();
         OverlayForm.Instance().NoticeVisible = false;
         OverlayForm.Instance().NoticeText = StringTable.GetString31();
         OverlayForm.Instance().RefreshModeIndicator();
@@ -856,6 +879,216 @@ namespace Overlay
       {
         this.TextTarget.HandleJsonMessage(this.Message);
       }
+    }
+
+    private static async Task StatusPanelAsync(JsonElement element)
+    {
+      PanelUpdater updater = new PanelUpdater();
+      updater.Title = JsonPropertyReader.GetStringOrNull(element, StringTable.TitleKey());
+      updater.Mode = JsonPropertyReader.GetIntOrZero(element, StringTable.ModeKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(updater.UpdatePanel));
+    }
+
+    private static async Task CommandTextAsync(JsonElement element)
+    {
+      LinkData data = new LinkData();
+      data.Name = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(data.ApplyTitle));
+    }
+
+    private static async Task PhrasesAsync(JsonElement element)
+    {
+      ItemListParser parser = new ItemListParser();
+      parser.ItemsJson = element;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(parser.ParseItems));
+    }
+
+    private static async Task RemoteSetupAsync(JsonElement element)
+    {
+      RemoteSetupRunner runner = new RemoteSetupRunner();
+      runner.SetupJson = element;
+      runner.FirstId = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
+      runner.SecondId = JsonPropertyReader.GetIntOrZero(element, StringTable.EndKey());
+      runner.Count = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(runner.RunSetupAsync));
+    }
+
+    private static async Task LevelAsync(JsonElement element)
+    {
+      ForwardArgs args = new ForwardArgs();
+      args.StatsJson = element;
+      args.ReadLevel();
+    }
+
+    private static async Task ClearSlotAsync(JsonElement element)
+    {
+      PlayerIdClearer clearer = new PlayerIdClearer();
+      clearer.Index = JsonPropertyReader.GetIntOrZero(element, StringTable.GetIndexKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(clearer.ClearIds));
+    }
+
+    private static async Task InventoryPanelAsync(JsonElement element)
+    {
+      PanelLoader loader = new PanelLoader();
+      loader.PanelJson = element;
+      loader.AwardsJson = JsonPropertyReader.GetStringOrNull(element, StringTable.ListKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(loader.LoadPanelAsync));
+    }
+
+    private static async Task ResultScreenAsync(JsonElement element)
+    {
+      ItemsUpdateContext context = new ItemsUpdateContext();
+      context.ScreenJson = element;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ApplyScreenData));
+    }
+
+    private static async Task QuestItemsAsync(JsonElement element)
+    {
+      GameItemsContext context = new GameItemsContext();
+      context.Items = ReadItems(element);
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ApplyItems));
+    }
+
+    private static async Task ObjectIndexAsync(JsonElement element)
+    {
+      ErrorContext context = new ErrorContext();
+      context.ObjectJson = element;
+      context.ObjectId = JsonPropertyReader.GetLongOrZero(element, StringTable.GetString428());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.UpdateObjectIndices));
+    }
+
+    private static async Task CraftMessageAsync(JsonElement element)
+    {
+      FlagUpdateContext context = new FlagUpdateContext();
+      context.IsModal = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+      context.Message = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ShowMessage));
+    }
+
+    private static async Task InfoMessageAsync(JsonElement element)
+    {
+      InfoMessageShower shower = new InfoMessageShower();
+      shower.Message = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(shower.ShowInfo));
+    }
+
+    private static async Task ObjectSoundAsync(JsonElement element)
+    {
+      BackgroundTask task = new BackgroundTask();
+      task.Seconds = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+      task.Label = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+      // Not awaited: the object may still be on its way in, and the wait must not hold up the
+      // messages behind this one.
+      _ = task.PlayWhenVisible();
+    }
+
+    private static async Task WaitCountAsync(JsonElement element)
+    {
+      BackgroundTaskContext context = new BackgroundTaskContext();
+      context.Count = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());
+      context.DelayMilliseconds = JsonPropertyReader.GetIntOrZero(element, StringTable.DelayKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ShowCount));
+      _ = context.RunRefreshAsync();
+    }
+
+    private static async Task ModeSwitchAsync(JsonElement element)
+    {
+      ModeSwitchContext context = new ModeSwitchContext();
+      context.IsEnabled = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+      context.ModeText = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+      context.HintText = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ApplyMode));
+    }
+
+    private static async Task SongValueAsync(JsonElement element)
+    {
+      TimedValueSetter setter = new TimedValueSetter();
+      setter.ValueText = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+      setter.ValueNumber = element.TryGetProperty(StringTable.GetValueKey(), out JsonElement value) ? value.GetDouble() : 0.0;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(setter.ApplyValue));
+    }
+
+    private static async Task SongTitleAsync(JsonElement element)
+    {
+      TextSetter setter = new TextSetter();
+      setter.TextValue = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(setter.ApplyText));
+    }
+
+    private static async Task LeftGaugeAsync(JsonElement element)
+    {
+      CatalogRefreshContext context = new CatalogRefreshContext();
+      context.PosX = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString435());
+      context.PosY = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString436());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ApplyPosition));
+    }
+
+    private static async Task AwardListAsync(JsonElement element)
+    {
+      AwardListLoader loader = new AwardListLoader();
+      loader.CaptionText = JsonPropertyReader.GetStringOrNull(element, StringTable.CaptionKey());
+      loader.AwardsJson = JsonPropertyReader.GetStringOrNull(element, StringTable.ListKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(loader.LoadAwardsAsync));
+    }
+
+    private static async Task RightGaugeAsync(JsonElement element)
+    {
+      ScoreSaver saver = new ScoreSaver();
+      saver.OldScore = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
+      saver.NewScore = JsonPropertyReader.GetIntOrZero(element, StringTable.EndKey());
+      saver.Level = JsonPropertyReader.GetIntOrZero(element, StringTable.GetLevelKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(saver.SaveScoreChange));
+    }
+
+    private static async Task ConfigLinkAsync(JsonElement element)
+    {
+      ConfigApplier applier = new ConfigApplier();
+      applier.ConfigJson = element;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(applier.ApplyConfig));
+    }
+
+    private static async Task CaptchaAsync(JsonElement element)
+    {
+      ItemForwarder forwarder = new ItemForwarder();
+      forwarder.ItemName = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+      forwarder.ItemCount = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(forwarder.Forward));
+    }
+
+    private static async Task CaptchaResultAsync(JsonElement element)
+    {
+      FlagContext context = new FlagContext();
+      context.Enabled = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(context.ApplyFlag));
+    }
+
+    private static async Task ScreenResetAsync(JsonElement element)
+    {
+      ScreenResetLoader loader = new ScreenResetLoader();
+      loader.StateJson = element;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(loader.ResetAndLoad));
+    }
+
+    private static async Task RecordValueAsync(JsonElement element)
+    {
+      SaveRecord record = new SaveRecord();
+      record.RangeStart = JsonPropertyReader.GetLongOrZero(element, StringTable.StartKey());
+      record.RangeEnd = JsonPropertyReader.GetLongOrZero(element, StringTable.EndKey());
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(record.RunValueRange));
+    }
+
+    private static async Task HostMessageAsync(JsonElement element)
+    {
+      DualTargetCaller caller = new DualTargetCaller();
+      // The whole message goes on as text; the host window and the minigame window read their
+      // own command from it. Each gets it only while it is open.
+      caller.Message = element.GetRawText();
+      caller.PopupTarget = GameHostForm.Instance;
+      caller.TextTarget = MinigameWindow.Instance;
+      if (caller.PopupTarget != null)
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(caller.ShowPopup));
+      if (caller.TextTarget != null)
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(caller.ShowText));
     }
   }
 }

@@ -1,6 +1,8 @@
 #nullable disable
 
 using System;
+using System.Buffers;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.Text.Json;
@@ -25,26 +27,12 @@ public partial class MessageHandlers
         {
             // Text length is taken before and after the write so the log entry covers exactly the
             // span just appended to the chat box.
-            int start = OverlayForm.Instance().ChatBox.TextLength;
+            int start = OverlayForm.Instance().chatLog.TextLength;
             // Colour is built from chatColor indices 0, 2, 1 in that order as red, green, blue, so
             // the stored array is not read in plain RGB order.
             OverlayForm.Instance().WriteText(StringTable.GetString72() + Player.name + StringTable.GetString1956() + Message, Color.FromArgb(255, Player.chatColor[0], Player.chatColor[2], Player.chatColor[1]), false);
-            int end = OverlayForm.Instance().ChatBox.TextLength;
+            int end = OverlayForm.Instance().chatLog.TextLength;
             OverlayForm.Instance().AddLogEntry(start, end, PlayerId, Player.name);
-        }
-    }
-
-    private sealed class FlagUpdateAltContext
-    {
-        public bool Suppressed;
-        public string Text;
-
-        internal void ShowNotice()
-        {
-            if (!Suppressed && !string.IsNullOrEmpty(Text))
-            {
-                MessageDialog.ShowMessage(Text, StringTable.GetString1934());
-            }
         }
     }
 
@@ -66,6 +54,7 @@ public partial class MessageHandlers
     {
         public string Prompt;
         public string Value;
+        private bool isInitialized;
 
         internal void ConfirmAndSend()
         {
@@ -186,14 +175,14 @@ public partial class MessageHandlers
                     OverlayForm.GameItemIndex.TryAdd((long)i, new GameItem());
                 }
             }
-            OverlayForm.GetFilterForm().ResetSlots();
-            OverlayForm.GetFilterForm().FirstValueLabel.Text = StringTable.GetString158();
-            OverlayForm.GetFilterForm().SecondValueLabel.Text = StringTable.GetString158();
-            OverlayForm.GetFilterForm().RefreshSlots();
+            OverlayForm.GetFilterForm().ClearSlots();
+            OverlayForm.GetFilterForm().leftAmountBox.Text = StringTable.GetString158();
+            OverlayForm.GetFilterForm().rightAmountBox.Text = StringTable.GetString158();
+            OverlayForm.GetFilterForm().LoadSlots();
             OverlayForm.GetFilterForm().Visible = true;
-            OverlayForm.GetFilterForm().RoomLabel.Text = RoomName;
+            OverlayForm.GetFilterForm().rightCaptionBox.Text = RoomName;
             // Throws if the local player's id is not in the game object map.
-            OverlayForm.GetFilterForm().OwnerLabel.Text = OverlayForm.GameObjectMap()[OverlayForm.Instance().playerId].name;
+            OverlayForm.GetFilterForm().leftCaptionBox.Text = OverlayForm.GameObjectMap()[OverlayForm.Instance().playerId].name;
         }
     }
 
@@ -229,7 +218,7 @@ public partial class MessageHandlers
             // Silent updates refresh the stored data without opening the achievement form.
             if (!Silent)
             {
-                OverlayForm.GetAchievementForm().RefreshJobs();
+                OverlayForm.GetAchievementForm().RebuildJobList();
                 OverlayForm.GetAchievementForm().Visible = true;
             }
         }
@@ -247,19 +236,19 @@ public partial class MessageHandlers
             if (Start != 0)
             {
                 OverlayForm.Instance().isPaused = true;
-                OverlayForm.GetStatsForm().StartButton.Enabled = false;
-                OverlayForm.GetStatsForm().StartButton.Visible = false;
-                OverlayForm.GetStatsForm().SetRange(0, End);
+                OverlayForm.GetStatsForm().RevealButton.Enabled = false;
+                OverlayForm.GetStatsForm().RevealButton.Visible = false;
+                OverlayForm.GetStatsForm().StartCountdown(0, End);
                 OverlayForm.GetStatsForm().Visible = true;
-                OverlayForm.GetStatsForm().StartTimer();
+                OverlayForm.GetStatsForm().UiTimer.Start();
                 return;
             }
             // Minutes and Seconds are the components of the span, so 3725 seconds shows as 2 and
             // 5; whole hours are dropped.
             TimeSpan timeSpan = TimeSpan.FromSeconds(End - Start);
             OverlayForm.GetStatsForm().TimeLabel.Text = string.Format(StringTable.GetString1970(), timeSpan.Minutes, timeSpan.Seconds);
-            OverlayForm.GetStatsForm().TimeProgress.Maximum = 1;
-            OverlayForm.GetStatsForm().TimeProgress.Value = 0;
+            OverlayForm.GetStatsForm().ProgressBar.Maximum = 1;
+            OverlayForm.GetStatsForm().ProgressBar.Value = 0;
         }
     }
 
@@ -274,16 +263,16 @@ public partial class MessageHandlers
             switch (Kind)
             {
                 case 4:
-                    OverlayForm.GetRankingForm().ShowPage(Id);
+                    OverlayForm.GetRankingForm().SetInitialProgress(Id);
                     break;
                 case 5:
-                    OverlayForm.GetPartyForm().ShowPage(Id);
+                    OverlayForm.GetPartyForm().SetPower(Id);
                     break;
                 case 6:
-                    OverlayForm.GetGuildForm().ShowPage(Id);
+                    OverlayForm.GetGuildForm().SetInitialProgress(Id);
                     break;
                 case 8:
-                    OverlayForm.GetPetForm().ShowPage(Id);
+                    OverlayForm.GetPetForm().SetBaseScore(Id);
                     break;
             }
         }
@@ -311,11 +300,11 @@ public partial class MessageHandlers
 
         internal void AppendSystemNote()
         {
-            int start = OverlayForm.Instance().ChatBox.TextLength;
+            int start = OverlayForm.Instance().chatLog.TextLength;
             // Same start/end bracketing as the chat writer so the link entry maps to the appended
             // note.
             OverlayForm.Instance().WriteText(StringTable.GetString72() + Name + StringTable.GetString1971(), Color.FromArgb(255, 120, 200, 255), false);
-            int end = OverlayForm.Instance().ChatBox.TextLength;
+            int end = OverlayForm.Instance().chatLog.TextLength;
             OverlayForm.Instance().AddLinkEntry(start, end, Name, Text);
         }
     }
@@ -338,7 +327,7 @@ public partial class MessageHandlers
 
         internal void UpdateRatioLabel()
         {
-            OverlayForm.GetTradeForm().RatioLabel.Text = StringTable.GetString1972() + Ratio.ToString(StringTable.GetString71()) + StringTable.GetString76();
+            OverlayForm.GetTradeForm().messageLabel.Text = StringTable.GetString1972() + Ratio.ToString(StringTable.GetString71()) + StringTable.GetString76();
         }
     }
 
@@ -348,7 +337,7 @@ public partial class MessageHandlers
 
         internal void UpdateValueLabel()
         {
-            OverlayForm.GetFilterForm().SecondValueLabel.Text = Value.ToString(StringTable.GetString71());
+            OverlayForm.GetFilterForm().rightAmountBox.Text = Value.ToString(StringTable.GetString71());
         }
     }
 
@@ -362,17 +351,17 @@ public partial class MessageHandlers
             // restyles the action button too.
             if (Status == StringTable.GetString890())
             {
-                OverlayForm.GetFilterForm().ReadyButton.BackColor = Color.FromArgb(76, 175, 80);
-                OverlayForm.GetFilterForm().ReadyButton.Text = StringTable.GetString847();
-                OverlayForm.GetFilterForm().ReadyButton.ForeColor = Color.White;
+                OverlayForm.GetFilterForm().rightButton.BackColor = Color.FromArgb(76, 175, 80);
+                OverlayForm.GetFilterForm().rightButton.Text = StringTable.GetString847();
+                OverlayForm.GetFilterForm().rightButton.ForeColor = Color.White;
                 return;
             }
-            OverlayForm.GetFilterForm().ReadyButton.BackColor = Color.FromArgb(100, 100, 100);
-            OverlayForm.GetFilterForm().ReadyButton.Text = StringTable.GetString849();
-            OverlayForm.GetFilterForm().ReadyButton.ForeColor = Color.White;
-            OverlayForm.GetFilterForm().ActionButton.BackColor = Color.FromArgb(70, 130, 180);
-            OverlayForm.GetFilterForm().ActionButton.Text = StringTable.GetString848();
-            OverlayForm.GetFilterForm().ActionButton.ForeColor = Color.White;
+            OverlayForm.GetFilterForm().rightButton.BackColor = Color.FromArgb(100, 100, 100);
+            OverlayForm.GetFilterForm().rightButton.Text = StringTable.GetString849();
+            OverlayForm.GetFilterForm().rightButton.ForeColor = Color.White;
+            OverlayForm.GetFilterForm().leftButton.BackColor = Color.FromArgb(70, 130, 180);
+            OverlayForm.GetFilterForm().leftButton.Text = StringTable.GetString848();
+            OverlayForm.GetFilterForm().leftButton.ForeColor = Color.White;
         }
     }
 
@@ -390,7 +379,7 @@ public partial class MessageHandlers
             if (Code == 2L)
             {
                 OverlayForm.GetMonsterForm().Visible = true;
-                OverlayForm.GetMonsterForm().Navigate(AppPaths.GetProfilePath(OverlayForm.Instance().CurrentProfile));
+                OverlayForm.GetMonsterForm().LoadContent(AppPaths.GetProfilePath(OverlayForm.Instance().CurrentProfile));
             }
         }
     }
@@ -408,7 +397,7 @@ public partial class MessageHandlers
             // The long value is cast to int, so values outside the int range wrap.
             int classNum = (int)JsonPropertyReader.GetLongOrZero(Element, StringTable.GetString902());
             string text = Element.TryGetProperty(StringTable.GetString878(), out var value) ? value.GetString() : null;
-            OverlayForm.GetHelpForm().AddEntry(humidity, momoName, clientNumber, className, classNum, text);
+            OverlayForm.GetHelpForm().AddIncomingMessage(humidity, momoName, clientNumber, className, classNum, text);
             OverlayForm.Instance().IncrementBadge(0);
             OverlayForm.Instance().ShowNotification(humidity, momoName);
         }
@@ -426,7 +415,7 @@ public partial class MessageHandlers
                 return;
             }
             int num = JsonPropertyReader.GetIntOrZero(Element, StringTable.GetString1974());
-            OverlayForm.GetHelpForm().AddEntry(value, num);
+            OverlayForm.GetHelpForm().LoadThreadList(value, num);
         }
     }
 
@@ -624,5 +613,117 @@ public partial class MessageHandlers
         // Invoke blocks this handler until the UI thread has applied the record, unlike the other
         // handlers, which queue with BeginInvoke.
         OverlayForm.Instance().Invoke(new MethodInvoker(applier.ApplyPartial));
+    }
+
+    private static async Task AlertAsync(JsonElement element)
+    {
+        AlertShower shower = new AlertShower();
+        shower.Suppressed = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+        shower.Text = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(shower.ShowAlert));
+    }
+
+    private static async Task ConfirmedSendAsync(JsonElement element)
+    {
+        ConfirmedSend send = new ConfirmedSend();
+        send.Prompt = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+        send.Value = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString428());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(send.ConfirmAndSend));
+    }
+
+    private static async Task ConsentNoticeAsync(JsonElement element)
+    {
+        NoticeData notice = new NoticeData();
+        notice.Target = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+        notice.Value = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString428());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(notice.Execute));
+    }
+
+    private static async Task SettingConsentAsync(JsonElement element)
+    {
+        SettingConsent consent = new SettingConsent();
+        consent.Target = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString499());
+        consent.Value = JsonPropertyReader.GetStringOrNull(element, StringTable.GetString428());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(consent.Execute));
+    }
+
+    private static async Task RoomSlotsAsync(JsonElement element)
+    {
+        MessageData data = new MessageData();
+        data.RoomName = JsonPropertyReader.GetStringOrNull(element, StringTable.GetNameKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(data.Initialize));
+    }
+
+    private static async Task JobListAsync(JsonElement element)
+    {
+        FlagUpdate update = new FlagUpdate();
+        update.Element = element;
+        update.Silent = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(update.ApplyJobList));
+    }
+
+    private static async Task CountdownTimerAsync(JsonElement element)
+    {
+        CountdownUpdater updater = new CountdownUpdater();
+        updater.Start = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
+        updater.End = JsonPropertyReader.GetIntOrZero(element, StringTable.EndKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(updater.UpdateCountdown));
+    }
+
+    private static async Task ShowPageAsync(JsonElement element)
+    {
+        DispatchRouter router = new DispatchRouter();
+        router.Kind = JsonPropertyReader.GetIntOrZero(element, StringTable.ModeKey());
+        router.Id = JsonPropertyReader.GetIntOrZero(element, StringTable.GetString428());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(router.Dispatch));
+    }
+
+    private static async Task ChatEffectAsync(JsonElement element)
+    {
+        ChatEffectNotifier notifier = new ChatEffectNotifier();
+        notifier.Start = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
+        notifier.Count = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());
+        notifier.Offset = JsonPropertyReader.GetIntOrZero(element, StringTable.OffsetKey());
+        notifier.Width = JsonPropertyReader.GetIntOrZero(element, StringTable.WidthKey());
+        notifier.Height = JsonPropertyReader.GetIntOrZero(element, StringTable.HeightKey());
+        notifier.Mode = JsonPropertyReader.GetIntOrZero(element, StringTable.ModeKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(notifier.Notify));
+    }
+
+    private static async Task EffectStopAsync(JsonElement element)
+    {
+        ModeNotifier notifier = new ModeNotifier();
+        notifier.Flag = JsonPropertyReader.GetBoolOrFalse(element, StringTable.FlagKey());
+        notifier.First = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
+        notifier.Second = JsonPropertyReader.GetIntOrZero(element, StringTable.EndKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(notifier.Notify));
+    }
+
+    private static async Task RatioAsync(JsonElement element)
+    {
+        DataArgs args = new DataArgs();
+        args.Ratio = element.TryGetProperty(StringTable.GetValueKey(), out var value) ? value.GetDouble() : 0.0;
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(args.UpdateRatioLabel));
+    }
+
+    private static async Task SecondValueAsync(JsonElement element)
+    {
+        FlagData data = new FlagData();
+        data.Value = element.TryGetProperty(StringTable.GetValueKey(), out var value) ? value.GetDouble() : 0.0;
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(data.UpdateValueLabel));
+    }
+
+    private static async Task ReadyStatusAsync(JsonElement element)
+    {
+        StatusButtonUpdater updater = new StatusButtonUpdater();
+        updater.Status = JsonPropertyReader.GetStringOrNull(element, StringTable.StatusKey());
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(updater.UpdateStatusButtons));
+    }
+
+    private static async Task RecordEntryAsync(JsonElement element)
+    {
+        RecordApplier applier = new RecordApplier();
+        applier.Element = element;
+        OverlayForm.Instance().BeginInvoke(new MethodInvoker(applier.ApplyRecord));
     }
 }

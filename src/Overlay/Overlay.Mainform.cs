@@ -70,7 +70,7 @@ public partial class OverlayForm : Form
     public string HintText = StringTable.GetString31();
     public string LabelText = StringTable.GetString31();
     public string NoticeText = StringTable.GetString31();
-    public bool DisableCache = true;
+    public bool DisableCache = false;
     public string FontFamily = StringTable.GetString101();
 
     private float fadeAmount = 1f;
@@ -197,6 +197,111 @@ public partial class OverlayForm : Form
 
     private readonly Stopwatch drawStopwatch = new();
     private readonly Dictionary<string, double> durations = new();
+
+    /// <summary>
+    /// The main window, set by the constructor; every other window reaches it through Instance().
+    /// </summary>
+    private static OverlayForm Current;
+    public static OverlayForm Instance() => Current;
+
+    /// <summary>
+    /// Objects on the current map by number. The render thread enumerates it while server messages
+    /// change it, hence the concurrent dictionary.
+    /// </summary>
+    private static readonly ConcurrentDictionary<long, Quavarex.GameObject> gameObjects = new();
+    public static ConcurrentDictionary<long, Quavarex.GameObject> GameObjectMap() => gameObjects;
+    public static Dictionary<long, Quavarex.GameItem> GameItems = new();
+    public static ConcurrentDictionary<long, Quavarex.GameItem> GameItemIndex = new();
+    public static Dictionary<long, Quavarex.GameSaleItem> GameSaleItems = new();
+    private static readonly Dictionary<string, Quavarex.GameItem> itemDbByName = new();
+    private static readonly Dictionary<string, Quavarex.GameItem> itemDbByCode = new();
+    public static Dictionary<string, Quavarex.GameItem> ItemDbByName() => itemDbByName;
+    public static Dictionary<string, Quavarex.GameItem> ItemDbByCode() => itemDbByCode;
+    public static List<Quavarex.UserJobList> UserJobLists = new();
+    /// <summary>Messages already logged once; Add returns false for a repeat.</summary>
+    public static HashSet<string> LoggedErrors = new();
+    public long playerId;
+
+    private AudioBank imageSet1;
+    private AudioBank imageSet2;
+    private AudioBank imageSet3;
+    private AudioBank imageSet4;
+    private AudioBank imageSet5;
+    private AudioBank imageSet6;
+    private AudioBank imageSet7;
+    private AudioBank imageSet8;
+
+    // Settings read by LoadSettings and set by the settings windows.
+    private static readonly StringBuilder configBuffer = new(255);
+    private static readonly string defaultConfigSection = StringTable.DefaultConfigSection();
+    public static string configSectionOverride;
+    public static double formOpacity = 1.0;
+    public static int BannerFontSize = 10;
+    public static bool settingFlag1;
+    public static bool turboMode;
+    public static bool reopenAfterEnd;
+    public static bool IsSuppressed;
+    public static bool AutoStart;
+    public static bool ShowTray;
+    public static bool ShowHints;
+    public static bool AudioMuteOption;
+    public static bool ShowAllChats;
+    public static bool HighlightTracked;
+    public static bool HighlightBots;
+    public static bool Notifications;
+    public static bool Logging;
+    public static bool AudioEnabled;
+    public static bool SpeakOnSelect;
+    public static bool ShowProgress;
+    public static bool EchoKeys;
+    public static bool PauseOnFocus;
+    public bool extraOptionEnabled;
+
+    // Screen and game state that the server messages set and the other windows read.
+    public bool isPaused;
+    public bool isScoring;
+    public int scrollOffset;
+    public bool showHints;
+    public bool AltMode;
+    public bool NoticeVisible;
+    public bool IsPlaying;
+    public bool IsLocked;
+    public long MapValue;
+    public long ScoreValue;
+    public string SongTitle = StringTable.GetString31();
+    public static bool IsFullscreen;
+    public static bool StackChat;
+    public static bool WorkStarted;
+    public static bool bks;
+    public static bool bss;
+    public static bool brm;
+    public static bool bqt;
+    public static bool bqx;
+    /// <summary>The inventory slot picked up by a first right click, and its source id.</summary>
+    public static ItemSlot blg;
+    public static int blh;
+    public static Dialogs.MergeQuantityDialog bkl;
+
+    /// <summary>Chat from players farther than GetCellCount() tiles is dropped unless all chats are shown.</summary>
+    public bool LimitChatRange => !ShowAllChats;
+
+    /// <summary>How far chat reaches, in tiles: half the view, the wider way.</summary>
+    public int GetCellCount() => Math.Max(GetHalfColumnCount(), GetHalfRowCount());
+
+    // The player's record, shown by the status window.
+    public int playerLevel;
+    public int comboCount;
+    public int matchCount;
+    public int winStreak;
+    public int maxWinStreak;
+
+    /// <summary>The control that tweens started by server messages run on.</summary>
+    public Control AnimationOwner => this;
+
+    private bool hideOwnMessages;
+    private PopupForm audioPlayer;
+    private bool isDragging;
+    private long dragStartTicks;
 
     public OverlayForm()
     {
@@ -363,7 +468,7 @@ public partial class OverlayForm : Form
         if (bitmap == null) return null;
         try
         {
-            return BitmapTools.TintBitmap(bitmap, red, green, blue);
+            return layoutState.TintBitmap(bitmap, red, green, blue);
         }
         catch
         {
@@ -381,7 +486,7 @@ public partial class OverlayForm : Form
         if (pixels == null || width <= 0 || height <= 0) return null;
         try
         {
-            return BitmapTools.CreateBitmap(pixels, width, height, Format.B8G8R8A8_UNorm);
+            return layoutState.CreateBitmap(pixels, width, height, Format.B8G8R8A8_UNorm);
         }
         catch
         {
@@ -436,22 +541,22 @@ public partial class OverlayForm : Form
         turboMode = sClusterDataOpening2.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening3 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString346(), StringTable.GetString159(), sClusterDataOpening3, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag2 = sClusterDataOpening3.ToString() == StringTable.GetString159();
+        reopenAfterEnd = sClusterDataOpening3.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening4 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString347(), StringTable.GetString158(), sClusterDataOpening4, 255, Application.StartupPath + StringTable.GetString330());
         IsSuppressed = sClusterDataOpening4.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening5 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString348(), StringTable.GetString158(), sClusterDataOpening5, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag3 = sClusterDataOpening5.ToString() == StringTable.GetString159();
+        AutoStart = sClusterDataOpening5.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening6 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString349(), StringTable.GetString158(), sClusterDataOpening6, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag4 = sClusterDataOpening6.ToString() == StringTable.GetString159();
+        ShowTray = sClusterDataOpening6.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening7 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString350(), StringTable.GetString158(), sClusterDataOpening7, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag5 = sClusterDataOpening7.ToString() == StringTable.GetString159();
+        ShowHints = sClusterDataOpening7.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening8 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString351(), StringTable.GetString158(), sClusterDataOpening8, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag6 = sClusterDataOpening8.ToString() == StringTable.GetString159();
+        AudioMuteOption = sClusterDataOpening8.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening9 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString352(), StringTable.GetString158(), sClusterDataOpening9, 255, Application.StartupPath + StringTable.GetString330());
         ShowAllChats = sClusterDataOpening9.ToString() == StringTable.GetString159();
@@ -463,19 +568,19 @@ public partial class OverlayForm : Form
         HighlightBots = sClusterDataOpening11.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening12 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString355(), StringTable.GetString158(), sClusterDataOpening12, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag7 = sClusterDataOpening12.ToString() == StringTable.GetString159();
+        Notifications = sClusterDataOpening12.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening13 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString356(), StringTable.GetString158(), sClusterDataOpening13, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag8 = sClusterDataOpening13.ToString() == StringTable.GetString159();
+        Logging = sClusterDataOpening13.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening14 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString357(), StringTable.GetString158(), sClusterDataOpening14, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag9 = sClusterDataOpening14.ToString() == StringTable.GetString159();
+        AudioEnabled = sClusterDataOpening14.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening15 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString358(), StringTable.GetString158(), sClusterDataOpening15, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag10 = sClusterDataOpening15.ToString() == StringTable.GetString159();
+        SpeakOnSelect = sClusterDataOpening15.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening16 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString359(), StringTable.GetString158(), sClusterDataOpening16, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag11 = sClusterDataOpening16.ToString() == StringTable.GetString159();
+        ShowProgress = sClusterDataOpening16.ToString() == StringTable.GetString159();
 
         // Runs midway through the read so that it sees the flags loaded above, before the
         // remaining ones are read.
@@ -483,10 +588,10 @@ public partial class OverlayForm : Form
 
         StringBuilder sClusterDataOpening17 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString360(), StringTable.GetString158(), sClusterDataOpening17, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag12 = sClusterDataOpening17.ToString() == StringTable.GetString159();
+        EchoKeys = sClusterDataOpening17.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening18 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString361(), StringTable.GetString158(), sClusterDataOpening18, 255, Application.StartupPath + StringTable.GetString330());
-        settingFlag13 = sClusterDataOpening18.ToString() == StringTable.GetString159();
+        PauseOnFocus = sClusterDataOpening18.ToString() == StringTable.GetString159();
 
         StringBuilder themeNightModeEnabled = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString362(), StringTable.GetString363(), themeNightModeEnabled, 255, Application.StartupPath + StringTable.GetString330());
@@ -494,21 +599,20 @@ public partial class OverlayForm : Form
         ThemeColors.SetTheme(themeNightModeEnabled.ToString().Equals(StringTable.GetString364(), StringComparison.OrdinalIgnoreCase) ? ThemeStyle.Dark : ThemeStyle.Light);
 
         StringBuilder sClusterDataOpening19 = new StringBuilder(255);
-        // Font options are read from a second INI file in the startup folder, though still under
-        // the same section.
-        GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString365(), StringTable.GetString101(), sClusterDataOpening19, 255, Application.StartupPath + StringTable.GetString366());
+        // Font options are read from the same INI file the settings windows write them to.
+        GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString365(), StringTable.GetString101(), sClusterDataOpening19, 255, Application.StartupPath + StringTable.GetString330());
         FontFamily = sClusterDataOpening19.ToString();
         StringBuilder sClusterDataOpening20 = new StringBuilder(255);
-        GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString367(), StringTable.GetString368(), sClusterDataOpening20, 255, Application.StartupPath + StringTable.GetString366());
+        GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString367(), StringTable.GetString368(), sClusterDataOpening20, 255, Application.StartupPath + StringTable.GetString330());
         if (int.TryParse(sClusterDataOpening20.ToString(), out int parsedWeb))
         {
-            // A non-numeric size leaves the previous chatFontSize in place; a numeric one is held
+            // A non-numeric size leaves the previous BannerFontSize in place; a numeric one is held
             // to 8 through 22, so 30 becomes 22 and 4 becomes 8.
-            chatFontSize = Math.Clamp(parsedWeb, 8, 22);
+            BannerFontSize = Math.Clamp(parsedWeb, 8, 22);
         }
         // The input box always uses size 10; only the chat log follows the configured size.
         ApplyFont(inputBox, FontFamily, 10);
-        ApplyFont(chatLog, FontFamily, chatFontSize);
+        ApplyFont(chatLog, FontFamily, BannerFontSize);
 
         LoadWordLists();
 
@@ -524,6 +628,48 @@ public partial class OverlayForm : Form
 
         // Runs last so that it applies the opacity value just read.
         ApplyOpacityToForms();
+    }
+
+    /// <summary>
+    /// Fonts are built with GDI charset 129, like the ones the designer gives the controls.
+    /// </summary>
+    private void ApplyFont(Control control, string family, float size)
+    {
+        try
+        {
+            control.Font = new Font(family, size, System.Drawing.FontStyle.Regular, GraphicsUnit.Point, (byte)129);
+        }
+        catch { }
+    }
+
+    public void RefreshBannerFont()
+    {
+        ApplyFont(chatLog, FontFamily, BannerFontSize);
+    }
+
+    /// <summary>
+    /// Re-reads the two word lists that ConfigForm edits: the first file holds names, the second
+    /// keywords that drop a chat line. Blank lines are skipped; a missing file leaves its list
+    /// empty.
+    /// </summary>
+    public void LoadWordLists()
+    {
+        try
+        {
+            Names = new HashSet<string>(System.IO.File.ReadAllLines(StringTable.GetString259()).Where(MenuActions.Instance.IsNonBlank));
+        }
+        catch
+        {
+            Names = new HashSet<string>();
+        }
+        try
+        {
+            KeywordSearch = SearchValues.Create(System.IO.File.ReadAllLines(StringTable.GetString260()).Where(MenuActions.Instance.HasNonBlankText).ToArray(), StringComparison.Ordinal);
+        }
+        catch
+        {
+            KeywordSearch = SearchValues.Create(Array.Empty<string>(), StringComparison.Ordinal);
+        }
     }
 
     /// <summary>指定のフォームを安全に前面に表示する。null は無視</summary>
@@ -549,7 +695,7 @@ public partial class OverlayForm : Form
     {
         foreach (Form form in Application.OpenForms)
         {
-            if (form is OverlayForm || form is SettingsForm || form is HelpForm || form is PopupForm)
+            if (form is OverlayForm || form is SettingsForm || form is Dialogs.ChatForm || form is PopupForm)
                 continue;
             form.Opacity = formOpacity;
         }
@@ -614,6 +760,115 @@ public partial class OverlayForm : Form
         }
     }
 
+    /// <summary>
+    /// Appends at the end of the chat log in the given colour and scrolls to it. With the logging
+    /// option on, the text is also kept for the day's log file.
+    /// </summary>
+    private void AppendColoredText(string text, System.Drawing.Color color)
+    {
+        chatLog.SelectionStart = chatLog.TextLength;
+        chatLog.SelectionLength = 0;
+        chatLog.SelectionColor = color;
+        chatLog.AppendText(text);
+        chatLog.SelectionColor = chatLog.ForeColor;
+        chatLog.ScrollToCaret();
+        if (Logging)
+        {
+            foreach (string line in text.Split(new[] { StringTable.GetString72() }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                logBuffer.Append(DateTime.Now.ToString(StringTable.LogTimeFormat())).Append(line).Append(Environment.NewLine);
+            }
+            logBufferEnabled = true;
+        }
+    }
+
+    /// <summary>
+    /// A notice line: the title and subtitle in the notice colour, the body on the next line.
+    /// </summary>
+    public void AppendMessage(string title, string body, string subtitle, System.Drawing.Color color)
+    {
+        WriteText(title + (string.IsNullOrEmpty(subtitle) ? StringTable.GetString31() : StringTable.GetString265() + subtitle), color, false);
+        if (!string.IsNullOrEmpty(body))
+        {
+            WriteText(StringTable.GetString72() + body, color, false);
+        }
+    }
+
+    // Chat-log spans written for a player and for a link, so a click on them can act.
+    private readonly List<(int start, int end, long playerId, string name)> logEntries = new();
+    private readonly List<(int start, int end, string name, string text)> linkEntries = new();
+    private readonly StringBuilder logBuffer = new();
+
+    public void AddLogEntry(int start, int end, long playerId, string name)
+    {
+        logEntries.Add((start, end, playerId, name));
+    }
+
+    public void AddLinkEntry(int start, int end, string name, string text)
+    {
+        linkEntries.Add((start, end, name, text));
+    }
+
+    /// <summary>
+    /// A click on a player's chat line puts a reply to that player in the input box; a click on a
+    /// link line shows its text.
+    /// </summary>
+    private void OnOutputMouseDown(object sender, MouseEventArgs e)
+    {
+        int index = chatLog.GetCharIndexFromPosition(e.Location);
+        for (int i = logEntries.Count - 1; i >= 0; i--)
+        {
+            var entry = logEntries[i];
+            if (index >= entry.start && index < entry.end)
+            {
+                inputBox.Text = StringTable.GetString2787() + entry.name + StringTable.GetString265();
+                inputBox.Focus();
+                inputBox.SelectionStart = inputBox.Text.Length;
+                return;
+            }
+        }
+        for (int i = linkEntries.Count - 1; i >= 0; i--)
+        {
+            var entry = linkEntries[i];
+            if (index >= entry.start && index < entry.end)
+            {
+                Dialogs.MessageDialog.ShowMessage(entry.text, entry.name);
+                return;
+            }
+        }
+    }
+
+    /// <summary>A web address in the chat log opens in the browser.</summary>
+    private void OnLinkClicked(object sender, LinkClickedEventArgs e)
+    {
+        try { Process.Start(e.LinkText); } catch { }
+    }
+
+    /// <summary>Empties the chat log and the spans kept for it.</summary>
+    public void ClearOutput()
+    {
+        chatLog.Clear();
+        logEntries.Clear();
+        linkEntries.Clear();
+    }
+
+    /// <summary>
+    /// Appends the kept chat lines to the day's log file: LogFolder() / date + name + extension.
+    /// </summary>
+    private void FlushLogBuffer()
+    {
+        if (logBuffer.Length == 0) return;
+        try
+        {
+            string dir = LogFolder();
+            System.IO.Directory.CreateDirectory(dir);
+            string path = System.IO.Path.Combine(dir, DateTime.Now.ToString(StringTable.LogDateFormat()) + StringTable.GetString265() + GetSafeFileName() + StringTable.GetString266());
+            System.IO.File.AppendAllText(path, logBuffer.ToString(), Encoding.UTF8);
+            logBuffer.Clear();
+        }
+        catch { }
+    }
+
     public void ToggleOverlay(string initial = null)
     {
         try
@@ -647,5 +902,50 @@ public partial class OverlayForm : Form
             try { Suppress(1200); } catch { }
         }
         catch { }
+    }
+
+    /// <summary>
+    /// A line entered in the popup is sent as a chat line, the same message the input box sends.
+    /// </summary>
+    public void OnPopupCommand(string text)
+    {
+        if (string.IsNullOrEmpty(text)) return;
+        Dictionary<string, string> message = new Dictionary<string, string>() {
+            { StringTable.GetString426(), StringTable.GetString498() },
+            { StringTable.GetString499(), text }
+        };
+        ValidateAsync(DictionaryEncoder.Encode(message));
+    }
+
+    /// <summary>
+    /// Called when the popup closes by itself: ends the pin and the restore block that
+    /// ToggleOverlay set, and brings the main window back.
+    /// </summary>
+    private void DisableBlockControl()
+    {
+        audioPlayer = null;
+        isDragging = false;
+        dragStartTicks = 0;
+        try { WindowState = FormWindowState.Normal; Activate(); } catch { }
+    }
+
+    /// <summary>
+    /// Function and Ctrl keys pressed in the popup act as they do in the main window.
+    /// </summary>
+    private void OnPopupKey(Keys key)
+    {
+        HandleFunctionKey(key);
+    }
+
+    /// <summary>
+    /// Runs on process exit: restores the audio volume, removes the tray icon and the key hook, and
+    /// closes the server connection.
+    /// </summary>
+    private void ReleaseOnExit()
+    {
+        try { SetAudioMuted(false); } catch { }
+        try { trayNotifier?.Dispose(); trayNotifier = null; } catch { }
+        try { hotkeys?.Dispose(); } catch { }
+        try { CloseStreams(); } catch { }
     }
 }

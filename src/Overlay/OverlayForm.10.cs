@@ -91,6 +91,39 @@ namespace Overlay
                 out5 = Height;
             }
         }
+        private readonly partial struct BitmapKey
+        {
+            private readonly uint left;
+            private readonly uint top;
+            private readonly uint right;
+            private readonly uint bottom;
+            private readonly uint width;
+            private readonly uint height;
+            public uint Left
+            {
+                get { return left; }
+            }
+            public uint Top
+            {
+                get { return top; }
+            }
+            public uint Right
+            {
+                get { return right; }
+            }
+            public uint Bottom
+            {
+                get { return bottom; }
+            }
+            public uint Width
+            {
+                get { return width; }
+            }
+            public uint Height
+            {
+                get { return height; }
+            }
+        }
         private readonly struct BitmapKey2 : IEquatable<BitmapKey2>
         {
             private readonly byte channel;

@@ -14,11 +14,17 @@ using Vortice.DCommon;
 using Vortice.Direct2D1;
 using Vortice.DXGI;
 using SizeI = Vortice.Mathematics.SizeI;
+using AlphaMode = Vortice.DCommon.AlphaMode;
 
 namespace Overlay
 {
     public partial class OverlayForm : Form
     {
+        private bool bfq;
+        private bool byk;
+        private readonly Dictionary<int, List<((byte, byte, byte), (byte, byte, byte))>> bsb = new();
+        private readonly HashSet<int> movingObjectIds = new();
+
         private sealed partial class ComponentDisposer
         {
             /// <summary>
@@ -117,11 +123,9 @@ namespace Overlay
                         byte red = Pixels[offset + 2];
                         byte alpha = Pixels[offset + 3];
                         int gray = (int)(blue * 0.114 + green * 0.587 + red * 0.299);
-                        // The field named RedWeight is written to byte 0, which is blue in BGRA,
-                        // and BlueWeight to byte 2.
-                        Pixels[offset] = (byte)Math.Min(255, gray * RedWeight / 255);
+                        Pixels[offset] = (byte)Math.Min(255, gray * BlueWeight / 255);
                         Pixels[offset + 1] = (byte)Math.Min(255, gray * GreenWeight / 255);
-                        Pixels[offset + 2] = (byte)Math.Min(255, gray * BlueWeight / 255);
+                        Pixels[offset + 2] = (byte)Math.Min(255, gray * RedWeight / 255);
                         Pixels[offset + 3] = alpha;
                     }
                 }
@@ -190,10 +194,10 @@ namespace Overlay
             {
                 Dictionary<string, string> query = new Dictionary<string, string>
                 {
-                    { StringTable.jsk(), StringTable.lto() },
+                    { StringTable.GetString426(), StringTable.lto() },
                     { StringTable.kkl(), Value }
                 };
-                Owner.ValidateAsync(DictionaryEncoder.cyv(query));
+                Owner.ValidateAsync(DictionaryEncoder.Encode(query));
             }
         }
 
@@ -368,7 +372,7 @@ namespace Overlay
                 {
                     try
                     {
-                        Logger.ikl(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
+                        Logger.Log(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
                     }
                     catch { }
                 }
@@ -390,8 +394,8 @@ namespace Overlay
                 return;
             }
 
-            List<Frame> animations = bank.aks((uint)spriteIndex);
-            SpriteData header = bank.akq((uint)spriteIndex, 0);
+            List<Frame> animations = bank.GetFrames((uint)spriteIndex);
+            SpriteData header = bank.GetPart((uint)spriteIndex, 0);
             if (header == null || animations == null)
             {
                 return;
@@ -418,7 +422,7 @@ namespace Overlay
                 return;
             }
 
-            uint[] frameIds = animations[gameObject.idxs].aki();
+            uint[] frameIds = animations[gameObject.idxs].GetIds();
             if (frameIds.Length == 0)
             {
                 gameObject.idxs = gameObject.defaultAni;
@@ -429,7 +433,7 @@ namespace Overlay
 
             // Animation 182 is one-shot. When it finishes, an object with a scale above 1 restarts
             // on its default animation. Any other object is released and removed from the map.
-            if (gameObject.idxs == 182 && gameObject.animationCount >= animations[gameObject.idxs].akj())
+            if (gameObject.idxs == 182 && gameObject.animationCount >= animations[gameObject.idxs].GetIds().Length)
             {
                 if (gameObject.scale > 1f)
                 {
@@ -454,7 +458,7 @@ namespace Overlay
                 // looping. The validation query is sent only once, while byk stays set.
                 if (gameObject.idxs == 132 && gameObject.no == playerId)
                 {
-                    int lastFrame = animations[gameObject.idxs].akj();
+                    int lastFrame = animations[gameObject.idxs].GetIds().Length;
                     if (gameObject.animationCount >= lastFrame)
                     {
                         if (!byk)
@@ -462,9 +466,9 @@ namespace Overlay
                             byk = true;
                             Dictionary<string, string> query = new Dictionary<string, string>
                             {
-                                { StringTable.jsk(), StringTable.jzu() }
+                                { StringTable.GetString426(), StringTable.jzu() }
                             };
-                            ValidateAsync(DictionaryEncoder.cyv(query));
+                            ValidateAsync(DictionaryEncoder.Encode(query));
                         }
 
                         // With lastFrame 10, the count is pinned at 9. Max keeps it at 0 when
@@ -474,7 +478,7 @@ namespace Overlay
                         return;
                     }
                 }
-                else if (gameObject.idxs < 200 && gameObject.idxs > 40 && gameObject.animationCount >= animations[gameObject.idxs].akj())
+                else if (gameObject.idxs < 200 && gameObject.idxs > 40 && gameObject.animationCount >= animations[gameObject.idxs].GetIds().Length)
                 {
                     gameObject.animationCount = 0;
                     gameObject.idxs = gameObject.defaultAni;
@@ -499,7 +503,7 @@ namespace Overlay
             // The modulo duplicates the reset above, so the index stays within frameIds even if
             // animationCount is negative.
             uint frameId = frameIds[gameObject.animationCount % frameIds.Length];
-            List<SpriteData> layers = bank.akr((uint)spriteIndex, frameId);
+            List<SpriteData> layers = bank.GetSprites((uint)spriteIndex, frameId);
             if (layers == null)
             {
                 return;
@@ -553,7 +557,7 @@ namespace Overlay
                     frameIndex = 0;
                 }
 
-                SpriteSource source = cachedBitmap?.ajg(frames[frameIndex]);
+                SpriteSource source = cachedBitmap?.GetSource(frames[frameIndex]);
                 if (source == null)
                 {
                     continue;
@@ -599,7 +603,7 @@ namespace Overlay
                 // different recolouring is kept as a separate bitmap.
                 var entryKey = new BatchEntry(0, path, frameCount, duration, (int)layer.OffsetX, (int)layer.OffsetY, width, height, tintB, tintG, tintR, gameObject.colorVariant);
                 BitmapCache<BatchEntry> cache = glyphPool;
-                if (!cache.coe(entryKey, out ID2D1Bitmap cached))
+                if (!cache.TryGet(entryKey, out ID2D1Bitmap cached))
                 {
                     // The sheet path repeats the layer path as folder and file name, with
                     // frameCount formatted and appended. Sheets are cached by path, including a
@@ -613,14 +617,14 @@ namespace Overlay
 
                     // A missing sheet or a missing image for this duration is logged once per path
                     // and duration. Only that layer is skipped.
-                    PixelImage image = sheet != null && sheet.aka(duration) ? sheet.ajy(duration) : null;
+                    PixelImage image = sheet != null && sheet.HasImage(duration) ? sheet.GetImage(duration) : null;
                     if (image == null)
                     {
                         if (LoggedErrors.Add(string.Concat(StringTable.ltr(), sheetPath, StringTable.kdy(), duration.ToString())))
                         {
                             try
                             {
-                                Logger.ikl(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
+                                Logger.Log(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
                             }
                             catch { }
                         }
@@ -671,7 +675,7 @@ namespace Overlay
                                 // The stride is width * 4 because the rows are tightly packed BGRA
                                 // to match B8G8R8A8 with premultiplied alpha.
                                 ID2D1Bitmap created = RenderTarget.CreateBitmap(new SizeI(width, height), (IntPtr)data, (uint)(width * 4), properties);
-                                cache.coe(entryKey, created);
+                                cache.Add(entryKey, created);
                                 bitmap = created;
                             }
                         }
@@ -734,8 +738,87 @@ namespace Overlay
                 return;
             }
 
-            // The object is passed to TryRemoveAsync only after at least one layer was processed.
-            await TryRemoveAsync(gameObject);
+            // The object's catalog layers are queued only after at least one layer was processed.
+            await QueueObjectSpritesAsync(gameObject);
+        }
+
+        /// <summary>
+        /// The image set that holds a sprite index: happycity objects look in the secondary sets
+        /// (5 to 8), others in the primary ones (1 to 4); the first set with the index wins. Null
+        /// when none has it.
+        /// </summary>
+        public static AudioBank PickAudioBank(int spriteIndex, bool happycity)
+        {
+            OverlayForm form = Instance();
+            AudioBank[] banks = happycity
+                ? new[] { form.imageSet5, form.imageSet6, form.imageSet7, form.imageSet8 }
+                : new[] { form.imageSet1, form.imageSet2, form.imageSet3, form.imageSet4 };
+            foreach (AudioBank bank in banks)
+            {
+                if (bank != null && bank.Contains((uint)spriteIndex))
+                {
+                    return bank;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Draws the layers queued in spriteQueue into one bitmap and queues that as the object's
+        /// single sprite. The bitmap spans the layers' union, so each layer keeps its place from the
+        /// object's anchor, and it is kept per object in entityCache under BuildSpriteKey (the
+        /// object's sprite, animation, frame and colour variant); ReleaseEntry drops them.
+        /// </summary>
+        private void DrawTile(GameObject gameObject, uint spriteIndex, uint frameId)
+        {
+            int left = int.MaxValue;
+            int top = int.MaxValue;
+            int right = int.MinValue;
+            int bottom = int.MinValue;
+            foreach (var (bmp, geo, _) in spriteQueue)
+            {
+                Vortice.Mathematics.Size size = bmp.Size;
+                left = Math.Min(left, geo.BoundLeft);
+                top = Math.Min(top, geo.BoundBottom);
+                right = Math.Max(right, geo.BoundLeft + (int)size.Width);
+                bottom = Math.Max(bottom, geo.BoundBottom + (int)size.Height);
+            }
+            BitmapCache<BatchEntry> cache = entityCache.GetOrAdd(gameObject.no, _ => new BitmapCache<BatchEntry>(64));
+            var key = new BatchEntry(1, BuildSpriteKey(gameObject, frameId), spriteIndex, frameId, left, top, right - left, bottom - top, -1, -1, -1, gameObject.colorVariant);
+            if (!cache.TryGet(key, out ID2D1Bitmap bitmap))
+            {
+                using (ID2D1BitmapRenderTarget target = RenderTarget.CreateCompatibleRenderTarget(new Vortice.Mathematics.Size(right - left, bottom - top), null, null, CompatibleRenderTargetOptions.None))
+                {
+                    target.BeginDraw();
+                    target.Clear(new Vortice.Mathematics.Color4(0f, 0f, 0f, 0f));
+                    foreach (var (bmp, geo, _) in spriteQueue)
+                    {
+                        Vortice.Mathematics.Size size = bmp.Size;
+                        target.DrawBitmap(bmp, new Vortice.Mathematics.Rect(geo.BoundLeft - left, geo.BoundBottom - top, size.Width, size.Height), 1f, BitmapInterpolationMode.Linear, new Vortice.Mathematics.Rect(0f, 0f, size.Width, size.Height));
+                    }
+                    target.EndDraw();
+                    bitmap = target.Bitmap;
+                }
+                cache.Add(key, bitmap);
+            }
+            var (_, first, source) = spriteQueue[0];
+            // The layout carries the union as the sprite's bounds and size (AtlasX/AtlasY with no
+            // offset), so DrawSprites places and cuts the combined bitmap like a single layer.
+            SpriteData layout = new SpriteData(frameId, first.Height, first.Name, first.Tag, first.Path, 0u, 0u, (uint)(right - left), (uint)(bottom - top), 0u, 0u, left, top, first.BoundTop, 0u, spriteIndex, new List<uint> { frameId });
+            gameObject.RY = (int)HoverY * 32 - layout.BoundBottom;
+            Sprite sprite = SpritePool.Rent();
+            sprite.ResetWithOwner(gameObject.DX, gameObject.DY, gameObject.DX, gameObject.DY, first.Path, layout, source, bitmap, gameObject);
+            activeItems.Add(sprite);
+        }
+
+        /// <summary>Logs the failure of an object's frame task (see UpdateGameObjects).</summary>
+        private void LogFaults(AggregateException exception, GameObject gameObject, string senderName)
+        {
+            try
+            {
+                Logger.Log(senderName, exception?.InnerException ?? exception, MapName + StringTable.ObjectFaultContext() + gameObject?.no);
+            }
+            catch { }
         }
 
         /// <summary>

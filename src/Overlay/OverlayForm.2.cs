@@ -24,25 +24,25 @@ namespace Overlay {
                 // matches no case and does nothing.
                 switch (key) {
                     case Keys.F1:
-                        topToolbar?.hqw().htu();
+                        topToolbar?.ToolButton1.TriggerClick();
                         break;
                     case Keys.F2:
-                        topToolbar?.hqx().htu();
+                        topToolbar?.ToolButton2.TriggerClick();
                         break;
                     case Keys.F3:
-                        topToolbar?.hqy().htu();
+                        topToolbar?.ToolButton3.TriggerClick();
                         break;
                     case Keys.F4:
-                        topToolbar?.hqz().htu();
+                        topToolbar?.ToolButton4.TriggerClick();
                         break;
                     case Keys.F5:
-                        topToolbar?.hra().htu();
+                        topToolbar?.ToolButton5.TriggerClick();
                         break;
                     case Keys.F6:
-                        topToolbar?.hrb().htu();
+                        topToolbar?.ToolButton6.TriggerClick();
                         break;
                     case Keys.F7:
-                        topToolbar?.hrc().htu();
+                        topToolbar?.ToolButton7.TriggerClick();
                         break;
                     case Keys.F8:
                         // F8 toggles the mail form. When it is shown, it is also brought in front
@@ -65,7 +65,7 @@ namespace Overlay {
                     case Keys.S: SelectSlot(0); break;
                     case Keys.D: SelectSlot(1); break;
                     case Keys.F: SelectSlot(2); break;
-                    case Keys.G: if (UserJobLists.Count == 0) { GameActions.dbn(); } GetAchievementForm().hnx(9); break;
+                    case Keys.G: if (UserJobLists.Count == 0) { GameActions.dbn(); } GetAchievementForm().StartJob(9); break;
                     case Keys.V:
                         break;
                     case Keys.X:
@@ -79,9 +79,9 @@ namespace Overlay {
         /// </summary>
         private void SelectSlot(int slot) {
             if (UserJobLists.Count == 0) { GameActions.dbn(); }
-            GetAchievementForm().hnb = slot;
-            GetAchievementForm().hny();
-            GetAchievementForm().hnz(this, EventArgs.Empty);
+            GetAchievementForm().SelectedIndex = slot;
+            GetAchievementForm().ShowSelectedJob();
+            GetAchievementForm().StartSelectedJob(this, EventArgs.Empty);
         }
         public void ShowNotice(string text) {
             Color color = Color.FromArgb(0, 255, 255);
@@ -106,6 +106,7 @@ namespace Overlay {
                 return null;
             }
         }
+        private static readonly System.Collections.Generic.Dictionary<string, Bitmap> resourceBitmapCache = new();
         private static Bitmap LoadResourceBitmap(string name) {
             Bitmap bitmap;
             // The cache is static, so every form instance shares the same resource bitmaps.
@@ -239,6 +240,13 @@ namespace Overlay {
                 controlIndices[control] = 0;
             }
         }
+        /// <summary>
+        /// The voice button shows whether a notice is running: full strength while NoticeVisible,
+        /// dimmed like the other icons otherwise.
+        /// </summary>
+        public void RefreshModeIndicator() {
+            SetPictureImage(voiceButton, StringTable.VoiceButtonImage(), NoticeVisible ? 1f : 0.6f);
+        }
         public void UpdateIconImages() {
             SetPictureImage(iconButton3, StringTable.jqg(), 0.6f);
             SetPictureImage(iconButton8, StringTable.jqh(), 0.6f);
@@ -293,6 +301,8 @@ namespace Overlay {
             this.ShakeControl(trayMenu);
             EnsureBadge();
             InitHotkeys();
+            // The window is ready for the server's messages, so the connection opens last.
+            _ = ConnectToServerAsync();
         }
         /// <summary>
         /// ProcessCmdKey runs before KeyDown handlers. Returning true consumes the key, so these
@@ -310,7 +320,7 @@ namespace Overlay {
                 return true;
             } else if (keyData == (Keys.Control | Keys.Shift | Keys.F)) {
                 RestoreWindow(GetSupportForm());
-                GetSupportForm().fas();
+                GetSupportForm().FocusSearchBox();
                 return true;
             } else if (keyData == (Keys.Control | Keys.M)) {
                 try {
@@ -319,11 +329,11 @@ namespace Overlay {
                     if (settingsPanel != null && !settingsPanel.IsDisposed && settingsPanel.Visible) {
                         settingsPanel.Visible = false;
                     } else if (GetMonsterForm().IsKnownName(CurrentProfile)) {
-                        if (!GetItemLogForm().fnm()) {
+                        if (!GetItemLogForm().HasItems) {
                             GameActions.dbs();
                         }
                         GetMonsterForm().Visible = true;
-                        GetMonsterForm().LoadContent(AppPaths.abf(CurrentProfile));
+                        GetMonsterForm().LoadContent(AppPaths.GetProfilePath(CurrentProfile));
                     }
                 } catch { }
                 return true;
@@ -338,9 +348,19 @@ namespace Overlay {
                     new GameHostForm().Show(this);
                 }
             } catch (Exception ex) {
-                Logger.ikl(StringTable.jqr(), ex, null);
+                Logger.Log(StringTable.jqr(), ex, null);
             }
         }
+        // Layout saved on entering borderless mode and restored on leaving it.
+        private bool isBorderlessMode;
+        private FormBorderStyle borderStyle;
+        private FormWindowState savedWindowState2;
+        private Rectangle restoreBounds;
+        private DockStyle dockStyle;
+        private AnchorStyles savedAnchor;
+        private Padding savedMargin;
+        private Point lastLocation;
+        private Size lastSize;
         /// <summary>
         /// Entering borderless mode saves the form and canvas layout first, and leaving restores
         /// it. The saved fields are only valid while isBorderlessMode is true.
@@ -401,8 +421,8 @@ namespace Overlay {
             // The size is recorded after ResumeLayout, so it matches the canvas's final size in
             // either mode.
             this.SetPendingSize(canvas.Width, canvas.Height);
-            try { LayoutConsole(this, EventArgs.Empty); } catch { }
-            RunStatusUpdateAsync(isBorderlessMode ? StringTable.jqt() : StringTable.jqs());
+            try { LayoutBoardControls(this, EventArgs.Empty); } catch { }
+            ShowStatusLater(isBorderlessMode ? StringTable.jqt() : StringTable.jqs());
         }
         /// <summary>
         /// Only visible forms other than this one change. Forms opened later keep their own TopMost
@@ -417,6 +437,21 @@ namespace Overlay {
         }
         public bool IsBorderless() {
             return isBorderlessMode;
+        }
+        // DPI_AWARENESS_CONTEXT_PER_MONITOR_AWARE_V2 (-4), then PER_MONITOR_AWARE (-3).
+        private static readonly IntPtr primaryDpiContext = new IntPtr(-4);
+        private static readonly IntPtr fallbackDpiContext = new IntPtr(-3);
+        /// <summary>
+        /// The DPI of the monitor the window is on, or 96 when it can't be read.
+        /// </summary>
+        private (float, float) GetDpi(IntPtr hwnd) {
+            try {
+                IntPtr monitor = MonitorFromWindow(hwnd, 2u);
+                if (monitor != IntPtr.Zero && GetDpiForMonitor(monitor, 0, out uint dpiX, out uint dpiY) == 0 && dpiX > 0 && dpiY > 0) {
+                    return (dpiX, dpiY);
+                }
+            } catch { }
+            return (96f, 96f);
         }
         private void LogWindowState(string reason) {
             try {
@@ -468,14 +503,17 @@ namespace Overlay {
                 String summary = reason + StringTable.jri() + (IsRegistryInstalled ? 1 : 0) + StringTable.jrj() + monitorBounds.Width + StringTable.jqv() + monitorBounds.Height + StringTable.GetString265() + layoutText + StringTable.jrk() + GetEffectiveScale().ToString(StringTable.jrl());
                 String pointerText = StringTable.jrm() + OffsetX.ToString(StringTable.jrn()) + StringTable.jqx() + OffsetY.ToString(StringTable.jrn()) + StringTable.jro() + (isLeftDown ? 1 : 0) + StringTable.GetString80() + (isRightDown ? 1 : 0) + StringTable.jrp() + mapWidth2 + StringTable.jqv() + mapHeight2 + StringTable.jrq() + HoverX + StringTable.jqx() + HoverY + StringTable.jrr() + dragX + StringTable.jqx() + dragY + StringTable.jrs() + canvas.Width + StringTable.jqv() + canvas.Height;
                 String detail = monitorText + StringTable.jrt() + snapX + StringTable.jqv() + snapY + StringTable.jru() + snapWidth + StringTable.jqv() + snapHeight + StringTable.jrv() + (isSnapped ? 1 : 0) + StringTable.jrw() + (IsCaptureEnabled ? 1 : 0) + StringTable.GetString265() + pointerText;
-                Logger.ikl(StringTable.jrx(), summary, detail);
+                Logger.Log(StringTable.jrx(), summary, detail);
             } catch {
             }
         }
+        private HotkeyService hotkeys;
         private void InitHotkeys() {
             hotkeys = new HotkeyService();
-            hotkeys.iuz(OnHotkeyTriggered);
+            hotkeys.iuz(HandleFunctionKey);
+#if LOST_PARTS // q is lost: no file defines it and nothing shows what q.abr did (README, "Parts left out").
             hotkeys.ivb(_ => q.abr());
+#endif
         }
         public void StartHotkeys() {
             hotkeys?.iuz();
@@ -515,39 +553,5 @@ namespace Overlay {
                 hasPendingSize = true;
             }
         }
-        [DllImport("user32", EntryPoint = "GetAsyncKeyState")]
-        public static extern UInt16 GetAsyncKeyState(int vKey);
-        [DllImport("user32.dll")]
-        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-        [DllImport("user32.dll")]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern IntPtr MonitorFromWindow(IntPtr hWnd, uint dwFlags);
-        [DllImport("shcore.dll")]
-        private static extern int GetDpiForMonitor(IntPtr hMonitor, int dpiType, out uint dpiX, out uint dpiY);
-        [DllImport("kernel32")]
-        public static extern long WritePrivateProfileString(string section, string key, string value, string filePath);
-        [DllImport("kernel32")]
-        public static extern int GetPrivateProfileString(string section, string key, string defaultValue, StringBuilder result, int size, string filePath);
-        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
-        private static extern bool GetMonitorInfoW(IntPtr hMonitor, ref MonitorInfo lpmi);
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, IntPtr wParam, ref Point lParam);
-        [DllImport("user32.dll", CharSet = CharSet.Auto)]
-        private static extern int SendMessage(IntPtr hWnd, int Msg, int wParam, int lParam);
-        [DllImport("user32.dll")]
-        private static extern bool GetScrollInfo(IntPtr hWnd, int n, ref ScrollInfo lpScrollInfo);
-        [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        private static extern bool Shell_NotifyIcon(int dwMessage, ref NotifyIconData lpData);
-        [DllImport("user32.dll", EntryPoint = "SetWindowsHookEx")]
-        private static extern IntPtr SetWindowsHookEx(int idHook, HookProc lpfn, IntPtr hMod, uint dwThreadId);
-        [DllImport("user32.dll", EntryPoint = "UnhookWindowsHookEx")]
-        private static extern bool UnhookWindowsHookEx(IntPtr idHook);
-        [DllImport("user32.dll", EntryPoint = "CallNextHookEx")]
-        private static extern IntPtr CallNextHookEx(IntPtr idHook, int nCode, IntPtr wParam, IntPtr lParam);
-        [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out WindowRect lpRect);
     }
 }

@@ -12,6 +12,52 @@ using Vortice.DXGI;
 
 namespace Overlay {
     public partial class OverlayForm : Form {
+        private Vortice.Direct3D11.ID3D11Device d3dDevice;
+        private ID2D1Factory d2dFactory;
+        private Vortice.DirectWrite.IDWriteFactory dwriteFactory;
+        private Vortice.WIC.IWICImagingFactory wicFactory;
+        private IDXGISwapChain swapChain;
+        public ID2D1RenderTarget RenderTarget;
+        private ID2D1DeviceContext d2dContext;
+        private BitmapRenderer layoutState;
+        private bool hasPendingSize;
+        private int pendingWidth;
+        private int pendingHeight;
+        private bool allowDpiScaling;
+        private bool useTripleBuffer;
+        private bool IsCaptureEnabled;
+        private int snapX;
+        private int snapY;
+        private int snapWidth;
+        private int snapHeight;
+        private bool isSnapped;
+        private ID2D1SolidColorBrush borderBrush;
+        private ID2D1SolidColorBrush fillBrush;
+        private ID2D1SolidColorBrush outlineBrush;
+        private ID2D1SolidColorBrush overlayResource1;
+        private ID2D1SolidColorBrush overlayResource2;
+        private ID2D1SolidColorBrush overlayResource3;
+        private ID2D1SolidColorBrush overlayResource4;
+        private ID2D1SolidColorBrush overlayResource5;
+        private ID2D1SolidColorBrush overlayResource6;
+        private ID2D1SolidColorBrush overlayResource7;
+        private ID2D1SolidColorBrush overlayResource8;
+        private ID2D1SolidColorBrush overlayResource9;
+        private ID2D1SolidColorBrush overlayResource10;
+
+        /// <summary>
+        /// Creates the Direct3D device the swap chain is made on (with the BGRA support Direct2D
+        /// needs) and the Direct2D factory that makes the render target on it. The DirectWrite
+        /// factory is made by the constructor.
+        /// </summary>
+        private void CreateDevices() {
+            Vortice.Direct3D11.D3D11.D3D11CreateDevice(null, Vortice.Direct3D.DriverType.Hardware,
+                Vortice.Direct3D11.DeviceCreationFlags.BgraSupport,
+                new[] { Vortice.Direct3D.FeatureLevel.Level_11_0, Vortice.Direct3D.FeatureLevel.Level_10_1, Vortice.Direct3D.FeatureLevel.Level_10_0 },
+                out d3dDevice).CheckError();
+            d2dFactory = D2D1.D2D1CreateFactory<ID2D1Factory>();
+        }
+
         private void RebuildSwapChain() {
             int w, h;
             nint hwnd;
@@ -192,10 +238,10 @@ namespace Overlay {
             try {
                 // 清理 Direct2D 资源
                 if (entityCache != null) {
-                    foreach (var cache in entityCache.Values) cache.Release();
+                    foreach (var cache in entityCache.Values) cache.Clear();
                     entityCache.Clear();
                 }
-                glyphPool.Release();
+                glyphPool.Clear();
                 ClearBitmapCache();
                 foreach (var kvp in scaledBitmapCache) { try { kvp.Value?.Dispose(); } catch { } }
                 scaledBitmapCache.Clear();
@@ -205,10 +251,10 @@ namespace Overlay {
                 iconBitmaps.Clear();
                 hitCounts.Clear();
                 visitedKeys.Clear();
-                spritePool.Release();
+                spritePool.Clear();
                 foreach (var kvp in bitmapCache3) { try { kvp.Value?.Dispose(); } catch { } }
                 bitmapCache3.Clear();
-                bitmapCache2.Release();
+                bitmapCache2.Clear();
                 this.ReleaseNumberBitmaps();
                 DisposeOverlayBitmaps();
                 // Queued bitmaps are drained one at a time and disposed, so none are left behind
@@ -239,8 +285,30 @@ namespace Overlay {
                 // new render target.
                 layoutState = null;
             } catch (Exception ex) {
-                try { Logger.Error("游戏", ex, MapName ?? "未知"); } catch { }
+                try { Logger.Log("游戏", ex, MapName ?? "未知"); } catch { }
             }
+        }
+
+        /// <summary>
+        /// Stops the frame loop, waits up to a second for it to leave, then releases everything it
+        /// drew with, down to the device and the factories. Released members are set to null, so a
+        /// second call does nothing.
+        /// </summary>
+        private void ReleaseDevices() {
+            IsActive = false;
+            try { renderThread?.Join(1000); } catch { }
+            ReleaseResources();
+            ClearTextCache();
+            if (cacheTarget != null) { cacheTarget.Dispose(); cacheTarget = null; }
+            if (overlayTarget != null) { overlayTarget.Dispose(); overlayTarget = null; }
+            if (pathGeometry != null) { pathGeometry.Dispose(); pathGeometry = null; }
+            if (d2dContext != null) { d2dContext.Dispose(); d2dContext = null; }
+            if (RenderTarget != null) { RenderTarget.Dispose(); RenderTarget = null; }
+            if (swapChain != null) { swapChain.Dispose(); swapChain = null; }
+            if (d2dFactory != null) { d2dFactory.Dispose(); d2dFactory = null; }
+            if (d3dDevice != null) { d3dDevice.Dispose(); d3dDevice = null; }
+            if (dwriteFactory != null) { dwriteFactory.Dispose(); dwriteFactory = null; }
+            if (wicFactory != null) { wicFactory.Dispose(); wicFactory = null; }
         }
 
         public void ResizeToPictureBox(PictureBox pb) { // 指定参与渲染的Form尺寸变化时，动态调整对应Bitmap尺寸
@@ -255,11 +323,71 @@ namespace Overlay {
             return Math.Abs(x - Math.Round(x)) < 0.01f;
         }
 
+        /// <summary>
+        /// Clears the tile, collision and mask grids of the previous screen.
+        /// </summary>
+        private void RebuildTileGrid() {
+            Array.Clear(TileGrid, 0, TileGrid.Length);
+            Array.Clear(collisionMap, 0, collisionMap.Length);
+            Array.Clear(maskBuffer, 0, maskBuffer.Length);
+        }
+
+        /// <summary>
+        /// Shows the screen the server selected: its name (CurrentProfile, set with the screen's
+        /// other values) becomes the map that is drawn and hit-tested, the map's resource sets are
+        /// loaded again and the old tile grids are dropped. Called after every other screen value
+        /// is set.
+        /// </summary>
+        public void ReloadPage() {
+            MapName = CurrentProfile ?? StringTable.GetString31();
+            LoadPrimaryProfile();
+            LoadSecondaryProfile();
+            LoadPrimarySounds();
+            LoadSecondarySounds();
+            RebuildTileGrid();
+            MarkRedrawPending();
+        }
+
         public void ResetView() {
             _ = IsRegistryInstalled;
             RebuildTileGrid();
             this.ReloadPage();
+#if LOST_PARTS // u is lost: no file defines it and nothing shows what it did (README, "Parts left out").
             _ = new u();
+#endif
+        }
+
+        // The connection to the game server: the socket, its stream (written by SendLineAsync) and
+        // the reader that hands the server's messages to MessageHandlers.
+        private System.Net.Sockets.TcpClient tcpClient;
+        private System.IO.Stream tcpStream;
+        private PacketReader packetState;
+        private const int DefaultServerPort = 7000;
+
+        /// <summary>
+        /// Connects to the game server named by the settings (keys ServerHostKey/ServerPortKey in
+        /// the settings file, default 127.0.0.1 and DefaultServerPort) and starts reading its
+        /// messages. A failed connect is logged and leaves the window without a connection.
+        /// </summary>
+        public async System.Threading.Tasks.Task ConnectToServerAsync() {
+            System.Text.StringBuilder hostSetting = new System.Text.StringBuilder(255);
+            GetPrivateProfileString(ResolveConfigDirectory(), StringTable.ServerHostKey(), "127.0.0.1", hostSetting, 255, Application.StartupPath + StringTable.GetString330());
+            System.Text.StringBuilder portSetting = new System.Text.StringBuilder(255);
+            GetPrivateProfileString(ResolveConfigDirectory(), StringTable.ServerPortKey(), DefaultServerPort.ToString(), portSetting, 255, Application.StartupPath + StringTable.GetString330());
+            if (!int.TryParse(portSetting.ToString(), out int port)) port = DefaultServerPort;
+            CloseStreams();
+            System.Net.Sockets.TcpClient client = new System.Net.Sockets.TcpClient();
+            try {
+                await client.ConnectAsync(hostSetting.ToString(), port);
+            } catch (Exception ex) {
+                try { client.Close(); } catch { }
+                try { Logger.Log(StringTable.GetString1831(), ex, hostSetting + StringTable.GetString80() + port); } catch { }
+                return;
+            }
+            tcpClient = client;
+            tcpStream = client.GetStream();
+            packetState = new PacketReader(tcpStream);
+            packetState.Start();
         }
 
         private void CloseStreams() {
@@ -319,6 +447,43 @@ namespace Overlay {
             if (dx_double < 0) protoMe.SX = speed;
         }
 
+        private bool hasJoinedRoom;
+        private bool isUserSaleEnabled;
+        private CachedBitmap hudPanel;
+
+        /// <summary>
+        /// The three actions of the board's context menu for an item object (contextTargetId); the
+        /// tray menu's three items run the same ones.
+        /// </summary>
+        private void RunFirstMenuAction() {
+            OnReportClick(this, EventArgs.Empty);
+        }
+        private void RunSecondMenuAction() {
+            OnFeedbackClick(this, EventArgs.Empty);
+        }
+        private void RunThirdMenuAction() {
+            OnMenuHide(this, EventArgs.Empty);
+        }
+        /// <summary>Reports the object to the server.</summary>
+        private void OnReportClick(object sender, EventArgs e) {
+            if (contextTargetId <= 0) return;
+            var request = new Dictionary<string, string> { { StringTable.GetString426(), StringTable.ReportObjectType() }, { StringTable.GetString428(), contextTargetId.ToString() } };
+            ValidateAsync(DictionaryEncoder.Encode(request));
+        }
+        /// <summary>Sends the player's reaction to the object to the server.</summary>
+        private void OnFeedbackClick(object sender, EventArgs e) {
+            if (contextTargetId <= 0) return;
+            var request = new Dictionary<string, string> { { StringTable.GetString426(), StringTable.ObjectFeedbackType() }, { StringTable.GetString428(), contextTargetId.ToString() } };
+            ValidateAsync(DictionaryEncoder.Encode(request));
+        }
+        /// <summary>Stops drawing the object on this board (HiddenHandles).</summary>
+        private void OnMenuHide(object sender, EventArgs e) {
+            if (contextTargetId > 0 && GameObjectMap().TryGetValue(contextTargetId, out var target)) {
+                HiddenHandles.Add(target.handle);
+                MarkRedrawPending();
+            }
+        }
+
         // 鼠标事件处理程序
         private void OnMouseUp(object? sender, EventArgs e) {
             this.inputBox.Focus();
@@ -333,7 +498,7 @@ namespace Overlay {
                     // timestamp is shared with right clicks.
                     if (timeSpan.TotalMilliseconds < 100) break; // 小于 100ms 不响应
                     lastRedrawTime = DateTime.Now; // 更新时间
-                    if (isTimingActive) {
+                    if (effectActive) {
                         ReportElapsed();
                         return;
                     }
@@ -344,7 +509,7 @@ namespace Overlay {
                             var outerObj1 = new Dictionary<string, string> { { "cmd", "joinUserRoom" }, { "roomId", SelectedObjectHandle.ToString() } };
                             ValidateAsync(DictionaryEncoder.Encode(outerObj1));
                             var se = Instance();
-                            se.ShowProgress($"正在进入沙蚕共享 ({16}%)");
+                            se.SetStatusText($"正在进入沙蚕共享 ({16}%)");
                         }
                         return;
                     }
@@ -369,9 +534,9 @@ namespace Overlay {
                         // When HoverY is zero or disabled, the hit test is shifted 16 pixels down
                         // and the row offset j becomes 2 instead of 3, so both paths give the same
                         // tile row.
-                        var camTop = (HoverY == 0u || HoverYDisabled) ? mouseY + 16 : mouseY;
+                        var camTop = (HoverY == 0u || HoverYDisabled) ? boardMouseY + 16 : boardMouseY;
                         foreach (EffectSource cl in effects) {
-                            if (cl.HitTest(mouseX, camTop)) {
+                            if (cl.HitTest(boardMouseX, camTop)) {
                                 var j = (HoverY == 0u || HoverYDisabled) ? 2 : 3;
                                 vr = (int)((long)HoverY + (cl.Top - 16) / 32) + j;
                                 var ax = (int)Math.Floor((cl.Left - 32) / (double)32);
@@ -407,7 +572,7 @@ namespace Overlay {
                         return;
                     }
                     foreach (EffectSource cl in effects) {
-                        if (cl.HitTest(mouseX, mouseY)) {
+                        if (cl.HitTest(boardMouseX, boardMouseY)) {
                             foreach (uint[] bx in PixelRows) {
                                 uint vs = bx[0];
                                 uint vt = bx[1];
@@ -431,7 +596,7 @@ namespace Overlay {
                             if (GameObjectMap().ContainsKey(playerId)) {
                                 var player = GameObjectMap()[playerId];
                                 int ioh = 2;
-                                int iox = (int)(HoverY + Math.Floor((mouseY - 16) / (double)32)) + ioh, ioo = (int)Math.Floor((mouseX - 16) / (double)32);
+                                int iox = (int)(HoverY + Math.Floor((boardMouseY - 16) / (double)32)) + ioh, ioo = (int)Math.Floor((boardMouseX - 16) / (double)32);
                                 // ax is a half-tile column index: txy is the whole tile (ax>>1),
                                 // and the low bit is the half flag, so ax 13 means tile 6 plus
                                 // half.
@@ -474,18 +639,18 @@ namespace Overlay {
                     }
                     if (contextTargetId > 0) {
                         if (IsRegistryInstalled) {
-                            PopupMenu.ShowMenu(canvas.PointToScreen(new Point(mouseX, mouseY)), new (string, Action)[] {
+                            PopupMenu.ShowMenu(canvas.PointToScreen(new Point(boardMouseX, boardMouseY)), new (string, Action)[] {
                                 ("选项一", new Action(RunFirstMenuAction)),
                                 ("选项二", new Action(RunSecondMenuAction)),
                                 ("选项三", new Action(RunThirdMenuAction))
                             });
                             return;
                         }
-                        trayMenu.Show(canvas, new Point(mouseX, mouseY));
+                        trayMenu.Show(canvas, new Point(boardMouseX, boardMouseY));
                         return;
                     }
                     var x = me.X - 64 - frameRate;
-                    var y = me.Y - 32 - offsetY;
+                    var y = me.Y - 32 - pixelOffsetY;
                     // Column is in half-tile units with a 16 px rounding offset; odd columns use a
                     // row offset of -8 instead of +16, because those tiles are shifted by half a
                     // row.
@@ -496,7 +661,7 @@ namespace Overlay {
                     // One move is sent for each effect whose hit test passes, so overlapping
                     // effects can send more than one.
                     foreach (EffectSource cl in effects) {
-                        if (cl.HitTest(mouseX, mouseY)) {
+                        if (cl.HitTest(boardMouseX, boardMouseY)) {
                             Dictionary<string, string> obj1 = new Dictionary<string, string> { { "cmd", "wayseatMove" }, { "toX", inJ.ToString() }, { "toY", inJy.ToString() } };
                             ValidateAsync(DictionaryEncoder.Encode(obj1));
                         }
@@ -507,6 +672,7 @@ namespace Overlay {
 
         private void OnResizeEvent(object? sender, EventArgs e) {
             this.BeginShake(canvas);
+            StartRenderLoop();
         }
 
         public void LoadMap(string path) {

@@ -26,49 +26,6 @@ namespace Overlay {
 
 			ValidateAsync(DictionaryEncoder.Encode(c));
 		}
-		public static void FillRoundedRectangle(ID2D1RenderTarget rt, ID2D1Brush brush, Rectangle rc, int radius, ID2D1Factory factory) {
-			if(rt == null) throw new ArgumentNullException(StringTable.GetString250());
-			if(brush == null) throw new ArgumentNullException(StringTable.GetString251());
-			if(factory == null) throw new ArgumentNullException(StringTable.GetString252());
-
-			using ID2D1PathGeometry geo = factory.CreatePathGeometry();
-			using ID2D1GeometrySink sink = geo.Open();
-
-			System.Numerics.Vector2 tl = new System.Numerics.Vector2(rc.Left, rc.Top);
-			System.Numerics.Vector2 tr = new System.Numerics.Vector2(rc.Right, rc.Top);
-			System.Numerics.Vector2 br = new System.Numerics.Vector2(rc.Right, rc.Bottom);
-			System.Numerics.Vector2 bl = new System.Numerics.Vector2(rc.Left, rc.Bottom);
-
-			float r = radius;
-
-			// The outline starts on the left edge one radius below the top and runs clockwise: a
-			// corner arc, then a straight edge, four times.
-			sink.BeginFigure(new System.Numerics.Vector2(tl.X, tl.Y + r), FigureBegin.Filled);
-
-			// 1사분면 호를 그립니다.
-			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tl.X + r, tl.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
-
-			// 1 상단
-			sink.AddLine(new System.Numerics.Vector2(tr.X - r, tr.Y));
-
-			// 2사분면 호를 그립니다.
-			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tr.X, tr.Y + r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
-			// 2 우측
-			sink.AddLine(new System.Numerics.Vector2(br.X, br.Y - r));
-			// 3사분면 호
-			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(br.X - r, br.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
-			// 3하단
-			sink.AddLine(new System.Numerics.Vector2(bl.X + r, bl.Y));
-			// 4사분면 호
-			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(bl.X, bl.Y - r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
-			// 4 좌측
-			sink.AddLine(new System.Numerics.Vector2(tl.X, tl.Y + r));
-
-			sink.EndFigure(FigureEnd.Closed);
-			sink.Close();
-
-			rt.FillGeometry(geo, brush);
-		}
 		public static System.Drawing.Drawing2D.GraphicsPath GetRoundedRectPath(System.Drawing.Rectangle a, int r) {
 			int diameter = r * 2;
 			Size arcSize = new Size(diameter, diameter);
@@ -225,14 +182,14 @@ namespace Overlay {
 					}
 				} catch { }
 				try {
-					audioOutput?.Dispose();
+					AudioOutput?.Dispose();
 				} catch { }
 				try {
 					ClearBitmapCaches();
 				} catch { }
 				hotkeys?.Dispose();
-				packetState.Shutdown();
-				renderThread.Interrupt();
+				packetState?.Shutdown();
+				renderThread?.Interrupt();
 				Application.ExitThread();
 				Environment.Exit(0);
 			} catch(Exception) {
@@ -264,6 +221,276 @@ namespace Overlay {
 		void OnPaintForeground(object e, PaintEventArgs f) {
 		}
 
+		/// <summary>
+		/// The debug switch was toggled: the window's layout goes to the log and the draw stages,
+		/// slowest first, to the chat log.
+		/// </summary>
+		private void LogDiagnostics() {
+			LogWindowState(StringTable.GetString464());
+			try {
+				foreach(var stage in System.Linq.Enumerable.OrderByDescending(new List<KeyValuePair<string, double>>(durations), MenuActions.Instance.SelectValue)) {
+					AppendLine(FormatDuration(stage));
+				}
+			} catch { }
+		}
+
+		/// <summary>A cropped (centred) board gets a thin frame around it.</summary>
+		void OnPanelPaint(object sender, PaintEventArgs e) {
+			if(isWidthCropped || isHeightCropped) {
+				e.Graphics.DrawRectangle(Pens.DimGray, 0, 0, headerPanel.Width - 1, headerPanel.Height - 1);
+			}
+		}
+
+		/// <summary>
+		/// Gives the corners of a cropped (centred, smaller) board a rounded edge; a board that fills
+		/// the window has square corners. Runs on the UI thread even when the swap-chain rebuild calls
+		/// it from the render thread.
+		/// </summary>
+		private void RefreshBounds() {
+			if(InvokeRequired) {
+				try { BeginInvoke(new MethodInvoker(RefreshBounds)); } catch { }
+				return;
+			}
+			Region old = headerPanel.Region;
+			headerPanel.Region = (isWidthCropped || isHeightCropped)
+				? new Region(GetRoundedRectPath(new Rectangle(0, 0, headerPanel.Width, headerPanel.Height), 8))
+				: null;
+			old?.Dispose();
+		}
+
+		/// <summary>A click on an empty part of the window puts the focus back in the chat input.</summary>
+		void FocusOutputBox(object sender, EventArgs e) {
+			try { inputBox.Focus(); } catch { }
+		}
+
+		/// <summary>The chat panel's height changed: the board is laid out again.</summary>
+		void OnChatPanelResized(object sender, EventArgs e) {
+			LayoutBoardControls(sender, e);
+		}
+
+		/// <summary>The chat panel was resized with the toolbar's grip: its height is kept for the next start.</summary>
+		void OnHomeAction(object sender, EventArgs e) {
+			try {
+				if(IniSettingsStore.CurrentFlagSet() && GetPanelHeight() > 0)
+					IniSettingsStore.SaveSelectionIndex(GetPanelHeight());
+			} catch { }
+		}
+
+		// Dragging the grip above the old bottom panel (resizeGrip) resizes that panel.
+		private bool splitterDragging;
+		private int splitterStartY;
+		private int splitterStartHeight;
+		void OnSplitterMouseDown(object sender, MouseEventArgs e) {
+			if(e.Button != MouseButtons.Left) return;
+			splitterDragging = true;
+			splitterStartY = Cursor.Position.Y;
+			splitterStartHeight = contentPanel.Height;
+		}
+		void OnSplitterMouseMove(object sender, MouseEventArgs e) {
+			if(!splitterDragging) return;
+			// Dragging up makes the panel taller; it keeps at least 120 px for the board above it.
+			int height = splitterStartHeight - (Cursor.Position.Y - splitterStartY);
+			contentPanel.Height = Math.Clamp(height, footerPanel.Height + 40, Math.Max(footerPanel.Height + 40, ClientSize.Height - 120));
+			LayoutBoardControls(sender, e);
+		}
+		void OnSplitterMouseUp(object sender, MouseEventArgs e) {
+			splitterDragging = false;
+		}
+
+		// The icon buttons light up under the mouse and dim again when it leaves (UpdateIconImages).
+		void OnHomeHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton3, StringTable.jqg(), 1f); }
+		void OnCommandHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton8, StringTable.jqh(), 1f); }
+		void OnFileHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton7, StringTable.jqi(), 1f); }
+		void OnLogHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton1, StringTable.jqj(), 1f); }
+		void OnViewerHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton2, StringTable.jqk(), 1f); }
+		void OnSearchHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton6, StringTable.jql(), 1f); }
+		void OnSettingsHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton5, StringTable.jqm(), 1f); }
+		void OnExportHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton9, StringTable.jqn(), 1f); }
+		void OnHelpHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton4, StringTable.jqo(), 1f); }
+		void OnRecentHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton10, StringTable.jqp(), 1f); }
+		void OnUpdateHover(object sender, MouseEventArgs e) { SetPictureImage(iconButton11, StringTable.jqq(), 1f); }
+		void OnStatusHover(object sender, MouseEventArgs e) { SetPictureImage(voiceButton, StringTable.VoiceButtonImage(), 1f); }
+		void OnRefreshRequested(object sender, EventArgs e) { UpdateIconImages(); }
+		void OnModeChanged(object sender, EventArgs e) { RefreshModeIndicator(); }
+
+		/// <summary>Shows a window, or hides it when it is already showing.</summary>
+		private static void ToggleWindow(Form form) {
+			if(form.Visible) form.Hide();
+			else RestoreWindow(form);
+		}
+		/// <summary>Btn_Item, F1: the inventory.</summary>
+		void ShowHomePanel(object sender, EventArgs e) { ToggleWindow(GetSettingsForm()); }
+		/// <summary>Btn_Work, F2: the job menu; the job list is asked for first when it is empty.</summary>
+		void ShowCommandPanel(object sender, EventArgs e) {
+			if(UserJobLists.Count == 0) { GameActions.dbn(); }
+			ToggleWindow(GetAchievementForm());
+		}
+		/// <summary>Btn_Card, F3: the shop, enhance and card-exchange window.</summary>
+		void ShowFilePanel(object sender, EventArgs e) { ToggleWindow(GetOverlayPanel()); }
+		/// <summary>Btn_Info, F4: the player's status window.</summary>
+		void ShowOptionsPanel(object sender, EventArgs e) { ToggleWindow(GetOptionsPanel()); }
+		/// <summary>Btn_friends, F5: the friend list; the list is asked for first when it is empty.</summary>
+		void OnHistoryClick(object sender, EventArgs e) {
+			if(!GetItemLogForm().HasItems) { GameActions.dbs(); }
+			ToggleWindow(GetItemLogForm());
+		}
+		/// <summary>The mail button, F6: the messages window; opening it clears the unread badge.</summary>
+		void OnUpdateClick(object sender, EventArgs e) {
+			ToggleWindow(GetMailForm());
+			if(GetMailForm().Visible) { StopBounce(); ResetBadge(); }
+		}
+		/// <summary>Btn_Bus, F7: the bus shortcuts.</summary>
+		void ShowSettingsPanel(object sender, EventArgs e) { ToggleWindow(GetMapForm()); }
+		/// <summary>Btn_Map: the world map of the current screen, as Ctrl+M.</summary>
+		void OnNewTabClick(object sender, EventArgs e) {
+			try {
+				if(settingsPanel != null && !settingsPanel.IsDisposed && settingsPanel.Visible) {
+					settingsPanel.Visible = false;
+				} else if(GetMonsterForm().IsKnownName(CurrentProfile)) {
+					if(!GetItemLogForm().HasItems) {
+						GameActions.dbs();
+					}
+					GetMonsterForm().Visible = true;
+					GetMonsterForm().LoadContent(AppPaths.GetProfilePath(CurrentProfile));
+				}
+			} catch { }
+		}
+		/// <summary>Btn_Block: the word lists (blocked names and keywords).</summary>
+		void ShowDataPanel(object sender, EventArgs e) { new App.Ui.ConfigForm().Show(this); }
+		/// <summary>Btn_Setting: the options window.</summary>
+		void OpenViewerWindowWithLog(object sender, EventArgs e) { new App.Common.SettingsForm().Show(this); }
+		/// <summary>Btn_Web: the web page chooser.</summary>
+		void ShowSearchPanel(object sender, EventArgs e) { ToggleWindow(GetChannelForm()); }
+		/// <summary>The chat-log search window.</summary>
+		void OpenLogWindow(object sender, EventArgs e) {
+			RestoreWindow(GetSupportForm());
+			GetSupportForm().FocusSearchBox();
+		}
+		/// <summary>Btn_Voice: mutes or unmutes the music.</summary>
+		void OnFooterClick(object sender, EventArgs e) {
+			SetAudioMuted(!audioMuted);
+		}
+		/// <summary>A right click on the voice button opens the options, where the sound is set.</summary>
+		void OnIndicatorMouseDown(object sender, MouseEventArgs e) {
+			if(e.Button == MouseButtons.Right) OpenViewerWindowWithLog(sender, e);
+		}
+
+		/// <summary>
+		/// With the key-echo option on, what is being typed is sent, so others see it as the typing
+		/// bubble over this player.
+		/// </summary>
+		void OnInputTextChanged(object sender, EventArgs e) {
+			if(!EchoKeys) return;
+			Dictionary<string, string> message = new Dictionary<string, string>() {
+				{ StringTable.GetString426(), StringTable.TypingMessageType() },
+				{ StringTable.GetString499(), inputBox.Text }
+			};
+			ValidateAsync(DictionaryEncoder.Encode(message));
+		}
+
+		/// <summary>
+		/// Up and Down walk through the lines sent before; past the newest one the box is empty again.
+		/// </summary>
+		void OnInputKeyDown(object sender, KeyEventArgs e) {
+			if(e.KeyCode == Keys.Up) {
+				if(historyIndex > 0 && indexNames.Count > 0) {
+					historyIndex = Math.Min(historyIndex, indexNames.Count) - 1;
+					inputBox.Text = indexNames[historyIndex];
+					inputBox.SelectionStart = inputBox.Text.Length;
+				}
+			} else if(e.KeyCode == Keys.Down) {
+				if(historyIndex < indexNames.Count - 1) {
+					historyIndex++;
+					inputBox.Text = indexNames[historyIndex];
+					inputBox.SelectionStart = inputBox.Text.Length;
+				} else {
+					historyIndex = indexNames.Count;
+					inputBox.Text = StringTable.GetString31();
+				}
+			}
+		}
+
+		/// <summary>A file dragged over the chat accepts the copy.</summary>
+		void OnDragEnter(object sender, DragEventArgs e) {
+			e.Effect = e.Data.GetDataPresent(DataFormats.FileDrop) ? DragDropEffects.Copy : DragDropEffects.None;
+		}
+		/// <summary>A file dropped on the chat opens the upload dialog for it.</summary>
+		void OnFileDrop(object sender, DragEventArgs e) {
+			if(!(e.Data.GetData(DataFormats.FileDrop) is string[] files) || files.Length == 0) return;
+			using(var upload = new Dialogs.UploadForm(files[0])) {
+				upload.ShowDialog(this);
+			}
+		}
+
+		/// <summary>
+		/// The chat input starts focused, with its history browsing starting from an empty line.
+		/// </summary>
+		private void InitializeInput() {
+			historyIndex = indexNames.Count;
+			ActiveControl = inputBox;
+		}
+
+		/// <summary>
+		/// Ctrl shortcuts work in the whole window (the function keys are taken by the input box,
+		/// OnFunctionKeyDown).
+		/// </summary>
+		private void OnShortcutKeyDown(object sender, KeyEventArgs e) {
+			if(e.Control && e.KeyCode != Keys.ControlKey) {
+				HandleFunctionKey(e.KeyData);
+			}
+		}
+
+		// Board position and input state. HoverX/HoverY are the map tile at the view's top-left.
+		public uint HoverX;
+		public uint HoverY;
+		public bool HoverXDisabled;
+		public bool HoverYDisabled;
+		public bool HoverXLocked;
+		public bool HoverYLocked;
+		public int ScrollX;
+		public int ScrollY;
+		private int boardMouseX;
+		private int boardMouseY;
+		private int hoverTileX;
+		private int hoverTileY;
+		private bool isMouseOverBoard;
+		private long SelectedObjectHandle;
+		private long hoveredObjectId;
+		private long contextTargetId;
+		private long draggedHandle;
+		private int dragOffsetX;
+		private int dragOffsetY;
+		private int dragStartX;
+		private int dragStartY;
+		private bool dropOnSelf;
+		private bool rightClickPending;
+		private int interactionMode;
+		private bool shiftHeld;
+		private bool showCoordinates;
+		private int lastCanvasWidth;
+		private int lastCanvasHeight;
+		private bool isWidthCropped;
+		private bool isHeightCropped;
+		private ShimmerBar topToolbar;
+		private ConversationView bottomToolbar;
+		private int tickCounter;
+		private int labelTimer;
+		private int statusTimer;
+		private bool layoutPending;
+		private int historyIndex;
+		private bool logBufferEnabled;
+		public bool IsMuted;
+		private bool forceIntegerScale;
+		private bool showTileOverlay;
+		private bool showObjectBounds;
+
+		/// <summary>
+		/// The player's own tile, which the map form, the chat range and the walk requests measure
+		/// from.
+		/// </summary>
+		public uint CursorTileX => GameObjectMap().TryGetValue(playerId, out var player) ? (uint)Math.Max(0, player.OX) : 0u;
+		public uint CursorTileY => GameObjectMap().TryGetValue(playerId, out var player) ? (uint)Math.Max(0, player.OY) : 0u;
+
 		void OnBoardMouseHover(object sender, MouseEventArgs e) {
 			isMouseOverBoard = true; MarkRedrawPending();
 			var point = ScalePoint(e.X, e.Y);
@@ -272,7 +499,7 @@ namespace Overlay {
 			lastClickX = e.X;
 			lastClickY = e.Y;
 			boardMouseX = scaledX - frameRate - 64;
-			boardMouseY = scaledY - boardOffsetY - 32;
+			boardMouseY = scaledY - pixelOffsetY - 32;
 			// Tile cells are 64 px wide and 32 px tall, matching the constants used in layout and
 			// drop math.
 			hoverTileX = scaledX / 64;
@@ -303,7 +530,7 @@ namespace Overlay {
 							}
 						}
 					}
-					hoveredCharacterHandle = 0;
+					hoveredObjectId = 0;
 					int bestAvatarY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString60() || GameObjectMap()[entry.Key].type == StringTable.GetString453()) {
@@ -313,7 +540,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestAvatarY) {
-												hoveredCharacterHandle = entry.Key;
+												hoveredObjectId = entry.Key;
 												bestAvatarY = objectY;
 											}
 										}
@@ -322,7 +549,7 @@ namespace Overlay {
 							}
 						}
 					}
-					hoveredItemHandle = 0;
+					contextTargetId = 0;
 					int bestItemY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString68() && GameObjectMap()[entry.Key].itemFilename == StringTable.GetString67()) {
@@ -332,7 +559,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestItemY) {
-												hoveredItemHandle = entry.Key;
+												contextTargetId = entry.Key;
 												bestItemY = objectY;
 											}
 										}
@@ -516,7 +743,7 @@ namespace Overlay {
 						ToggleOverlay(string.IsNullOrWhiteSpace(mode) ? null : mode);
 						inputBox.Text = StringTable.GetString31();
 					}
-					else if (inputBox.Text.StartsWith(StringTable.GetString80()) && GetChatLogForm().TryHandleCommand(inputBox.Text))
+					else if (inputBox.Text.StartsWith(StringTable.GetString80()) && GetChatLogForm().TryRunCommand(inputBox.Text))
 					{
 						inputBox.Text = StringTable.GetString31();
 					}
@@ -630,7 +857,7 @@ namespace Overlay {
 						var scaledX = point.Item1;
 						var scaledY = point.Item2;
 						var boardX = scaledX - frameRate - 64;
-						var boardY = scaledY - boardOffsetY - 32;
+						var boardY = scaledY - pixelOffsetY - 32;
 
 						// The grab offset is measured from the object's drawn top-left, one tile
 						// left and up from DX*64 + PX and DY*32 + PY.
@@ -654,7 +881,7 @@ namespace Overlay {
 				var scaledY = point.Item2;
 
 				int dropX = scaledX - 64 - frameRate - dragOffsetX;
-				int dropY = scaledY - 32 - boardOffsetY - dragOffsetY;
+				int dropY = scaledY - 32 - pixelOffsetY - dragOffsetY;
 				// Columns are counted in half-tiles, hence HoverX * 2. Adding 16 before dividing
 				// rounds to the nearest 32 px step. Example: HoverX = 3 and dropX = 40 give 6 +
 				// CeilDivide(56, 32) + 2 = 9.
@@ -708,7 +935,7 @@ namespace Overlay {
 		/// Odd columns are drawn shifted by half a tile (32, 16). SortY goes back to 0 to undo the
 		/// 1000 given while dragging.
 		/// </summary>
-		void UpdateObjectOffset(long bh) {
+		internal void UpdateObjectOffset(long bh) {
 			if(!GameObjectMap().ContainsKey(bh))
 				return;
 			var g = GameObjectMap()[bh];
@@ -738,31 +965,31 @@ namespace Overlay {
 			// With a top toolbar present, each function key triggers its tab so the toolbar
 			// highlight stays in sync. Without it, the panel is opened directly.
 			if(f.KeyCode == Keys.F1) {
-				if(topToolbar is not null) { topToolbar.GetHomeTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton1.TriggerClick(); }
 				else ShowHomePanel(e, f);
 			}
 			if(f.KeyCode == Keys.F2) {
-				if(topToolbar is not null) { topToolbar.GetCommandTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton2.TriggerClick(); }
 				else this.ShowCommandPanel(e, f);
 			}
 			if(f.KeyCode == Keys.F3) {
-				if(topToolbar is not null) { topToolbar.GetFileTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton3.TriggerClick(); }
 				else this.ShowFilePanel(e, f);
 			}
 			if(f.KeyCode == Keys.F4) {
-				if(topToolbar is not null) { topToolbar.GetOptionsTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton4.TriggerClick(); }
 				else this.ShowOptionsPanel(e, f);
 			}
 			if(f.KeyCode == Keys.F5) {
-				if(topToolbar is not null) { topToolbar.GetHistoryTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton5.TriggerClick(); }
 				else this.OnHistoryClick(e, f);
 			}
 			if(f.KeyCode == Keys.F6) {
-				if(topToolbar is not null) { topToolbar.GetUpdateTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton6.TriggerClick(); }
 				else this.OnUpdateClick(e, f);
 			}
 			if(f.KeyCode == Keys.F7) {
-				if(topToolbar is not null) { topToolbar.GetSettingsTab().Trigger(); }
+				if(topToolbar is not null) { topToolbar.ToolButton7.TriggerClick(); }
 				else this.ShowSettingsPanel(e, f);
 			}
 			if(f.KeyCode == Keys.F8) {

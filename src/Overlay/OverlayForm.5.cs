@@ -14,6 +14,67 @@ namespace Overlay
 {
     public partial class OverlayForm : Form
     {
+        private Thread renderThread;
+        private long lastTickMs;
+        private double accumulatedMs;
+        private double moveSpeedFactor;
+        private int movementStep;
+        private bool isRendering;
+        private bool forceRender;
+        private bool postDrawPending;
+        private bool layoutDirty;
+        private bool overlayDirty;
+        private bool hasMovingObjects;
+        private bool TimingEnabled;
+        private int frameSamples;
+        private double frameMsTotal;
+        private double frameMsMax;
+        private double lastDrawMs;
+        private int drawSamples;
+        private double drawMsTotal;
+        private double drawMsMax;
+        private long lastReportTick;
+        private int reportIndex;
+        private int skippedFrames;
+        private double endDrawMsTotal;
+        private double presentMsTotal;
+        private int renderErrors;
+        private double extraMsTotal1;
+        private double extraMsTotal2;
+        private int PeakCount;
+        private int bannerAlpha;
+        private long timingStartTick;
+        private int timingFrameCount;
+        private double timingTotalMs;
+        private double timingMaxMs;
+        private int timingSampleCount;
+        private double timingRenderMs;
+        private double timingPresentMs;
+        private int timingSlowFrames;
+        private readonly Dictionary<string, long> stageSuppressUntil = new();
+        private int effectiveScrollX;
+        private int effectiveScrollY;
+        private float scaleX;
+        private float scaleY;
+        private int frameRate;
+        private int pixelOffsetY;
+        private int dragX;
+        private int dragY;
+        private float cameraCenterX;
+        private float cameraCenterY;
+        private float OffsetX;
+        private float OffsetY;
+        private bool isLeftDown;
+        private bool isRightDown;
+        private float FlashOffsetX;
+        private float FlashOffsetY;
+        private bool showHighlight;
+        private Vortice.Direct2D1.ID2D1SolidColorBrush maskBrush;
+        private Vortice.Direct2D1.ID2D1SolidColorBrush highlightFillBrush;
+        private Vortice.Direct2D1.ID2D1SolidColorBrush highlightStrokeBrush;
+
+        private bool panelsBuilt;
+
         public void RebuildPanels()
         {
             // 防止重复调用
@@ -40,7 +101,7 @@ namespace Overlay
                     footerPanel.Controls.Remove(inputBox);
                 }
 
-                topToolbar = new ToolbarPanel
+                topToolbar = new ShimmerBar
                 {
                     Dock = DockStyle.Bottom
                 };
@@ -48,7 +109,7 @@ namespace Overlay
                 // inward, so bottomToolbar ends up above topToolbar.
                 Controls.Add(topToolbar);
 
-                bottomToolbar = new ChatPanel(chatLog, inputBox)
+                bottomToolbar = new ConversationView(chatLog, inputBox)
                 {
                     Dock = DockStyle.Bottom,
                     Height = 180
@@ -56,29 +117,29 @@ namespace Overlay
                 bottomToolbar.MinimumSize = new Size(0, 80);
                 Controls.Add(bottomToolbar);
 
-                topToolbar.LinkedControl = bottomToolbar;
+                topToolbar.ResizeTarget = bottomToolbar;
 
                 // 绑定事件
-                topToolbar.HomeButton(OnHomeAction);
+                topToolbar.HeightChanged += OnHomeAction;
                 bottomToolbar.SizeChanged += OnChatPanelResized;
-                topToolbar.FileButton(OnFileAction);
+                topToolbar.Clicked += FocusOutputBox;
 
                 // 托管面板 Click 事件处理
-                BindClick(topToolbar.HomeButton(), ShowHomePanel);
-                BindClick(topToolbar.CommandButton(), ShowCommandPanel);
-                BindClick(topToolbar.FileButton(), ShowFilePanel);
-                BindClick(topToolbar.OptionsButton(), ShowOptionsPanel);
-                BindClick(topToolbar.HistoryButton(), OnHistoryClick);
-                BindClick(topToolbar.UpdateButton(), OnUpdateClick);
-                BindClick(topToolbar.SettingsButton(), ShowSettingsPanel);
-                BindClick(topToolbar.NewTabButton(), OnNewTabClick);
-                BindClick(topToolbar.DataButton(), ShowDataPanel);
-                BindClick(topToolbar.ViewerButton(), OpenViewerWindowWithLog);
-                BindClick(topToolbar.SearchButton(), ShowSearchPanel);
+                BindClick(topToolbar.ToolButton1, ShowHomePanel);
+                BindClick(topToolbar.ToolButton2, ShowCommandPanel);
+                BindClick(topToolbar.ToolButton3, ShowFilePanel);
+                BindClick(topToolbar.ToolButton4, ShowOptionsPanel);
+                BindClick(topToolbar.ToolButton5, OnHistoryClick);
+                BindClick(topToolbar.ToolButton6, OnUpdateClick);
+                BindClick(topToolbar.ToolButton7, ShowSettingsPanel);
+                BindClick(topToolbar.ToolButton8, OnNewTabClick);
+                BindClick(topToolbar.ToolButton9, ShowDataPanel);
+                BindClick(topToolbar.ToolButton10, OpenViewerWindowWithLog);
+                BindClick(topToolbar.ToolButton11, ShowSearchPanel);
 
                 // 输入框鼠标事件
-                topToolbar.InputField().MouseDown += ShowOptionsPanel;
-                topToolbar.InputField().MouseUp += OnIndicatorMouseDown;
+                topToolbar.ToolButton12.MouseDown += ShowOptionsPanel;
+                topToolbar.ToolButton12.MouseUp += OnIndicatorMouseDown;
             }
             catch (Exception ex)
             {
@@ -94,48 +155,48 @@ namespace Overlay
             // Percent is capped at 100, and b <= 0 gives 0. The long cast stops a * 100 from
             // overflowing. Example: a = 30_000_000, b = 40_000_000 gives 75.
             int p = b > 0 ? (int)Math.Min(100, (long)a * 100 / b) : 0;
-            topToolbar.ProgressView().Percent = p;
-            topToolbar.ProgressView().ShowProgress(a, b);
+            topToolbar.Badge.Percent = p;
+            topToolbar.Badge.SetDetail(a, b);
         }
 
         // 请求重绘进度面板
         public void RefreshProgress()
         {
-            topToolbar?.ProgressView().Invalidate();
+            topToolbar?.Badge.Invalidate();
         }
 
         public void SetBounds(int a, int b)
         {
             if (topToolbar == null) return;
-            topToolbar.ProgressView().RangeStart = a;
-            topToolbar.ProgressView().RangeEnd = b;
+            topToolbar.Badge.Value = a;
+            topToolbar.Badge.Total = b;
         }
 
         public void SetCounter(long a)
         {
             if (topToolbar == null) return;
-            topToolbar.CounterView().Value = a;
+            topToolbar.Overflow.Value = a;
         }
 
         public void SetLevel(int a)
         {
             if (topToolbar == null) return;
-            topToolbar.UpdateButton().Level = a;
+            topToolbar.ToolButton6.BadgeCount = a;
         }
 
         // 停止覆盖面板上的动画并重绘
         public void RefreshViews()
         {
-            topToolbar?.StopAnimations();
+            topToolbar?.Rebuild();
             ((Control)topToolbar)?.Invalidate();
             ((Control)bottomToolbar)?.Invalidate();
         }
 
         private void RaiseLoaded()
         {
-            try { LayoutConsole(this, EventArgs.Empty); }
+            try { LayoutBoardControls(this, EventArgs.Empty); }
             catch { }
-            try { if (isBorderlessMode) RunStatusUpdateAsync(StringTable.GetString623()); }
+            try { if (isBorderlessMode) ShowStatusLater(StringTable.GetString623()); }
             catch { }
         }
 
@@ -190,8 +251,8 @@ namespace Overlay
                 // is clamped to [0, max].
                 int mapStartWorldX = mcCo.OX * 64 + (mcCo.hX ? 32 : 0) + mcCo.PX;
                 int mapStartWorldY = mcCo.OY * 32 + mcCo.PY;
-                int maxLeft = Math.Max(0, (mapWidth2 - GetColumnCount() + 3) * 64 + 64);
-                int maxTop = Math.Max(0, (mapHeight2 - GetRowCount() + 3) * 32 + 32);
+                int maxLeft = Math.Max(0, (mapWidth2 - ViewWidth + 3) * 64 + 64);
+                int maxTop = Math.Max(0, (mapHeight2 - ViewHeight + 3) * 32 + 32);
                 camLeft = Math.Clamp(mapStartWorldX - ((GetHalfColumnCount() * 64) - 64), 0, maxLeft);
                 camTop = Math.Clamp(mapStartWorldY - ((GetHalfRowCount() * 32) - 32), 0, maxTop);
             }
@@ -512,6 +573,96 @@ namespace Overlay
             return false;
         }
 
+        /// <summary>
+        /// Creates the device and the factories, then runs the frame loop on a background thread.
+        /// A device that can't be made is logged, and the loop still runs: RebuildSwapChain keeps
+        /// the size queued until there is a device, and nothing is drawn meanwhile.
+        /// </summary>
+        private void StartRenderLoop()
+        {
+            try
+            {
+                CreateDevices();
+            }
+            catch (Exception ex)
+            {
+                try { Logger.Log(StringTable.DeviceCreateFailed(), ex, MapName); } catch { }
+            }
+            renderThread = new Thread(RunRenderLoop) { IsBackground = true };
+            renderThread.Start();
+        }
+
+        /// <summary>
+        /// The per-frame object pass, run before each frame is drawn: the last frame's sprites go
+        /// back to the pool, moving objects take their step, each object queues the sprites of its
+        /// current frame, and so does the preview of an item dragged over the board. A failing
+        /// object is logged and does not stop the others.
+        /// </summary>
+        private void UpdateGameObjects()
+        {
+            SpritePool.ReturnAll(activeItems);
+            activeItems.Clear();
+            bool moving = false;
+            foreach (var kv in GameObjectMap())
+            {
+                Quavarex.GameObject gameObject = kv.Value;
+                if (gameObject.SX != 0 || gameObject.SY != 0)
+                {
+                    MoveObject(gameObject);
+                    moving = true;
+                }
+                RunAnimationAsync(gameObject).ContinueWith(MenuActions.Instance.LogTaskFailure, (this, gameObject, StringTable.AnimationTaskName()), System.Threading.Tasks.TaskContinuationOptions.OnlyOnFaulted);
+            }
+            hasMovingObjects = moving;
+            ResolveHoverTarget();
+        }
+
+        /// <summary>
+        /// Walks a moving object toward its target (TX and tHalfX, TY) at SX/SY pixels per 16 ms
+        /// of frame time, so the pace does not depend on the frame rate. X runs in half tiles of
+        /// 32 px (hX is the half), Y in rows of 32 px, and PX/PY hold the pixels walked into the
+        /// next cell. An axis that reaches its target stops there with its offset cleared.
+        /// </summary>
+        private void MoveObject(Quavarex.GameObject gameObject)
+        {
+            gameObject.moveBudget += moveSpeedFactor / 16.0;
+            int steps = (int)gameObject.moveBudget;
+            gameObject.moveBudget -= steps;
+            if (steps == 0) return;
+            if (gameObject.SX != 0)
+            {
+                int half = gameObject.OX * 2 + (gameObject.hX ? 1 : 0);
+                int targetHalf = gameObject.TX * 2 + (gameObject.tHalfX ? 1 : 0);
+                int pixels = gameObject.PX + gameObject.SX * steps;
+                half += pixels / 32;
+                pixels %= 32;
+                if (gameObject.SX > 0 ? half >= targetHalf : half <= targetHalf)
+                {
+                    half = targetHalf;
+                    pixels = 0;
+                    gameObject.SX = 0;
+                }
+                gameObject.OX = half >> 1;
+                gameObject.hX = (half & 1) != 0;
+                gameObject.PX = pixels;
+            }
+            if (gameObject.SY != 0)
+            {
+                int row = gameObject.OY;
+                int pixels = gameObject.PY + gameObject.SY * steps;
+                row += pixels / 32;
+                pixels %= 32;
+                if (gameObject.SY > 0 ? row >= gameObject.TY : row <= gameObject.TY)
+                {
+                    row = gameObject.TY;
+                    pixels = 0;
+                    gameObject.SY = 0;
+                }
+                gameObject.OY = row;
+                gameObject.PY = pixels;
+            }
+        }
+
         private void RunRenderLoop()
         {
             FrameStats.BeginSession();
@@ -578,7 +729,7 @@ namespace Overlay
                     }
                 }
 
-                bool hasWork = hasMovingObjects || EffectMode != 0 || layoutDirty || overlayDirty || NetworkSession.Instance().HasPending() || HasPendingWork() || HasRecentChat();
+                bool hasWork = hasMovingObjects || EffectMode != 0 || layoutDirty || overlayDirty || NotificationHub.Instance.HasEntries || HasPendingWork() || HasRecentChat();
                 // A frame is drawn when work is pending, an animation step is due, caching is off,
                 // nothing has been presented yet, a post-draw task waits, or frameCount was
                 // exactly 1 when swapped to 0. The exchange always clears the counter, so a
@@ -781,6 +932,202 @@ namespace Overlay
             }
         }
 
+        /// <summary>Asks the frame loop to draw the next frame even when nothing else changed.</summary>
+        public void MarkRedrawPending()
+        {
+            Interlocked.Exchange(ref frameCount, 1);
+        }
+
+        /// <summary>The board zoom, 1.0 to 2.5 (Alt+wheel, Alt+0 resets it).</summary>
+        private float GetEffectiveScale()
+        {
+            return fadeAmount;
+        }
+
+        /// <summary>
+        /// Turns a canvas point into the unzoomed board point the mouse code works in: the inverse
+        /// of the camera transform, shifted back by the camera offset (scaleX, scaleY) so that at
+        /// zoom 1 a point maps to itself.
+        /// </summary>
+        private (int, int) ScalePoint(int x, int y)
+        {
+            return ((int)((x - OffsetX) / alpha + scaleX), (int)((y - OffsetY) / alpha + scaleY));
+        }
+
+        /// <summary>Whole 64 px tile columns visible across the window at the current zoom.</summary>
+        public int ViewWidth
+        {
+            get { return (int)(ClientSize.Width / 64 / Math.Max(GetEffectiveScale(), 0.01f)); }
+        }
+
+        /// <summary>
+        /// Whole 32 px tile rows visible at the current zoom, in the window height left above the
+        /// toolbars (at least one pixel).
+        /// </summary>
+        public int ViewHeight
+        {
+            get
+            {
+                int toolbarHeight = topToolbar != null && bottomToolbar != null ? topToolbar.Height + bottomToolbar.Height : contentPanel.Height;
+                return (int)(Math.Max(1, ClientSize.Height - toolbarHeight) / 32 / Math.Max(GetEffectiveScale(), 0.01f));
+            }
+        }
+
+        private int GetHalfColumnCount()
+        {
+            return ViewWidth / 2;
+        }
+
+        private int GetHalfRowCount()
+        {
+            return ViewHeight / 2;
+        }
+
+        /// <summary>
+        /// A lightning flash of the weather effect shakes the view: while flashLevel is up, the
+        /// offsets jitter by up to 6 px times the flash level; otherwise they rest at 0.
+        /// </summary>
+        private void UpdateFlash()
+        {
+            float shake = EffectMode != 0 ? flashLevel * 6f : 0f;
+            FlashOffsetX = shake > 0.1f ? (float)(random.NextDouble() * 2.0 - 1.0) * shake : 0f;
+            FlashOffsetY = shake > 0.1f ? (float)(random.NextDouble() * 2.0 - 1.0) * shake : 0f;
+        }
+
+        /// <summary>One stage of the timing report: its name and its summed milliseconds.</summary>
+        private static string FormatDuration(KeyValuePair<string, double> stage)
+        {
+            return stage.Key + StringTable.StageTimeSeparator() + stage.Value.ToString(StringTable.GetString215());
+        }
+
+        /// <summary>
+        /// Draws the recent messages (AddRecentMessage) stacked at the bottom left of the board, the
+        /// newest lowest, each on a dark strip. A message fades out over its last second and is
+        /// dropped once its time is up, which lets the loop go idle again.
+        /// </summary>
+        private void DrawNotificationStack()
+        {
+            DrawCommand[] commands;
+            long now = Environment.TickCount64;
+            lock (bitmapLock)
+            {
+                drawCommands.RemoveAll(command => now - command.StartTicks >= command.Duration);
+                if (drawCommands.Count == 0) return;
+                commands = drawCommands.ToArray();
+            }
+            RebuildTextFormats();
+            var prev = RenderTarget.Transform;
+            RenderTarget.Transform = System.Numerics.Matrix3x2.Identity;
+            try
+            {
+                if (overlayResource1 == null)
+                    overlayResource1 = RenderTarget.CreateSolidColorBrush(new Vortice.Mathematics.Color4(0f, 0f, 0f, 0.5f));
+                if (overlayResource2 == null)
+                    overlayResource2 = RenderTarget.CreateSolidColorBrush(new Vortice.Mathematics.Color4(1f, 1f, 1f, 1f));
+                // The canvas reaches one tile (64 x 32 px) past the board's left and top edges.
+                float left = 64 + 12;
+                float bottom = 32 + headerPanel.Height - 12;
+                for (int i = commands.Length - 1, line = 1; i >= 0; i--, line++)
+                {
+                    DrawCommand command = commands[i];
+                    long remaining = command.Duration - (now - command.StartTicks);
+                    float fade = remaining > 1000 ? 1f : remaining / 1000f;
+                    var strip = new Vortice.Mathematics.Rect(left, bottom - line * 26, 400f, 22f);
+                    overlayResource1.Color = new Vortice.Mathematics.Color4(0f, 0f, 0f, 0.5f * fade);
+                    RenderTarget.FillRectangle(strip, overlayResource1);
+                    overlayResource2.Color = new Vortice.Mathematics.Color4(command.Color.R, command.Color.G, command.Color.B, fade);
+                    RenderTarget.DrawText(command.Text, HudTextFormat, new Vortice.Mathematics.Rect(left + 6, strip.Y + 2, 388f, 18f), overlayResource2, Vortice.Direct2D1.DrawTextOptions.Clip);
+                }
+            }
+            finally
+            {
+                RenderTarget.Transform = prev;
+            }
+        }
+
+        /// <summary>
+        /// Draws the status text set by SetStatusText as a banner centred at the top of the board,
+        /// sized to the text. The empty marker (SetStatusText(null) stores it) draws nothing.
+        /// </summary>
+        private void DrawBanner()
+        {
+            string text = activeProfile;
+            if (text == StringTable.GetString31()) return;
+            RebuildTextFormats();
+            var prev = RenderTarget.Transform;
+            RenderTarget.Transform = System.Numerics.Matrix3x2.Identity;
+            try
+            {
+                if (overlayResource3 == null)
+                    overlayResource3 = RenderTarget.CreateSolidColorBrush(new Vortice.Mathematics.Color4(0f, 0f, 0f, 0.6f));
+                if (overlayResource4 == null)
+                    overlayResource4 = RenderTarget.CreateSolidColorBrush(new Vortice.Mathematics.Color4(1f, 1f, 1f, 1f));
+                using (var layout = dwriteFactory.CreateTextLayout(text, HudTextFormat, Math.Max(64, headerPanel.Width - 48), 200f))
+                {
+                    float width = layout.Metrics.Width + 24;
+                    float height = layout.Metrics.Height + 12;
+                    float left = 64 + (headerPanel.Width - width) / 2;
+                    float top = 32 + 8;
+                    FillRoundedRect(RenderTarget, overlayResource3, new Rectangle((int)left, (int)top, (int)width, (int)height), 8, d2dFactory);
+                    RenderTarget.DrawTextLayout(new System.Numerics.Vector2(left + 12, top + 6), layout, overlayResource4, Vortice.Direct2D1.DrawTextOptions.None);
+                }
+            }
+            finally
+            {
+                RenderTarget.Transform = prev;
+            }
+        }
+
+        /// <summary>
+        /// Saves the frame just drawn as a screenshot. The back buffer holds the whole frame only
+        /// between EndDraw and Present, so it is copied out here through a CPU-readable texture; the
+        /// board part of it (the canvas reaches one tile past the board's left and top edges, at the
+        /// swap chain's scale) is written to a PNG on a worker thread.
+        /// </summary>
+        private void RunPostDrawTask()
+        {
+            using var backBuffer = swapChain.GetBuffer<Vortice.Direct3D11.ID3D11Texture2D>(0);
+            var description = backBuffer.Description;
+            description.MipLevels = 1;
+            description.ArraySize = 1;
+            description.SampleDescription = new Vortice.DXGI.SampleDescription(1, 0);
+            description.Usage = Vortice.Direct3D11.ResourceUsage.Staging;
+            description.BindFlags = Vortice.Direct3D11.BindFlags.None;
+            description.CPUAccessFlags = Vortice.Direct3D11.CpuAccessFlags.Read;
+            description.MiscFlags = Vortice.Direct3D11.ResourceOptionFlags.None;
+            using var staging = d3dDevice.CreateTexture2D(description);
+            using var context = d3dDevice.ImmediateContext;
+            context.CopyResource(staging, backBuffer);
+            var mapped = context.Map(staging, 0, Vortice.Direct3D11.MapMode.Read, Vortice.Direct3D11.MapFlags.None);
+            byte[] pixels;
+            try
+            {
+                pixels = new byte[mapped.RowPitch * description.Height];
+                System.Runtime.InteropServices.Marshal.Copy(mapped.DataPointer, pixels, 0, pixels.Length);
+            }
+            finally
+            {
+                context.Unmap(staging, 0);
+            }
+            float bufferScale = snapWidth > 0 ? (float)snapX / snapWidth : 1f;
+            int left = (int)(64 * bufferScale);
+            int top = (int)(32 * bufferScale);
+            var saver = new PixelBufferSaver
+            {
+                Owner = this,
+                Pixels = pixels,
+                Stride = (int)mapped.RowPitch,
+                Left = left,
+                Top = top,
+                Width = Math.Min((int)(headerPanel.Width * bufferScale), (int)description.Width - left),
+                Height = Math.Min((int)(headerPanel.Height * bufferScale), (int)description.Height - top),
+                // The saver swaps red and blue unless this is set; the swap chain's buffers are
+                // RGBA, which the PNG writer needs as BGRA.
+                NeedsChannelSwap = description.Format == Vortice.DXGI.Format.B8G8R8A8_UNorm
+            };
+            System.Threading.Tasks.Task.Run(saver.SaveBitmap);
+        }
+
         public void DrawText2(string a, Vortice.DirectWrite.IDWriteTextFormat b, Vortice.Mathematics.Rect e, Vortice.Direct2D1.ID2D1Brush g, Vortice.Direct2D1.DrawTextOptions k = Vortice.Direct2D1.DrawTextOptions.None)
         {
             if (string.IsNullOrEmpty(a) || RenderTarget == null) return;
@@ -844,9 +1191,7 @@ namespace Overlay
         // 检查单元格是否有效（边界检查）
         private bool IsInBounds(int ki, int kj)
         {
-            // This bounds-checks against mapWidth/mapHeight, which are separate from
-            // mapWidth2/mapHeight2 used by the camera.
-            return ki >= 0 && ki < mapWidth && kj >= 0 && kj < mapHeight;
+            return ki >= 0 && ki < mapWidth2 && kj >= 0 && kj < mapHeight2;
         }
 
         private bool IsPassable(int ki, int kj)

@@ -18,67 +18,107 @@ using Rect = Vortice.Mathematics.Rect;
 
 public partial class OverlayForm : Form
 {
-	[DllImport("user32.dll")]
-	private static extern bool ShowWindow(IntPtr p0, int p1);
+	private IDWriteTextFormat HudTextFormat;
+	private IDWriteTextFormat SecondaryTextFormat;
+	private IDWriteTextFormat NameTagFormat;
+	private IDWriteTextFormat BubbleTextFormat;
+	private IDWriteTextFormat StatusTextFormat;
+	private IDWriteTextFormat ChatTextFormat;
+	private string lastFontName;
+	private string textFormatFontName;
+	private object labelTarget;
+	private ID2D1SolidColorBrush WhiteBrush;
+	private ID2D1SolidColorBrush ShadowBrush;
+	private ID2D1SolidColorBrush HudBrush;
+	private ID2D1SolidColorBrush StatusBrush;
+	private ID2D1SolidColorBrush chatBackgroundBrush;
+	private ID2D1SolidColorBrush chatTextBrush;
 
-	[DllImport("user32.dll")]
-	private static extern uint GetWindowThreadProcessId(IntPtr p0, out uint p1);
+	/// <summary>
+	/// Creates the board's text formats on first use and again whenever FontFamily changes; the
+	/// old formats, and the name labels drawn with them, are released first. Names and labels are
+	/// centred in their boxes.
+	/// </summary>
+	private void RebuildTextFormats()
+	{
+		if(HudTextFormat != null && textFormatFontName == FontFamily)
+		{
+			return;
+		}
 
-	[DllImport("user32.dll")]
-	private static extern bool SetForegroundWindow(IntPtr p0);
+		HudTextFormat?.Dispose();
+		SecondaryTextFormat?.Dispose();
+		NameTagFormat?.Dispose();
+		BubbleTextFormat?.Dispose();
+		StatusTextFormat?.Dispose();
+		ClearBitmapCache();
+		HudTextFormat = dwriteFactory.CreateTextFormat(FontFamily, 14f);
+		SecondaryTextFormat = dwriteFactory.CreateTextFormat(FontFamily, 14f);
+		NameTagFormat = dwriteFactory.CreateTextFormat(FontFamily, 12f);
+		NameTagFormat.TextAlignment = TextAlignment.Center;
+		BubbleTextFormat = dwriteFactory.CreateTextFormat(FontFamily, 12f);
+		BubbleTextFormat.TextAlignment = TextAlignment.Center;
+		StatusTextFormat = dwriteFactory.CreateTextFormat(FontFamily, FontWeight.Bold, FontStyle.Normal, FontStretch.Normal, 14f);
+		textFormatFontName = FontFamily;
+	}
 
-	[DllImport("user32.dll")]
-	private static extern IntPtr MonitorFromWindow(IntPtr p0, uint p1);
+	/// <summary>
+	/// A name label as DrawScene otherwise draws it by hand (shadow one pixel down and right),
+	/// drawn once per name into a 182 x 18 bitmap kept in bitmapCache. Labels belong to the render
+	/// target, so a new target starts a new cache, and past 512 names the cache starts over. Gives
+	/// null for an empty name or when the target can't make the bitmap.
+	/// </summary>
+	private ID2D1Bitmap GetLabelBitmap(string name)
+	{
+		if(string.IsNullOrEmpty(name))
+		{
+			return null;
+		}
 
-	[DllImport("shcore.dll")]
-	private static extern int GetDpiForMonitor(
-		IntPtr p0,
-		int p1,
-		out uint p2,
-		out uint p3);
+		if(!ReferenceEquals(labelTarget, RenderTarget) || bitmapCache.Count >= 512)
+		{
+			ClearBitmapCache();
+			labelTarget = RenderTarget;
+		}
 
-	[DllImport("kernel32")]
-	public static extern long WritePrivateProfileString(
-		string p0,
-		string p1,
-		string p2,
-		string p3);
+		if(!bitmapCache.TryGetValue(name, out ID2D1BitmapRenderTarget label))
+		{
+			try
+			{
+				label = RenderTarget.CreateCompatibleRenderTarget(new Vortice.Mathematics.Size(182f, 18f), null, null, CompatibleRenderTargetOptions.None);
+			}
+			catch(SharpGenException)
+			{
+				return null;
+			}
 
-	[DllImport("kernel32")]
-	public static extern int GetPrivateProfileString(
-		string p0,
-		string p1,
-		string p2,
-		StringBuilder p3,
-		int p4,
-		string p5);
+			label.BeginDraw();
+			label.Clear(new Color4(0f, 0f, 0f, 0f));
+			label.DrawText(name, BubbleTextFormat, new Rect(1f, 1f, 180f, 16f), ShadowBrush, DrawTextOptions.Clip);
+			label.DrawText(name, BubbleTextFormat, new Rect(0f, 0f, 180f, 16f), WhiteBrush, DrawTextOptions.Clip);
+			label.EndDraw();
+			bitmapCache[name] = label;
+		}
 
-	[DllImport("user32.dll", CharSet = CharSet.Unicode)]
-	private static extern bool GetMonitorInfoW(
-		IntPtr p0,
-		ref MonitorInfo p1);
+		return label.Bitmap;
+	}
 
-	[DllImport("user32.dll", CharSet = CharSet.Auto)]
-	private static extern int SendMessage(IntPtr p0, int p1, IntPtr p2, ref Point p3);
+	/// <summary>Releases the name labels of GetLabelBitmap.</summary>
+	private void ClearBitmapCache()
+	{
+		foreach(var label in bitmapCache.Values)
+		{
+			try
+			{
+				label?.Dispose();
+			}
+			catch
+			{
+			}
+		}
 
-	[DllImport("user32.dll", CharSet = CharSet.Auto)]
-	private static extern int SendMessage(IntPtr p0, int p1, int p2, int p3);
-
-	[DllImport("user32.dll")]
-	private static extern bool GetScrollInfo(IntPtr p0, int p1, ref ScrollInfo p2);
-
-	[DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-	private static extern bool Shell_NotifyIcon(int p0, ref NotifyIconData p1);
-
-	[DllImport("user32.dll")]
-	private static extern IntPtr SetWindowsHookEx(int p0, HookProc p1,
-		IntPtr p2, uint p3);
-
-	[DllImport("user32.dll")]
-	private static extern IntPtr CallNextHookEx(IntPtr p0, int p1, IntPtr p2, IntPtr p3);
-
-	[DllImport("user32.dll")]
-	private static extern bool GetWindowRect(IntPtr p0, out WindowRect p1);
+		bitmapCache.Clear();
+	}
 
 	/// <summary>
 	/// Draws one overlay frame in a fixed order: HUD readout, name tags and level badges, status
@@ -572,7 +612,7 @@ public partial class OverlayForm : Form
 		try
 		{
 			// Status effects are refreshed once per frame, before the loop reads them per object.
-			NetworkSession.GetInstance().Refresh();
+			NotificationHub.Instance.Update();
 
 			foreach(var keyValuePair in GameObjectMap())
 			{
@@ -582,33 +622,33 @@ public partial class OverlayForm : Form
 					continue;
 				}
 
-				List<StatusEffect> list = NetworkSession.GetInstance().GetStatusEffects(gameObject.no);
+				List<TimedEntry> list = NotificationHub.Instance.GetEntries(gameObject.no);
 				if(list.Count == 0)
 				{
 					continue;
 				}
 
-				foreach(StatusEffect statusEffect in list)
+				foreach(TimedEntry statusEffect in list)
 				{
 					Color4 value;
-					switch(statusEffect.GetKind())
+					switch(statusEffect.Kind)
 					{
 						case StatusKind.Narrowband:
 							// Color follows the effect kind. Alpha comes from the effect, so each
 							// label can fade on its own.
-							value = new Color4(1f, 0.85f, 0f, statusEffect.GetAlpha());
+							value = new Color4(1f, 0.85f, 0f, statusEffect.Opacity);
 							break;
 						case StatusKind.Mediumband:
-							value = new Color4(0f, 1f, 0f, statusEffect.GetAlpha());
+							value = new Color4(0f, 1f, 0f, statusEffect.Opacity);
 							break;
 						case StatusKind.Wideband:
-							value = new Color4(1f, 0f, 0f, statusEffect.GetAlpha());
+							value = new Color4(1f, 0f, 0f, statusEffect.Opacity);
 							break;
 						case StatusKind.Fullband:
-							value = new Color4(1f, 0.65f, 0f, statusEffect.GetAlpha());
+							value = new Color4(1f, 0.65f, 0f, statusEffect.Opacity);
 							break;
 						default:
-							value = new Color4(1f, 1f, 1f, statusEffect.GetAlpha());
+							value = new Color4(1f, 1f, 1f, statusEffect.Opacity);
 							break;
 					}
 
@@ -628,9 +668,9 @@ public partial class OverlayForm : Form
 					// keeps several labels from stacking on one line.
 					float x = gameObject.DX * 64 + 5 + pixelX;
 					float y = (gameObject.DY - 1) * 32 + gameObject.PY
-						- gameObject.EY / 4 + statusEffect.GetOffsetY();
+						- gameObject.EY / 4 + statusEffect.Offset;
 					var rect = new Rect((int)x, (int)y, 100f, 24f);
-					RenderTarget.DrawText(statusEffect.GetText(), textFormat, rect, id2D1SolidColorBrush,
+					RenderTarget.DrawText(statusEffect.Message, textFormat, rect, id2D1SolidColorBrush,
 						DrawTextOptions.None);
 				}
 			}
@@ -675,8 +715,8 @@ public partial class OverlayForm : Form
 	}
 
 	/// <summary>
-	/// Packs four 16-bit fields into one 64-bit key: bitmap id in bits 48-63, then the data's Red,
-	/// Green and Blue fields in 32-47, 16-31 and 0-15. Each is masked to 16 bits, so values above
+	/// Packs four 16-bit fields into one 64-bit key: bitmap id in bits 48-63, then the data's tint
+	/// red, green and blue (SourceTop, SourceRight, SourceBottom) in 32-47, 16-31 and 0-15. Each is masked to 16 bits, so values above
 	/// 65535 collide. A sprite or data of null maps to 0.
 	/// </summary>
 	private static long GetObjectKey(Sprite a)
@@ -689,8 +729,8 @@ public partial class OverlayForm : Form
 		// The top field is shifted into the sign bit, so a bitmap id of 0x8000 or more yields a
 		// negative key.
 		return (long)(a.GetBitmapId() & 65535u) << 48
-			| (long)(a.GetData().Red & 65535u) << 32
-			| (long)(a.GetData().Green & 65535u) << 16
-			| (a.GetData().Blue & 65535u);
+			| (long)(a.GetData().SourceTop & 65535u) << 32
+			| (long)(a.GetData().SourceRight & 65535u) << 16
+			| (a.GetData().SourceBottom & 65535u);
 	}
 }

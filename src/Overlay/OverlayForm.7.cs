@@ -12,6 +12,25 @@ namespace Overlay
 {
 	public partial class OverlayForm : Form
 	{
+		private ID2D1BitmapRenderTarget cacheTarget;
+		private ID2D1BitmapRenderTarget overlayTarget;
+		private object cachedDevice;
+		private object overlayDevice;
+		private int cachedWidth;
+		private int cachedHeight;
+		private int overlayWidth;
+		private int overlayHeight;
+		private bool cap;
+		private string can;
+		private int errorCount;
+		private int overlayDrawCount;
+		private int lastOverlayDrawCount;
+		private int frameTick;
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<long, int> retryUntilFrame = new();
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<long, int> failureCounts = new();
+		private int mapWidth2;
+		private int mapHeight2;
+
 		private unsafe void DrawSprites()
 		{
 			if (MapName == StringTable.GetString31())
@@ -26,7 +45,7 @@ namespace Overlay
 			// A statistics line is written once every 4096 frames.
 			if ((frameTick & 4095) == 0)
 			{
-				global::System.Console.WriteLine($"{StringTable.GetString666()}{glyphPool.GetCount()}{StringTable.GetString667()}{entityCache?.Count ?? 0}{StringTable.GetString668()}{cacheEntries.Count}");
+				global::System.Console.WriteLine($"{StringTable.GetString666()}{glyphPool.Count}{StringTable.GetString667()}{entityCache?.Count ?? 0}{StringTable.GetString668()}{cacheEntries.Count}");
 			}
 			global::Vortice.DCommon.PixelFormat pixelFormat = new global::Vortice.DCommon.PixelFormat((global::Vortice.DXGI.Format)87, (global::Vortice.DCommon.AlphaMode)1);
 			global::Vortice.Direct2D1.BitmapProperties bitmapProperties = new global::Vortice.Direct2D1.BitmapProperties(pixelFormat);
@@ -65,11 +84,11 @@ namespace Overlay
 					int num3 = (int)(item.GetData().AtlasY - item.GetData().OffsetY);
 					bool flag3 = false;
 					uint num4 = 0u;
-					if ((item.GetOwner() == null) && (item.GetData().Id == 4u) && (SpriteAtlas != null))
+					if ((item.GetOwner() == null) && (item.GetData().Id == 4u) && (ResourceLoader.ObjectImages != null))
 					{
 						try
 						{
-							List<Frame> list2 = SpriteAtlas.GetFrames(item.GetData().Group);
+							List<Frame> list2 = ResourceLoader.ObjectImages.GetFrames(item.GetData().Group);
 							if (list2 != null)
 							{
 								int num5 = list2[0].GetFrameCount((int)item.GetData().Height);
@@ -111,13 +130,13 @@ namespace Overlay
 					}
 					else if ((object)item.GetBitmap() == null)
 					{
-						if (!ResourceLoader.TileLookup.Contains(item.GetData().Frames[0]))
+						if (!ResourceLoader.EntryIndexA.Contains(item.GetData().Frames[0]))
 						{
 							global::System.Console.WriteLine(StringTable.GetString669(), item.GetBitmapId(), item.GetData().Height, item.GetData().Frames[0]);
 							continue;
 						}
-						SpriteSource source = ResourceLoader.TileLookup.Get(item.GetData().Frames[0]);
-						if (SpriteAtlas == null)
+						SpriteSource source = ResourceLoader.EntryIndexA.GetSource(item.GetData().Frames[0]);
+						if (ResourceLoader.ObjectImages == null)
 						{
 							// With no atlas, frames cannot be resolved, so the whole pass ends
 							// here and not just this sprite.
@@ -125,7 +144,7 @@ namespace Overlay
 						}
 						try
 						{
-							List<Frame> list3 = SpriteAtlas.GetFrames(item.GetData().Group);
+							List<Frame> list3 = ResourceLoader.ObjectImages.GetFrames(item.GetData().Group);
 							if (list3 != null)
 							{
 								int num9 = list3[0].GetFrameCount((int)item.GetData().Height);
@@ -135,7 +154,7 @@ namespace Overlay
 									uint[] array = list3[0].GetFrameIds((int)item.GetData().Height);
 									if ((long)num4 < array.Length)
 									{
-										source = ResourceLoader.TileLookup.Get(array[num4]);
+										source = ResourceLoader.EntryIndexA.GetSource(array[num4]);
 									}
 								}
 								else if ((item.GetData().Id != 4u) && (num9 > 1))
@@ -145,7 +164,7 @@ namespace Overlay
 									uint[] array2 = list3[0].GetFrameIds((int)item.GetData().Height);
 									if ((long)num10 < array2.Length)
 									{
-										source = ResourceLoader.TileLookup.Get(array2[num10]);
+										source = ResourceLoader.EntryIndexA.GetSource(array2[num10]);
 									}
 								}
 							}
@@ -676,6 +695,159 @@ namespace Overlay
 			catch (Exception)
 			{
 			}
+		}
+
+		/// <summary>
+		/// Draws one layer of the visible part of the tile map onto target, cell (HoverX + i,
+		/// HoverY + j) at (i * 64, j * 32). Layer 1 is the ground (the cell's tile SourceX, image
+		/// Height further on in its sheet), drawn into the cached map. Layer 2, drawn every frame,
+		/// holds the cells' second tiles (SourceY) and, while showTileOverlay is on, each cell's
+		/// outline. A tile that fails to draw counts in errorCount; each layer-2 draw counts in
+		/// overlayDrawCount.
+		/// </summary>
+		private void cca(global::Vortice.Direct2D1.ID2D1RenderTarget target, int layer, ref DrawArgs args)
+		{
+			if (layer == 2 && showTileOverlay && outlineBrush == null)
+			{
+				outlineBrush = target.CreateSolidColorBrush(new global::Vortice.Mathematics.Color4(1f, 1f, 1f, 0.35f));
+			}
+			for (int x = (int)HoverX; x < args.MaxColumn; x++)
+			{
+				for (int y = (int)HoverY; y < args.MaxRow; y++)
+				{
+					Tile tile = args.Cells[x, y];
+					float left = (x - (int)HoverX) * 64;
+					float top = (y - (int)HoverY) * 32;
+					uint tileId = layer == 1 ? tile.SourceX : tile.SourceY;
+					if (tileId != 0)
+					{
+						try
+						{
+							global::Vortice.Direct2D1.ID2D1Bitmap bitmap = GetTileBitmap(tileId, layer == 1 ? tile.Height : 0u);
+							if (bitmap != null)
+							{
+								global::Vortice.Mathematics.Size size = bitmap.Size;
+								target.DrawBitmap(bitmap, new global::Vortice.Mathematics.Rect(left, top, size.Width, size.Height), 1f, GetInterpolationMode(), new global::Vortice.Mathematics.Rect(0f, 0f, size.Width, size.Height));
+								if (layer == 2)
+								{
+									overlayDrawCount++;
+								}
+							}
+						}
+						catch (global::SharpGen.Runtime.SharpGenException)
+						{
+							throw;
+						}
+						catch
+						{
+							errorCount++;
+						}
+					}
+					if (layer == 2 && showTileOverlay)
+					{
+						target.DrawRectangle(new global::Vortice.Mathematics.Rect(left, top, 64f, 32f), outlineBrush, 1f);
+						overlayDrawCount++;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The bitmap of one map tile: the tile index names an entry of the tile index
+		/// ResourceLoader.EntryIndexA (a sheet and an image in it), and variant moves that many
+		/// images further on. Sheets and bitmaps are shared with DrawSprites (StreetMapsById,
+		/// bitmapsByKey), a missing sheet or image included. Gives null when there is nothing to
+		/// draw.
+		/// </summary>
+		private unsafe global::Vortice.Direct2D1.ID2D1Bitmap GetTileBitmap(uint tileId, uint variant)
+		{
+			if (!ResourceLoader.EntryIndexA.Contains(tileId))
+			{
+				return null;
+			}
+			SpriteSource source = ResourceLoader.EntryIndexA.GetSource(tileId);
+			if (source == null)
+			{
+				return null;
+			}
+			uint imageIndex = source.Duration + variant;
+			string key = source.FrameCount + StringTable.GetString135() + imageIndex + StringTable.GetString135() + 0;
+			if (bitmapsByKey.TryGetValue(key, out global::Vortice.Direct2D1.ID2D1Bitmap bitmap))
+			{
+				return bitmap;
+			}
+			if (!ResourceLoader.StreetMapsById.TryGetValue(source.FrameCount, out SpriteSheet2 sheet))
+			{
+				sheet = ResourceLoader.LoadStreetMap($"{ResourceLoader.DataFolder}{StringTable.GetString670()}{source.FrameCount.ToString(StringTable.GetString430())}{StringTable.GetString607()}", 0u);
+				ResourceLoader.StreetMapsById[source.FrameCount] = sheet;
+			}
+			PixelImage image = sheet?.GetImage(imageIndex);
+			byte[] pixels = image?.GetPremultipliedPixels();
+			if (pixels != null)
+			{
+				fixed (byte* data = pixels)
+				{
+					bitmap = RenderTarget.CreateBitmap(new global::Vortice.Mathematics.SizeI(image.Width, image.Height), (nint)data, (uint)(image.Width * 4), new global::Vortice.Direct2D1.BitmapProperties(new global::Vortice.DCommon.PixelFormat((global::Vortice.DXGI.Format)87, (global::Vortice.DCommon.AlphaMode)1)));
+				}
+			}
+			bitmapsByKey[key] = bitmap;
+			return bitmap;
+		}
+
+		/// <summary>
+		/// Rebuilds, once per drawn frame, what the later stages and the mouse work from: the
+		/// clickable cells of the visible map (one per cell with ground; the list is replaced, not
+		/// changed, since the mouse reads it on the UI thread) and the sprites of the map's objects
+		/// (a cell's object index names its set in ResourceLoader.ObjectImages; frame 0's parts are
+		/// queued). Then every queued sprite is put in draw order.
+		/// </summary>
+		private void RebuildResults()
+		{
+			List<EffectSource> cells = new List<EffectSource>();
+			if (MapName != StringTable.GetString31() && ResourceLoader.MapLoader.Contains(MapName))
+			{
+				TileGrid grid = ResourceLoader.MapLoader.Load(MapName);
+				Tile[,] map = grid?.GetCells();
+				if (map != null)
+				{
+					int lastColumn = Math.Min(grid.Columns, (int)HoverX + ViewWidth);
+					int lastRow = Math.Min(grid.Rows, (int)HoverY + ViewHeight);
+					for (int x = (int)HoverX; x < lastColumn; x++)
+					{
+						for (int y = (int)HoverY; y < lastRow; y++)
+						{
+							Tile tile = map[x, y];
+							int column = x - (int)HoverX;
+							int row = y - (int)HoverY;
+							// The mouse reads a cell's tile as HoverX + Left / 64 + 1, so cells
+							// start one tile to the left and up of their drawn place.
+							if (tile.SourceX != 0)
+							{
+								cells.Add(new EffectSource((column - 1) * 64, (row - 1) * 32, 64, 32));
+							}
+							List<SpriteData> parts = tile.Width != 0 ? ResourceLoader.ObjectImages.GetSprites(tile.Width, 0u) : null;
+							if (parts != null)
+							{
+								foreach (SpriteData part in parts)
+								{
+									Sprite sprite = SpritePool.Rent();
+									sprite.Reset(column, row, column, row, tile.Width, part);
+									activeItems.Add(sprite);
+								}
+							}
+						}
+					}
+				}
+			}
+			effects = cells;
+			activeItems.RemoveAll(MenuActions.Instance.IsNull);
+			activeItems.Sort(MenuActions.Instance.CompareRecords);
+		}
+
+		/// <summary>Zoomed in, bitmaps are scaled without smoothing so pixel art stays sharp.</summary>
+		private global::Vortice.Direct2D1.BitmapInterpolationMode GetInterpolationMode()
+		{
+			return GetEffectiveScale() > 1f ? global::Vortice.Direct2D1.BitmapInterpolationMode.NearestNeighbor : global::Vortice.Direct2D1.BitmapInterpolationMode.Linear;
 		}
 	}
 }

@@ -5,6 +5,22 @@ namespace Overlay;
 
 public partial class OverlayForm : Form
 {
+	private Particle[] particles;
+	private int ParticleCount;
+	private int lastParticleCount;
+	private float smoothedIntensity;
+	private float fadeProgress;
+	private float flashLevel;
+	private float gust;
+	private bool hasPreviousPointer;
+	private int previousPointerX;
+	private int previousPointerY;
+	private float burstX;
+	private float burstY;
+	private float burstVelocityX;
+	private float burstVelocityY;
+	private float burstLife;
+
 	/// <summary>
 	/// Rebuilds the particle array for effect style type, sized by Intensity clamped to 0..100 (at
 	/// 50, style 1 gets (int)(600*0.5) = 300 particles). Styles 10, 14, 27, 28 and any unlisted
@@ -767,6 +783,88 @@ public partial class OverlayForm : Form
 				burstVelocityX = (float)Math.Cos(angle) * speed;
 				burstVelocityY = (float)Math.Sin(angle) * speed;
 				burstLife = 1f;
+			}
+		}
+	}
+	/// <summary>
+	/// Style 13 moves its own lights: a spent light (alpha 0) comes back with a 1% chance per
+	/// frame at a random spot, with a random hue (Angle, 0..1), size and slow drift, and fades out
+	/// again over about 2 s (0.008 alpha per frame).
+	/// </summary>
+	private void UpdateParticles()
+	{
+		if (particles == null)
+		{
+			return;
+		}
+
+		int width = canvas.Width;
+		int height = canvas.Height;
+		for (int i = 0; i < ParticleCount; i++)
+		{
+			ref Particle particle = ref particles[i];
+			if (particle.cjp <= 0f)
+			{
+				if (random.NextDouble() < 0.01)
+				{
+					particle.cjl = random.Next(0, Math.Max(1, width));
+					particle.cjm = random.Next(0, Math.Max(1, height));
+					particle.cjn = -0.3f + (float)random.NextDouble() * 0.6f;
+					particle.cjo = -0.3f + (float)random.NextDouble() * 0.6f;
+					particle.cjq = 1.5f + (float)random.NextDouble() * 2f;
+					particle.cjr = (float)random.NextDouble();
+					particle.cjp = 1f;
+				}
+				continue;
+			}
+
+			particle.cjl += particle.cjn;
+			particle.cjm += particle.cjo;
+			particle.cjp -= 0.008f;
+		}
+	}
+
+	/// <summary>
+	/// Style 16's butterflies: each veers by up to ±0.1 rad at random every frame at its own
+	/// speed, bobs on its phase, and wraps 20 px past the edges to the other side.
+	/// </summary>
+	private void MoveParticles()
+	{
+		if (particles == null)
+		{
+			return;
+		}
+
+		int width = canvas.Width;
+		int height = canvas.Height;
+		float time = (float)animationPhase * 0.05f;
+		for (int i = 0; i < ParticleCount; i++)
+		{
+			ref Particle particle = ref particles[i];
+			float turn = ((float)random.NextDouble() - 0.5f) * 0.2f;
+			float cos = (float)Math.Cos(turn);
+			float sin = (float)Math.Sin(turn);
+			float velocityX = particle.cjn * cos - particle.cjo * sin;
+			particle.cjo = particle.cjn * sin + particle.cjo * cos;
+			particle.cjn = velocityX;
+			particle.cjl += particle.cjn;
+			particle.cjm += particle.cjo + (float)Math.Sin(time * 3f + particle.cjs) * 0.5f;
+			if (particle.cjl > width + 20)
+			{
+				particle.cjl = -20f;
+			}
+			else if (particle.cjl < -20f)
+			{
+				particle.cjl = width + 20;
+			}
+
+			if (particle.cjm > height + 20)
+			{
+				particle.cjm = -20f;
+			}
+			else if (particle.cjm < -20f)
+			{
+				particle.cjm = height + 20;
 			}
 		}
 	}

@@ -7,6 +7,10 @@ namespace Overlay
 {
     public partial class OverlayForm : Form
     {
+        /// <summary>The ambient effect style (1..29) the server chose; 0 is none.</summary>
+        public int EffectMode;
+        private bool smoothingEnabled;
+
         /// <summary>
         /// Draws one frame of the ambient effect selected by EffectMode, rebuilding the scene first
         /// when the mode or intensity changed. Every draw shares one cached brush whose colour is

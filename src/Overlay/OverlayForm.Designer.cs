@@ -473,7 +473,7 @@ namespace Overlay
             statusBanner.Size = new System.Drawing.Size(134, 28);
             statusBanner.TabIndex = 10;
             statusBanner.TabStop = false;
-            statusBanner.Click += new System.EventHandler(OnEmptyClick);
+            statusBanner.Click += new System.EventHandler(FocusOutputBox);
             // 
             // button1
             // 
@@ -484,7 +484,7 @@ namespace Overlay
             extraButton6.Text = App.Strings.StringTable.GetString103();
             extraButton6.UseVisualStyleBackColor = true;
             extraButton6.Visible = false;
-            extraButton6.Click += new System.EventHandler(ShowMainPanel);
+            extraButton6.Click += new System.EventHandler(ShowHomePanel);
             // 
             // panel3
             // 
@@ -578,7 +578,7 @@ namespace Overlay
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(ShutdownApplication);
             this.Load += new System.EventHandler(OnFormLoad);
             this.Shown += new System.EventHandler(OnResizeEvent);
-            this.Resize += new System.EventHandler(LayoutConsole);
+            this.Resize += new System.EventHandler(LayoutBoardControls);
             this.ResizeEnd += new System.EventHandler(SaveBoundsOnResize);
             ((System.ComponentModel.ISupportInitialize)(canvas)).EndInit();
             contentPanel.ResumeLayout(false);
@@ -608,5 +608,48 @@ namespace Overlay
             PerformLayout();
 
         }
+
+        private System.ComponentModel.IContainer components;
+        internal System.Windows.Forms.PictureBox canvas;
+        internal System.Windows.Forms.TextBox inputBox;
+        private System.Windows.Forms.Timer refreshTimer;
+        private System.Windows.Forms.Panel contentPanel;
+        private System.Windows.Forms.Panel footerPanel;
+        private System.Windows.Forms.PictureBox iconButton11;
+        private System.Windows.Forms.PictureBox iconButton9;
+        private System.Windows.Forms.PictureBox iconButton10;
+        private System.Windows.Forms.PictureBox voiceButton;
+        private System.Windows.Forms.Panel chatPanel;
+        internal System.Windows.Forms.RichTextBox chatLog;
+        private System.Windows.Forms.PictureBox gaugeLeftLower;
+        private System.Windows.Forms.PictureBox gaugeLeftUpper;
+        private System.Windows.Forms.PictureBox gaugeRightLower;
+        private System.Windows.Forms.PictureBox gaugeRightUpper;
+        private System.Windows.Forms.PictureBox iconButton5;
+        private System.Windows.Forms.PictureBox iconButton6;
+        private System.Windows.Forms.PictureBox iconButton7;
+        private System.Windows.Forms.PictureBox iconButton8;
+        private System.Windows.Forms.PictureBox iconButton4;
+        private System.Windows.Forms.PictureBox iconButton3;
+        private System.Windows.Forms.PictureBox iconButton2;
+        private System.Windows.Forms.PictureBox iconButton1;
+        private System.Windows.Forms.Button extraButton1;
+        private System.Windows.Forms.Button extraButton2;
+        private System.Windows.Forms.Button extraButton3;
+        private System.Windows.Forms.Button extraButton4;
+        private System.Windows.Forms.Label timeLabel;
+        private System.Windows.Forms.Button extraButton5;
+        private System.Windows.Forms.PictureBox statusBanner;
+        private System.Windows.Forms.Button extraButton6;
+        private System.Windows.Forms.Panel resizeGrip;
+        private System.Windows.Forms.Timer animationTimer;
+        private System.Windows.Forms.Timer clockTimer;
+        private System.Windows.Forms.Panel headerPanel;
+        private System.Windows.Forms.Label statusLabel;
+        private System.Windows.Forms.ToolTip toolTip;
+        private System.Windows.Forms.ContextMenuStrip trayMenu;
+        private System.Windows.Forms.ToolStripMenuItem contextMenuFirstItem;
+        private System.Windows.Forms.ToolStripMenuItem contextMenuSecondItem;
+        private System.Windows.Forms.ToolStripMenuItem contextMenuThirdItem;
     }
 }

@@ -51,15 +51,17 @@ namespace Overlay {
     [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
     private static extern bool Shell_NotifyIcon(int dwMessage, ref NotifyIconData lpData);
     [DllImport("user32.dll")]
-    private static extern IntPtr SetWindowsHookEx(int idHook, HookProc lpfn, IntPtr hMod, uint dwThreadId);
+    internal static extern IntPtr SetWindowsHookEx(int idHook, HookProc lpfn, IntPtr hMod, uint dwThreadId);
     [DllImport("user32.dll")]
-    private static extern bool UnhookWindowsHookEx(IntPtr hhk);
+    internal static extern bool UnhookWindowsHookEx(IntPtr hhk);
     [DllImport("user32.dll")]
-    private static extern IntPtr CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
+    internal static extern IntPtr CallNextHookEx(IntPtr hhk, int nCode, IntPtr wParam, IntPtr lParam);
     [DllImport("user32.dll")]
-    private static extern short GetKeyState(int nVirtKey);
+    internal static extern short GetKeyState(int nVirtKey);
     [DllImport("user32.dll")]
     private static extern bool GetWindowRect(IntPtr hwnd, out WindowRect lpRect);
+    [DllImport("user32.dll")]
+    private static extern IntPtr SetThreadDpiAwarenessContext(IntPtr dpiContext);
     private void DrawOverlayLabels() {
         if (RenderTarget == null) {
             return;
@@ -254,7 +256,7 @@ namespace Overlay {
                 }
             }
         } catch (Exception ex) {
-            Logger.LogException(StringTable.GetString237(), ex, null);
+            Logger.Log(StringTable.GetString237(), ex, null);
             return ((ID2D1Bitmap?)null, 0, 0);
         }
     }
@@ -272,7 +274,7 @@ namespace Overlay {
             var fullPath = Path.GetFullPath(path);
             if (!File.Exists(fullPath)) {
                 Console.WriteLine(StringTable.GetString238() + fullPath);
-                bitmapCache2.Set(path, null);
+                bitmapCache2.Add(path, null);
                 return null;
             }
 
@@ -294,7 +296,7 @@ namespace Overlay {
                                 return null;
                             }
 
-                            bitmapCache2.Set(path, bitmap);
+                            bitmapCache2.Add(path, bitmap);
                             return bitmap;
                         }
                     }
@@ -302,7 +304,7 @@ namespace Overlay {
             } catch (Exception ex) {
                 Console.WriteLine(
                     $"{StringTable.GetString241()}{ex.Message}{StringTable.GetString72()}{ex.StackTrace}");
-                bitmapCache2.Set(path, null);
+                bitmapCache2.Add(path, null);
                 return null;
             }
         }
@@ -374,6 +376,10 @@ namespace Overlay {
             }
         }
     }
+    private ID2D1PathGeometry? pathGeometry;
+    private ID2D1Bitmap?[]? frameBitmaps;
+    private ID2D1RenderTarget? frameTarget;
+    private readonly Dictionary<string, string?> resourceNameMap = new();
     private ID2D1Bitmap? GetNumberBitmap(int number) {
         if (number is < 1 or > 10) {
             return null;
@@ -547,6 +553,9 @@ namespace Overlay {
     public void PinWindow() {
         isDragging = true;
     }
+    public void EndDrag() {
+        isDragging = false;
+    }
     public void RefreshVisibility() {
         if (isDragging) {
             dragStartTicks = Environment.TickCount64 + 1000;
@@ -577,6 +586,180 @@ namespace Overlay {
 
         DisposeTip();
     }
+    // The status tip, the popup it is anchored to, and the game windows it may be anchored to.
+    private static StatusOverlayForm keyboardHook;
+    private static Form anchorForm;
+    private static Form sidebarForm;
+    private static Form dialogForm;
+    private static Form panelForm;
+    private static Form toolForm;
+    private static Form menuForm;
+    // The windows other parts reach through the static getters below. Each getter makes its window
+    // on first use, or again after it was disposed, and hands the same instance to every caller.
+    // The five game windows are kept in the fields FindVisiblePopup looks at.
+    private static Dialogs.JobMenuForm achievementForm;
+    private static App.Ui.LoadoutForm battleForm;
+    private static Dialogs.ItemBoardForm chatLogForm;
+    private static App.Ui.SlotEditorForm eventForm;
+    private static Dialogs.SlotAssignForm filterForm;
+    private static Dialogs.AwardDetailForm inventoryForm;
+    private static Dialogs.PhrasePicker itemLogForm;
+    private static Dialogs.MapForm settingsPanel;
+    private static Dialogs.StatusForm optionsPanel;
+    private static Dialogs.LeaderboardView overlayPanel;
+    private static App.Common.InventoryForm settingsForm;
+    private static Dialogs.ResellForm tradeForm;
+    private static Dialogs.ChatForm helpForm;
+    private static Dialogs.OptionsForm2 toolbarPanel;
+    private static App.Ui.HistorySearchForm supportForm;
+    private static Dialogs.CharacterStatusForm questForm;
+    private static App.Ui.BrowserForm channelForm;
+    private static App.Ui.AvatarSelectForm profilePanel;
+    private static App.Ui.NumberEntryForm craftForm;
+    private static App.Common.ShortcutForm mapForm;
+    private static Dialogs.SalesForm statusPanel;
+    private static App.Ui.ReminderForm chatModel;
+    private static Dialogs.NoticeForm noticeModel;
+    private static Dialogs.PlayerListForm skillForm;
+    private static Dialogs.RecordListForm listPanel;
+    private static Dialogs.SlotNameDialog arenaForm;
+
+    private static T GetOrCreate<T>(ref T form) where T : Form, new() {
+        if (form == null || form.IsDisposed) {
+            form = new T();
+        }
+        return form;
+    }
+    private static T GetOrCreateGame<T>(ref Form form) where T : Form, new() {
+        if (!(form is T) || form.IsDisposed) {
+            form = new T();
+        }
+        return (T)form;
+    }
+    public static Dialogs.JobMenuForm GetAchievementForm() => GetOrCreate(ref achievementForm);
+    public static App.Ui.LoadoutForm GetBattleForm() => GetOrCreate(ref battleForm);
+    public static Dialogs.ItemBoardForm GetChatLogForm() => GetOrCreate(ref chatLogForm);
+    public static App.Ui.SlotEditorForm GetEventForm() => GetOrCreate(ref eventForm);
+    public static Dialogs.SlotAssignForm GetFilterForm() => GetOrCreate(ref filterForm);
+    public static Dialogs.AwardDetailForm GetInventoryForm() => GetOrCreate(ref inventoryForm);
+    public static Dialogs.PhrasePicker GetItemLogForm() => GetOrCreate(ref itemLogForm);
+    public static Dialogs.MapForm GetMonsterForm() => GetOrCreate(ref settingsPanel);
+    public static Dialogs.StatusForm GetOptionsPanel() => GetOrCreate(ref optionsPanel);
+    /// <summary>The status window if one is open, without making one.</summary>
+    public static Dialogs.StatusForm PeekOptionsPanel() => optionsPanel != null && !optionsPanel.IsDisposed ? optionsPanel : null;
+    public static Dialogs.LeaderboardView GetOverlayPanel() => GetOrCreate(ref overlayPanel);
+    /// <summary>The shop is the shop tab of the same window.</summary>
+    public static Dialogs.LeaderboardView GetShopForm() => GetOverlayPanel();
+    public static App.Common.InventoryForm GetSettingsForm() => GetOrCreate(ref settingsForm);
+    public static Dialogs.ResellForm GetTradeForm() => GetOrCreate(ref tradeForm);
+    public static Dialogs.ChatForm GetHelpForm() => GetOrCreate(ref helpForm);
+    public static Dialogs.ChatForm GetMailForm() => GetHelpForm();
+    public static Dialogs.OptionsForm2 GetToolbarPanel() => GetOrCreate(ref toolbarPanel);
+    public static App.Ui.HistorySearchForm GetSupportForm() => GetOrCreate(ref supportForm);
+    public static Dialogs.CharacterStatusForm GetQuestForm() => GetOrCreate(ref questForm);
+    public static App.Ui.BrowserForm GetChannelForm() => GetOrCreate(ref channelForm);
+    public static App.Ui.AvatarSelectForm GetProfilePanel() => GetOrCreate(ref profilePanel);
+    public static App.Ui.NumberEntryForm GetCraftForm() => GetOrCreate(ref craftForm);
+    public static App.Common.ShortcutForm GetMapForm() => GetOrCreate(ref mapForm);
+    public static Dialogs.SalesForm GetStatusPanel() => GetOrCreate(ref statusPanel);
+    public static App.Ui.ReminderForm GetChatModel() => GetOrCreate(ref chatModel);
+    public static Dialogs.NoticeForm GetNoticeModel() => GetOrCreate(ref noticeModel);
+    public static Dialogs.PlayerListForm GetSkillForm() => GetOrCreate(ref skillForm);
+    public static Dialogs.RecordListForm GetListPanel() => GetOrCreate(ref listPanel);
+    /// <summary>The slot-naming dialog: hidden on close, so one instance is kept like the others.</summary>
+    public static Dialogs.SlotNameDialog GetArenaForm() => GetOrCreate(ref arenaForm);
+    public static Dialogs.CountdownForm GetStatsForm() => GetOrCreateGame<Dialogs.CountdownForm>(ref sidebarForm);
+    public static App.Ui.MinigameForm GetPartyForm() => GetOrCreateGame<App.Ui.MinigameForm>(ref dialogForm);
+    public static App.Ui.MatchGameForm GetGuildForm() => GetOrCreateGame<App.Ui.MatchGameForm>(ref panelForm);
+    public static App.Ui.MatchGameForm GetRankingForm() => GetOrCreateGame<App.Ui.MatchGameForm>(ref toolForm);
+    public static App.Ui.FishingForm GetPetForm() => GetOrCreateGame<App.Ui.FishingForm>(ref menuForm);
+    /// <summary>Opens the leaderboard window over the others.</summary>
+    public static void ShowOverlayPanel() {
+        RestoreWindow(GetOverlayPanel());
+    }
+
+    /// <summary>
+    /// The game-item windows by key. Each removes itself when it closes (FormClosedRemover).
+    /// </summary>
+    public static Dictionary<string, DeckPanel> bli = new Dictionary<string, DeckPanel>();
+    /// <summary>
+    /// Shows the window of an item's slots. A window already open under the key takes the new items
+    /// instead of a second window being made.
+    /// </summary>
+    public static void OpenGameItemWindow(string key, string caption, Dictionary<int, Quavarex.GameItem> items, int count, string itemId) {
+        if (bli.TryGetValue(key, out DeckPanel open) && open != null && !open.IsDisposed) {
+            open.hkw(items);
+            RestoreWindow(open);
+            return;
+        }
+        DeckPanel deck = new DeckPanel(key, itemId, caption, items, count);
+        FormClosedRemover remover = new FormClosedRemover { Key = key };
+        deck.FormClosed += remover.OnFormClosed;
+        bli[key] = deck;
+        deck.Show(Current);
+    }
+    /// <summary>Closes the windows opened by the item with this id.</summary>
+    public static void CloseGameItemWindow(string itemId) {
+        foreach (DeckPanel deck in new List<DeckPanel>(bli.Values)) {
+            if (deck != null && !deck.IsDisposed && deck.hkp == itemId) {
+                deck.Close();
+            }
+        }
+    }
+    public static void CloseGameItemWindows() {
+        foreach (DeckPanel deck in new List<DeckPanel>(bli.Values)) {
+            if (deck != null && !deck.IsDisposed) {
+                deck.Close();
+            }
+        }
+    }
+
+    /// <summary>
+    /// A window hands its context menu over: when the menu closes, the window is restored and
+    /// activated again (the main window may have minimised it while it was pinned).
+    /// </summary>
+    public void cca(Form window, ContextMenuStrip menu) {
+        ContextMenuState state = new ContextMenuState { Window = window };
+        menu.Closed += state.RestoreAndActivate;
+    }
+
+    /// <summary>Screenshots are saved in the user's documents folder.</summary>
+    public static string GetDocumentsPath() {
+        return Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments);
+    }
+
+    /// <summary>
+    /// Takes a screenshot of the board: the next frame reads its back buffer back after drawing
+    /// (RunPostDrawTask) and saves it.
+    /// </summary>
+    public void CaptureWindowRegion() {
+        postDrawPending = true;
+        MarkRedrawPending();
+    }
+
+    /// <summary>Shows a message in the first item of the board's context menu.</summary>
+    public void UpdateContextMenuText(string text, bool highlight) {
+        contextMenuFirstItem.Text = text;
+        contextMenuFirstItem.ForeColor = highlight ? Color.Red : SystemColors.ControlText;
+    }
+
+    /// <summary>The folder the chat log files are written to.</summary>
+    public static string LogFolder() {
+        return Path.Combine(Application.StartupPath, StringTable.LogFolderName());
+    }
+
+    /// <summary>
+    /// The player's name made usable in a file name: characters a file name can't hold become '_'.
+    /// </summary>
+    public static string GetSafeFileName() {
+        OverlayForm form = Current;
+        string name = form != null && GameObjectMap().TryGetValue(form.playerId, out var player) && !string.IsNullOrEmpty(player.name) ? player.name : form?.ProfileName ?? StringTable.GetString31();
+        foreach (char invalid in Path.GetInvalidFileNameChars()) {
+            name = name.Replace(invalid, '_');
+        }
+        return name;
+    }
+
     private static Form? FindVisiblePopup() {
         if (sidebarForm != null && !sidebarForm.IsDisposed && sidebarForm.Visible) {
             return sidebarForm;
@@ -601,13 +784,13 @@ namespace Overlay {
         return null;
     }
     public void ShowItemsOnUi(List<(string key, string display)> items, bool groups) {
-        var dispatch = new MessageDispatch { Owner = this, Items = items, Groups = groups };
+        var dispatch = new MessageDispatch { Owner = this, Entries = items, Expanded = groups };
         try {
             if (IsDisposed) {
                 return;
             }
 
-            BeginInvoke((Delegate)new System.Windows.Forms.MethodInvoker(dispatch.Show));
+            BeginInvoke((Delegate)new System.Windows.Forms.MethodInvoker(dispatch.ShowPanel));
         } catch {
         }
     }

@@ -28,7 +28,7 @@ public partial class OverlayForm : Form
     {
         if (entityCache.TryRemove(key, out var entry))
         {
-            entry.Release();
+            entry.Clear();
         }
     }
 
@@ -82,30 +82,29 @@ public partial class OverlayForm : Form
         return true;
     }
 
-    [AsyncStateMachine(typeof(BubbleRunState))]
-    public Task RunAnimationAsync(GameObject gameObject)
+    /// <summary>
+    /// Queues the sprites of the hover preview and tells whether its sprite and animation exist.
+    /// The preview's OX is a half-tile column (ResolveHoverTarget); for the sprite queue it becomes
+    /// the tile plus the half-tile flag, as a placed object has, and is put back afterwards.
+    /// </summary>
+    public async Task<bool> CheckSlotAsync(GameObject gameObject)
     {
-        BubbleRunState stateMachine = default(BubbleRunState);
-        stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-        stateMachine.Form = this;
-        stateMachine.GameObject = gameObject;
-        stateMachine.State = -1;
-        stateMachine.Builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
+        int column = gameObject.OX;
+        bool half = gameObject.hX;
+        gameObject.OX = column >> 1;
+        gameObject.hX = (column & 1) != 0;
+        try
+        {
+            return await QueueObjectSpritesAsync(gameObject);
+        }
+        finally
+        {
+            gameObject.OX = column;
+            gameObject.hX = half;
+        }
     }
 
-    [AsyncStateMachine(typeof(SpawnState))]
-    public Task<bool> CheckSlotAsync(GameObject gameObject)
-    {
-        SpawnState stateMachine = default(SpawnState);
-        stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-        stateMachine.Form = this;
-        stateMachine.GameObject = gameObject;
-        stateMachine.State = -1;
-        stateMachine.Builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
-    }
-
+#if LOST_PARTS // its state machine is lost and nothing calls it (README, "Parts left out").
     [AsyncStateMachine(typeof(SlotCheckState))]
     public Task<bool> ValidateObjectAsync(GameObject gameObject)
     {
@@ -117,7 +116,9 @@ public partial class OverlayForm : Form
         stateMachine.Builder.Start(ref stateMachine);
         return stateMachine.Builder.Task;
     }
+#endif
 
+#if LOST_PARTS // its state machine is lost and nothing calls it (README, "Parts left out").
     [AsyncStateMachine(typeof(PlaceCheckState))]
     public Task<bool> CanPlaceAsync(GameObject gameObject)
     {
@@ -129,6 +130,7 @@ public partial class OverlayForm : Form
         stateMachine.Builder.Start(ref stateMachine);
         return stateMachine.Builder.Task;
     }
+#endif
 
     private unsafe void RenderSprite(GameObject gameObject, List<SpriteData> layers, CachedBitmap cache, string key)
     {
@@ -215,14 +217,14 @@ public partial class OverlayForm : Form
         }
 
         SpriteItem itemKey = new SpriteItem(2, gameObject.no, frameId, 6L, 0L, source.Duration);
-        if (!spritePool.TryGetBitmap(itemKey, out ID2D1Bitmap bitmap))
+        if (!spritePool.TryGet(itemKey, out ID2D1Bitmap bitmap))
         {
             byte[] pixels = image.ExtractPixels(0, 0, width, height);
             // A pixel buffer shorter than width×height×4 (BGRA) is rejected, and a null bitmap is
             // stored so the extraction is not retried for this item key.
             if (pixels == null || pixels.Length < width * height * 4)
             {
-                spritePool.StoreBitmap(itemKey, null);
+                spritePool.Add(itemKey, null);
                 return;
             }
 
@@ -235,7 +237,7 @@ public partial class OverlayForm : Form
                 bitmap = RenderTarget.CreateBitmap(new Vortice.Mathematics.SizeI(width, height), new IntPtr(data), (uint)(width * 4), properties);
             }
 
-            spritePool.StoreBitmap(itemKey, bitmap);
+            spritePool.Add(itemKey, bitmap);
         }
 
         if (bitmap == null)
@@ -256,6 +258,7 @@ public partial class OverlayForm : Form
         activeItems.Add(entry);
     }
 
+#if LOST_PARTS // its state machine is lost and nothing calls it (README, "Parts left out").
     [AsyncStateMachine(typeof(SpawnRequestState))]
     public Task<bool> TrySpawnAsync(GameObject gameObject)
     {
@@ -267,19 +270,9 @@ public partial class OverlayForm : Form
         stateMachine.Builder.Start(ref stateMachine);
         return stateMachine.Builder.Task;
     }
+#endif
 
-    [AsyncStateMachine(typeof(RemoveRequestState))]
-    public Task<bool> TryRemoveAsync(GameObject gameObject)
-    {
-        RemoveRequestState stateMachine = default(RemoveRequestState);
-        stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-        stateMachine.Form = this;
-        stateMachine.GameObject = gameObject;
-        stateMachine.State = -1;
-        stateMachine.Builder.Start(ref stateMachine);
-        return stateMachine.Builder.Task;
-    }
-
+#if LOST_PARTS // its state machine is lost and nothing calls it (README, "Parts left out").
     [AsyncStateMachine(typeof(PendingTaskMachine))]
     public Task<bool> ProbeAsync(GameObject gameObject)
     {
@@ -291,6 +284,18 @@ public partial class OverlayForm : Form
         stateMachine.Builder.Start(ref stateMachine);
         return stateMachine.Builder.Task;
     }
+#endif
+
+    // Item drop and the hover preview of a dragged item.
+    internal bool isTopMost;
+    private bool confirmDrops;
+    private bool hoverEnabled;
+    private bool hoverInside;
+    private int hoverColumn;
+    private int hoverRow;
+    private int hoverFileNum;
+    private int hoverIdx;
+    private GameObject playerObject;
 
     private void OnDragEnter2(object sender, DragEventArgs e)
     {
@@ -340,7 +345,7 @@ public partial class OverlayForm : Form
         }
 
         int offsetX = x - 64 - frameRate;
-        int offsetY = y - 32 - boardOffsetY;
+        int offsetY = y - 32 - pixelOffsetY;
         // The board uses staggered columns: each HoverX step spans two columns, and the +16 rounds
         // to the nearest 32-pixel cell. Odd columns sit half a cell lower, so their row below is
         // computed without the +16.
@@ -375,7 +380,7 @@ public partial class OverlayForm : Form
             { StringTable.GetString435(), column.ToString() },
             { StringTable.GetString436(), row.ToString() }
         };
-        ValidateAsync(ActionMenuBuilder.Serialize(request));
+        ValidateAsync(DictionaryEncoder.Encode(request));
     }
 
     public bool IsHoverActive()
@@ -427,25 +432,25 @@ public partial class OverlayForm : Form
                         JsonElement root = document.RootElement;
                         for (int y = 0; y < 15; y++)
                         {
-                            if (ActionMenuBuilder.HasProperty(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()))
+                            if (DictionaryEncoder.HasProperty(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()))
                             {
                                 // Colour channels are read only for slots that have a preorder
                                 // entry. Any parse failure drops the rest of the detail, but the
                                 // preview is still shown.
-                                hover.preorder[y] = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()));
-                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()))
+                                hover.preorder[y] = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()));
+                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].r = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].r = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()));
                                 }
 
-                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()))
+                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].g = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].g = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()));
                                 }
 
-                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()))
+                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].b = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].b = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()));
                                 }
                             }
                         }
@@ -505,7 +510,7 @@ public partial class OverlayForm : Form
         row = 0;
         (int x, int y) = ScalePoint(point.X, point.Y);
         int offsetX = x - 64 - frameRate;
-        int offsetY = y - 32 - boardOffsetY;
+        int offsetY = y - 32 - pixelOffsetY;
         // Same tile formula as OnDragDrop; the two must stay in step, or the hover preview and the
         // actual drop land on different tiles.
         column = (int)HoverX * 2 + CeilDivide(offsetX + 16, 32) + 2;
@@ -582,12 +587,14 @@ public partial class OverlayForm : Form
         }
     }
 
+    private TimerState trayNotifier;
+
     private void InitTrayIcon()
     {
         try
         {
             trayNotifier = new TimerState(Icon ?? IconFactory.MailIcon(), StringTable.GetString611());
-            trayNotifier.RestoreAction = new Action(RestoreWindow);
+            trayNotifier.Clicked = new Action(RestoreWindow);
         }
         catch
         {
@@ -678,6 +685,15 @@ public partial class OverlayForm : Form
         {
         }
     }
+
+    // The unread badge on iconButton11 and its bounce.
+    private Label badgeLabel;
+    private int badgeCount;
+    private float badgeAlpha;
+    private Timer bounceTimer;
+    private int bounceStep;
+    private int bounceBaseY;
+    private readonly int[] bounceOffsets = BuildBounceTable();
 
     public void EnsureBadge()
     {
@@ -885,6 +901,8 @@ public partial class OverlayForm : Form
         }
     }
 
+    private bool statusNotified;
+
     internal void NotifyStatusIfNeeded()
     {
         if (statusNotified)
@@ -904,13 +922,24 @@ public partial class OverlayForm : Form
         {
             { StringTable.GetString426(), StringTable.GetString618() }
         };
-        ValidateAsync(ActionMenuBuilder.Serialize(request));
+        ValidateAsync(DictionaryEncoder.Encode(request));
     }
 
     internal void ResetSyncFlag()
     {
         statusNotified = false;
     }
+
+    // The timing game: StartEffect runs a marker over a 120-wide track until a Space press or a
+    // click reports where it stood.
+    private bool effectActive;
+    private int effectFirst;
+    private int effectSecond;
+    private int effectThird;
+    private int waveSpeed;
+    private int wavePhase;
+    private long effectStartTime;
+    private long lastKeyTime;
 
     private void OnKeyDown(object sender, KeyEventArgs e)
     {
@@ -980,6 +1009,13 @@ public partial class OverlayForm : Form
         double position = ((elapsed / 1000d * waveSpeed * rowCount + wavePhase) % 240d + 240d) % 240d;
         return (int)(position < 120d ? position : 240d - position);
     }
+
+    private ID2D1SolidColorBrush trackBrush;
+    private ID2D1SolidColorBrush targetBrush;
+    private ID2D1SolidColorBrush markerBrush;
+    private ID2D1SolidColorBrush textBrush;
+    private Vortice.DirectWrite.IDWriteTextFormat bannerFormat;
+    private string bannerText;
 
     private void DrawOverlay()
     {
@@ -1080,7 +1116,7 @@ public partial class OverlayForm : Form
             { StringTable.GetString426(), StringTable.GetString620() },
             { StringTable.GetString621(), value.ToString() }
         };
-        ValidateAsync(ActionMenuBuilder.Serialize(request));
+        ValidateAsync(DictionaryEncoder.Encode(request));
     }
 
     private static int GetJobLevelBonus()

@@ -25,15 +25,11 @@ namespace Overlay
 
         public static string ObjectFolder = StringTable.GetString51();
 
-        public static Catalog Catalog = new Catalog();
+        public static Catalog MapLoader = new Catalog();
 
         public static AudioBank ObjectImages = new AudioBank();
 
         public static AudioBank EffectImages = new AudioBank();
-
-        public static Lookup LookupA = new Lookup();
-
-        public static Lookup LookupB = new Lookup();
 
         public static CachedBitmap EntryIndexA = new CachedBitmap();
 
@@ -111,7 +107,7 @@ namespace Overlay
                 fixed (byte* ptr = pixels)
                 {
                     nint data = new System.IntPtr(ptr);
-                    BitmapProperties bitmapProperties = new BitmapProperties(new PixelFormat(Format.B8G8R8A8_UNorm, AlphaMode.Premultiplied));
+                    BitmapProperties bitmapProperties = new BitmapProperties(new PixelFormat(Format.B8G8R8A8_UNorm, Vortice.DCommon.AlphaMode.Premultiplied));
                     result = renderTarget.CreateBitmap(new Vortice.Mathematics.SizeI(width, height), data, (uint)stride, bitmapProperties);
                 }
             }
@@ -597,7 +593,7 @@ namespace Overlay
                             }
                         }
                         // The merged frame is added only when it received values at position 0.
-                        if (mergedFrame != null && mergedFrame.akj(0) > 0)
+                        if (mergedFrame != null && mergedFrame.GetFrameCount(0) > 0)
                         {
                             result.akq(setId, mergedFrame);
                         }
@@ -796,9 +792,9 @@ namespace Overlay
                                 break;
                             }
                         case 3:
-                            // Column is not reset here, so each row's opcodes continue from the
-                            // last column.
+                            // Each row's pixels are placed from its own start.
                             row++;
+                            column = 0L;
                             break;
                     }
                     if (done || consumed > dataSize)

@@ -111,9 +111,9 @@ public class StatBar : Control
         _detailValue = value;
         _detailTotal = Math.Max(1, total);
         _hasDetail = true;
-        // Detail text is drawn only when OverlayForm.ShowDetails is set, so otherwise no repaint
+        // Detail text is drawn only when OverlayForm.ShowProgress is set, so otherwise no repaint
         // is needed.
-        if (OverlayForm.ShowDetails)
+        if (OverlayForm.ShowProgress)
         {
             Invalidate();
         }
@@ -201,7 +201,7 @@ public class StatBar : Control
         // The rows are 10px tall at y 0 and 15, which fits the default 25px height.
         DrawPercentBar(graphics, 0);
         DrawValueBar(graphics, 15);
-        if (OverlayForm.ShowDetails)
+        if (OverlayForm.ShowProgress)
         {
             if (_hasDetail)
             {

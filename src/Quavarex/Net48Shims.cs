@@ -14,6 +14,23 @@ namespace System
         {
             public static IntPtr Zero => IntPtr.Zero;
         }
+
+        extension(int)
+        {
+            public static int Parse(ReadOnlySpan<char> s, Globalization.NumberStyles style, IFormatProvider provider) => int.Parse(s.ToString(), style, provider);
+        }
+
+        // The cue text is kept per box; net48's TextBox has no cue banner of its own to show it.
+        private static readonly Runtime.CompilerServices.ConditionalWeakTable<Windows.Forms.TextBox, string> placeholderTexts = new Runtime.CompilerServices.ConditionalWeakTable<Windows.Forms.TextBox, string>();
+
+        extension(Windows.Forms.TextBox textBox)
+        {
+            public string PlaceholderText
+            {
+                get => placeholderTexts.TryGetValue(textBox, out string text) ? text : string.Empty;
+                set { placeholderTexts.Remove(textBox); placeholderTexts.Add(textBox, value ?? string.Empty); }
+            }
+        }
     }
 }
 

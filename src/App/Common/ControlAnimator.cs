@@ -38,6 +38,12 @@ namespace App.Common
 
         private static readonly StringFormat floatFormat;
 
+        /// <summary>
+        /// Size and location of each control before its running pulse, so that a pulse started
+        /// over another one restores the control to its real size.
+        /// </summary>
+        private static readonly Dictionary<Control, (Size, Point)> pulseOrigins = new Dictionary<Control, (Size, Point)>();
+
         static ControlAnimator()
         {
             anims = new List<Tween>();
@@ -73,8 +79,8 @@ namespace App.Common
         }
 
         /// <summary>
-        /// Starting with a cancelKey marks every running or queued tween with the same key (by
-        /// reference) as cancelled, so the new one takes over without a fight. Cancelled tweens
+        /// Starting with a cancelKey marks every running or queued tween with an equal key as
+        /// cancelled, so the new one takes over without a fight. Cancelled tweens
         /// never run onDone. Duration is clamped to at least 1 ms to avoid dividing by zero.
         /// </summary>
         public static object StartTween(double from, double to, int durationMs, System.Action<double> applier, Func<double, double> ease = null, System.Action onDone = null, object cancelKey = null)
@@ -82,11 +88,11 @@ namespace App.Common
             if (cancelKey != null)
             {
                 for (int i = 0; i < anims.Count; i++)
-                    if (ReferenceEquals(anims[i].Owner, cancelKey))
+                    if (Equals(anims[i].Owner, cancelKey))
                         anims[i].Cancelled = true;
 
                 for (int i = 0; i < newAnims.Count; i++)
-                    if (ReferenceEquals(newAnims[i].Owner, cancelKey))
+                    if (Equals(newAnims[i].Owner, cancelKey))
                         newAnims[i].Cancelled = true;
             }
 
@@ -329,8 +335,10 @@ namespace App.Common
         {
             if (ctrl == null || ctrl.IsDisposed)
                 return;
-            Size origSize = ctrl.Size;
-            Point origLoc = ctrl.Location;
+            if (!pulseOrigins.TryGetValue(ctrl, out (Size, Point) origin))
+                pulseOrigins[ctrl] = origin = (ctrl.Size, ctrl.Location);
+            Size origSize = origin.Item1;
+            Point origLoc = origin.Item2;
             int dw = (int)(origSize.Width * (scale - 1));
             int dh = (int)(origSize.Height * (scale - 1));
             StartTween(0, 1, durationMs, delegate (double p)
@@ -347,6 +355,7 @@ namespace App.Common
             new Func<double, double>(EaseOutQuad),
             onDone: delegate
             {
+                pulseOrigins.Remove(ctrl);
                 if (ctrl.IsDisposed) return;
                 ctrl.Size = origSize;
                 ctrl.Location = origLoc;

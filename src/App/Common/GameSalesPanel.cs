@@ -94,11 +94,12 @@ namespace App.Common
 			{
 				page = 0;
 			}
-			// With 50 offers this is 2. A request for page 5 becomes page 3, which is offset 72.
-			int num = OverlayForm.GameSaleItems.Count / 24;
+			// The last page that holds an offer: with 50 offers this is 2, so a request for page 5
+			// becomes page 2, which is offset 48.
+			int num = (OverlayForm.GameSaleItems.Count - 1) / 24;
 			if (page > num)
 			{
-				page = num + 1;
+				page = num;
 			}
 			OverlayForm.GetStatusPanel().CurrentSalePage = page;
 			PageOffset = page * 24;

@@ -86,8 +86,6 @@ namespace App.Common
             // missing key or a slot method that throws, silently stops the remaining steps.
             try
             {
-                selectedIndex = -1;
-
                 // Slot numbers are reassigned before the lookups below, so FindSlot and
                 // SelectIndex match on 0..29 even if something changed them.
                 _slot0.SlotNumber = 0; _slot1.SlotNumber = 1; _slot2.SlotNumber = 2; _slot3.SlotNumber = 3; _slot4.SlotNumber = 4;
@@ -227,7 +225,7 @@ namespace App.Common
                 if (selectedIndex == 28) _slot28.UpdateInfoText();
                 if (selectedIndex == 29) _slot29.UpdateInfoText();
 
-                // This applies highlighting for the current field value after the reset above.
+                // This applies highlighting for the selection kept across the refresh.
                 SelectIndex(selectedIndex);
             }
             catch { }

@@ -84,264 +84,264 @@ public class SaleItemView : UserControl
                 // of 26.
                 if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum < 2)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 5)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 5).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 5).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 4)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 4).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 4).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 3).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 3).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 7)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 7).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 7).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 8)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 9).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 9).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 19)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 12).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 12).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 20)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 21)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 22)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 13).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 13).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 23)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 14).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 14).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 19)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 14).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 14).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 20)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 21)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 12).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 12).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 22)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 23)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 13).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 13).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum >= 25)
                 {
                     // For fileNum 25 and above the offset is fixed, so 25 gives frame 18 and 30
                     // gives frame 23.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 7).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 7).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 22).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 22).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 26)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 23).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 23).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 27)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 20).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 20).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 28)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 21).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 21).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 29)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 19).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 19).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 30)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum >= 19 && SaleItem.fileNum <= 24)
                 {
                     // Covers 19–24 only after 25–30 were handled above, so 19 gives frame 24 and
                     // 24 gives frame 29.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum + 5).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum + 5).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 4)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 5)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 0).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 0).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 8).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 8).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 10).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 10).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 26)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 7).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 7).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 27)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 9).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 9).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 28)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 6).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 6).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 29)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 5).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 5).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 30)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 31)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 32)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 19).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 19).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 40)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 26).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 26).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 41)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 27).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 27).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 42)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 28).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 28).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 1)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 1).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 1).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 7)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 8)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 9)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 10)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString65() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 0).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 0).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 100)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 80).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 80).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 128)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 125).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 125).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 162)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 159).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 159).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum < 3)
                 {
                     // fileNum 1 and 2 give frames 0 and 1. fileNum 0 would ask for frame -1, which
                     // ends in the catch below.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum <= 9)
                 {
                     // Reached only for 4–9, since 3 and below were taken above, so 4 gives frame 1
                     // and 9 gives frame 6. fileNum 10 matches none of these branches and falls
                     // through to the final default, giving frame 9.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 3).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 3).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum >= 11)
                 {
                     // fileNum 11 gives frame 6, so frames for 11 and up follow on from the 4–9
                     // run.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 5).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 5).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString68() && SaleItem.fileNum >= 52)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString69() && SaleItem.fileNum >= 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63())
                 {
                     // Catch-all for this name. It runs only after the 40–42 cases, so for example
                     // 30 gives frame 17.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 13).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 13).DisplayIn(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum >= 100)
                 {
                     // fileNum 100, 128 and 162 are handled explicitly above. The rule here would
                     // put 100 at frame 79 rather than 80, and 101 gives frame 80.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 21).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 21).DisplayIn(pictureBox);
                 }
                 else
                 {
                     // Default rule: one-based file numbers map straight to zero-based frames, so 1
                     // gives frame 0.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
                 }
             }
             catch (Exception)
@@ -367,66 +367,66 @@ public class SaleItemView : UserControl
         // Must be computed before the next line overwrites SelectedSaleNo. It is true only when
         // this same sale is already in the preview, and in that case the preview is refreshed
         // instead of rebuilt.
-        bool flag = OverlayForm.GetStatusPanel().ItemPreview.PreviewSaleItem != null && OverlayForm.GetStatusPanel().SelectedSaleNo == SaleItem.saleNo;
+        bool flag = OverlayForm.GetStatusPanel().ItemPreview.CurrentItem != null && OverlayForm.GetStatusPanel().SelectedSaleNo == SaleItem.saleNo;
         OverlayForm.GetStatusPanel().SelectedSaleNo = SaleItem.saleNo;
-        OverlayForm.GetStatusPanel().InfoBox.NameLabel.Text = SaleItem.name;
+        OverlayForm.GetStatusPanel().InfoBar.TitleLabel.Text = SaleItem.name;
         // A positive salePoint means the item is priced in points, and the price text is not
         // shown. A salePoint of zero or below shows salePrice instead.
         if (SaleItem.salePoint > 0)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = StringTable.GetString70() + SaleItem.salePoint.ToString(StringTable.GetString71()) + StringTable.GetString1366();
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString70() + SaleItem.salePoint.ToString(StringTable.GetString71()) + StringTable.GetString1366();
         }
         else
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = StringTable.GetString70() + SaleItem.salePrice.ToString(StringTable.GetString71()) + StringTable.GetString1367();
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString70() + SaleItem.salePrice.ToString(StringTable.GetString71()) + StringTable.GetString1367();
         }
 
-        // Reads the first character of ShopCode. An empty ShopCode would throw here. The count is
+        // Reads the first character of the shop code. An empty code would throw here. The count is
         // appended only when that character differs from GetString1368.
-        if (OverlayForm.GetStatusPanel().ShopCode.Substring(0, 1) != StringTable.GetString1368())
+        if (OverlayForm.GetStatusPanel().CurrentTitle.Substring(0, 1) != StringTable.GetString1368())
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1369() + SaleItem.count.ToString();
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1369() + SaleItem.count.ToString();
         }
 
         // Each stat is appended only when it is nonzero, so an item with no stats shows just the
         // price line and, if present, the count and description.
         if (SaleItem.hp != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1370() + SaleItem.hp.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1370() + SaleItem.hp.ToString(StringTable.GetString71());
         }
 
         if (SaleItem.exp != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1371() + SaleItem.exp.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1371() + SaleItem.exp.ToString(StringTable.GetString71());
         }
 
         // bn is compared as a long, unlike the other stats.
         if (SaleItem.bn != 0L)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1372() + SaleItem.bn.ToString(StringTable.GetString71()) + StringTable.GetString76();
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1372() + SaleItem.bn.ToString(StringTable.GetString71()) + StringTable.GetString76();
         }
 
         if (SaleItem.hit != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1373() + SaleItem.hit.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1373() + SaleItem.hit.ToString(StringTable.GetString71());
         }
 
         if (SaleItem.fuel != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1374() + SaleItem.fuel.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1374() + SaleItem.fuel.ToString(StringTable.GetString71());
         }
 
         // Quality is shown as current and maximum. The check is on qualityMax, so a quality of
         // zero is still shown when a maximum exists.
         if (SaleItem.qualityMax != 0)
         {
-            Label detailLabel = OverlayForm.GetStatusPanel().InfoBox.DetailLabel;
+            Label detailLabel = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel;
             detailLabel.Text = detailLabel.Text + StringTable.GetString1375() + SaleItem.quality.ToString(StringTable.GetString71()) + StringTable.GetString80() + SaleItem.qualityMax.ToString(StringTable.GetString71());
         }
 
         if (!string.IsNullOrEmpty(SaleItem.description))
         {
-            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString72() + SaleItem.description;
+            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString72() + SaleItem.description;
         }
 
         // A panel with detail text is widened to 500. Otherwise it goes back to 270, so switching
@@ -440,17 +440,17 @@ public class SaleItemView : UserControl
             OverlayForm.GetStatusPanel().Width = 270;
         }
 
-        // A new GameObject is assigned before PreviewSaleItem so that LoadPreview starts from an
+        // A new GameObject is assigned before CurrentItem so that LoadItemDetails starts from an
         // empty object and not from the previous item's.
         if (!flag)
         {
-            OverlayForm.GetStatusPanel().ItemPreview.PreviewObject = new GameObject();
-            OverlayForm.GetStatusPanel().ItemPreview.PreviewSaleItem = SaleItem;
-            OverlayForm.GetStatusPanel().ItemPreview.LoadPreview();
+            OverlayForm.GetStatusPanel().ItemPreview.CurrentObject = new GameObject();
+            OverlayForm.GetStatusPanel().ItemPreview.CurrentItem = SaleItem;
+            OverlayForm.GetStatusPanel().ItemPreview.LoadItemDetails();
         }
         else
         {
-            OverlayForm.GetStatusPanel().ItemPreview.RefreshPreview();
+            OverlayForm.GetStatusPanel().ItemPreview.ReloadItem();
         }
     }
 
@@ -469,7 +469,7 @@ public class SaleItemView : UserControl
                 {
                     // The sale grid selection is taken modulo 24, so slot 30 selects position 6
                     // and slot 24 selects position 0.
-                    OverlayForm.GetStatusPanel().SaleGrid.SelectedSlot = SlotIndex % 24;
+                    OverlayForm.GetStatusPanel().SaleGrid.SelectedIndex = SlotIndex % 24;
                     RefreshSaleInfo();
                 }
             }

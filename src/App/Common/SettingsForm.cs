@@ -332,10 +332,9 @@ namespace App.Common
             }
 
             // INI 파일에서 설정값 읽기
-            string read_path = Application.StartupPath + StringTable.GetString366();
+            string read_path = Application.StartupPath + StringTable.GetString330();
             // Reads at most 255 characters into the buffer, and the key's default is returned when
-            // it is absent. The path here is built from GetString366, while on_save and the other
-            // reads build it from GetString330.
+            // it is absent. The path is the GetString330 file that on_save writes to.
             string read(string section, string key, string default_value)
             {
                 StringBuilder builder = new StringBuilder(255);

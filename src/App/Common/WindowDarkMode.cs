@@ -54,7 +54,7 @@ public static class WindowDarkMode
         catch { }
     }
 
-    private static bool NeedsThemedScrollbars(Control c)
+    internal static bool NeedsThemedScrollbars(Control c)
     {
         if (c is RichTextBox || c is ListView || c is TreeView || c is ListBox || c is DataGridView)
             return true;
@@ -183,7 +183,7 @@ public static class WindowDarkMode
         ControlBorderPainter.ApplyFlatBorder(form);
 
         // Every other form gets the shared opacity each time it becomes visible.
-        if (!(form is Overlay.OverlayForm) && !(form is SettingsForm) && !(form is HelpForm))
+        if (!(form is Overlay.OverlayForm) && !(form is SettingsForm) && !(form is Dialogs.ChatForm))
         {
             form.VisibleChanged += (s, e) =>
             {
@@ -191,7 +191,7 @@ public static class WindowDarkMode
                 {
                     try
                     {
-                        form.Opacity = Overlay.OverlayForm.blf;
+                        form.Opacity = Overlay.OverlayForm.formOpacity;
                     }
                     catch { }
                 }

@@ -25,7 +25,7 @@ namespace App.Ui
 {
     /// <summary>
     /// Dialog with nine choices and a web preview. It uses CefSharp or WebView2, picked once in the
-    /// constructor by Program.cym().
+    /// constructor by Program.UseCefSharp().
     /// </summary>
     public class BrowserForm : BaseForm
     {
@@ -63,7 +63,7 @@ namespace App.Ui
 
                 // LoadPreview checks the same flag to cast browser. Both places must agree, or the
                 // cast throws.
-                if (Program.cym())
+                if (Program.UseCefSharp())
                 {
                     this.CreateCefBrowser();
                 }
@@ -189,7 +189,7 @@ namespace App.Ui
 
                 // The label switches when ghs text differs from GetString31(). OnApplyClick uses
                 // the same test to choose between dbk and dbj.
-                if ((OverlayForm.GetOptionsPanel().ghs.Text) != StringTable.GetString31())
+                if ((OverlayForm.GetOptionsPanel().RankValue.Text) != StringTable.GetString31())
                 {
                     applyButton.Text = (StringTable.miw());
                 }
@@ -198,7 +198,7 @@ namespace App.Ui
             private void OnApplyClick(object sender, EventArgs e)
             {
                 // Both branches hide the form only after the user confirms with Yes.
-                if (OverlayForm.GetOptionsPanel().ghs.Text != StringTable.GetString31())
+                if (OverlayForm.GetOptionsPanel().RankValue.Text != StringTable.GetString31())
                 {
                     if (MessageDialog.ShowConfirm((StringTable.mix()), StringTable.lzh()) == DialogResult.Yes)
                     {
@@ -218,7 +218,7 @@ namespace App.Ui
 
             private void LoadPreview(int index)
             {
-                if (Program.cym())
+                if (Program.UseCefSharp())
                 {
                     this.LoadCefUrl(index);
                 }

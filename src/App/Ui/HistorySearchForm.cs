@@ -45,7 +45,7 @@ namespace App.Ui
             MinimumSize = new Size(460, 340);
             StartPosition = FormStartPosition.CenterParent;
             KeyPreview = true; // Esc는 폼이 받아야 해요.
-            ois.Padding = new Padding(8, 6, 8, 8);
+            ContentPanel.Padding = new Padding(8, 6, 8, 8);
 
             var top = new Panel { Dock = DockStyle.Top, Height = 36, BackColor = Color.Transparent };
             box = new TextBox

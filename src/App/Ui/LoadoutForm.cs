@@ -78,7 +78,7 @@ namespace App.Ui
                 }
             }
             item.Item = null;
-            OverlayForm.GetSettingsForm().arc.hyk();
+            OverlayForm.GetSettingsForm().Candidates.Refresh();
             this.Visible = false;
             e.Cancel = true;
         }

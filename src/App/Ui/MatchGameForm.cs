@@ -106,7 +106,7 @@ namespace App.Ui
         {
             open = ResourceLoader.GetTileSet(StringTable.GaugeSheetPath(), 0u);
             matcoinsheet = ResourceLoader.GetTileSet(StringTable.TileSheetPath(), 0u);
-            matcoinsheet.Puts(0u, 17).Draw(picturebox2);
+            matcoinsheet.GetFrame(0u, 17).DisplayIn(picturebox2);
             ConfigureSlots();
             RedrawGauges();
             init = true;
@@ -158,10 +158,10 @@ namespace App.Ui
             catch
             {
             }
-            open.Puts(0u, 3).Draw(timeGauge, 0, 37, 25, 37);
-            open.Puts(0u, 3).Draw(timeGauge, 0, 0, 25, 37 - limit);
-            open.Puts(0u, 4).Draw(scorebar, 0, 0, 175, 27);
-            open.Puts(0u, 4).Draw(scorebar, 0, 28, 5 + total, 27);
+            open.GetFrame(0u, 3).DisplayRegion(timeGauge, 0, 37, 25, 37);
+            open.GetFrame(0u, 3).DisplayRegion(timeGauge, 0, 0, 25, 37 - limit);
+            open.GetFrame(0u, 4).DisplayRegion(scorebar, 0, 0, 175, 27);
+            open.GetFrame(0u, 4).DisplayRegion(scorebar, 0, 28, 5 + total, 27);
         }
 
         public ItemSlot[] GetSlots()
@@ -299,9 +299,8 @@ namespace App.Ui
                 OverlayForm.Instance().StopHotkeys();
                 Visible = false;
             }
-            // Both end checks run in the same tick; if both hold, the win and the game-over
-            // reports are both sent.
-            if (limit < 0)
+            // The end checks are chained, so a tick that wins sends no game-over report as well.
+            else if (limit < 0)
             {
                 gameTimer.Enabled = false;
                 Dictionary<string, string> src2 = new Dictionary<string, string>
@@ -408,7 +407,7 @@ namespace App.Ui
             {
                 for (int j = 0; j < 5; j++)
                 {
-                    matcoinsheet.Puts(0u, answer[i, j]).Draw(picturebox2, 11 + 36 * j, 11 + 36 * i, 0, 0, 47 + 36 * j, 47 + 36 * i);
+                    matcoinsheet.GetFrame(0u, answer[i, j]).DisplayRegionAt(picturebox2, 11 + 36 * j, 11 + 36 * i, 0, 0, 47 + 36 * j, 47 + 36 * i);
                 }
             }
         }
@@ -440,7 +439,7 @@ namespace App.Ui
         };
 
             OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(resp));
-            OverlayForm.GetSettingsForm().GamePanel.CloseGame();
+            OverlayForm.GetSettingsForm().Candidates.Refresh();
             OverlayForm.Instance().isPaused = false;
             OverlayForm.Instance().StopHotkeys();
             Visible = false;
@@ -611,7 +610,7 @@ namespace App.Ui
                         }
                     }
                     state = StringTable.ShuffleEvent();
-                    OverlayForm.Instance().SendMessage(state);
+                    OverlayForm.Instance().PlayEffectAsync(state);
                     await Task.Delay(100);
                     scoreStartFlag = true;
                     return;
@@ -639,7 +638,7 @@ namespace App.Ui
                 {
                     current++;
                 }
-                OverlayForm.Instance().SendMessage(state);
+                OverlayForm.Instance().PlayEffectAsync(state);
                 await Task.Delay(100);
                 scoreStartFlag = true;
                 return;

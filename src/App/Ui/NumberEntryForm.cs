@@ -82,7 +82,7 @@ namespace App.Ui
             {
                 // A missing options panel or a null ghs both yield null, which counts as no text,
                 // so the button shows the mid() label.
-                bool hasText = !String.IsNullOrEmpty((OverlayForm.GetOptionsPanel() ?. ghs) ?.Text);
+                bool hasText = !String.IsNullOrEmpty((OverlayForm.GetOptionsPanel() ?. RankValue) ?.Text);
                 this.shopButton.Text = (hasText ? StringTable.mie() : StringTable.mid());
             }
 

@@ -19,7 +19,7 @@ namespace App.Ui
 			/// Flipping Checked raises CheckedChanged, so toggling the row applies the setting just
 			/// as a click would.
 			/// </summary>
-			protected override void Toggle()
+			protected override void OnActivate()
 			{
 				if(checkBox!=null)
 				{
@@ -30,7 +30,7 @@ namespace App.Ui
 			protected override int ReservedWidth
 				=>36;
 
-			protected override void PositionControl(int value)
+			protected override void ApplyWidth(int value)
 			{
 				if(checkBox!=null)
 				{
@@ -71,7 +71,7 @@ namespace App.Ui
 			protected override int ReservedWidth
 				=>56;
 
-			protected override void PositionControl(int value)
+			protected override void ApplyWidth(int value)
 			{
 				if(valueBox!=null)
 				{

@@ -40,20 +40,20 @@ public sealed partial class SettingsForm : BaseForm
         new ToggleSetting(StringTable.GetString351(), StringTable.ItemTitle12(), StringTable.ItemDescription12(), false, x =>
         {
             OverlayForm.AudioMuteOption = x;
-            OverlayForm.Instance?.UpdateAudioMute();
+            OverlayForm.Instance()?.UpdateAudioMute();
         }),
         new NumberSetting(StringTable.GetString367(), StringTable.ItemTitle13(), StringTable.ItemDescription13(), 8, 22, 10, x =>
         {
             OverlayForm.BannerFontSize = x;
             // The call is wrapped because Instance may be null when no overlay is open; the font
             // size is still stored in the static field and used later.
-            try { OverlayForm.Instance.RefreshBannerFont(); } catch { }
+            try { OverlayForm.Instance().RefreshBannerFont(); } catch { }
         }),
         new ToggleSetting(StringTable.GetString358(), StringTable.ItemTitle14(), StringTable.ItemDescription14(), false, x => OverlayForm.SpeakOnSelect = x),
         new ToggleSetting(StringTable.GetString359(), StringTable.ItemTitle15(), StringTable.ItemDescription15(), false, x =>
         {
             OverlayForm.ShowProgress = x;
-            OverlayForm.Instance?.RefreshProgress();
+            OverlayForm.Instance()?.RefreshProgress();
         }),
         new ToggleSetting(StringTable.GetString360(), StringTable.ItemTitle16(), StringTable.ItemDescription16(), false, x => OverlayForm.EchoKeys = x),
         new ToggleSetting(StringTable.GetString361(), StringTable.ItemTitle17(), StringTable.ItemDescription17(), false, x => OverlayForm.PauseOnFocus = x),

@@ -134,7 +134,7 @@ namespace App.Ui
 
             try
             {
-                OverlayForm.GetSettingsForm()?.Inventory?.Refresh();
+                OverlayForm.GetSettingsForm()?.Candidates?.Refresh();
             }
             catch { }
         }
