@@ -1,7 +1,11 @@
 #!/usr/bin/env bash
-# Builds the program and its tests, then runs the tests under Xvfb with Mono.
+# Builds the program and its tests, then runs the tests under Xvfb with Mono. The runner is copied
+# beside the tests, so that the program under test finds its settings and native libraries there.
+# Arguments are passed to the runner (e.g. -class Quavarex.Tests.StartTests).
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build tests/Quavarex.Tests/Quavarex.Tests.csproj -c Release -nologo
-runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a mono "$runner" tests/Quavarex.Tests/bin/Release/net48/Quavarex.Tests.dll -noshadow
+dotnet build tests/Quavarex.Tests/Quavarex.Tests.csproj -c Release -nologo -v:q -clp:NoSummary
+out=tests/Quavarex.Tests/bin/Release/net48
+cp "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/* "$out"/
+cd "$out"
+xvfb-run -a mono xunit.console.exe Quavarex.Tests.dll -noshadow "$@"

@@ -1,0 +1,147 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using App.Strings;
+using Overlay;
+using Xunit;
+
+namespace Quavarex.Tests
+{
+    /// <summary>
+    /// Starts the program as a user does (Program.Main on its own UI thread) against a game server
+    /// played by the test: a listener on 127.0.0.1 whose port the program's own settings file names.
+    /// Messages both ways end with the program's terminator, string-table entry 72.
+    /// </summary>
+    public sealed class ProgramFixture : IDisposable
+    {
+        private readonly TcpListener listener;
+        private readonly TcpClient connection;
+        private readonly NetworkStream stream;
+        private readonly BlockingCollection<string> received = new BlockingCollection<string>();
+        private readonly Thread uiThread;
+
+        public OverlayForm Form => OverlayForm.Instance();
+
+        public ProgramFixture()
+        {
+            listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            string settingsFile = Application.StartupPath + StringTable.GetString330();
+            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerPortKey(), port.ToString(), settingsFile);
+
+            uiThread = new Thread(() => Program.Main());
+            uiThread.SetApartmentState(ApartmentState.STA);
+            uiThread.IsBackground = true;
+            uiThread.Start();
+
+            IAsyncResult accept = listener.BeginAcceptTcpClient(null, null);
+            Assert.True(accept.AsyncWaitHandle.WaitOne(30000), "the program did not connect to the server");
+            connection = listener.EndAcceptTcpClient(accept);
+            stream = connection.GetStream();
+            new Thread(ReadLoop) { IsBackground = true }.Start();
+            WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
+        }
+
+        private void ReadLoop()
+        {
+            string terminator = StringTable.GetString72();
+            var pending = new StringBuilder();
+            var buffer = new byte[8192];
+            try
+            {
+                int read;
+                while ((read = stream.Read(buffer, 0, buffer.Length)) > 0)
+                {
+                    pending.Append(Encoding.UTF8.GetString(buffer, 0, read));
+                    string text = pending.ToString();
+                    int start = 0, end;
+                    while ((end = text.IndexOf(terminator, start, StringComparison.Ordinal)) >= 0)
+                    {
+                        received.Add(text.Substring(start, end - start));
+                        start = end + terminator.Length;
+                    }
+                    pending.Remove(0, start);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        /// <summary>Sends one message from the server to the program.</summary>
+        public void Send(string json)
+        {
+            byte[] bytes = Encoding.UTF8.GetBytes(json + StringTable.GetString72());
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>A JSON object of the given keys and values, as the server writes its messages.</summary>
+        public static string Json(params object[] keysAndValues)
+        {
+            var fields = new System.Collections.Generic.Dictionary<string, object>();
+            for (int i = 0; i < keysAndValues.Length; i += 2)
+                fields[(string)keysAndValues[i]] = keysAndValues[i + 1];
+            return System.Text.Json.JsonSerializer.Serialize(fields);
+        }
+
+        /// <summary>Forgets what the program has sent so far.</summary>
+        public void ClearReceived()
+        {
+            while (received.TryTake(out _)) { }
+        }
+
+        /// <summary>The next message the program sends that contains every given part, or a failure after the timeout.</summary>
+        public string Receive(params string[] parts)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(10);
+            while (true)
+            {
+                int left = Math.Max(0, (int)(until - DateTime.UtcNow).TotalMilliseconds);
+                bool got = received.TryTake(out string message, left);
+                Assert.True(got, "the program sent no message with " + string.Join(", ", parts));
+                bool all = true;
+                foreach (string part in parts)
+                    all &= message.Contains(part);
+                if (all)
+                    return message;
+            }
+        }
+
+        /// <summary>Runs a function on the program's UI thread.</summary>
+        public T OnUi<T>(Func<T> function) => (T)Form.Invoke(function);
+
+        public void OnUi(Action action) => Form.Invoke(action);
+
+        /// <summary>Waits until a condition, checked on the UI thread, holds.</summary>
+        public void WaitFor(Func<bool> condition, int seconds = 10)
+        {
+            DateTime until = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                OverlayForm form = Form;
+                if (form != null && form.IsHandleCreated && (bool)form.Invoke(condition))
+                    return;
+                if (form == null && condition())
+                    return;
+                Assert.True(DateTime.UtcNow < until, "timed out waiting for " + condition.Method.Name);
+                Thread.Sleep(50);
+            }
+        }
+
+        public void Dispose()
+        {
+            try { connection?.Close(); } catch { }
+            try { listener.Stop(); } catch { }
+        }
+    }
+
+    [CollectionDefinition("Program")]
+    public sealed class ProgramCollection : ICollectionFixture<ProgramFixture>
+    {
+    }
+}
