@@ -26,6 +26,9 @@ namespace Quavarex.Tests
 
         public OverlayForm Form => OverlayForm.Instance();
 
+        /// <summary>Exceptions that reached the program's message loop unhandled.</summary>
+        public readonly ConcurrentQueue<Exception> UiErrors = new ConcurrentQueue<Exception>();
+
         public ProgramFixture()
         {
             listener = new TcpListener(IPAddress.Loopback, 0);
@@ -34,6 +37,7 @@ namespace Quavarex.Tests
             string settingsFile = Application.StartupPath + StringTable.GetString330();
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerPortKey(), port.ToString(), settingsFile);
 
+            Application.ThreadException += (sender, e) => UiErrors.Enqueue(e.Exception);
             uiThread = new Thread(() => Program.Main());
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.IsBackground = true;
@@ -131,6 +135,20 @@ namespace Quavarex.Tests
                 Assert.True(DateTime.UtcNow < until, "timed out waiting for " + condition.Method.Name);
                 Thread.Sleep(50);
             }
+        }
+
+        /// <summary>Waits until a window of the type is shown (one that matches, if a test is given) and returns it.</summary>
+        public T WaitForForm<T>(Func<T, bool> match = null) where T : Form
+        {
+            T found = null;
+            WaitFor(() =>
+            {
+                foreach (Form form in Application.OpenForms)
+                    if (form is T t && t.Visible && (match == null || match(t)))
+                        found = t;
+                return found != null;
+            });
+            return found;
         }
 
         public void Dispose()

@@ -18,6 +18,7 @@ namespace Quavarex.Tests
             // The server puts the player on a map, then a chat line of that player arrives.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.EnterMapType(), StringTable.GetNameKey(), "plaza",
                 StringTable.GetString428(), 7, StringTable.ListKey(), new[] { new { no = 7L, name = "tester", chatColor = new[] { 255, 255, 255 } } }));
+            program.WaitFor(() => Overlay.OverlayForm.GameObjectMap().ContainsKey(7));
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.GetString498(), StringTable.GetString428(), 7, StringTable.GetString499(), "hi there"));
             program.WaitFor(() => program.Form.chatLog.Text.Contains("tester") && program.Form.chatLog.Text.Contains("hi there"));
 
