@@ -153,8 +153,13 @@ namespace Dialogs
             }
         }
 
+        /// <summary>
+        /// The slots take refinable items once configured, as the other game windows configure
+        /// theirs when they load.
+        /// </summary>
         private void HandleLoad(object a, System.EventArgs b)
         {
+            ConfigureSlots();
         }
 
         protected override void Dispose(bool a)

@@ -234,17 +234,17 @@ namespace Dialogs
 
         private void OnMoveDownClick(object? s, EventArgs a) { SendListingRequest(StringTable.LeaderboardListingDownType()); }
 
-        // Run and stop swap which of the two is enabled.
+        // Run and stop act on the selected tool and swap which of the two is enabled.
         private void OnRunClick(object? s, EventArgs a)
         {
-             SendRequest(StringTable.LeaderboardToolRunType(), 0, StringTable.GetString31());
+             SendRequest(StringTable.LeaderboardToolRunType(), zoneItem?.GetId() ?? 0, StringTable.GetString31());
              runButton.Enabled = false;
              stopButton.Enabled = true;
         }
 
         private void OnStopClick(object? s, EventArgs a)
         {
-             SendRequest(StringTable.LeaderboardToolStopType(), 0, StringTable.GetString31());
+             SendRequest(StringTable.LeaderboardToolStopType(), zoneItem?.GetId() ?? 0, StringTable.GetString31());
              stopButton.Enabled = false;
              runButton.Enabled = true;
         }
@@ -276,7 +276,7 @@ namespace Dialogs
         private void OnMacroRunClick(object? s, EventArgs a)
         {
              ScriptRecord macro = SelectedMacro();
-             if (macro != null) SendRequest(StringTable.LeaderboardMacroRunType(), macro.GetCode(), targetCombo.SelectedIndex.ToString());
+             if (macro != null) SendRequest(StringTable.LeaderboardMacroRunType(), macro.GetCode(), ((targetCombo.SelectedItem as EntryRecord)?.GetNumber() ?? 0).ToString());
         }
 
         private void OnMacroAddClick(object? s, EventArgs a)

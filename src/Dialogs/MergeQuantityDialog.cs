@@ -69,8 +69,9 @@ namespace Dialogs
             if (int.Parse(QuantityBox.Text) > 20)
                 return;
             // Stack-count checks apply only when both items are mergeable; otherwise the amount
-            // goes through after the range check alone.
-            if (OverlayForm.GameItems[FirstItemId].merge && OverlayForm.GameItems[SecondItemId].merge)
+            // goes through after the range check alone. A move into an empty slot has no second
+            // item in GameItems.
+            if (OverlayForm.GameItems[FirstItemId].merge && OverlayForm.GameItems.TryGetValue(SecondItemId, out Quavarex.GameItem target) && target.merge)
             {
                 if (OverlayForm.GameItems[FirstItemId].cnt < int.Parse(QuantityBox.Text))
                 {

@@ -270,7 +270,7 @@ namespace Dialogs
                         System.Net.Http.ByteArrayContent byteArrayContent = new System.Net.Http.ByteArrayContent(content);
                         byteArrayContent.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue(StringTable.oes());
                         form.Add(byteArrayContent, StringTable.oet(), StringTable.oeu());
-                        string text2 = StringTable.oev();
+                        string text2 = Overlay.AppPaths.GetUploadUrl();
                         System.Net.Http.HttpResponseMessage response = await client.PostAsync(text2, form);
                         string text3 = (await response.Content.ReadAsStringAsync()).Trim();
                         // A response that does not start with '{' is not parsed as JSON. Up to 300

@@ -68,6 +68,12 @@ namespace Overlay {
             internal void ShowLobbyPanel() {
                 OverlayForm.GetProfilePanel().Visible = true;
             }
+            internal void ShowTradePanel() {
+                OverlayForm.GetTradeForm().Visible = true;
+            }
+            internal void ShowArenaPanel() {
+                OverlayForm.GetArenaForm().Visible = true;
+            }
             /// <summary>
             /// Sends the flag as lowercase "true" or "false", because bool.ToString gives "True" or
             /// "False".
@@ -724,13 +730,13 @@ namespace Overlay {
             public bool Pending;
 
             /// <summary>
-            /// Clears the one-shot flag bks on both branches, so the event window is shown at most
+            /// Clears the one-shot flag WorkStarted on both branches, so the event window is shown at most
             /// once per setting of the flag. The window opens only when this message is pending and
             /// the flag was still set.
             /// </summary>
             internal void RunShutdownSequence() {
-                if (Pending && OverlayForm.bks) {
-                    OverlayForm.bks = false;
+                if (Pending && OverlayForm.WorkStarted) {
+                    OverlayForm.WorkStarted = false;
                     // The item sync runs before the event window is shown, so the window opens on
                     // synced data. A payload without this property still opens the window.
                     if (Payload.TryGetProperty(StringTable.lxy(), out var rel)) {
@@ -740,7 +746,7 @@ namespace Overlay {
                     OverlayForm.GetEventForm().RefreshSlots();
                 }
                 else {
-                    OverlayForm.bks = false;
+                    OverlayForm.WorkStarted = false;
                 }
             }
         }
@@ -798,6 +804,14 @@ namespace Overlay {
 
         private static async Task LobbyAsync(JsonElement _) {
             OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ShowLobbyPanel));
+        }
+
+        private static async Task TradeWindowAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ShowTradePanel));
+        }
+
+        private static async Task ArenaWindowAsync(JsonElement _) {
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.ShowArenaPanel));
         }
 
         private static async Task RefreshScreenAsync(JsonElement _) {

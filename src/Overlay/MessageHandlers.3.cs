@@ -243,7 +243,7 @@ namespace Overlay
         int blindMiss = JsonPropertyReader.GetIntOrZero(this.ScreenJson, StringTable.GetResultField12());
         bool songComplete = JsonPropertyReader.GetBoolOrFalse(this.ScreenJson, StringTable.GetResultFlag4());
         string songName = JsonPropertyReader.GetStringOrNull(this.ScreenJson, StringTable.GetResultTextKey()) ?? StringTable.GetString31();
-        // The result values are passed positionally, so their order must match the ShowResult
+        // The result values are passed positionally, so their order must match the ShowStatus
         // parameter list.
         OverlayForm.GetQuestForm().ShowStatus(recordHumanName, recordAccuracy, perfect, great, good, poor, miss, blindPoor, noAbility, autoMode, autoSpeed, useTime, fioritureEarly, fioritureImmediate, fioritureMiss, totalNotes, comboCount, blindMiss, songComplete, songName);
         OverlayForm.GetQuestForm().Visible = true;
@@ -886,7 +886,19 @@ namespace Overlay
       PanelUpdater updater = new PanelUpdater();
       updater.Title = JsonPropertyReader.GetStringOrNull(element, StringTable.TitleKey());
       updater.Mode = JsonPropertyReader.GetIntOrZero(element, StringTable.ModeKey());
-      OverlayForm.Instance().BeginInvoke(new MethodInvoker(updater.UpdatePanel));
+      // The shop's offers come with the message that opens its window: they take the place of the
+      // last shop's offers, by saleNo, before the grid is refreshed.
+      List<GameSaleItem> sales = element.TryGetProperty(StringTable.ListKey(), out JsonElement list) ? list.Deserialize<List<GameSaleItem>>(ItemJsonOptions) : null;
+      OverlayForm.Instance().BeginInvoke(new MethodInvoker(() =>
+      {
+        if (sales != null)
+        {
+          OverlayForm.GameSaleItems.Clear();
+          foreach (GameSaleItem sale in sales)
+            OverlayForm.GameSaleItems[sale.saleNo] = sale;
+        }
+        updater.UpdatePanel();
+      }));
     }
 
     private static async Task CommandTextAsync(JsonElement element)
@@ -906,7 +918,7 @@ namespace Overlay
     private static async Task RemoteSetupAsync(JsonElement element)
     {
       RemoteSetupRunner runner = new RemoteSetupRunner();
-      runner.SetupJson = element;
+      runner.SetupJson = element.GetProperty(StringTable.ListKey());
       runner.FirstId = JsonPropertyReader.GetIntOrZero(element, StringTable.StartKey());
       runner.SecondId = JsonPropertyReader.GetIntOrZero(element, StringTable.EndKey());
       runner.Count = JsonPropertyReader.GetIntOrZero(element, StringTable.kje());

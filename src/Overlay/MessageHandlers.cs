@@ -16,6 +16,11 @@ namespace Overlay {
         private static TaskCompletionSource<string> pendingInput;
 
         /// <summary>
+        /// The one options window; it hides when closed and is shown again by the next level watch.
+        /// </summary>
+        private static Dialogs.OptionsForm levelWatch;
+
+        /// <summary>
         /// The pattern's text is hidden in the string table like every other string; its first
         /// group is the value ExtractValue returns.
         /// </summary>
@@ -143,7 +148,10 @@ namespace Overlay {
             { StringTable.RatioType(), RatioAsync },
             { StringTable.SecondValueType(), SecondValueAsync },
             { StringTable.ReadyStatusType(), ReadyStatusAsync },
-            { StringTable.RecordEntryType(), RecordEntryAsync }
+            { StringTable.RecordEntryType(), RecordEntryAsync },
+            { StringTable.InventoryType(), InventoryAsync },
+            { StringTable.TradeWindowType(), TradeWindowAsync },
+            { StringTable.ArenaWindowType(), ArenaWindowAsync }
         };
 
         /// <summary>
@@ -189,6 +197,18 @@ namespace Overlay {
             pendingInput?.TrySetResult(JsonPropertyReader.GetStringOrNull(element, StringTable.GetString428()));
         }
 
+        /// <summary>
+        /// The player's inventory, by slot number (an empty slot comes as an item with no id); the
+        /// inventory grid shows it again.
+        /// </summary>
+        private static async Task InventoryAsync(JsonElement element) {
+            JsonElement list = element.GetProperty(StringTable.ListKey());
+            OverlayForm.Instance().BeginInvoke(new MethodInvoker(() => {
+                HandleItemSync(list);
+                OverlayForm.GetSettingsForm().Candidates.Refresh();
+            }));
+        }
+
         private static async Task UpdateAvailableAsync(JsonElement _) {
             NotifyUpdateAvailable();
         }
@@ -207,6 +227,8 @@ namespace Overlay {
                 }
             }
             OverlayForm.Instance().BeginInvoke(new MethodInvoker(() => {
+                // A player number other than the one held (0 after a disconnect) is a new login.
+                bool login = player != OverlayForm.Instance().playerId;
                 OverlayForm.Instance().MapName = name;
                 OverlayForm.Instance().playerId = player;
                 ExcludedIdFilter filter = new ExcludedIdFilter { ExcludedIds = new HashSet<long>() };
@@ -216,6 +238,11 @@ namespace Overlay {
                 }
                 foreach (long id in OverlayForm.GameObjectMap().Keys.Where(filter.IsNotExcluded).ToList()) {
                     _ = new DelayedRemoveItemHandler { Id = id }.RemoveItemAfterDelay();
+                }
+                // Once a login has given the player's number, the options window watches the
+                // player's level and shows itself to a new player (level 1).
+                if (login) {
+                    (levelWatch ??= new Dialogs.OptionsForm()).StartLevelWatch();
                 }
             }));
         }

@@ -342,8 +342,9 @@ namespace Overlay
                 iconId = NiifInfo;
                 this.icon = icon;
                 // The handle must exist before CreateData runs, because every call identifies the
-                // icon by this window handle plus iconId.
-                CreateHandle(new CreateParams());
+                // icon by this window handle plus iconId. The hidden window gets an empty caption
+                // (Mono's window system cannot create one without).
+                CreateHandle(new CreateParams { Caption = StringTable.GetString31() });
                 NotifyIconData m = CreateData();
                 m.ExStyle = NifMessage | NifIcon | NifTip;
                 m.X = WmTrayCallback;

@@ -111,10 +111,11 @@ public async Task PlayEffectAsync(string fileName){WaveStopRelease handler=new W
 public async Task PlaySoundAsync(string fileName){if(fileName==StringTable.GetString31())return;string path=Path.Combine(StringTable.GetString1837(),StringTable.GetString1838(),fileName+StringTable.GetString1839());
 PlayFileAsync(path);}
 /// <summary>
-/// The player is added to activePlayers under playersLock before Play starts.
+/// The player is added to activePlayers under playersLock before Play starts. A missing file plays
+/// nothing, as the system's PlaySound does (Mono's SoundPlayer would fail on a pool thread).
 /// </summary>
 public async Task PlayFileAsync(string fullPath){WaveStopHandler handler=new WaveStopHandler();handler.Owner=this;if(SettingBuffer1.ToString()!=StringTable.GetString158())
-{string path=Path.GetFullPath(fullPath);Uri uri=new Uri(path);if(SettingBuffer3.ToString()==StringTable.GetString159())
+{string path=Path.GetFullPath(fullPath);if(!File.Exists(path))return;Uri uri=new Uri(path);if(SettingBuffer3.ToString()==StringTable.GetString159())
 {new System.Media.SoundPlayer(uri.AbsoluteUri).Play();}else{handler.Player=null;handler.Stream=null;try
 {WaveChannel32 channel=new WaveChannel32((WaveStream)OpenAudioReader(path)){Volume=float.Parse(SettingBuffer2.ToString())*0.01f,PadWithZeroes=false};handler.Stream=channel;handler.Player=new DirectSoundOut();handler.Player.PlaybackStopped+=handler.OnStopped;handler.Player.Init(handler.Stream);lock(playersLock)
 {activePlayers.Add(handler.Player);}handler.Player.Play();}catch(Exception ex)

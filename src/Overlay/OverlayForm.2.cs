@@ -21,28 +21,29 @@ namespace Overlay {
                     return;
                 }
                 // The whole key value is matched here, so an F key pressed with Shift or Alt
-                // matches no case and does nothing.
+                // matches no case and does nothing. With the toolbar, each key triggers its tab;
+                // without it, the window is opened directly.
                 switch (key) {
                     case Keys.F1:
-                        topToolbar?.ToolButton1.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton1.TriggerClick(); else ShowHomePanel(this, EventArgs.Empty);
                         break;
                     case Keys.F2:
-                        topToolbar?.ToolButton2.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton2.TriggerClick(); else ShowCommandPanel(this, EventArgs.Empty);
                         break;
                     case Keys.F3:
-                        topToolbar?.ToolButton3.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton3.TriggerClick(); else ShowFilePanel(this, EventArgs.Empty);
                         break;
                     case Keys.F4:
-                        topToolbar?.ToolButton4.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton4.TriggerClick(); else ShowOptionsPanel(this, EventArgs.Empty);
                         break;
                     case Keys.F5:
-                        topToolbar?.ToolButton5.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton5.TriggerClick(); else OnHistoryClick(this, EventArgs.Empty);
                         break;
                     case Keys.F6:
-                        topToolbar?.ToolButton6.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton6.TriggerClick(); else OnUpdateClick(this, EventArgs.Empty);
                         break;
                     case Keys.F7:
-                        topToolbar?.ToolButton7.TriggerClick();
+                        if (topToolbar != null) topToolbar.ToolButton7.TriggerClick(); else ShowSettingsPanel(this, EventArgs.Empty);
                         break;
                     case Keys.F8:
                         // F8 toggles the mail form. When it is shown, it is also brought in front

@@ -476,12 +476,9 @@ namespace Overlay {
             var request = new Dictionary<string, string> { { StringTable.GetString426(), StringTable.ObjectFeedbackType() }, { StringTable.GetString428(), contextTargetId.ToString() } };
             ValidateAsync(DictionaryEncoder.Encode(request));
         }
-        /// <summary>Stops drawing the object on this board (HiddenHandles).</summary>
+        /// <summary>The menu's last item closes the menu and leaves the object alone.</summary>
         private void OnMenuHide(object sender, EventArgs e) {
-            if (contextTargetId > 0 && GameObjectMap().TryGetValue(contextTargetId, out var target)) {
-                HiddenHandles.Add(target.handle);
-                MarkRedrawPending();
-            }
+            trayMenu.Hide();
         }
 
         // 鼠标事件处理程序

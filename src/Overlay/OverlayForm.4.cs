@@ -431,11 +431,11 @@ namespace Overlay {
 		}
 
 		/// <summary>
-		/// Ctrl shortcuts work in the whole window (the function keys are taken by the input box,
-		/// OnFunctionKeyDown).
+		/// The function keys F1 to F8 and the Ctrl shortcuts work in the whole window, whichever
+		/// control has the focus.
 		/// </summary>
 		private void OnShortcutKeyDown(object sender, KeyEventArgs e) {
-			if(e.Control && e.KeyCode != Keys.ControlKey) {
+			if((e.Control && e.KeyCode != Keys.ControlKey) || (e.KeyCode >= Keys.F1 && e.KeyCode <= Keys.F8)) {
 				HandleFunctionKey(e.KeyData);
 			}
 		}
@@ -962,44 +962,8 @@ namespace Overlay {
 		}
 
 		void OnFunctionKeyDown(object e, KeyEventArgs f) {
-			// With a top toolbar present, each function key triggers its tab so the toolbar
-			// highlight stays in sync. Without it, the panel is opened directly.
-			if(f.KeyCode == Keys.F1) {
-				if(topToolbar is not null) { topToolbar.ToolButton1.TriggerClick(); }
-				else ShowHomePanel(e, f);
-			}
-			if(f.KeyCode == Keys.F2) {
-				if(topToolbar is not null) { topToolbar.ToolButton2.TriggerClick(); }
-				else this.ShowCommandPanel(e, f);
-			}
-			if(f.KeyCode == Keys.F3) {
-				if(topToolbar is not null) { topToolbar.ToolButton3.TriggerClick(); }
-				else this.ShowFilePanel(e, f);
-			}
-			if(f.KeyCode == Keys.F4) {
-				if(topToolbar is not null) { topToolbar.ToolButton4.TriggerClick(); }
-				else this.ShowOptionsPanel(e, f);
-			}
-			if(f.KeyCode == Keys.F5) {
-				if(topToolbar is not null) { topToolbar.ToolButton5.TriggerClick(); }
-				else this.OnHistoryClick(e, f);
-			}
-			if(f.KeyCode == Keys.F6) {
-				if(topToolbar is not null) { topToolbar.ToolButton6.TriggerClick(); }
-				else this.OnUpdateClick(e, f);
-			}
-			if(f.KeyCode == Keys.F7) {
-				if(topToolbar is not null) { topToolbar.ToolButton7.TriggerClick(); }
-				else this.ShowSettingsPanel(e, f);
-			}
-			if(f.KeyCode == Keys.F8) {
-				if(GetMailForm().Visible) {
-					GetMailForm().Hide();
-				} else {
-					GetMailForm().Show();
-					GetMailForm().BringToFront();
-				}
-			}
+			// F1 to F8 go through the window's key handler (OnShortcutKeyDown, HandleFunctionKey),
+			// which runs whichever control has the focus.
 			// The message is chosen from the state before the toggle.
 			if(f.Control && f.KeyCode == Keys.D1) {
 				if(!showCoordinates)

@@ -255,6 +255,10 @@ namespace Overlay
                 int maxTop = Math.Max(0, (mapHeight2 - ViewHeight + 3) * 32 + 32);
                 camLeft = Math.Clamp(mapStartWorldX - ((GetHalfColumnCount() * 64) - 64), 0, maxLeft);
                 camTop = Math.Clamp(mapStartWorldY - ((GetHalfRowCount() * 32) - 32), 0, maxTop);
+                // The view origin follows the camera: the tile it starts in, so that the offset
+                // below keeps only the pixels into that tile.
+                HoverX = (uint)(camLeft / 64);
+                HoverY = (uint)(camTop / 32);
             }
             else
             {

@@ -775,6 +775,8 @@ public partial class OverlayForm : Form
         {
             badgeLabel.Visible = false;
         }
+
+        SetLevel(0);
     }
 
     public void IncrementBadge(int index = 0)

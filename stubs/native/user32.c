@@ -1,4 +1,4 @@
-/* Stand-in for the functions of Windows' user32.dll that the program declares. Mono's Windows Forms
+/* Stand-in for the functions of Windows' user32.dll that the program and the WebView2 control declare. Mono's Windows Forms
  * has no Win32 windows behind its handles, so each call answers as a plain successful call does and
  * changes nothing: no window is shown, moved or brought forward, no hook is set, no key is down,
  * messages are answered with 0, the one monitor is 1920x1080 (its DPI, 96, comes from shcore). */
@@ -119,4 +119,21 @@ intptr_t CallNextHookEx(void *hook, int code, intptr_t wparam, intptr_t lparam)
 {
     (void)hook; (void)code; (void)wparam; (void)lparam;
     return 0;
+}
+
+/* The WebView2 control paints nothing itself: its WM_PAINT only begins and ends a paint. */
+typedef struct { void *hdc; int32_t fErase; RECT rcPaint; int32_t fRestore, fIncUpdate; uint8_t rgbReserved[32]; } PAINTSTRUCT;
+
+void *BeginPaint(void *hwnd, PAINTSTRUCT *paint)
+{
+    (void)hwnd;
+    *paint = (PAINTSTRUCT){ 0 };
+    paint->hdc = (void *)1;
+    return paint->hdc;
+}
+
+int EndPaint(void *hwnd, const PAINTSTRUCT *paint)
+{
+    (void)hwnd; (void)paint;
+    return 1;
 }

@@ -35,10 +35,13 @@ namespace Quavarex.Tests
             listener.Start();
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             string settingsFile = Application.StartupPath + StringTable.GetString330();
+            System.IO.File.Delete(settingsFile);
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerPortKey(), port.ToString(), settingsFile);
+            // Sound files play through Windows' sound APIs, which this machine lacks: the sound option is off.
+            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.GetString334(), StringTable.GetString158(), settingsFile);
 
             Application.ThreadException += (sender, e) => UiErrors.Enqueue(e.Exception);
-            uiThread = new Thread(() => Program.Main());
+            uiThread = new Thread(RunProgram);
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.IsBackground = true;
             uiThread.Start();
@@ -49,6 +52,36 @@ namespace Quavarex.Tests
             stream = connection.GetStream();
             new Thread(ReadLoop) { IsBackground = true }.Start();
             WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
+        }
+
+        /// <summary>
+        /// Runs the program's start. Under Mono an exception thrown in a timer's Tick leaves the
+        /// message loop, where Windows hands it to Application.ThreadException and goes on; here it is
+        /// recorded with the others and the main window's loop goes on as well.
+        /// </summary>
+        private void RunProgram()
+        {
+            try
+            {
+                Program.Main();
+                return;
+            }
+            catch (Exception e)
+            {
+                UiErrors.Enqueue(e);
+            }
+            for (int restarts = 0; restarts < 100 && Form != null && !Form.IsDisposed; restarts++)
+            {
+                try
+                {
+                    Application.Run(Form);
+                    return;
+                }
+                catch (Exception e)
+                {
+                    UiErrors.Enqueue(e);
+                }
+            }
         }
 
         private void ReadLoop()
@@ -81,6 +114,12 @@ namespace Quavarex.Tests
         public void Send(string json)
         {
             byte[] bytes = Encoding.UTF8.GetBytes(json + StringTable.GetString72());
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        /// <summary>Writes bytes to the program as they are, with no terminator added (part of a message, or several).</summary>
+        public void SendBytes(byte[] bytes)
+        {
             stream.Write(bytes, 0, bytes.Length);
         }
 
@@ -117,9 +156,19 @@ namespace Quavarex.Tests
         }
 
         /// <summary>Runs a function on the program's UI thread.</summary>
-        public T OnUi<T>(Func<T> function) => (T)Form.Invoke(function);
+        public T OnUi<T>(Func<T> function) => (T)Call(function);
 
-        public void OnUi(Action action) => Form.Invoke(action);
+        public void OnUi(Action action) => Call(action);
+
+        /// <summary>Invoke with a deadline, so that a UI thread that never answers fails the test instead of hanging the run.</summary>
+        private object Call(Delegate function)
+        {
+            if (!Form.InvokeRequired)
+                return function.DynamicInvoke();
+            IAsyncResult call = Form.BeginInvoke(function);
+            Assert.True(call.AsyncWaitHandle.WaitOne(30000), "the UI thread did not answer within 30 s");
+            return Form.EndInvoke(call);
+        }
 
         /// <summary>Waits until a condition, checked on the UI thread, holds.</summary>
         public void WaitFor(Func<bool> condition, int seconds = 10)
@@ -128,7 +177,7 @@ namespace Quavarex.Tests
             while (true)
             {
                 OverlayForm form = Form;
-                if (form != null && form.IsHandleCreated && (bool)form.Invoke(condition))
+                if (form != null && form.IsHandleCreated && (bool)Call(condition))
                     return;
                 if (form == null && condition())
                     return;

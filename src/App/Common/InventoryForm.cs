@@ -39,8 +39,11 @@ namespace App.Common
 
 		private void OverlayForm_Load(object sender, System.EventArgs e)
 		{
-			// Linking waits for Load, after InitializeComponent has created both controls.
+			// Linking waits for Load, after InitializeComponent has created both controls. A refresh
+			// made before the first showing handed the slots no details box, so the grid is
+			// refreshed again once it is linked.
 			Candidates.Owner = Input;
+			Candidates.Refresh();
 		}
 
 		private void Candidates_Load(object sender, System.EventArgs e)

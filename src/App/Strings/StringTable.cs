@@ -2394,5 +2394,9 @@ namespace App.Strings
 		public static string LeaderboardBatchNoteError() => CachedStrings[5290] ?? DecodeString(5290, 0, 0);
 		public static string LeaderboardFactorNoteError() => CachedStrings[5291] ?? DecodeString(5291, 0, 0);
 		public static string LeaderboardMinimumNoteError() => CachedStrings[5292] ?? DecodeString(5292, 0, 0);
+		public static string WebBaseKey() => CachedStrings[5425] ?? DecodeString(5425, 0, 0);
+		public static string InventoryType() => CachedStrings[5331] ?? DecodeString(5331, 0, 0);
+		public static string TradeWindowType() => CachedStrings[5332] ?? DecodeString(5332, 0, 0);
+		public static string ArenaWindowType() => CachedStrings[5333] ?? DecodeString(5333, 0, 0);
 	}
 }

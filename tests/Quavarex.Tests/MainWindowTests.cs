@@ -1,0 +1,507 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using App.Strings;
+using Overlay;
+using Xunit;
+
+namespace Quavarex.Tests
+{
+    /// <summary>
+    /// The main window's own jobs, reached as a user reaches them: its toolbar, footer and menu
+    /// buttons, its keys, the tray icon and the unread badge, the chat input's commands, the board's
+    /// mouse and what is dropped on the window.
+    /// </summary>
+    [Collection("Program")]
+    public sealed class MainWindowTests
+    {
+        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private readonly ProgramFixture program;
+
+        public MainWindowTests(ProgramFixture program) => this.program = program;
+
+        private OverlayForm Form => program.Form;
+
+        /// <summary>A field of the main window (its controls and state are private).</summary>
+        private T Get<T>(string name) => (T)typeof(OverlayForm).GetField(name, Members).GetValue(Form);
+
+        /// <summary>A "key":"value" pair as the program writes it in a message.</summary>
+        private static string Pair(string key, string value) => "\"" + key + "\":\"" + value + "\"";
+
+        /// <summary>Raises one of a control's On... event methods, as the window system does.</summary>
+        private static void Raise(Control control, string onEvent, EventArgs args)
+        {
+            typeof(Control).GetMethod(onEvent, Members).Invoke(control, new object[] { args });
+        }
+
+        /// <summary>A click on a control (the window system raises Click with the mouse's arguments).</summary>
+        private void Click(string controlName)
+        {
+            Control control = Get<Control>(controlName);
+            program.OnUi(() => Raise(control, "OnClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+        }
+
+        private static void Hide(Form form)
+        {
+            if (form.Visible) form.Hide();
+        }
+
+        /// <summary>
+        /// A key pressed while a control of the main window has the focus, in the order WinForms
+        /// handles it: the command keys first (ProcessCmdKey, which goes up to the window), then the
+        /// window's KeyDown (KeyPreview), then the control's own KeyDown unless already handled.
+        /// </summary>
+        private void PressKey(Func<Control> focused, Keys keyData)
+        {
+            program.OnUi(() =>
+            {
+                Control control = focused();
+                Message message = Message.Create(control.Handle, 0x100, (IntPtr)(int)(keyData & Keys.KeyCode), IntPtr.Zero);
+                object[] args = { message, keyData };
+                if ((bool)typeof(Control).GetMethod("ProcessCmdKey", Members).Invoke(control, args))
+                    return;
+                var e = new KeyEventArgs(keyData);
+                typeof(Control).GetMethod("OnKeyDown", Members).Invoke(Form, new object[] { e });
+                if (!e.Handled)
+                    typeof(Control).GetMethod("OnKeyDown", Members).Invoke(control, new object[] { e });
+            });
+        }
+
+        /// <summary>A line typed into the chat input and sent with Enter.</summary>
+        private void Type(string text)
+        {
+            program.OnUi(() =>
+            {
+                Form.inputBox.Text = text;
+                typeof(Control).GetMethod("OnKeyPress", Members).Invoke(Form.inputBox, new object[] { new KeyPressEventArgs('\r') });
+            });
+        }
+
+        private IconButton ToolButton(int number)
+        {
+            object toolbar = Get<object>("topToolbar");
+            return program.OnUi(() => (IconButton)toolbar.GetType().GetProperty("ToolButton" + number).GetValue(toolbar));
+        }
+
+        /// <summary>
+        /// Puts the given objects, the player's among them, on a map, as the server does when the
+        /// player enters one, and waits until the window has them (and no others).
+        /// </summary>
+        private void EnterMap(long player, params object[] objects)
+        {
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.EnterMapType(), StringTable.GetNameKey(), "board",
+                StringTable.GetString428(), player, StringTable.ListKey(), objects));
+            program.WaitFor(() => objects.Length == OverlayForm.GameObjectMap().Count
+                && OverlayForm.GameObjectMap().ContainsKey(player) && Form.playerId == player);
+        }
+
+        /// <summary>
+        /// The canvas point under which the board's mouse code finds the board point (x, y): the
+        /// inverse of ScalePoint and of the camera offset, read from the window as it stands.
+        /// </summary>
+        private Point CanvasPoint(int boardX, int boardY)
+        {
+            return program.OnUi(() =>
+            {
+                float offsetX = Get<float>("OffsetX"), offsetY = Get<float>("OffsetY"), zoom = Get<float>("alpha");
+                float scaleX = Get<float>("scaleX"), scaleY = Get<float>("scaleY");
+                int shiftX = Get<int>("frameRate"), shiftY = Get<int>("pixelOffsetY");
+                return new Point((int)Math.Round((boardX + 64 + shiftX - scaleX) * zoom + offsetX), (int)Math.Round((boardY + 32 + shiftY - scaleY) * zoom + offsetY));
+            });
+        }
+
+        /// <summary>The mouse moved over the board at the given board point (the hover picking).</summary>
+        private Point Hover(int boardX, int boardY)
+        {
+            Point point = CanvasPoint(boardX, boardY);
+            program.OnUi(() => Raise(Form.canvas, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, point.X, point.Y, 0)));
+            return point;
+        }
+
+        /// <summary>
+        /// The mouse moved over an object where the frame loop has placed it (DX, DY: its cell in
+        /// the view), at the height of an avatar's hit box, or lower by the given pixels.
+        /// </summary>
+        private Point HoverOn(long id, int lower = 0)
+        {
+            GameObject target = null;
+            program.WaitFor(() => OverlayForm.GameObjectMap().TryGetValue(id, out target)
+                && target.DX == target.OX - (int)Form.HoverX && target.DY == target.OY - (int)Form.HoverY);
+            return Hover(target.DX * 64 - 64, target.DY * 32 - 64 + lower);
+        }
+
+        private void BoardClick(Point point, MouseButtons button)
+        {
+            // The board ignores a click within 100 ms of the last one.
+            System.Threading.Thread.Sleep(150);
+            program.OnUi(() => Raise(Form.canvas, "OnClick", new MouseEventArgs(button, 1, point.X, point.Y, 0)));
+        }
+
+        // ---- Toolbar, footer and menu buttons ----
+
+        [Fact]
+        public void ToolbarButtonsToggleTheirWindows()
+        {
+            var buttons = new (string Button, Func<Form> Window)[]
+            {
+                ("iconButton3", OverlayForm.GetSettingsForm),       // Btn_Item: the inventory
+                ("extraButton6", OverlayForm.GetSettingsForm),      // the inventory's footer button
+                ("iconButton8", OverlayForm.GetAchievementForm),    // Btn_Work: the job menu
+                ("iconButton4", OverlayForm.GetOverlayPanel),       // Btn_Card: shop and cards
+                ("iconButton7", OverlayForm.GetOptionsPanel),       // Btn_Info: the status window
+                ("iconButton10", OverlayForm.GetItemLogForm),       // Btn_friends: the friend list
+                ("iconButton11", OverlayForm.GetMailForm),          // mail: the messages window
+                ("iconButton5", OverlayForm.GetMapForm),            // Btn_Bus: the bus shortcuts
+                ("iconButton6", OverlayForm.GetChannelForm),        // Btn_Web: the web page chooser
+            };
+            foreach (var (button, window) in buttons)
+            {
+                Form form = program.OnUi(window);
+                program.OnUi(() => Hide(form));
+                Click(button);
+                program.WaitFor(() => form.Visible);
+                Click(button);
+                program.WaitFor(() => !form.Visible);
+            }
+        }
+
+        [Fact]
+        public void JobAndFriendButtonsAskTheServerForTheirEmptyLists()
+        {
+            // The player has no job list yet, and a new friend list is empty.
+            program.OnUi(() => OverlayForm.UserJobLists.Clear());
+            program.OnUi(() => OverlayForm.GetItemLogForm().Dispose());
+            program.ClearReceived();
+            Click("iconButton8");
+            program.Receive(Pair(StringTable.GetString426(), StringTable.JobListRequestType()));
+            program.OnUi(() => Hide(OverlayForm.GetAchievementForm()));
+
+            Assert.False(program.OnUi(() => OverlayForm.GetItemLogForm().HasItems));
+            Click("iconButton10");
+            program.Receive(Pair(StringTable.GetString426(), StringTable.ProfileDataRequestType()));
+            program.OnUi(() => Hide(OverlayForm.GetItemLogForm()));
+        }
+
+        [Fact]
+        public void ToolbarButtonsOpenTheWordListsOptionsAndLogSearch()
+        {
+            Click("iconButton2");       // Btn_Block: the word lists
+            App.Ui.ConfigForm wordLists = program.WaitForForm<App.Ui.ConfigForm>();
+            program.OnUi(() => wordLists.Close());
+            Click("iconButton1");       // Btn_Setting: the options
+            App.Common.SettingsForm options = program.WaitForForm<App.Common.SettingsForm>();
+            program.OnUi(() => options.Close());
+            Click("extraButton5");      // the chat-log search
+            program.WaitForForm<App.Ui.HistorySearchForm>();
+            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
+        }
+
+        [Fact]
+        public void MapButtonShowsTheMapOfAKnownScreen()
+        {
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.ScreenResetType(), StringTable.GetProfileKey(), StringTable.lls()));
+            program.WaitFor(() => Form.CurrentProfile == StringTable.lls());
+            Click("iconButton9");
+            program.WaitFor(() => OverlayForm.GetMonsterForm().Visible);
+            Click("iconButton9");
+            program.WaitFor(() => !OverlayForm.GetMonsterForm().Visible);
+        }
+
+        [Fact]
+        public void VoiceButtonMutesAndUnmutesTheMusic()
+        {
+            FieldInfo muted = typeof(OverlayForm).GetField("audioMuted", Members);
+            bool before = (bool)muted.GetValue(null);
+            Click("voiceButton");
+            Assert.Equal(!before, (bool)muted.GetValue(null));
+            Click("voiceButton");
+            Assert.Equal(before, (bool)muted.GetValue(null));
+        }
+
+        [Fact]
+        public void BoardMenuReportsOrRatesTheItemUnderTheMouse()
+        {
+            // A right click on an item object opens the board's menu for it; its items send the
+            // report and the feedback for that object, the last one closes the menu.
+            EnterMap(31, new { no = 31L, handle = 31L, type = StringTable.GetString69(), OX = 2, OY = 2 },
+                new { no = 32L, handle = 32L, type = StringTable.GetString68(), itemFilename = StringTable.GetString67(), OX = 6, OY = 9 });
+            ContextMenuStrip menu = Get<ContextMenuStrip>("trayMenu");
+            foreach (var (item, type) in new[] { ("contextMenuFirstItem", StringTable.ReportObjectType()), ("contextMenuSecondItem", StringTable.ObjectFeedbackType()) })
+            {
+                BoardClick(HoverOn(32), MouseButtons.Right);
+                program.WaitFor(() => menu.Visible);
+                program.ClearReceived();
+                ToolStripMenuItem menuItem = Get<ToolStripMenuItem>(item);
+                program.OnUi(() => menuItem.PerformClick());
+                program.Receive(Pair(StringTable.GetString426(), type), Pair(StringTable.GetString428(), "32"));
+            }
+            BoardClick(HoverOn(32), MouseButtons.Right);
+            program.WaitFor(() => menu.Visible);
+            ToolStripMenuItem last = Get<ToolStripMenuItem>("contextMenuThirdItem");
+            program.OnUi(() => last.PerformClick());
+            program.WaitFor(() => !menu.Visible);
+        }
+
+        // ---- Keys ----
+
+        [Fact]
+        public void FunctionKeysToggleTheirWindowsWhicheverControlHasTheFocus()
+        {
+            Form inventory = program.OnUi(OverlayForm.GetSettingsForm);
+            program.OnUi(() => Hide(inventory));
+            PressKey(() => Form.chatLog, Keys.F1);
+            program.WaitFor(() => inventory.Visible);
+            // In the chat input the key toggles the window once, not once per handler.
+            PressKey(() => Form.inputBox, Keys.F1);
+            program.WaitFor(() => !inventory.Visible);
+
+            Form mail = program.OnUi(OverlayForm.GetMailForm);
+            program.OnUi(() => Hide(mail));
+            PressKey(() => Form.inputBox, Keys.F8);
+            program.WaitFor(() => mail.Visible);
+            PressKey(() => Form.chatLog, Keys.F8);
+            program.WaitFor(() => !mail.Visible);
+        }
+
+        [Fact]
+        public void CtrlKeysSendTheirEventsAndCtrlShiftFOpensTheLogSearch()
+        {
+            program.ClearReceived();
+            PressKey(() => Form.inputBox, Keys.Control | Keys.Q);
+            program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "62"));
+            PressKey(() => Form.chatLog, Keys.Control | Keys.T);
+            program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "102"));
+
+            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
+            PressKey(() => Form.inputBox, Keys.Control | Keys.Shift | Keys.F);
+            program.WaitFor(() => OverlayForm.GetSupportForm().Visible);
+            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
+        }
+
+        // ---- Tray icon, balloon notice and unread badge ----
+
+        private void ReceiveDirectMessage(string text)
+        {
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.RecordEntryType(), StringTable.GetString1874(), "friend",
+                StringTable.GetString255(), text, StringTable.GetString909(), 5));
+        }
+
+        [Fact]
+        public void DirectMessageRaisesTheUnreadBadgeAndOpeningTheMailClearsIt()
+        {
+            Form mail = program.OnUi(OverlayForm.GetMailForm);
+            program.OnUi(() => Hide(mail));
+            IconButton mailButton = ToolButton(6);
+            int before = program.OnUi(() => mailButton.BadgeCount);
+            ReceiveDirectMessage("one");
+            program.WaitFor(() => mailButton.BadgeCount > before);
+            int one = program.OnUi(() => mailButton.BadgeCount);
+            ReceiveDirectMessage("two");
+            program.WaitFor(() => mailButton.BadgeCount > one);
+
+            program.OnUi(() => mailButton.TriggerClick());
+            program.WaitFor(() => mail.Visible && mailButton.BadgeCount == 0);
+            program.OnUi(() => Hide(mail));
+        }
+
+        [Fact]
+        public void TrayIconClickRestoresTheWindowWithTheMail()
+        {
+            Form mail = program.OnUi(OverlayForm.GetMailForm);
+            program.OnUi(() => Hide(mail));
+            IconButton mailButton = ToolButton(6);
+            ReceiveDirectMessage("while away");
+            program.WaitFor(() => mailButton.BadgeCount > 0);
+            // (Under Xvfb, with no window manager, a minimised window still reads as Normal.)
+            program.OnUi(() => Form.WindowState = FormWindowState.Minimized);
+
+            // The shell reports a click on the tray icon to the icon's window.
+            object tray = Get<object>("trayNotifier");
+            Assert.NotNull(tray);
+            program.OnUi(() =>
+            {
+                var args = new object[] { Message.Create(((NativeWindow)tray).Handle, 32769, IntPtr.Zero, (IntPtr)1024) };
+                tray.GetType().GetMethod("WndProc", Members).Invoke(tray, args);
+            });
+            program.WaitFor(() => mail.Visible && mailButton.BadgeCount == 0 && Form.WindowState == FormWindowState.Normal);
+            program.OnUi(() => Hide(mail));
+        }
+
+        // ---- Chat input and its local commands ----
+
+        // The "/" commands (the skill board's aliases) are run in
+        // DialogsTests.SkillBoardRunsItsItemsAndTheirAliasesTypedInChat.
+
+        [Fact]
+        public void ExactCommandsSwitchTheBoardAidsAndSayItInTheChatLog()
+        {
+            var switches = new (string Command, string Field, string On)[]
+            {
+                (StringTable.GetString484(), "showTileOverlay", StringTable.GetString485() + StringTable.GetString487()),
+                (StringTable.GetString488(), "showObjectBounds", StringTable.GetString489() + StringTable.GetString491()),
+                (StringTable.GetString492(), "TimingEnabled", StringTable.GetString493() + StringTable.GetString494()),
+            };
+            foreach (var (command, field, on) in switches)
+            {
+                bool before = Get<bool>(field);
+                program.ClearReceived();
+                Type(command);
+                Assert.Equal(!before, Get<bool>(field));
+                if (!before)
+                    program.WaitFor(() => Form.chatLog.Text.Contains(on));
+                // The line still goes out as a chat line.
+                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString498()), Pair(StringTable.GetString499(), command));
+                Type(command);
+                Assert.Equal(before, Get<bool>(field));
+            }
+        }
+
+        [Fact]
+        public void OpacityCommandSetsTheWindowsOpacityWithinItsRange()
+        {
+            program.ClearReceived();
+            Type(StringTable.GetString496() + " 50");
+            Assert.Equal(0.5, program.OnUi(() => Form.Opacity), 2);
+            Type(StringTable.GetString496() + " 5");
+            Assert.Equal(0.2, program.OnUi(() => Form.Opacity), 2);
+            Type(StringTable.GetString496() + " 100");
+            Assert.Equal(1.0, program.OnUi(() => Form.Opacity), 2);
+            Assert.Equal(StringTable.GetString31(), program.OnUi(() => Form.inputBox.Text));
+        }
+
+        [Fact]
+        public void PopupCommandOpensTheCompactChatWhoseLinesGoToTheServer()
+        {
+            Type(StringTable.GetString497());
+            PopupForm popup = program.WaitForForm<PopupForm>();
+            program.ClearReceived();
+            program.OnUi(() =>
+            {
+                TextBox input = popup.Controls.OfType<TextBox>().Single();
+                input.Text = "from the popup";
+                typeof(Control).GetMethod("OnKeyPress", Members).Invoke(input, new object[] { new KeyPressEventArgs('\r') });
+            });
+            program.Receive(Pair(StringTable.GetString426(), StringTable.GetString498()), Pair(StringTable.GetString499(), "from the popup"));
+            // Closing the popup hands the main window back (the popup is let go); the command
+            // typed again then opens a new one instead of closing the old.
+            program.OnUi(() => popup.Close());
+            program.WaitFor(() => Get<object>("audioPlayer") == null && Form.WindowState == FormWindowState.Normal);
+            Type(StringTable.GetString497());
+            PopupForm second = program.WaitForForm<PopupForm>(f => f != popup);
+            Type(StringTable.GetString497());
+            program.WaitFor(() => second.IsDisposed && Get<object>("audioPlayer") == null);
+        }
+
+        // ---- The board's mouse ----
+
+        [Fact]
+        public void ClickOnAnAvatarSendsItsClickEventAndRightClickAsksForThePlayer()
+        {
+            EnterMap(41, new { no = 41L, handle = 41L, type = StringTable.GetString69(), OX = 2, OY = 2 },
+                new { no = 42L, handle = 42L, type = StringTable.GetString60(), OX = 8, OY = 9, ClickEvent = 5, saleId = "d42" },
+                new { no = 43L, handle = 43L, type = StringTable.GetString60(), OX = 12, OY = 9, level = 3 });
+            program.ClearReceived();
+            BoardClick(HoverOn(42), MouseButtons.Left);
+            program.Receive(Pair("cmd", "ClickEvent"), Pair("opt", "5"), Pair("detId", "d42"));
+            BoardClick(HoverOn(43), MouseButtons.Right);
+            program.Receive(Pair("cmd", "wayPlayerInfo"), Pair("no", "43"));
+        }
+
+        [Fact]
+        public void DraggingTheOwnCharacterSendsItsMove()
+        {
+            EnterMap(51, new { no = 51L, handle = 51L, type = StringTable.GetString69(), OX = 4, OY = 6 });
+            // The character is picked 32 px lower than an avatar (its hit box), then carried two
+            // tiles to the right: the move names the cell in half-tile columns, 2 * (4 + 2).
+            Point start = HoverOn(51, 32);
+            program.OnUi(() => Raise(Form.canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, start.X, start.Y, 0)));
+            Point end = new Point(start.X + 128, start.Y);
+            program.OnUi(() => Raise(Form.canvas, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, end.X, end.Y, 0)));
+            program.ClearReceived();
+            program.OnUi(() => Raise(Form.canvas, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, end.X, end.Y, 0)));
+            string move = program.Receive(Pair(StringTable.GetString426(), StringTable.GetString500()), Pair(StringTable.GetString428(), "51"));
+            Assert.Contains(Pair(StringTable.GetString435(), "12"), move);
+            Assert.Contains(Pair(StringTable.GetString436(), "6"), move);
+        }
+
+        [Fact]
+        public void ClickOnTheGroundOfAScrolledMapWalksThePlayerThere()
+        {
+            // A 60x40 map whose every cell has ground (tile index 1), read from the data folder.
+            string name = "walkmap";
+            using (var map = new BinaryWriter(File.Create(StringTable.GetString45() + name)))
+            {
+                byte[] signature = System.Text.Encoding.ASCII.GetBytes(StringTable.GetString36());
+                map.Write((byte)signature.Length);
+                map.Write(signature);
+                map.Write(60u);
+                map.Write(40u);
+                map.Write((byte)0);
+                map.Write(0u);
+                map.Write(0u);
+                for (int cell = 0; cell < 60 * 40; cell++)
+                    map.Write(new byte[] { 0x10, 0, 0, 0, 0, 0, 0, 0 });
+            }
+            try
+            {
+                // The player stands far from the map's corner, so the view follows it: the view
+                // origin (HoverX, HoverY) moves with the camera.
+                program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.EnterMapType(), StringTable.GetNameKey(), name,
+                    StringTable.GetString428(), 61, StringTable.ListKey(), new[] { new { no = 61L, handle = 61L, type = StringTable.GetString69(), OX = 40, OY = 30 } }));
+                program.WaitFor(() => Form.MapName == name && Form.HoverX > 0 && Form.HoverY > 0 && Get<System.Collections.IList>("effects").Count > 0);
+                int column = 40 - (int)Form.HoverX, row = 30 - (int)Form.HoverY;
+                Assert.InRange(column, 1, Form.ViewWidth - 1);
+                Assert.InRange(row, 2, Form.ViewHeight - 1);
+
+                // A click just right of the player, on the ground, walks one tile to the right.
+                program.ClearReceived();
+                BoardClick(Hover(column * 64 - 16, row * 32 - 48), MouseButtons.Left);
+                program.Receive(Pair(StringTable.GetString426(), StringTable.WalkMessageType()), Pair(StringTable.WalkToXKey(), "41"), Pair(StringTable.WalkToYKey(), "30"),
+                    Pair(StringTable.WalkFromXKey(), "40"), Pair(StringTable.WalkFromYKey(), "30"));
+            }
+            finally
+            {
+                File.Delete(StringTable.GetString45() + name);
+            }
+        }
+
+        // ---- Drops on the window ----
+
+        [Fact]
+        public void DroppingAnInventoryItemOnTheBoardPlacesIt()
+        {
+            // The item is in the inventory, and its drag started on this screen (the inventory
+            // slot's drag start notes the screen in HintText).
+            var item = new GameItem { id = "i77", num = 77, name = "lamp" };
+            OverlayForm.GameItems[77] = item;
+            program.OnUi(() => Form.HintText = Form.CurrentProfile);
+            try
+            {
+                Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
+                program.ClearReceived();
+                program.OnUi(() =>
+                {
+                    Point screen = Form.canvas.PointToScreen(target);
+                    var drag = new DragEventArgs(new DataObject(item.Clone()), 0, screen.X, screen.Y, DragDropEffects.Move, DragDropEffects.Move);
+                    typeof(Control).GetMethod("OnDragEnter", Members).Invoke(Form.canvas, new object[] { drag });
+                    Assert.Equal(DragDropEffects.Move, drag.Effect);
+                    typeof(Control).GetMethod("OnDragDrop", Members).Invoke(Form.canvas, new object[] { drag });
+                });
+                // The cell is counted from the view origin, in half-tile columns: the point is in
+                // half-column 9 and row 7 of the view (an odd column takes its row unrounded).
+                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString610()), Pair(StringTable.GetString428(), "77"),
+                    Pair(StringTable.GetString435(), (Form.HoverX * 2 + 11).ToString()), Pair(StringTable.GetString436(), (Form.HoverY + 7).ToString()));
+            }
+            finally
+            {
+                OverlayForm.GameItems.Remove(77);
+            }
+        }
+
+        // A file dropped on the chat opens its upload: Dialogs2Tests.DroppedFileOpensTheUploadWhichAsksTheServerForItsToken.
+    }
+}
