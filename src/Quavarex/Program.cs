@@ -55,7 +55,28 @@ namespace Quavarex
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            ChooseSettingsSlot();
             Application.Run(new Overlay.OverlayForm());
+        }
+
+        /// <summary>
+        /// With the options window's main option off, the settings come from the per-user section
+        /// (ResolveConfigDirectory); the start then lets the user pick the settings slot, whose
+        /// default row is that same section, and every setting is read from the slot picked.
+        /// </summary>
+        internal static void ChooseSettingsSlot()
+        {
+            if (Overlay.OverlayForm.ResolveConfigDirectory() != StringTable.GetString328())
+            {
+                return;
+            }
+            using (Dialogs.SaveSlotForm slots = new Dialogs.SaveSlotForm())
+            {
+                if (slots.ShowDialog() == DialogResult.OK)
+                {
+                    Overlay.OverlayForm.configSectionOverride = slots.GetSelectedSlot();
+                }
+            }
         }
     }
 }
