@@ -372,8 +372,7 @@ namespace Quavarex.Tests
                             if (label.Text == StringTable.DefaultConfigSection())
                                 Raise(label, "OnClick", EventArgs.Empty);
                 });
-                program.WaitFor(() => !slots.Visible);
-                Assert.Equal(StringTable.DefaultConfigSection(), OverlayForm.ResolveConfigDirectory());
+                program.WaitFor(() => !slots.Visible && OverlayForm.ResolveConfigDirectory() == StringTable.DefaultConfigSection());
             }
             finally
             {
