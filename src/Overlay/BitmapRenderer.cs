@@ -17,12 +17,10 @@ namespace Overlay
     public class BitmapRenderer
     {
         private readonly ID2D1RenderTarget renderTarget;
-        private readonly IWICImagingFactory wicFactory;
 
         public BitmapRenderer(ID2D1RenderTarget renderTarget, IWICImagingFactory wicFactory)
         {
             this.renderTarget = renderTarget;
-            this.wicFactory = wicFactory;
         }
 
         /// <summary>

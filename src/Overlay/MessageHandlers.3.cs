@@ -128,7 +128,7 @@ namespace Overlay
       public int Count;
 
       /// <summary>
-      /// async void: exceptions from LoadSetupAsync are not observed by the caller, and the window
+      /// async void: exceptions from LoadItemsAsync are not observed by the caller, and the window
       /// is restored only after loading completes.
       /// </summary>
       internal async void RunSetupAsync()

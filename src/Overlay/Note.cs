@@ -29,11 +29,6 @@ namespace Overlay
             this.name = value;
         }
 
-        public string geg()
-        {
-            return this.description;
-        }
-
         public void gef(string value)
         {
             this.description = value;

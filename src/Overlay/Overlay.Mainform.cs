@@ -272,7 +272,6 @@ public partial class OverlayForm : Form
     public static bool IsFullscreen;
     public static bool StackChat;
     public static bool WorkStarted;
-    public static bool bks;
     public static bool bss;
     public static bool brm;
     public static bool bqt;

@@ -343,17 +343,8 @@ namespace Overlay {
 		void ShowSettingsPanel(object sender, EventArgs e) { ToggleWindow(GetMapForm()); }
 		/// <summary>Btn_Map: the world map of the current screen, as Ctrl+M.</summary>
 		void OnNewTabClick(object sender, EventArgs e) {
-			try {
-				if(settingsPanel != null && !settingsPanel.IsDisposed && settingsPanel.Visible) {
-					settingsPanel.Visible = false;
-				} else if(GetMonsterForm().IsKnownName(CurrentProfile)) {
-					if(!GetItemLogForm().HasItems) {
-						GameActions.dbs();
-					}
-					GetMonsterForm().Visible = true;
-					GetMonsterForm().LoadContent(AppPaths.GetProfilePath(CurrentProfile));
-				}
-			} catch { }
+			Message msg = default;
+			ProcessCmdKey(ref msg, Keys.Control | Keys.M);
 		}
 		/// <summary>Btn_Block: the word lists (blocked names and keywords).</summary>
 		void ShowDataPanel(object sender, EventArgs e) { new App.Ui.ConfigForm().Show(this); }

@@ -86,7 +86,7 @@ namespace Overlay
             try
             {
                 // The old panels are hidden and chatLog/inputBox are detached, not disposed,
-                // because ChatPanel takes over those same controls.
+                // because ConversationView takes over those same controls.
                 if (contentPanel != null) contentPanel.Visible = false;
                 if (footerPanel != null) footerPanel.Visible = false;
                 if (chatPanel != null) chatPanel.Visible = false;

@@ -47,7 +47,7 @@ namespace Overlay {
     [DllImport("user32.dll", CharSet = CharSet.Auto)]
     private static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
     [DllImport("user32.dll")]
-    private static extern bool GetScrollInfo(IntPtr hwnd, int nBar, ref ScrollInfo lpsi);
+    private static extern bool GetScrollInfo(IntPtr hwnd, int nBar, ref ScrollOverlay.ScrollInfo lpsi);
     [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
     private static extern bool Shell_NotifyIcon(int dwMessage, ref NotifyIconData lpData);
     [DllImport("user32.dll")]

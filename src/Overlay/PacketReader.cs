@@ -18,7 +18,6 @@ public sealed class PacketReader
 {
     private readonly Stream stream;
     private readonly CancellationTokenSource cancel = new CancellationTokenSource();
-    private Task loop;
 
     public PacketReader(Stream stream)
     {
@@ -27,7 +26,7 @@ public sealed class PacketReader
 
     public void Start()
     {
-        loop = Task.Run(ReadLoopAsync);
+        Task.Run(ReadLoopAsync);
     }
 
     /// <summary>Ends the read loop; the stream stays open.</summary>

@@ -316,7 +316,7 @@ public class ScrollOverlay : Control
     /// Field order and int sizes follow the Win32 SCROLLINFO layout, and cbSize is taken from it,
     /// so do not reorder the fields.
     /// </summary>
-    private struct ScrollInfo
+    internal struct ScrollInfo
     {
         public int cbSize;
         public int fMask;

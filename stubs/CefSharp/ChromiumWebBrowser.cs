@@ -21,13 +21,6 @@ namespace CefSharp
 
     public enum LogSeverity
     {
-        Default = 0,
-        Verbose = 1,
-        Info = 2,
-        Warning = 3,
-        Error = 4,
-        Fatal = 5,
-        Disable = 99
     }
 
     public class LoadingStateChangedEventArgs : EventArgs

@@ -6,17 +6,12 @@ namespace Vortice.DCommon
 {
     public enum AlphaMode
     {
-        Unknown = 0,
-        Premultiplied = 1,
-        Straight = 2,
-        Ignore = 3
+        Premultiplied = 1
     }
 
     public enum MeasuringMode
     {
-        Natural = 0,
-        GdiClassic = 1,
-        GdiNatural = 2
+        Natural = 0
     }
 
     public struct PixelFormat

@@ -1,7 +1,7 @@
 // Stand-in for Vortice.DXGI (part of the Vortice renderer; the package restores for net8+ only and
 // needs Windows' dxgi.dll): the adapter, factories, swap chains and surfaces the render loop creates.
-// A swap chain keeps the size and format it was created with and hands them to its back buffer (as a
-// DXGI surface or a Direct3D 11 texture); Present succeeds.
+// A swap chain keeps the size and format it was created with and hands them to its back buffer (a
+// DXGI surface takes the size, a Direct3D 11 texture both); Present succeeds.
 using System;
 using SharpGen.Runtime;
 
@@ -16,32 +16,23 @@ namespace Vortice.DXGI
 
     public enum AlphaMode
     {
-        Unspecified = 0,
-        Premultiplied = 1,
-        Straight = 2,
-        Ignore = 3
+        Unspecified = 0
     }
 
     [Flags]
     public enum Usage
     {
-        None = 0,
-        ShaderInput = 0x10,
         RenderTargetOutput = 0x20
     }
 
     public enum Scaling
     {
-        Stretch = 0,
-        None = 1,
-        AspectRatioStretch = 2
+        Stretch = 0
     }
 
     public enum SwapEffect
     {
         Discard = 0,
-        Sequential = 1,
-        FlipSequential = 3,
         FlipDiscard = 4
     }
 
@@ -60,10 +51,7 @@ namespace Vortice.DXGI
     [Flags]
     public enum WindowAssociationFlags
     {
-        None = 0,
-        IgnoreAll = 1,
-        IgnoreAltEnter = 2,
-        IgnorePrintScreen = 4
+        IgnoreAltEnter = 2
     }
 
     public struct SampleDescription
@@ -132,8 +120,6 @@ namespace Vortice.DXGI
     {
         public uint Width;
         public uint Height;
-        public Format Format;
-        public SampleDescription SampleDescription;
     }
 
     public class IDXGIObject : StandInObject
@@ -197,7 +183,7 @@ namespace Vortice.DXGI
             T buffer = new T();
             if (buffer is IDXGISurface surface)
             {
-                surface.Description = new SurfaceDescription { Width = Width, Height = Height, Format = Format, SampleDescription = new SampleDescription(1, 0) };
+                surface.Description = new SurfaceDescription { Width = Width, Height = Height };
             }
             else if (buffer is Direct3D11.ID3D11Texture2D texture)
             {

@@ -30,63 +30,41 @@ namespace Vortice.Direct2D1
     public enum DrawTextOptions
     {
         None = 0,
-        NoSnap = 1,
         Clip = 2
     }
 
     [Flags]
     public enum CompatibleRenderTargetOptions
     {
-        None = 0,
-        GdiCompatible = 1
+        None = 0
     }
 
     public enum PrimitiveBlend
     {
         SourceOver = 0,
-        Copy = 1,
-        Min = 2,
-        Add = 3,
-        Max = 4
+        Min = 2
     }
 
     public enum RenderTargetType
     {
         Default = 0,
-        Software = 1,
         Hardware = 2
     }
 
     [Flags]
     public enum RenderTargetUsage
     {
-        None = 0,
-        ForceBitmapRemoting = 1,
-        GdiCompatible = 2
+        None = 0
     }
 
     public enum FigureBegin
     {
-        Filled = 0,
-        Hollow = 1
+        Filled = 0
     }
 
     public enum FigureEnd
     {
-        Open = 0,
         Closed = 1
-    }
-
-    public enum SweepDirection
-    {
-        CounterClockwise = 0,
-        Clockwise = 1
-    }
-
-    public enum ArcSize
-    {
-        Small = 0,
-        Large = 1
     }
 
     public struct BitmapProperties
@@ -136,25 +114,6 @@ namespace Vortice.Direct2D1
         public Rect Rect;
         public float RadiusX;
         public float RadiusY;
-
-        public RoundedRectangle(Rect rect, float radiusX, float radiusY)
-        {
-            Rect = rect; RadiusX = radiusX; RadiusY = radiusY;
-        }
-    }
-
-    public struct ArcSegment
-    {
-        public Vector2 Point;
-        public Size Size;
-        public float RotationAngle;
-        public SweepDirection SweepDirection;
-        public ArcSize ArcSize;
-
-        public ArcSegment(Vector2 point, Size size, float rotationAngle, SweepDirection sweepDirection, ArcSize arcSize)
-        {
-            Point = point; Size = size; RotationAngle = rotationAngle; SweepDirection = sweepDirection; ArcSize = arcSize;
-        }
     }
 
     public static class D2D1
@@ -196,7 +155,6 @@ namespace Vortice.Direct2D1
     public class ID2D1Bitmap : ID2D1Image
     {
         internal SizeI PixelSize;
-        internal PixelFormat PixelFormat;
         internal float DpiX = 96f;
         internal float DpiY = 96f;
 
@@ -246,10 +204,6 @@ namespace Vortice.Direct2D1
         public void AddLine(Vector2 point)
         {
         }
-
-        public void AddArc(ArcSegment arc)
-        {
-        }
     }
 
     public class ID2D1RenderTarget : ID2D1Resource
@@ -290,12 +244,12 @@ namespace Vortice.Direct2D1
 
         public ID2D1Bitmap CreateBitmap(SizeI size, IntPtr srcData, uint pitch, BitmapProperties bitmapProperties)
         {
-            return new ID2D1Bitmap { PixelSize = size, PixelFormat = bitmapProperties.PixelFormat, DpiX = bitmapProperties.DpiX, DpiY = bitmapProperties.DpiY };
+            return new ID2D1Bitmap { PixelSize = size, DpiX = bitmapProperties.DpiX, DpiY = bitmapProperties.DpiY };
         }
 
         public ID2D1Bitmap CreateBitmapFromWicBitmap(IWICBitmapSource wicBitmapSource)
         {
-            return new ID2D1Bitmap { PixelSize = wicBitmapSource.Size, PixelFormat = new PixelFormat(Format.B8G8R8A8_UNorm, DCommon.AlphaMode.Premultiplied) };
+            return new ID2D1Bitmap { PixelSize = wicBitmapSource.Size };
         }
 
         public ID2D1BitmapRenderTarget CreateCompatibleRenderTarget(Size? desiredSize, SizeI? desiredPixelSize, PixelFormat? desiredFormat, CompatibleRenderTargetOptions options)
@@ -308,7 +262,7 @@ namespace Vortice.Direct2D1
                     : PixelSize);
             var target = new ID2D1BitmapRenderTarget { PixelSize = pixelSize };
             target.SetDpi(dpiX, dpiY);
-            target.Bitmap = new ID2D1Bitmap { PixelSize = pixelSize, PixelFormat = desiredFormat ?? new PixelFormat(Format.B8G8R8A8_UNorm, DCommon.AlphaMode.Premultiplied), DpiX = dpiX, DpiY = dpiY };
+            target.Bitmap = new ID2D1Bitmap { PixelSize = pixelSize, DpiX = dpiX, DpiY = dpiY };
             return target;
         }
 

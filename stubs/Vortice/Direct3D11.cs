@@ -13,23 +13,14 @@ namespace Vortice.Direct3D
 {
     public enum DriverType
     {
-        Unknown = 0,
-        Hardware = 1,
-        Reference = 2,
-        Null = 3,
-        Software = 4,
-        Warp = 5
+        Hardware = 1
     }
 
     public enum FeatureLevel
     {
-        Level_9_1 = 0x9100,
-        Level_9_2 = 0x9200,
-        Level_9_3 = 0x9300,
         Level_10_0 = 0xa000,
         Level_10_1 = 0xa100,
-        Level_11_0 = 0xb000,
-        Level_11_1 = 0xb100
+        Level_11_0 = 0xb000
     }
 }
 
@@ -38,9 +29,6 @@ namespace Vortice.Direct3D11
     [Flags]
     public enum DeviceCreationFlags
     {
-        None = 0,
-        SingleThreaded = 0x1,
-        Debug = 0x2,
         BgraSupport = 0x20
     }
 
@@ -55,9 +43,6 @@ namespace Vortice.Direct3D11
 
     public enum ResourceUsage
     {
-        Default = 0,
-        Immutable = 1,
-        Dynamic = 2,
         Staging = 3
     }
 
@@ -65,15 +50,12 @@ namespace Vortice.Direct3D11
     public enum BindFlags
     {
         None = 0,
-        ShaderResource = 0x8,
         RenderTarget = 0x20
     }
 
     [Flags]
     public enum CpuAccessFlags
     {
-        None = 0,
-        Write = 0x10000,
         Read = 0x20000
     }
 
@@ -85,18 +67,13 @@ namespace Vortice.Direct3D11
 
     public enum MapMode
     {
-        Read = 1,
-        Write = 2,
-        ReadWrite = 3,
-        WriteDiscard = 4,
-        WriteNoOverwrite = 5
+        Read = 1
     }
 
     [Flags]
     public enum MapFlags
     {
-        None = 0,
-        DoNotWait = 0x100000
+        None = 0
     }
 
     public struct Texture2DDescription

@@ -10,8 +10,7 @@ namespace Vortice.DirectWrite
 {
     public enum FactoryType
     {
-        Shared = 0,
-        Isolated = 1
+        Shared = 0
     }
 
     public enum FontWeight
@@ -22,14 +21,11 @@ namespace Vortice.DirectWrite
 
     public enum FontStyle
     {
-        Normal = 0,
-        Oblique = 1,
-        Italic = 2
+        Normal = 0
     }
 
     public enum FontStretch
     {
-        Undefined = 0,
         Normal = 5
     }
 
@@ -41,10 +37,7 @@ namespace Vortice.DirectWrite
 
     public enum TextAlignment
     {
-        Leading = 0,
-        Trailing = 1,
-        Center = 2,
-        Justified = 3
+        Center = 2
     }
 
     public struct TextMetrics
@@ -75,7 +68,7 @@ namespace Vortice.DirectWrite
 
         public IDWriteTextLayout CreateTextLayout(string text, IDWriteTextFormat textFormat, float maxWidth, float maxHeight)
         {
-            return new IDWriteTextLayout(text ?? string.Empty, textFormat, maxWidth, maxHeight);
+            return new IDWriteTextLayout(text ?? string.Empty, textFormat, maxWidth);
         }
     }
 
@@ -96,7 +89,7 @@ namespace Vortice.DirectWrite
             text = string.Empty;
         }
 
-        internal IDWriteTextLayout(string text, IDWriteTextFormat format, float maxWidth, float maxHeight)
+        internal IDWriteTextLayout(string text, IDWriteTextFormat format, float maxWidth)
         {
             this.text = text;
             FontFamilyName = format.FontFamilyName;
@@ -104,11 +97,9 @@ namespace Vortice.DirectWrite
             WordWrapping = format.WordWrapping;
             TextAlignment = format.TextAlignment;
             MaxWidth = maxWidth;
-            MaxHeight = maxHeight;
         }
 
         internal float MaxWidth;
-        internal float MaxHeight;
 
         public TextMetrics Metrics
         {

@@ -16,10 +16,6 @@ namespace Vortice.Mathematics
             R = r; G = g; B = b; A = a;
         }
 
-        public Color4(float r, float g, float b) : this(r, g, b, 1f)
-        {
-        }
-
         public Color4(Vector4 value) : this(value.X, value.Y, value.Z, value.W)
         {
         }
@@ -36,11 +32,6 @@ namespace Vortice.Mathematics
         {
             X = x; Y = y; Width = width; Height = height;
         }
-
-        public float Left => X;
-        public float Top => Y;
-        public float Right => X + Width;
-        public float Bottom => Y + Height;
     }
 
     public struct Size

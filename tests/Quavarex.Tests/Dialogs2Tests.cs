@@ -111,6 +111,8 @@ namespace Quavarex.Tests
             // The server shows a screen that has a world map; Ctrl+M opens its page.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.ScreenResetType(), StringTable.GetProfileKey(), StringTable.lls()));
             program.WaitFor(() => program.Form.CurrentProfile == StringTable.lls());
+            // Ctrl+M hides the map when it is showing, so it starts hidden.
+            program.OnUi(() => OverlayForm.GetMonsterForm().Visible = false);
             PressKey(Keys.Control | Keys.M);
             MapForm map = program.WaitForForm<MapForm>();
 

@@ -128,10 +128,30 @@ namespace Quavarex.Tests
         /// </summary>
         private Point HoverOn(long id, int lower = 0)
         {
-            GameObject target = null;
-            program.WaitFor(() => OverlayForm.GameObjectMap().TryGetValue(id, out target)
-                && target.DX == target.OX - (int)Form.HoverX && target.DY == target.OY - (int)Form.HoverY);
+            GameObject target = Placed(id);
             return Hover(target.DX * 64 - 64, target.DY * 32 - 64 + lower);
+        }
+
+        /// <summary>
+        /// The object once the frame loop has placed it in the view, and the view has stayed where it
+        /// is for a few checks (the frame loop runs on its own thread and moves the view after a map
+        /// change).
+        /// </summary>
+        private GameObject Placed(long id)
+        {
+            GameObject target = null;
+            var view = new Point(-1, -1);
+            int still = 0;
+            program.WaitFor(() =>
+            {
+                bool placed = OverlayForm.GameObjectMap().TryGetValue(id, out target)
+                    && target.DX == target.OX - (int)Form.HoverX && target.DY == target.OY - (int)Form.HoverY;
+                var now = new Point((int)Form.HoverX, (int)Form.HoverY);
+                still = placed && now == view ? still + 1 : 0;
+                view = now;
+                return still >= 4;
+            });
+            return target;
         }
 
         private void BoardClick(Point point, MouseButtons button)
@@ -205,6 +225,7 @@ namespace Quavarex.Tests
         {
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.ScreenResetType(), StringTable.GetProfileKey(), StringTable.lls()));
             program.WaitFor(() => Form.CurrentProfile == StringTable.lls());
+            program.OnUi(() => Hide(OverlayForm.GetMonsterForm()));
             Click("iconButton9");
             program.WaitFor(() => OverlayForm.GetMonsterForm().Visible);
             Click("iconButton9");
@@ -414,18 +435,19 @@ namespace Quavarex.Tests
         [Fact]
         public void DraggingTheOwnCharacterSendsItsMove()
         {
-            EnterMap(51, new { no = 51L, handle = 51L, type = StringTable.GetString69(), OX = 4, OY = 6 });
+            EnterMap(51, new { no = 51L, handle = 51L, type = StringTable.GetString69(), OX = 4, OY = 2 });
             // The character is picked 32 px lower than an avatar (its hit box), then carried two
-            // tiles to the right: the move names the cell in half-tile columns, 2 * (4 + 2).
+            // tiles to the left: the move names the cell in half-tile columns, 2 * (4 - 2). (The view
+            // follows the character while it is carried; near the map's corner it stays where it is.)
             Point start = HoverOn(51, 32);
             program.OnUi(() => Raise(Form.canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, start.X, start.Y, 0)));
-            Point end = new Point(start.X + 128, start.Y);
+            Point end = new Point(start.X - 128, start.Y);
             program.OnUi(() => Raise(Form.canvas, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, end.X, end.Y, 0)));
             program.ClearReceived();
             program.OnUi(() => Raise(Form.canvas, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, end.X, end.Y, 0)));
             string move = program.Receive(Pair(StringTable.GetString426(), StringTable.GetString500()), Pair(StringTable.GetString428(), "51"));
-            Assert.Contains(Pair(StringTable.GetString435(), "12"), move);
-            Assert.Contains(Pair(StringTable.GetString436(), "6"), move);
+            Assert.Contains(Pair(StringTable.GetString435(), "4"), move);
+            Assert.Contains(Pair(StringTable.GetString436(), "2"), move);
         }
 
         [Fact]

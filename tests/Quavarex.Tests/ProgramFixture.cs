@@ -52,6 +52,12 @@ namespace Quavarex.Tests
             stream = connection.GetStream();
             new Thread(ReadLoop) { IsBackground = true }.Start();
             WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
+            // The status window's refresh timer throws on its first tick, the money format being a
+            // placeholder (README, "Where a placeholder cannot serve"); under Mono that stops the timer
+            // and leaves the message loop, which RunProgram enters again. It happens here, before any
+            // test, so that it cannot break into the loop of a dialog that a test has open.
+            OnUi(() => OverlayForm.GetOptionsPanel());
+            WaitFor(() => Array.Exists(UiErrors.ToArray(), e => e is FormatException));
         }
 
         /// <summary>

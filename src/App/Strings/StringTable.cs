@@ -252,7 +252,6 @@ namespace App.Strings
 		public static string GetString363() => CachedStrings[363] ?? DecodeString(363, 0, 0);
 		public static string GetString364() => CachedStrings[364] ?? DecodeString(364, 0, 0);
 		public static string GetString365() => CachedStrings[365] ?? DecodeString(365, 0, 0);
-		public static string GetString366() => CachedStrings[366] ?? DecodeString(366, 0, 0);
 		public static string GetString367() => CachedStrings[367] ?? DecodeString(367, 0, 0);
 		public static string GetString368() => CachedStrings[368] ?? DecodeString(368, 0, 0);
 		public static string GetString369() => CachedStrings[369] ?? DecodeString(369, 0, 0);

@@ -187,7 +187,7 @@ namespace App.Ui
                 // description.
                 optionComboBox.SelectedIndex = 0;
 
-                // The label switches when ghs text differs from GetString31(). OnApplyClick uses
+                // The label switches when RankValue text differs from GetString31(). OnApplyClick uses
                 // the same test to choose between dbk and dbj.
                 if ((OverlayForm.GetOptionsPanel().RankValue.Text) != StringTable.GetString31())
                 {

@@ -80,7 +80,7 @@ namespace App.Ui
 
             private void UpdateShopButtonText()
             {
-                // A missing options panel or a null ghs both yield null, which counts as no text,
+                // A missing options panel or a null RankValue both yield null, which counts as no text,
                 // so the button shows the mid() label.
                 bool hasText = !String.IsNullOrEmpty((OverlayForm.GetOptionsPanel() ?. RankValue) ?.Text);
                 this.shopButton.Text = (hasText ? StringTable.mie() : StringTable.mid());
