@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using App.Strings;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
@@ -21,18 +22,6 @@ namespace Quavarex.Tests
 
         public AppTests(ProgramFixture program) => this.program = program;
 
-        /// <summary>A field of a window or control, public or not.</summary>
-        private static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, AnyInstance);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
         /// <summary>Clicks button n of the main window's toolbar, as the user does.</summary>
         private void ClickToolbar(int n)
         {
@@ -46,14 +35,14 @@ namespace Quavarex.Tests
         /// <summary>Raises a control's own click with a left mouse button, as a click on it does.</summary>
         private static void LeftClick(Control control)
         {
-            typeof(Control).GetMethod("OnClick", AnyInstance).Invoke(control, new object[] { new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0) });
+            Raise(control, "OnClick", new MouseEventArgs(MouseButtons.Left, 1, 1, 1, 0));
         }
 
         /// <summary>Drops an inventory item on a slot, as dragging it there with the mouse does.</summary>
         private static void Drop(GameItem item, ItemSlot slot)
         {
             var drop = new DragEventArgs(new DataObject(item), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move);
-            typeof(Control).GetMethod("OnDragDrop", AnyInstance).Invoke(Field<PictureBox>(slot, "dragPictureBox"), new object[] { drop });
+            Raise(Field<PictureBox>(slot, "dragPictureBox"), "OnDragDrop", drop);
         }
 
         /// <summary>Runs an action on the UI thread without waiting, for a click that opens a modal dialog.</summary>
@@ -347,7 +336,7 @@ namespace Quavarex.Tests
                 var picture = Field<PictureBox>(tile, "pictureBox");
                 LeftClick(picture);
                 Assert.Equal("offer25", shop.InfoBar.TitleLabel.Text);
-                typeof(Control).GetMethod("OnDoubleClick", AnyInstance).Invoke(picture, new object[] { EventArgs.Empty });
+                Raise(picture, "OnDoubleClick", EventArgs.Empty);
             });
             program.Receive(Quoted(StringTable.BuyItemType()), Quoted("525"), Quoted("offer25"));
             program.OnUi(() => shop.Close());

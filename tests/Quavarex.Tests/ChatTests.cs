@@ -9,14 +9,13 @@ using App.Strings;
 using Dialogs;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
     [Collection("Program")]
     public sealed class ChatTests
     {
-        private const BindingFlags Members = BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public;
-
         private readonly ProgramFixture program;
 
         /// <summary>Errors other tests left; each test checks that it added none.</summary>
@@ -477,22 +476,6 @@ namespace Quavarex.Tests
         };
 
         private static string Pair(string key, string value) => System.Text.Json.JsonSerializer.Serialize(key) + ":" + System.Text.Json.JsonSerializer.Serialize(value);
-
-        private static T Field<T>(object target, string name)
-        {
-            for (Type type = target.GetType(); type != null; type = type.BaseType)
-            {
-                FieldInfo field = type.GetField(name, Members);
-                if (field != null)
-                    return (T)field.GetValue(target);
-            }
-            throw new MissingFieldException(target.GetType().Name, name);
-        }
-
-        private static void Raise(Control control, string method, EventArgs e)
-        {
-            typeof(Control).GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
-        }
 
         /// <summary>
         /// Runs on the UI thread a step that ends by drawing a message bubble. ChatForm.AddDateHeader

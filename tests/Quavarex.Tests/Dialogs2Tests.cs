@@ -10,6 +10,7 @@ using App.Strings;
 using Dialogs;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
@@ -39,18 +40,9 @@ namespace Quavarex.Tests
         private static object Call(object target, string method, params object[] args) =>
             target.GetType().GetMethod(method, Members).Invoke(target, args);
 
-        private static T Field<T>(object target, string name) => (T)target.GetType().GetField(name, Members).GetValue(target);
-
-        /// <summary>Raises a control's event the way Windows Forms does (OnClick, OnDragDrop, ...).</summary>
-        private static void Raise(Control control, string on, EventArgs e) =>
-            typeof(Control).GetMethod(on, Members).Invoke(control, new object[] { e });
-
         /// <summary>A key pressed in the main window (its ProcessCmdKey shortcuts).</summary>
         private void PressKey(Keys keys) => program.OnUi(() =>
             typeof(OverlayForm).GetMethod("ProcessCmdKey", Members).Invoke(program.Form, new object[] { new Message(), keys }));
-
-        /// <summary>The value a request carries under a key, as GameActions writes it.</summary>
-        private static string Pair(string key, string value) => "\"" + key + "\":\"" + value + "\"";
 
         private static void WriteSetting(string key, string value) =>
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), key, value, Application.StartupPath + StringTable.GetString330());

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using App.Strings;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
@@ -28,18 +29,7 @@ namespace Quavarex.Tests
         /// <summary>Raises a mouse event of a control through its own On... method, as the window system does.</summary>
         private static void Mouse(Control control, string onEvent, MouseButtons buttons, int x, int y)
         {
-            typeof(Control).GetMethod(onEvent, BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(control, new object[] { new MouseEventArgs(buttons, 1, x, y, 0) });
-        }
-
-        private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
-        {
-            foreach (Control child in parent.Controls)
-            {
-                yield return child;
-                foreach (Control grandChild in AllControls(child))
-                    yield return grandChild;
-            }
+            Raise(control, onEvent, new MouseEventArgs(buttons, 1, x, y, 0));
         }
 
         [Fact]

@@ -10,6 +10,7 @@ using App.Strings;
 using Dialogs;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
@@ -31,9 +32,6 @@ namespace Quavarex.Tests
 
         private T Shown<T>(string text) where T : Form =>
             program.WaitForForm<T>(form => form.Controls.OfType<Control>().Any(control => control.Text.Contains(text)));
-
-        private static IEnumerable<Control> All(Control parent) =>
-            parent.Controls.OfType<Control>().SelectMany(child => new[] { child }.Concat(All(child)));
 
         private void Click(Form form, string buttonText) =>
             program.OnUi(() => form.Controls.OfType<Button>().First(button => button.Text == buttonText).PerformClick());
@@ -115,7 +113,7 @@ namespace Quavarex.Tests
             // The inventory comes by slot number and the inventory grid shows it.
             program.Send(Message(StringTable.InventoryType(), StringTable.ListKey(), new[] { Item("p1", "potion", 28), Item("r1", "rope", 29) }));
             program.WaitFor(() => OverlayForm.GameItems.TryGetValue(28, out GameItem potion) && potion.name == "potion"
-                && All(OverlayForm.GetSettingsForm().Candidates).OfType<ItemSlot>().Any(slot => slot.SlotNumber == 29 && slot.Item?.name == "rope"));
+                && AllControls(OverlayForm.GetSettingsForm().Candidates).OfType<ItemSlot>().Any(slot => slot.SlotNumber == 29 && slot.Item?.name == "rope"));
 
             // Messages without a payload open their window.
             program.Send(Message(StringTable.LobbyType()));
@@ -193,7 +191,7 @@ namespace Quavarex.Tests
             program.Form.BeginInvoke(new MethodInvoker(() =>
                 typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(program.Form.chatLog, new object[] { drop })));
             UploadForm upload = program.WaitForForm<UploadForm>();
-            program.OnUi(() => All(upload).OfType<Button>().First(button => button.Text == StringTable.mrv()).PerformClick());
+            program.OnUi(() => AllControls(upload).OfType<Button>().First(button => button.Text == StringTable.mrv()).PerformClick());
             program.Receive("\"" + StringTable.InputRequestType() + "\"");
             program.Send(Message(StringTable.InputRequestType(), StringTable.GetString428(), ""));
             Click(Shown<MessageDialog>(StringTable.oej()), StringTable.kiq());

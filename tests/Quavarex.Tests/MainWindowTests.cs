@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using App.Strings;
 using Overlay;
 using Xunit;
+using static Quavarex.Tests.TestUi;
 
 namespace Quavarex.Tests
 {
@@ -28,15 +29,6 @@ namespace Quavarex.Tests
 
         /// <summary>A field of the main window (its controls and state are private).</summary>
         private T Get<T>(string name) => (T)typeof(OverlayForm).GetField(name, Members).GetValue(Form);
-
-        /// <summary>A "key":"value" pair as the program writes it in a message.</summary>
-        private static string Pair(string key, string value) => "\"" + key + "\":\"" + value + "\"";
-
-        /// <summary>Raises one of a control's On... event methods, as the window system does.</summary>
-        private static void Raise(Control control, string onEvent, EventArgs args)
-        {
-            typeof(Control).GetMethod(onEvent, Members).Invoke(control, new object[] { args });
-        }
 
         /// <summary>A click on a control (the window system raises Click with the mouse's arguments).</summary>
         private void Click(string controlName)
@@ -65,9 +57,9 @@ namespace Quavarex.Tests
                 if ((bool)typeof(Control).GetMethod("ProcessCmdKey", Members).Invoke(control, args))
                     return;
                 var e = new KeyEventArgs(keyData);
-                typeof(Control).GetMethod("OnKeyDown", Members).Invoke(Form, new object[] { e });
+                Raise(Form, "OnKeyDown", e);
                 if (!e.Handled)
-                    typeof(Control).GetMethod("OnKeyDown", Members).Invoke(control, new object[] { e });
+                    Raise(control, "OnKeyDown", e);
             });
         }
 
@@ -77,7 +69,7 @@ namespace Quavarex.Tests
             program.OnUi(() =>
             {
                 Form.inputBox.Text = text;
-                typeof(Control).GetMethod("OnKeyPress", Members).Invoke(Form.inputBox, new object[] { new KeyPressEventArgs('\r') });
+                Raise(Form.inputBox, "OnKeyPress", new KeyPressEventArgs('\r'));
             });
         }
 
@@ -404,7 +396,7 @@ namespace Quavarex.Tests
             {
                 TextBox input = popup.Controls.OfType<TextBox>().Single();
                 input.Text = "from the popup";
-                typeof(Control).GetMethod("OnKeyPress", Members).Invoke(input, new object[] { new KeyPressEventArgs('\r') });
+                Raise(input, "OnKeyPress", new KeyPressEventArgs('\r'));
             });
             program.Receive(Pair(StringTable.GetString426(), StringTable.GetString498()), Pair(StringTable.GetString499(), "from the popup"));
             // Closing the popup hands the main window back (the popup is let go); the command
