@@ -14,13 +14,15 @@ namespace Quavarex.Tests
     /// The windows of src/App, each opened the way the user or the server reaches it.
     /// </summary>
     [Collection("Program")]
-    public sealed class AppTests
+    public sealed class AppTests : IDisposable
     {
         private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly ProgramFixture program;
 
         public AppTests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         /// <summary>Clicks button n of the main window's toolbar, as the user does.</summary>
         private void ClickToolbar(int n)
@@ -45,12 +47,6 @@ namespace Quavarex.Tests
             Raise(Field<PictureBox>(slot, "dragPictureBox"), "OnDragDrop", drop);
         }
 
-        /// <summary>Runs an action on the UI thread without waiting, for a click that opens a modal dialog.</summary>
-        private void BeginOnUi(Action action)
-        {
-            program.OnUi(() => { program.Form.BeginInvoke(action); });
-        }
-
         /// <summary>Answers the program's yes/no question.</summary>
         private void Answer(bool yes)
         {
@@ -73,12 +69,21 @@ namespace Quavarex.Tests
             }));
             var menu = program.OnUi(() => OverlayForm.GetAchievementForm());
             program.WaitFor(() => menu.Jobs.Any(job => OverlayForm.UserJobLists[job.No].WorkId == workId));
-            // (The list's update stops at the job icon, from a tile set whose hidden signature no file can
-            // match under placeholders, so Btn_Work opens the menu.)
             if (!program.OnUi(() => menu.Visible))
                 ClickToolbar(2);
             program.WaitFor(() => menu.Visible);
-            program.OnUi(() => menu.SelectedIndex = menu.Jobs.FindIndex(job => OverlayForm.UserJobLists[job.No].WorkId == workId));
+            // A click on the job's tile selects it. The selected job's icon is in the job tile set, game data
+            // that is not in the project (README): showing the selection stops there.
+            int index = program.OnUi(() => menu.Jobs.FindIndex(job => OverlayForm.UserJobLists[job.No].WorkId == workId));
+            Control tile = program.OnUi(() => menu.Slots.First(slot => slot.Position == index).Controls[0]);
+            program.BeginOnUi(() =>
+            {
+                Raise(tile, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
+                Raise(tile, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 3, 3, 0));
+            });
+            program.OnUi(() => { });
+            Assert.Equal(index, program.OnUi(() => menu.SelectedIndex));
+            program.ExpectUiError<System.IO.FileNotFoundException>("JobMenuForm.ShowSelectedJob");
             return menu;
         }
 
@@ -139,7 +144,7 @@ namespace Quavarex.Tests
             program.OnUi(() => program.Form.WriteText("a line to clear", System.Drawing.Color.White));
             ClickToolbar(10);
             var third = program.WaitForForm<App.Common.SettingsForm>(f => f != options && f != again);
-            BeginOnUi(() => Field<Button>(third, "clear_button").PerformClick());
+            program.BeginOnUi(() => Field<Button>(third, "clear_button").PerformClick());
             Answer(true);
             program.WaitFor(() => program.Form.chatLog.TextLength == 0);
             program.OnUi(() => third.Close());
@@ -237,14 +242,12 @@ namespace Quavarex.Tests
         [Fact]
         public void WebChooserSendsTheChosenPageAfterConfirmation()
         {
-            // The preview pages are addresses under the web base that the settings name (a local one here).
-            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.WebBaseKey(), "http://127.0.0.1:9/", Application.StartupPath + StringTable.GetString330());
             // Btn_Web opens the chooser; the fifth page is applied and confirmed.
             ClickToolbar(11);
             var chooser = program.WaitForForm<App.Ui.BrowserForm>();
             program.ClearReceived();
             program.OnUi(() => Field<ComboBox>(chooser, "optionComboBox").SelectedIndex = 4);
-            BeginOnUi(() => Field<Button>(chooser, "applyButton").PerformClick());
+            program.BeginOnUi(() => Field<Button>(chooser, "applyButton").PerformClick());
             Answer(true);
             // The request is the choice, or the rank choice when the status window shows a rank (its label is
             // compared with entry 31, the empty text, whose placeholder is not empty).
@@ -260,10 +263,10 @@ namespace Quavarex.Tests
             var avatars = program.WaitForForm<App.Ui.AvatarSelectForm>();
             program.ClearReceived();
             // The third picture is avatar 1001; a "no" keeps the window open, a "yes" sends it.
-            BeginOnUi(() => LeftClick(Field<PictureBox>(avatars, "avatarPictureBox3")));
+            program.BeginOnUi(() => LeftClick(Field<PictureBox>(avatars, "avatarPictureBox3")));
             Answer(false);
             program.WaitFor(() => avatars.Visible && !Application.OpenForms.OfType<Dialogs.MessageDialog>().Any());
-            BeginOnUi(() => LeftClick(Field<PictureBox>(avatars, "avatarPictureBox3")));
+            program.BeginOnUi(() => LeftClick(Field<PictureBox>(avatars, "avatarPictureBox3")));
             Answer(true);
             program.Receive(Quoted(StringTable.AvatarSelectType()), Quoted(StringTable.ActionItemKey()) + ":" + Quoted("1001"));
             program.WaitFor(() => avatars.IsDisposed);
@@ -348,7 +351,7 @@ namespace Quavarex.Tests
             // Work 4 opens the pair-matching game and asks the server for it.
             var menu = StartJob(4, 1);
             program.ClearReceived();
-            BeginOnUi(() => menu.StartButton.PerformClick());
+            program.BeginOnUi(() => menu.StartButton.PerformClick());
             program.Receive(Quoted(StringTable.GetString1186()), Quoted(StringTable.GetString2053()));
             var game = program.WaitForForm<App.Ui.MatchGameForm>();
             // Its board picture comes from the window's own resources.
@@ -360,6 +363,10 @@ namespace Quavarex.Tests
             program.Receive(Quoted(StringTable.CodeKey()) + ":" + Quoted(StringTable.GameOverCode()));
             program.WaitFor(() => !game.Visible);
             SendPage(4, 0);
+            // The board's tile sets are game data that is not in the project (README): the window's Load stops
+            // there, and the game's start then draws a board it has no tiles for.
+            program.ExpectUiError<System.IO.FileNotFoundException>("MatchGameForm.Form_Load");
+            program.ExpectUiError<NullReferenceException>("MatchGameForm.DrawBoard");
         }
 
         [Fact]
@@ -368,7 +375,7 @@ namespace Quavarex.Tests
             // Work 5 opens the reeling game and asks the server for it.
             var menu = StartJob(5, 1);
             program.ClearReceived();
-            BeginOnUi(() => menu.StartButton.PerformClick());
+            program.BeginOnUi(() => menu.StartButton.PerformClick());
             program.Receive(Quoted(StringTable.GetString1186()), Quoted(StringTable.GetString2064()));
             var game = program.WaitForForm<App.Ui.MinigameForm>();
             // The server's page message sets the power; the close button cancels.
@@ -378,6 +385,8 @@ namespace Quavarex.Tests
             program.Receive(Quoted(StringTable.TypeKey()) + ":" + Quoted(StringTable.MinigameCancelType()));
             program.WaitFor(() => !game.Visible);
             SendPage(5, 0);
+            // Its tile sets are game data that is not in the project (README): the window's Load stops there.
+            program.ExpectUiError<System.IO.FileNotFoundException>("MinigameForm.OnFormLoad");
         }
 
         [Fact]
@@ -385,12 +394,14 @@ namespace Quavarex.Tests
         {
             // Nothing in the program shows the fishing window; it is opened here the way the job menu
             // opens the other games (its getter, then ResetGame).
-            BeginOnUi(() => OverlayForm.GetPetForm().ResetGame());
+            program.BeginOnUi(() => OverlayForm.GetPetForm().ResetGame());
             var game = program.WaitForForm<App.Ui.FishingForm>();
             program.ClearReceived();
             program.OnUi(() => Field<Button>(game, "closeButton").PerformClick());
             program.Receive(Quoted(StringTable.ResultKey()) + ":" + Quoted(StringTable.FailResult()));
             program.WaitFor(() => !game.Visible);
+            // Its tile set is game data that is not in the project (README): the window's Load stops there.
+            program.ExpectUiError<System.IO.FileNotFoundException>("FishingForm.OnFormLoad");
         }
 
         [Fact]
@@ -468,7 +479,7 @@ namespace Quavarex.Tests
 
             // Shown again, its confirm button asks first and then sends the confirmation.
             program.OnUi(() => entry.Show());
-            BeginOnUi(() => Field<Button>(entry, "confirmButton").PerformClick());
+            program.BeginOnUi(() => Field<Button>(entry, "confirmButton").PerformClick());
             Answer(true);
             program.Receive(Quoted(StringTable.NumberConfirmType()));
             // The server's craft reply hides it and shows its message.

@@ -14,18 +14,13 @@ using static Quavarex.Tests.TestUi;
 namespace Quavarex.Tests
 {
     [Collection("Program")]
-    public sealed class ChatTests
+    public sealed class ChatTests : IDisposable
     {
         private readonly ProgramFixture program;
 
-        /// <summary>Errors other tests left; each test checks that it added none.</summary>
-        private readonly int uiErrorsBefore;
+        public ChatTests(ProgramFixture program) => this.program = program;
 
-        public ChatTests(ProgramFixture program)
-        {
-            this.program = program;
-            uiErrorsBefore = program.UiErrors.Count;
-        }
+        public void Dispose() => program.AssertNoUiErrors();
 
         [Fact]
         public void PrivateMessagesListReadSendSearchAndDelete()
@@ -92,7 +87,6 @@ namespace Quavarex.Tests
             Confirm();
             program.Receive(Pair(StringTable.GetString426(), StringTable.ThreadDeleteType()), Pair(StringTable.ActionNameKey(), "홍길동"));
             Until(() => ThreadPanel(chat, "홍길동") == null);
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -105,7 +99,7 @@ namespace Quavarex.Tests
                 Raise(Field<Button>(chat, "groupsTabButton"), "OnClick", EventArgs.Empty);
                 Raise(Field<Button>(chat, "messagesTabButton"), "OnClick", EventArgs.Empty);
             });
-            program.Form.BeginInvoke(new Action(Field<Button>(chat, "attachButton").PerformClick));
+            program.BeginOnUi(Field<Button>(chat, "attachButton").PerformClick);
             CloseMessage(StringTable.nai());
 
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.RecordType(), StringTable.GetString1974(), 0, StringTable.GetString1973(), new[] { Thread("pen pal", "hi", 0) }));
@@ -117,7 +111,7 @@ namespace Quavarex.Tests
             File.WriteAllText(text, "not an image");
             Assert.Equal(DragDropEffects.None, program.OnUi(() => DragOver(chat, text)));
             program.ClearReceived();
-            program.Form.BeginInvoke(new Action(() => Drop(chat, text)));
+            program.BeginOnUi(() => Drop(chat, text));
             CloseMessage(StringTable.nal());
 
             // Nothing went out: the next message sent is the text typed afterwards.
@@ -128,7 +122,6 @@ namespace Quavarex.Tests
                 Raise(box, "OnKeyDown", new KeyEventArgs(Keys.Enter));
             });
             Assert.Contains(Pair(StringTable.GetString426(), StringTable.ThreadSendType()), program.Receive(StringTable.GetString426()));
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -173,7 +166,7 @@ namespace Quavarex.Tests
 
             // Creating a group sends the name typed into the prompt.
             program.ClearReceived();
-            program.Form.BeginInvoke(new Action(Field<Button>(chat, "createGroupButton").PerformClick));
+            program.BeginOnUi(Field<Button>(chat, "createGroupButton").PerformClick);
             AnswerPrompt(StringTable.naw(), "new team");
             program.Receive(Pair(StringTable.GetString426(), StringTable.GroupCreateType()), Pair(StringTable.GetString428(), "new team"));
 
@@ -197,7 +190,6 @@ namespace Quavarex.Tests
             // The server's answer removes the group and closes it.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.MoneyType(), StringTable.kqa(), 5));
             Until(() => ThreadPanel(chat, 5) == null && Field<int?>(chat, "selectedGroupId") == null);
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -249,7 +241,6 @@ namespace Quavarex.Tests
             MessageDialog notice = program.WaitForForm<MessageDialog>(dialog => Field<Label>(dialog, "messageLabel").Text == StringTable.lwh());
             program.OnUi(() => Field<Button>(notice, "okButton").PerformClick());
             Until(() => ThreadPanel(chat, 7) == null);
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -312,7 +303,7 @@ namespace Quavarex.Tests
                 Raise(Cards(view).Single(card => card.Item.Title == "Blade"), "OnClick", EventArgs.Empty);
             });
             program.ClearReceived();
-            program.Form.BeginInvoke(new Action(Field<Button>(view, "applyButton").PerformClick));
+            program.BeginOnUi(Field<Button>(view, "applyButton").PerformClick);
             Confirm();
             program.Receive(Pair(StringTable.GetString426(), StringTable.LeaderboardSellType()), Pair(StringTable.GetString1520(), "42"),
                 Pair(StringTable.GetString428(), "[{\"skillId\":100,\"quantity\":3}]"));
@@ -372,7 +363,6 @@ namespace Quavarex.Tests
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.PanelErrorType(), StringTable.GetString499(), "refused"));
             MessageDialog error = program.WaitForForm<MessageDialog>(dialog => Field<Label>(dialog, "messageLabel").Text == "refused");
             program.OnUi(() => Field<Button>(error, "okButton").PerformClick());
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -394,7 +384,6 @@ namespace Quavarex.Tests
             Assert.Contains(Pair(StringTable.ActionNameKey(), StringTable.OptionKey2()), saved);
             Assert.Contains(Pair(StringTable.lvv(), "true"), saved);
             program.OnUi(() => options.Hide());
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
         }
 
         [Fact]
@@ -412,7 +401,6 @@ namespace Quavarex.Tests
             program.OnUi(() => Raise(Field<CheckBox>(settings, "tailscaleCheckBox"), "OnClick", EventArgs.Empty));
             Assert.Equal(on ? StringTable.GetString158() : StringTable.GetString159(), ReadSetting(StringTable.GetTailscaleKey()));
 
-            Assert.Empty(program.UiErrors.Skip(uiErrorsBefore));
 
             // The current-settings button opens the job window (what that window loads is its own
             // tests' matter: with a job listed it reads a game data file, StringTable.GetString3354()).
@@ -436,7 +424,7 @@ namespace Quavarex.Tests
             }
             catch (Exception e)
             {
-                throw new Exception("line " + line + ": " + e.Message + " " + string.Join(" | ", program.UiErrors.Skip(uiErrorsBefore)), e);
+                throw new Exception("line " + line + ": " + e.Message, e);
             }
         }
 
@@ -545,7 +533,7 @@ namespace Quavarex.Tests
                 return false;
             });
             // The item may open a modal dialog, so it is clicked without waiting for it.
-            program.Form.BeginInvoke(new Action(item.PerformClick));
+            program.BeginOnUi(item.PerformClick);
         }
 
         private static DragDropEffects DragOver(ChatForm chat, string path)

@@ -20,13 +20,15 @@ namespace Quavarex.Tests
     /// web minigame host, each reached from the running program as a user or the server reaches it.
     /// </summary>
     [Collection("Program")]
-    public sealed class Dialogs2Tests
+    public sealed class Dialogs2Tests : IDisposable
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly ProgramFixture program;
 
         public Dialogs2Tests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         /// <summary>A JSON object of keys and values, for the lists inside a server message.</summary>
         private static Dictionary<string, object> Obj(params object[] keysAndValues)
@@ -244,7 +246,7 @@ namespace Quavarex.Tests
                 Field<ComboBox>(naming, "slotComboBox").SelectedIndex = 2;
                 Field<TextBox>(naming, "nameTextBox").Text = "Harbor";
             });
-            program.Form.BeginInvoke(new Action(() => Field<Button>(naming, "confirmButton").PerformClick()));
+            program.BeginOnUi(() => Field<Button>(naming, "confirmButton").PerformClick());
             MessageDialog fee = program.WaitForForm<MessageDialog>(d => d.Text == StringTable.GetString1955());
             program.OnUi(() => Field<Button>(fee, "yesButton").PerformClick());
             program.Receive(Pair(StringTable.GetString426(), StringTable.SetSlotNameType()), Pair(StringTable.GetString428(), "Harbor"), Pair(StringTable.ActionSlotKey(), "3"));
@@ -287,8 +289,8 @@ namespace Quavarex.Tests
                 // A file dropped on the chat opens the upload window (modal, so the drop is queued),
                 // titled with the file's name.
                 program.ClearReceived();
-                program.Form.BeginInvoke(new Action(() => Raise(program.Form.inputBox, "OnDragDrop",
-                    new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy))));
+                program.BeginOnUi(() => Raise(program.Form.inputBox, "OnDragDrop",
+                    new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy)));
                 UploadForm upload = program.WaitForForm<UploadForm>();
                 Assert.Equal("dialogs2-upload", program.OnUi(() => Field<TextBox>(upload, "titleTextBox").Text));
 
@@ -357,7 +359,7 @@ namespace Quavarex.Tests
             OverlayForm.WritePrivateProfileString(StringTable.GetString328(), StringTable.GetString329(), StringTable.GetString158(), settings);
             try
             {
-                program.Form.BeginInvoke(new Action(Program.ChooseSettingsSlot));
+                program.BeginOnUi(Program.ChooseSettingsSlot);
                 SaveSlotForm slots = program.WaitForForm<SaveSlotForm>();
                 program.OnUi(() =>
                 {

@@ -10,11 +10,13 @@ using static Quavarex.Tests.TestUi;
 namespace Quavarex.Tests
 {
     [Collection("Program")]
-    public sealed class DialogsTests
+    public sealed class DialogsTests : IDisposable
     {
         private readonly ProgramFixture program;
 
         public DialogsTests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         /// <summary>
         /// Clicks the button of a shown window whose text is the given one, as a user does. The click
@@ -23,7 +25,7 @@ namespace Quavarex.Tests
         private void Click(Form form, string text)
         {
             Button button = program.OnUi(() => AllControls(form).OfType<Button>().First(b => b.Text == text));
-            program.Form.BeginInvoke(new MethodInvoker(button.PerformClick));
+            program.BeginOnUi(button.PerformClick);
         }
 
         /// <summary>Raises a mouse event of a control through its own On... method, as the window system does.</summary>
@@ -199,7 +201,7 @@ namespace Quavarex.Tests
             }
             finally
             {
-                WriteSetting(StringTable.WebBaseKey(), null);
+                WriteSetting(StringTable.WebBaseKey(), ProgramFixture.WebBase);
                 web.Stop();
             }
 
@@ -315,7 +317,7 @@ namespace Quavarex.Tests
                 program.OnUi(() => Mouse(shout, "OnMouseUp", MouseButtons.Right, 5, 5));
                 ContextMenuStrip menu = program.OnUi(() => (ContextMenuStrip)typeof(Dialogs.ItemBoardForm).GetField("_contextMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board));
                 ToolStripItem setAlias = program.OnUi(() => menu.Items.Cast<ToolStripItem>().First(i => i.Text == StringTable.nze()));
-                program.Form.BeginInvoke(new MethodInvoker(() => { menu.Close(); setAlias.PerformClick(); }));
+                program.BeginOnUi(() => { menu.Close(); setAlias.PerformClick(); });
                 Form aliasInput = program.WaitForForm<Form>(f => f.Owner == board || f.Text.Contains("Shout"));
                 program.OnUi(() => AllControls(aliasInput).OfType<TextBox>().First().Text = alias);
                 Click(aliasInput, StringTable.kiq());
@@ -383,15 +385,16 @@ namespace Quavarex.Tests
             ClickIcon("iconButton8");
             program.WaitFor(() => menu.Visible);
             Control tile = program.OnUi(() => menu.SecondSlot.Controls[0]);
-            program.Form.BeginInvoke(new MethodInvoker(() =>
+            program.BeginOnUi(() =>
             {
                 Mouse(tile, "OnMouseDown", MouseButtons.Left, 3, 3);
                 Mouse(tile, "OnMouseUp", MouseButtons.Left, 3, 3);
-            }));
+            });
             program.WaitFor(() => menu.SelectedIndex == 1 && menu.TitleLabel.Text == menu.Jobs[1].Title && menu.ExpProgressBar.Maximum == 10);
             Click(menu, StringTable.GetString3367());
             program.Receive("\"" + StringTable.GetString3359() + "\"", "\"" + StringTable.GetString833() + "\":\"3\"");
             program.WaitFor(() => !menu.Visible);
+            program.ExpectUiError<System.IO.FileNotFoundException>("JobMenuForm.ShowSelectedJob");
         }
 
         /// <summary>Clicks one of the main window's toolbar buttons.</summary>

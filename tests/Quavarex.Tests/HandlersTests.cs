@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -19,11 +20,13 @@ namespace Quavarex.Tests
     /// one test per family of handlers, then the framing and skipping rules the dispatch rests on.
     /// </summary>
     [Collection("Program")]
-    public sealed class HandlersTests
+    public sealed class HandlersTests : IDisposable
     {
         private readonly ProgramFixture program;
 
         public HandlersTests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         private static string Message(string type, params object[] keysAndValues) =>
             ProgramFixture.Json(new object[] { StringTable.GetString426(), type }.Concat(keysAndValues).ToArray());
@@ -188,8 +191,8 @@ namespace Quavarex.Tests
             File.WriteAllText(file, "x");
             program.ClearReceived();
             DragEventArgs drop = new DragEventArgs(new DataObject(DataFormats.FileDrop, new[] { file }), 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy);
-            program.Form.BeginInvoke(new MethodInvoker(() =>
-                typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(program.Form.chatLog, new object[] { drop })));
+            program.BeginOnUi(() =>
+                typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(program.Form.chatLog, new object[] { drop }));
             UploadForm upload = program.WaitForForm<UploadForm>();
             program.OnUi(() => AllControls(upload).OfType<Button>().First(button => button.Text == StringTable.mrv()).PerformClick());
             program.Receive("\"" + StringTable.InputRequestType() + "\"");

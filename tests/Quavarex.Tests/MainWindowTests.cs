@@ -17,13 +17,15 @@ namespace Quavarex.Tests
     /// mouse and what is dropped on the window.
     /// </summary>
     [Collection("Program")]
-    public sealed class MainWindowTests
+    public sealed class MainWindowTests : IDisposable
     {
         private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly ProgramFixture program;
 
         public MainWindowTests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         private OverlayForm Form => program.Form;
 

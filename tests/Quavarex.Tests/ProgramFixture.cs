@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -23,11 +24,15 @@ namespace Quavarex.Tests
         private readonly NetworkStream stream;
         private readonly BlockingCollection<string> received = new BlockingCollection<string>();
         private readonly Thread uiThread;
+        private volatile bool ending;
 
         public OverlayForm Form => OverlayForm.Instance();
 
-        /// <summary>Exceptions that reached the program's message loop unhandled.</summary>
-        public readonly ConcurrentQueue<Exception> UiErrors = new ConcurrentQueue<Exception>();
+        /// <summary>The settings' web base address: a port of this machine where nothing listens.</summary>
+        public const string WebBase = "http://127.0.0.1:9/";
+
+        /// <summary>Exceptions that reached the program's message loop unhandled and no test has expected yet.</summary>
+        private readonly List<Exception> uiErrors = new List<Exception>();
 
         public ProgramFixture()
         {
@@ -39,8 +44,13 @@ namespace Quavarex.Tests
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerPortKey(), port.ToString(), settingsFile);
             // Sound files play through Windows' sound APIs, which this machine lacks: the sound option is off.
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.GetString334(), StringTable.GetString158(), settingsFile);
+            // The volumes are numbers, as the options window writes them (their default, entry 333, is a
+            // placeholder that int.Parse refuses), and the web addresses point at this machine (README).
+            foreach (string volume in new[] { StringTable.GetString332(), StringTable.GetString335(), StringTable.GetString338() })
+                OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), volume, "50", settingsFile);
+            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.WebBaseKey(), WebBase, settingsFile);
 
-            Application.ThreadException += (sender, e) => UiErrors.Enqueue(e.Exception);
+            Application.ThreadException += (sender, e) => RecordUiError(e.Exception);
             uiThread = new Thread(RunProgram);
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.IsBackground = true;
@@ -57,7 +67,45 @@ namespace Quavarex.Tests
             // and leaves the message loop, which RunProgram enters again. It happens here, before any
             // test, so that it cannot break into the loop of a dialog that a test has open.
             OnUi(() => OverlayForm.GetOptionsPanel());
-            WaitFor(() => Array.Exists(UiErrors.ToArray(), e => e is FormatException));
+            ExpectUiError<FormatException>("StatusForm.OnRefreshTimerTick");
+        }
+
+        private void RecordUiError(Exception e)
+        {
+            // A handler that a test raises through reflection throws inside a TargetInvocationException.
+            if (e is System.Reflection.TargetInvocationException && e.InnerException != null)
+                e = e.InnerException;
+            lock (uiErrors)
+                uiErrors.Add(e);
+        }
+
+        /// <summary>
+        /// Waits for the throw that a test runs up to (a place where a placeholder cannot serve,
+        /// README): an exception of the type whose stack names the method. That throw, each time it
+        /// came, is then taken from the unexpected ones.
+        /// </summary>
+        public void ExpectUiError<T>(string method) where T : Exception
+        {
+            Predicate<Exception> atPlace = e => e is T && (e.StackTrace ?? "").Contains(method);
+            WaitFor(() =>
+            {
+                lock (uiErrors)
+                    return uiErrors.Exists(atPlace);
+            });
+            lock (uiErrors)
+                uiErrors.RemoveAll(atPlace);
+        }
+
+        /// <summary>Fails on every exception that reached the message loop and no test expected; a test class calls it when each test ends.</summary>
+        public void AssertNoUiErrors()
+        {
+            Exception[] errors;
+            lock (uiErrors)
+            {
+                errors = uiErrors.ToArray();
+                uiErrors.Clear();
+            }
+            Assert.True(errors.Length == 0, "unexpected UI errors: " + string.Join<Exception>(" | ", errors));
         }
 
         /// <summary>
@@ -72,9 +120,13 @@ namespace Quavarex.Tests
                 Program.Main();
                 return;
             }
-            catch (Exception e)
+            catch (Exception e) when (!ending)
             {
-                UiErrors.Enqueue(e);
+                RecordUiError(e);
+            }
+            catch (Exception)
+            {
+                return;
             }
             for (int restarts = 0; restarts < 100 && Form != null && !Form.IsDisposed; restarts++)
             {
@@ -83,9 +135,13 @@ namespace Quavarex.Tests
                     Application.Run(Form);
                     return;
                 }
-                catch (Exception e)
+                catch (Exception e) when (!ending)
                 {
-                    UiErrors.Enqueue(e);
+                    RecordUiError(e);
+                }
+                catch (Exception)
+                {
+                    return;
                 }
             }
         }
@@ -166,6 +222,23 @@ namespace Quavarex.Tests
 
         public void OnUi(Action action) => Call(action);
 
+        /// <summary>
+        /// Posts an action to the UI thread and returns at once, as a click that comes through the
+        /// message loop. What it throws is recorded, as a throw in an event handler is: Mono keeps a
+        /// BeginInvoke's exception for an EndInvoke that nobody calls.
+        /// </summary>
+        public void BeginOnUi(Action action) => Form.BeginInvoke(new Action(() =>
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception e)
+            {
+                RecordUiError(e);
+            }
+        }));
+
         /// <summary>Invoke with a deadline, so that a UI thread that never answers fails the test instead of hanging the run.</summary>
         private object Call(Delegate function)
         {
@@ -206,10 +279,24 @@ namespace Quavarex.Tests
             return found;
         }
 
+        /// <summary>
+        /// Ends the program's UI thread: a throw in a timer's Tick leaves its message loop under Mono,
+        /// and RunProgram returns. Closing the main window would end the whole process with
+        /// Environment.Exit (ShutdownApplication); a loop left running keeps the process alive after
+        /// the runner's summary, since Mono waits at exit for the background threads it stops.
+        /// </summary>
         public void Dispose()
         {
+            ending = true;
+            OnUi(() =>
+            {
+                var leave = new System.Windows.Forms.Timer { Interval = 1, Enabled = true };
+                leave.Tick += (sender, e) => throw new OperationCanceledException();
+            });
+            bool ended = uiThread.Join(10000);
             try { connection?.Close(); } catch { }
             try { listener.Stop(); } catch { }
+            Assert.True(ended, "the program's UI thread did not end");
         }
     }
 

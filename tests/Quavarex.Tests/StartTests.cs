@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using System.Windows.Forms;
 using App.Strings;
@@ -6,11 +7,13 @@ using Xunit;
 namespace Quavarex.Tests
 {
     [Collection("Program")]
-    public sealed class StartTests
+    public sealed class StartTests : IDisposable
     {
         private readonly ProgramFixture program;
 
         public StartTests(ProgramFixture program) => this.program = program;
+
+        public void Dispose() => program.AssertNoUiErrors();
 
         [Fact]
         public void ServerChatReachesTheChatLogAndATypedLineReachesTheServer()
