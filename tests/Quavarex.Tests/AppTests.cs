@@ -24,16 +24,6 @@ namespace Quavarex.Tests
 
         public void Dispose() => program.AssertNoUiErrors();
 
-        /// <summary>Clicks button n of the main window's toolbar, as the user does.</summary>
-        private void ClickToolbar(int n)
-        {
-            program.OnUi(() =>
-            {
-                ShimmerBar bar = Field<ShimmerBar>(program.Form, "topToolbar");
-                ((IconButton)typeof(ShimmerBar).GetProperty("ToolButton" + n).GetValue(bar)).TriggerClick();
-            });
-        }
-
         /// <summary>Raises a control's own click with a left mouse button, as a click on it does.</summary>
         private static void LeftClick(Control control)
         {
@@ -70,7 +60,7 @@ namespace Quavarex.Tests
             var menu = program.OnUi(() => OverlayForm.GetAchievementForm());
             program.WaitFor(() => menu.Jobs.Any(job => OverlayForm.UserJobLists[job.No].WorkId == workId));
             if (!program.OnUi(() => menu.Visible))
-                ClickToolbar(2);
+                program.ClickToolbar(2);
             program.WaitFor(() => menu.Visible);
             // A click on the job's tile selects it. The selected job's icon is in the job tile set, game data
             // that is not in the project (README): showing the selection stops there.
@@ -110,7 +100,7 @@ namespace Quavarex.Tests
         public void OptionsWindowWritesTheSettingsFileAndTheMainWindowAppliesThemAtOnce()
         {
             // Btn_Setting opens the options window; the font and the window opacity are changed and saved.
-            ClickToolbar(10);
+            program.ClickToolbar(10);
             var options = program.WaitForForm<App.Common.SettingsForm>();
             string oldFont = program.OnUi(() => program.Form.FontFamily);
             program.OnUi(() =>
@@ -128,7 +118,7 @@ namespace Quavarex.Tests
             Assert.Equal(0.55, OverlayForm.formOpacity, 3);
 
             // Opened again, the window shows what it saved; the old values are put back.
-            ClickToolbar(10);
+            program.ClickToolbar(10);
             var again = program.WaitForForm<App.Common.SettingsForm>(f => f != options);
             program.OnUi(() =>
             {
@@ -142,7 +132,7 @@ namespace Quavarex.Tests
 
             // Its Clear button empties the chat log after a "yes".
             program.OnUi(() => program.Form.WriteText("a line to clear", System.Drawing.Color.White));
-            ClickToolbar(10);
+            program.ClickToolbar(10);
             var third = program.WaitForForm<App.Common.SettingsForm>(f => f != options && f != again);
             program.BeginOnUi(() => Field<Button>(third, "clear_button").PerformClick());
             Answer(true);
@@ -154,7 +144,7 @@ namespace Quavarex.Tests
         public void ExtraOptionsSaveEachChangeAndApplyIt()
         {
             // The options window's top-right button opens the searchable extra options.
-            ClickToolbar(10);
+            program.ClickToolbar(10);
             var options = program.WaitForForm<App.Common.SettingsForm>();
             program.OnUi(() => Field<Panel>(options, "compat_panel").Controls.OfType<Button>().Single().PerformClick());
             var extra = program.WaitForForm<App.Ui.SettingsForm>();
@@ -187,7 +177,7 @@ namespace Quavarex.Tests
         public void WordListsDropChatFromBlockedNamesAndWords()
         {
             // Btn_Block opens the word lists; a blocked word is saved.
-            ClickToolbar(9);
+            program.ClickToolbar(9);
             var lists = program.WaitForForm<App.Ui.ConfigForm>();
             program.OnUi(() =>
             {
@@ -220,7 +210,7 @@ namespace Quavarex.Tests
             SendInventory(new { id = "i3", num = 3, name = "lantern", cnt = 1 });
             program.WaitFor(() => OverlayForm.GetSettingsForm().Candidates.FindSlot(3).Item?.name == "lantern");
             program.OnUi(() => { if (OverlayForm.GetSettingsForm().Visible) OverlayForm.GetSettingsForm().Hide(); });
-            ClickToolbar(1);
+            program.ClickToolbar(1);
             var inventory = program.WaitForForm<App.Common.InventoryForm>();
 
             // Clicking the slot shows the item in the details box, and the selection stays over a refresh.
@@ -243,7 +233,7 @@ namespace Quavarex.Tests
         public void WebChooserSendsTheChosenPageAfterConfirmation()
         {
             // Btn_Web opens the chooser; the fifth page is applied and confirmed.
-            ClickToolbar(11);
+            program.ClickToolbar(11);
             var chooser = program.WaitForForm<App.Ui.BrowserForm>();
             program.ClearReceived();
             program.OnUi(() => Field<ComboBox>(chooser, "optionComboBox").SelectedIndex = 4);
@@ -276,7 +266,7 @@ namespace Quavarex.Tests
         public void BusShortcutSendsTheClickedStopAndHides()
         {
             // Btn_Bus opens the shortcuts; a click on the first stop's picture sends its key.
-            ClickToolbar(7);
+            program.ClickToolbar(7);
             var shortcuts = program.WaitForForm<App.Common.ShortcutForm>();
             program.ClearReceived();
             string key = program.OnUi(() =>

@@ -217,6 +217,13 @@ namespace Quavarex.Tests
             }
         }
 
+        /// <summary>Clicks button n of the main window's toolbar (the visible one, at the bottom), as the user does.</summary>
+        public void ClickToolbar(int n) => OnUi(() =>
+        {
+            ShimmerBar bar = TestUi.Field<ShimmerBar>(Form, "topToolbar");
+            ((IconButton)typeof(ShimmerBar).GetProperty("ToolButton" + n).GetValue(bar)).TriggerClick();
+        });
+
         /// <summary>Runs a function on the program's UI thread.</summary>
         public T OnUi<T>(Func<T> function) => (T)Call(function);
 
