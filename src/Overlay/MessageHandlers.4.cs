@@ -36,6 +36,20 @@ public partial class MessageHandlers
         }
     }
 
+    private sealed class FlagUpdateAltContext
+    {
+        public bool Suppressed;
+        public string Text;
+
+        internal void ShowNotice()
+        {
+            if (!Suppressed && !string.IsNullOrEmpty(Text))
+            {
+                MessageDialog.ShowMessage(Text, StringTable.GetString1934());
+            }
+        }
+    }
+
     private sealed class AlertShower
     {
         public bool Suppressed;

@@ -738,7 +738,10 @@ namespace Overlay
                 return;
             }
 
-            // The object's catalog layers are queued only after at least one layer was processed.
+            // The object is passed to TryRemoveAsync only after at least one layer was processed.
+            // TryRemoveAsync's state machine is lost (OverlayFormA.cs, under LOST_PARTS); its work is
+            // QueueObjectSpritesAsync's, the one body of its shape (a GameObject in, a Task<bool> out),
+            // which nothing in the first commit called.
             await QueueObjectSpritesAsync(gameObject);
         }
 

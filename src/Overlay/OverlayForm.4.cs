@@ -26,6 +26,49 @@ namespace Overlay {
 
 			ValidateAsync(DictionaryEncoder.Encode(c));
 		}
+		public static void FillRoundedRectangle(ID2D1RenderTarget rt, ID2D1Brush brush, Rectangle rc, int radius, ID2D1Factory factory) {
+			if(rt == null) throw new ArgumentNullException(StringTable.GetString250());
+			if(brush == null) throw new ArgumentNullException(StringTable.GetString251());
+			if(factory == null) throw new ArgumentNullException(StringTable.GetString252());
+
+			using ID2D1PathGeometry geo = factory.CreatePathGeometry();
+			using ID2D1GeometrySink sink = geo.Open();
+
+			System.Numerics.Vector2 tl = new System.Numerics.Vector2(rc.Left, rc.Top);
+			System.Numerics.Vector2 tr = new System.Numerics.Vector2(rc.Right, rc.Top);
+			System.Numerics.Vector2 br = new System.Numerics.Vector2(rc.Right, rc.Bottom);
+			System.Numerics.Vector2 bl = new System.Numerics.Vector2(rc.Left, rc.Bottom);
+
+			float r = radius;
+
+			// The outline starts on the left edge one radius below the top and runs clockwise: a
+			// corner arc, then a straight edge, four times.
+			sink.BeginFigure(new System.Numerics.Vector2(tl.X, tl.Y + r), FigureBegin.Filled);
+
+			// 1사분면 호를 그립니다.
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tl.X + r, tl.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+
+			// 1 상단
+			sink.AddLine(new System.Numerics.Vector2(tr.X - r, tr.Y));
+
+			// 2사분면 호를 그립니다.
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tr.X, tr.Y + r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 2 우측
+			sink.AddLine(new System.Numerics.Vector2(br.X, br.Y - r));
+			// 3사분면 호
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(br.X - r, br.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 3하단
+			sink.AddLine(new System.Numerics.Vector2(bl.X + r, bl.Y));
+			// 4사분면 호
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(bl.X, bl.Y - r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 4 좌측
+			sink.AddLine(new System.Numerics.Vector2(tl.X, tl.Y + r));
+
+			sink.EndFigure(FigureEnd.Closed);
+			sink.Close();
+
+			rt.FillGeometry(geo, brush);
+		}
 		public static System.Drawing.Drawing2D.GraphicsPath GetRoundedRectPath(System.Drawing.Rectangle a, int r) {
 			int diameter = r * 2;
 			Size arcSize = new Size(diameter, diameter);

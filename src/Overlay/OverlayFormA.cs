@@ -272,6 +272,20 @@ public partial class OverlayForm : Form
     }
 #endif
 
+#if LOST_PARTS // its state machine is lost; its caller (OverlayForm.11.cs) runs QueueObjectSpritesAsync (README, "Parts left out").
+    [AsyncStateMachine(typeof(RemoveRequestState))]
+    public Task<bool> TryRemoveAsync(GameObject gameObject)
+    {
+        RemoveRequestState stateMachine = default(RemoveRequestState);
+        stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
+        stateMachine.Form = this;
+        stateMachine.GameObject = gameObject;
+        stateMachine.State = -1;
+        stateMachine.Builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+#endif
+
 #if LOST_PARTS // its state machine is lost and nothing calls it (README, "Parts left out").
     [AsyncStateMachine(typeof(PendingTaskMachine))]
     public Task<bool> ProbeAsync(GameObject gameObject)

@@ -31,6 +31,12 @@ namespace Overlay
 
         public static AudioBank EffectImages = new AudioBank();
 
+#if LOST_PARTS // Lookup is lost: no file defines it (README, "Parts left out").
+        public static Lookup LookupA = new Lookup();
+
+        public static Lookup LookupB = new Lookup();
+#endif
+
         public static CachedBitmap EntryIndexA = new CachedBitmap();
 
         public static CachedBitmap EntryIndexB = new CachedBitmap();

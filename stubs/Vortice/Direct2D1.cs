@@ -67,6 +67,32 @@ namespace Vortice.Direct2D1
         Closed = 1
     }
 
+    public enum SweepDirection
+    {
+        CounterClockwise = 0,
+        Clockwise = 1
+    }
+
+    public enum ArcSize
+    {
+        Small = 0,
+        Large = 1
+    }
+
+    public struct ArcSegment
+    {
+        public Vector2 Point;
+        public Size Size;
+        public float RotationAngle;
+        public SweepDirection SweepDirection;
+        public ArcSize ArcSize;
+
+        public ArcSegment(Vector2 point, Size size, float rotationAngle, SweepDirection sweepDirection, ArcSize arcSize)
+        {
+            Point = point; Size = size; RotationAngle = rotationAngle; SweepDirection = sweepDirection; ArcSize = arcSize;
+        }
+    }
+
     public struct BitmapProperties
     {
         public PixelFormat PixelFormat;
@@ -202,6 +228,10 @@ namespace Vortice.Direct2D1
     public class ID2D1GeometrySink : ID2D1SimplifiedGeometrySink
     {
         public void AddLine(Vector2 point)
+        {
+        }
+
+        public void AddArc(ArcSegment arc)
         {
         }
     }
