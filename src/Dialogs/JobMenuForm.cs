@@ -133,7 +133,7 @@ namespace Dialogs
                 // rows of 7, e.g. WorkId 2 at level 3 gives frame 2 + 2 * 7 - 1 = 15.
                 if (workId <= 7)
                 {
-                    tiles.GetFrame(0, workId + (level - 1) * 7 - 1).DisplayIn(JobIconBox);
+                    tiles.GetFrame(0, workId + (level - 1) * 7 - 1).DrawTo(JobIconBox);
                 }
                 else
                 {

@@ -429,6 +429,38 @@ namespace Overlay
                 }
             }
         }
+        /// <summary>
+        /// DrawTo and Draw (and amr) are the names the windows call DisplayIn, DisplayRegion and
+        /// DisplayRegionAt by.
+        /// </summary>
+        public void DrawTo(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
+        public void DrawTo(PictureBox pic, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegion(pic, sx, sy, sw, sh);
+        }
+        public void DrawTo(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegionAt(pic, dx, dy, sx, sy, sw, sh);
+        }
+        public void Draw(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
+        public void Draw(PictureBox pic, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegion(pic, sx, sy, sw, sh);
+        }
+        public void Draw(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegionAt(pic, dx, dy, sx, sy, sw, sh);
+        }
+        public void amr(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
         public void DisplayRegionAt(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
         {
             if (Mimg != null)

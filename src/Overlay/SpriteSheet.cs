@@ -25,5 +25,16 @@ namespace Overlay
         {
             return frames[a][b];
         }
+
+        /// <summary>GetFrame under the names some windows call it by.</summary>
+        public RgbBitmap Puts(uint a, int b)
+        {
+            return GetFrame(a, b);
+        }
+
+        public RgbBitmap aje(uint a, int b)
+        {
+            return GetFrame(a, b);
+        }
     }
 }

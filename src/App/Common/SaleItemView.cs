@@ -84,264 +84,264 @@ public class SaleItemView : UserControl
                 // of 26.
                 if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum < 2)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 5)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 5).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 5).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 4)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 4).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 4).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 3).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 3).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 7)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 7).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 7).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString58() && SaleItem.fileNum == 8)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 9).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 9).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 19)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 12).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 12).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 20)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 21)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 22)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 13).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 13).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 23)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString59() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 14).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 14).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 19)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 14).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 14).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 20)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 21)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 12).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 12).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 22)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 23)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 13).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 13).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString60() && SaleItem.fileNum >= 25)
                 {
                     // For fileNum 25 and above the offset is fixed, so 25 gives frame 18 and 30
                     // gives frame 23.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 7).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 7).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 22).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 22).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 26)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 23).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 23).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 27)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 20).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 20).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 28)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 21).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 21).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 29)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 19).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 19).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum == 30)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString61() && SaleItem.fileNum >= 19 && SaleItem.fileNum <= 24)
                 {
                     // Covers 19–24 only after 25–30 were handled above, so 19 gives frame 24 and
                     // 24 gives frame 29.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum + 5).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum + 5).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 4)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 5)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 0).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 0).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 24)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 8).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 8).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 25)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 10).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 10).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 26)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 7).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 7).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 27)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 9).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 9).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 28)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 6).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 6).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 29)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 5).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 5).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 30)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 31)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString62() && SaleItem.fileNum == 32)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 19).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 19).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 40)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 26).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 26).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 41)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 27).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 27).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63() && SaleItem.fileNum == 42)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 28).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 28).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 1)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 1).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 1).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 7)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 15).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 15).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 8)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 16).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 16).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 9)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 17).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 17).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString64() && SaleItem.fileNum == 10)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 18).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 18).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString65() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 0).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 0).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 100)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 80).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 80).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 128)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 125).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 125).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum == 162)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 159).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 159).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum < 3)
                 {
                     // fileNum 1 and 2 give frames 0 and 1. fileNum 0 would ask for frame -1, which
                     // ends in the catch below.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum == 3)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum <= 9)
                 {
                     // Reached only for 4–9, since 3 and below were taken above, so 4 gives frame 1
                     // and 9 gives frame 6. fileNum 10 matches none of these branches and falls
                     // through to the final default, giving frame 9.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 3).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 3).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString67() && SaleItem.fileNum >= 11)
                 {
                     // fileNum 11 gives frame 6, so frames for 11 and up follow on from the 4–9
                     // run.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 5).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 5).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString68() && SaleItem.fileNum >= 52)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString69() && SaleItem.fileNum >= 6)
                 {
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 2).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString63())
                 {
                     // Catch-all for this name. It runs only after the 40–42 cases, so for example
                     // 30 gives frame 17.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 13).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 13).DrawTo(pictureBox);
                 }
                 else if (SaleItem.fileName.ToLower() == StringTable.GetString66() && SaleItem.fileNum >= 100)
                 {
                     // fileNum 100, 128 and 162 are handled explicitly above. The rule here would
                     // put 100 at frame 79 rather than 80, and 101 gives frame 80.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 21).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 21).DrawTo(pictureBox);
                 }
                 else
                 {
                     // Default rule: one-based file numbers map straight to zero-based frames, so 1
                     // gives frame 0.
-                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DisplayIn(pictureBox);
+                    CurrentSpriteSheet.GetFrame(0u, SaleItem.fileNum - 1).DrawTo(pictureBox);
                 }
             }
             catch (Exception)

@@ -142,18 +142,18 @@ public class FishingForm : BaseForm
   private void OnFormLoad(object sender, EventArgs e)
   {
     sprites = ResourceLoader.GetTileSet(StringTable.FishingTilesetName(), 0u);
-    sprites.GetFrame(0u, 0).DisplayIn(logoBox);
-    sprites.GetFrame(0u, 1).DisplayIn(titleBox);
-    sprites.GetFrame(0u, 3).DisplayRegionAt(sceneBox, 0, 0, 0, 0, 1000, 1000);
-    sprites.GetFrame(0u, 14).DisplayRegionAt(sceneBox, 168, 0, 0, 0, 338, 405);
-    sprites.GetFrame(0u, 8).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
-    sprites.GetFrame(0u, 9).DisplayRegionAt(sceneBox, 40, 150, 0, 0, 240, 330);
-    sprites.GetFrame(0u, 20).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
-    sprites.GetFrame(0u, 4).DisplayRegionAt(StatusIcon, 0, 0, 0, 0, 33, 45);
-    sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 0, 70, 61);
-    sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 0, 70, 66);
-    sprites.GetFrame(0u, 6).DisplayRegionAt(gaugeBox, 0, 0, 0, 0, 60, 280);
-    sprites.GetFrame(0u, 13).DisplayRegionAt(progressBox, 0, 0, 0, 0, 215, 40);
+    sprites.GetFrame(0u, 0).DrawTo(logoBox);
+    sprites.GetFrame(0u, 1).DrawTo(titleBox);
+    sprites.GetFrame(0u, 3).DrawTo(sceneBox, 0, 0, 0, 0, 1000, 1000);
+    sprites.GetFrame(0u, 14).DrawTo(sceneBox, 168, 0, 0, 0, 338, 405);
+    sprites.GetFrame(0u, 8).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
+    sprites.GetFrame(0u, 9).DrawTo(sceneBox, 40, 150, 0, 0, 240, 330);
+    sprites.GetFrame(0u, 20).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
+    sprites.GetFrame(0u, 4).DrawTo(StatusIcon, 0, 0, 0, 0, 33, 45);
+    sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 0, 70, 61);
+    sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 0, 70, 66);
+    sprites.GetFrame(0u, 6).DrawTo(gaugeBox, 0, 0, 0, 0, 60, 280);
+    sprites.GetFrame(0u, 13).DrawTo(progressBox, 0, 0, 0, 0, 215, 40);
     ConfigureSlots();
     loaded = true;
   }
@@ -186,47 +186,47 @@ public class FishingForm : BaseForm
     // repeats every 30 ticks.
     if (frame % 5 == 0)
     {
-      sprites.GetFrame(0u, 27).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
+      sprites.GetFrame(0u, 27).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
     }
     if (frame % 5 == 1)
     {
-      sprites.GetFrame(0u, 28).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
+      sprites.GetFrame(0u, 28).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
     }
     if (frame % 5 == 2)
     {
-      sprites.GetFrame(0u, 29).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
+      sprites.GetFrame(0u, 29).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
     }
     if (frame % 5 == 3)
     {
-      sprites.GetFrame(0u, 30).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
+      sprites.GetFrame(0u, 30).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
     }
     if (frame % 5 == 4)
     {
-      sprites.GetFrame(0u, 31).DisplayRegionAt(sceneBox, 40, 40, 0, 0, 285, 150);
+      sprites.GetFrame(0u, 31).DrawTo(sceneBox, 40, 40, 0, 0, 285, 150);
     }
     if (frame % 6 == 0)
     {
-      sprites.GetFrame(0u, 21).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 21).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     if (frame % 6 == 1)
     {
-      sprites.GetFrame(0u, 22).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 22).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     if (frame % 6 == 2)
     {
-      sprites.GetFrame(0u, 23).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 23).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     if (frame % 6 == 3)
     {
-      sprites.GetFrame(0u, 24).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 24).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     if (frame % 6 == 4)
     {
-      sprites.GetFrame(0u, 25).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 25).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     if (frame % 6 == 5)
     {
-      sprites.GetFrame(0u, 26).DisplayRegionAt(sceneBox, 40, 290, 0, 0, 250, 350);
+      sprites.GetFrame(0u, 26).DrawTo(sceneBox, 40, 290, 0, 0, 250, 350);
     }
     try
     {
@@ -241,13 +241,13 @@ public class FishingForm : BaseForm
     }
     // Draws the empty gauge strip first, then overdraws the top part, leaving gaugeHeight pixels
     // of the filled strip visible.
-    sprites.GetFrame(0u, 6).DisplayRegion(gaugeBox, 0, 140, 60, 140);
-    sprites.GetFrame(0u, 6).DisplayRegion(gaugeBox, 0, 0, 60, 140 - gaugeHeight);
-    sprites.GetFrame(0u, 13).DisplayRegion(progressBox, 0, 0, 215, 45);
+    sprites.GetFrame(0u, 6).DrawTo(gaugeBox, 0, 140, 60, 140);
+    sprites.GetFrame(0u, 6).DrawTo(gaugeBox, 0, 0, 60, 140 - gaugeHeight);
+    sprites.GetFrame(0u, 13).DrawTo(progressBox, 0, 0, 215, 45);
     // The three progress rows are frame, target marker and current fill. The marker width is 5 +
     // 210 * target / 100, so a target of 70 gives 152.
-    sprites.GetFrame(0u, 13).DisplayRegion(progressBox, 0, 45, 5 + (int)((double)targetProgress / progressMax * 210.0), 45);
-    sprites.GetFrame(0u, 13).DisplayRegion(progressBox, 0, 90, 5 + progressWidth, 45);
+    sprites.GetFrame(0u, 13).DrawTo(progressBox, 0, 45, 5 + (int)((double)targetProgress / progressMax * 210.0), 45);
+    sprites.GetFrame(0u, 13).DrawTo(progressBox, 0, 90, 5 + progressWidth, 45);
   }
 
   public ItemSlot[] GetSlots()
@@ -301,7 +301,7 @@ public class FishingForm : BaseForm
   private void OnReleaseMouseDown(object a, MouseEventArgs b)
   {
     OverlayForm.Instance().PlayEffectAsync(string.Format(StringTable.EffectFormat(), 127));
-    sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 122, 70, 61);
+    sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 122, 70, 61);
     isReleasing = true;
     RandomizeSink();
     LogInput(StringTable.ReleaseDownFlag());
@@ -309,20 +309,20 @@ public class FishingForm : BaseForm
 
   private void OnReleaseMouseUp(object a, MouseEventArgs b)
   {
-    sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 0, 70, 61);
+    sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 0, 70, 61);
     isReleasing = false;
     LogInput(StringTable.ReleaseUpFlag());
   }
 
   private void OnReleaseMouseLeave(object a, EventArgs b)
   {
-    sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 0, 70, 61);
+    sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 0, 70, 61);
   }
 
   private void OnPullMouseDown(object a, MouseEventArgs b)
   {
     OverlayForm.Instance().PlayEffectAsync(string.Format(StringTable.EffectFormat(), 126));
-    sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 134, 70, 70);
+    sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 134, 70, 70);
     isPulling = true;
     // Each press adds an immediate boost of up to 0.45 on top of the per-tick growth, capped at 1.
     reelPower = Math.Min(1.0, reelPower + 0.45);
@@ -332,17 +332,17 @@ public class FishingForm : BaseForm
 
   private void OnPullMouseEnter(object a, EventArgs b)
   {
-    sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 67, 70, 70);
+    sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 67, 70, 70);
   }
 
   private void OnPullMouseLeave(object a, EventArgs b)
   {
-    sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 0, 70, 70);
+    sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 0, 70, 70);
   }
 
   private void OnPullMouseUp(object a, MouseEventArgs b)
   {
-    sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 0, 70, 70);
+    sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 0, 70, 70);
     isPulling = false;
     LogInput(StringTable.GetString58());
   }
@@ -353,7 +353,7 @@ public class FishingForm : BaseForm
 
   private void OnReleaseMouseEnter(object a, EventArgs b)
   {
-    sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 61, 70, 61);
+    sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 61, 70, 61);
   }
 
   private void LogInput(string a)
@@ -535,8 +535,8 @@ public class FishingForm : BaseForm
     isReleasing = false;
     try
     {
-      sprites.GetFrame(0u, 7).DisplayRegionAt(pullBox, 0, 0, 0, 0, 70, 70);
-      sprites.GetFrame(0u, 5).DisplayRegionAt(releaseBox, 0, 0, 0, 0, 70, 61);
+      sprites.GetFrame(0u, 7).DrawTo(pullBox, 0, 0, 0, 0, 70, 70);
+      sprites.GetFrame(0u, 5).DrawTo(releaseBox, 0, 0, 0, 0, 70, 61);
     }
     catch
     {

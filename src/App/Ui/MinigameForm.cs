@@ -93,9 +93,9 @@ public class MinigameForm : BaseForm
     {
         _gaugeSheet = ResourceLoader.GetTileSet(StringTable.GaugeSheetName(), 0u);
         _buttonSheet = ResourceLoader.GetTileSet(StringTable.ButtonSheetName(), 0u);
-        _gaugeSheet.GetFrame(0u, 6).DisplayIn(_mainPicture);
-        _buttonSheet.GetFrame(0u, 8).DisplayRegion(_pullButton, 0, 0, 52, 54);
-        _buttonSheet.GetFrame(0u, 9).DisplayRegion(_releaseButton, 0, 0, 52, 54);
+        _gaugeSheet.GetFrame(0u, 6).DrawTo(_mainPicture);
+        _buttonSheet.GetFrame(0u, 8).DrawTo(_pullButton, 0, 0, 52, 54);
+        _buttonSheet.GetFrame(0u, 9).DrawTo(_releaseButton, 0, 0, 52, 54);
         InitSlots();
         DrawGauges();
         _loaded = true;
@@ -140,25 +140,25 @@ public class MinigameForm : BaseForm
 
         // Each gauge is drawn as the empty background first and then overwritten by the filled
         // part, so the draw order matters.
-        _gaugeSheet.GetFrame(0u, 5).DisplayRegion(_positionGauge, 0, 95, 20, 95);
-        _gaugeSheet.GetFrame(0u, 5).DisplayRegion(_positionGauge, 0, 0, 20, 95 - _positionHeight);
-        _gaugeSheet.GetFrame(0u, 3).DisplayRegion(pointer, 0, 37, 25, 37);
-        _gaugeSheet.GetFrame(0u, 3).DisplayRegion(pointer, 0, 0, 25, 37 - _timeHeight);
-        _gaugeSheet.GetFrame(0u, 4).DisplayRegion(_progressBar, 0, 0, 175, 27);
-        _gaugeSheet.GetFrame(0u, 4).DisplayRegion(_progressBar, 0, 28, 5 + _progressWidth, 27);
+        _gaugeSheet.GetFrame(0u, 5).DrawTo(_positionGauge, 0, 95, 20, 95);
+        _gaugeSheet.GetFrame(0u, 5).DrawTo(_positionGauge, 0, 0, 20, 95 - _positionHeight);
+        _gaugeSheet.GetFrame(0u, 3).DrawTo(pointer, 0, 37, 25, 37);
+        _gaugeSheet.GetFrame(0u, 3).DrawTo(pointer, 0, 0, 25, 37 - _timeHeight);
+        _gaugeSheet.GetFrame(0u, 4).DrawTo(_progressBar, 0, 0, 175, 27);
+        _gaugeSheet.GetFrame(0u, 4).DrawTo(_progressBar, 0, 28, 5 + _progressWidth, 27);
         _gaugeSheet.GetFrame(0u, 6).DisplayTransparent(_mainPicture);
         if (_tension > 0.0)
         {
             // The animation steps through three 44-pixel rows of the strip, one row per tick.
-            if (_frame % 3 == 0) _gaugeSheet.GetFrame(0u, 7).DisplayRegionAt(_mainPicture, 44, 0, 0, 0, 180, 44);
-            if (_frame % 3 == 1) _gaugeSheet.GetFrame(0u, 7).DisplayRegionAt(_mainPicture, 44, 0, 0, 44, 180, 44);
-            if (_frame % 3 == 2) _gaugeSheet.GetFrame(0u, 7).DisplayRegionAt(_mainPicture, 44, 0, 0, 88, 180, 44);
+            if (_frame % 3 == 0) _gaugeSheet.GetFrame(0u, 7).DrawTo(_mainPicture, 44, 0, 0, 0, 180, 44);
+            if (_frame % 3 == 1) _gaugeSheet.GetFrame(0u, 7).DrawTo(_mainPicture, 44, 0, 0, 44, 180, 44);
+            if (_frame % 3 == 2) _gaugeSheet.GetFrame(0u, 7).DrawTo(_mainPicture, 44, 0, 0, 88, 180, 44);
         }
         if (_releasing)
         {
-            if (_frame % 3 == 0) _gaugeSheet.GetFrame(0u, 8).DisplayRegionAt(_mainPicture, 44, 0, 0, 0, 180, 44);
-            if (_frame % 3 == 1) _gaugeSheet.GetFrame(0u, 8).DisplayRegionAt(_mainPicture, 44, 0, 0, 44, 180, 44);
-            if (_frame % 3 == 2) _gaugeSheet.GetFrame(0u, 8).DisplayRegionAt(_mainPicture, 44, 0, 0, 88, 180, 44);
+            if (_frame % 3 == 0) _gaugeSheet.GetFrame(0u, 8).DrawTo(_mainPicture, 44, 0, 0, 0, 180, 44);
+            if (_frame % 3 == 1) _gaugeSheet.GetFrame(0u, 8).DrawTo(_mainPicture, 44, 0, 0, 44, 180, 44);
+            if (_frame % 3 == 2) _gaugeSheet.GetFrame(0u, 8).DrawTo(_mainPicture, 44, 0, 0, 88, 180, 44);
         }
     }
 
@@ -267,8 +267,8 @@ public class MinigameForm : BaseForm
         _releasing = false;
         try
         {
-            _buttonSheet.GetFrame(0u, 8).DisplayRegion(_pullButton, 0, 0, 52, 52);
-            _buttonSheet.GetFrame(0u, 9).DisplayRegion(_releaseButton, 0, 0, 52, 52);
+            _buttonSheet.GetFrame(0u, 8).DrawTo(_pullButton, 0, 0, 52, 52);
+            _buttonSheet.GetFrame(0u, 9).DrawTo(_releaseButton, 0, 0, 52, 52);
         }
         catch { }
         DrawGauges();
@@ -323,7 +323,7 @@ public class MinigameForm : BaseForm
 
     private void OnPullMouseDown(object sender, MouseEventArgs e)
     {
-        _buttonSheet.GetFrame(0u, 8).DisplayRegion(_pullButton, 0, 53, 52, 52);
+        _buttonSheet.GetFrame(0u, 8).DrawTo(_pullButton, 0, 53, 52, 52);
         _pulling = true;
         // Each press adds 0.45 tension, capped at 1.0. The tick then keeps raising it while the
         // button is held.
@@ -335,14 +335,14 @@ public class MinigameForm : BaseForm
 
     private void OnPullMouseUp(object sender, MouseEventArgs e)
     {
-        _buttonSheet.GetFrame(0u, 8).DisplayRegion(_pullButton, 0, 0, 52, 52);
+        _buttonSheet.GetFrame(0u, 8).DrawTo(_pullButton, 0, 0, 52, 52);
         _pulling = false;
         LogAction(StringTable.GetString58());
     }
 
     private void OnReleaseMouseDown(object sender, MouseEventArgs e)
     {
-        _buttonSheet.GetFrame(0u, 9).DisplayRegion(_releaseButton, 0, 53, 52, 52);
+        _buttonSheet.GetFrame(0u, 9).DrawTo(_releaseButton, 0, 53, 52, 52);
         _releasing = true;
         RandomizeSink();
         LogAction(StringTable.ReleaseDownAction());
@@ -351,7 +351,7 @@ public class MinigameForm : BaseForm
 
     private void OnReleaseMouseUp(object sender, MouseEventArgs e)
     {
-        _buttonSheet.GetFrame(0u, 9).DisplayRegion(_releaseButton, 0, 0, 52, 52);
+        _buttonSheet.GetFrame(0u, 9).DrawTo(_releaseButton, 0, 0, 52, 52);
         _releasing = false;
         LogAction(StringTable.ReleaseUpAction());
     }
