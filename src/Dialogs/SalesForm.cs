@@ -32,6 +32,9 @@ namespace Dialogs
         public Panel FooterBar;
         public GameSalesPanel SaleGrid;
         public InfoPanel InfoBar;
+        /// <summary>The info panel and the shop code, as the offers' tiles call them.</summary>
+        public InfoPanel InfoBox => InfoBar;
+        public string ShopCode => CurrentTitle;
         public GamePreviewControl ItemPreview;
         private Button prevPageButton;
         private Button nextPageButton;

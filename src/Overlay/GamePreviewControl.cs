@@ -62,6 +62,11 @@ public class GamePreviewControl : UserControl {
     private int selectedPartIndex;
     public GameObject CurrentObject = new();
     public GameItem CurrentItem = new();
+    // The sales window's offers call the previewed item and object and their loading by these names.
+    public GameItem PreviewSaleItem { get => CurrentItem; set => CurrentItem = value; }
+    public GameObject PreviewObject { get => CurrentObject; set => CurrentObject = value; }
+    public void LoadPreview() => LoadItemDetails();
+    public void RefreshPreview() => ReloadItem();
     public int selectedItemId = 1;
     public int[] ItemStock = new int[20];
     private List<int> itemParts = [];

@@ -8,6 +8,9 @@ namespace Overlay
         private System.ComponentModel.IContainer components = null;
         public System.Windows.Forms.Label SubtitleLabel;
         public System.Windows.Forms.Label TitleLabel;
+        // The sales window's offers call the two labels by these names.
+        public System.Windows.Forms.Label NameLabel => TitleLabel;
+        public System.Windows.Forms.Label DetailLabel => SubtitleLabel;
 
         public InfoPanel()
         {

@@ -21,6 +21,8 @@ namespace App.Common
 		/// Grid position (0 to 23) of the tile whose details are shown; -1 means none.
 		/// </summary>
 		public int SelectedIndex = -1;
+		/// <summary>SelectedIndex, as the offers' tiles call it.</summary>
+		public int SelectedSlot { get => SelectedIndex; set => SelectedIndex = value; }
 		/// <summary>
 		/// Order value of the first tile on the current page; always a multiple of 24.
 		/// </summary>

@@ -367,66 +367,66 @@ public class SaleItemView : UserControl
         // Must be computed before the next line overwrites SelectedSaleNo. It is true only when
         // this same sale is already in the preview, and in that case the preview is refreshed
         // instead of rebuilt.
-        bool flag = OverlayForm.GetStatusPanel().ItemPreview.CurrentItem != null && OverlayForm.GetStatusPanel().SelectedSaleNo == SaleItem.saleNo;
+        bool flag = OverlayForm.GetStatusPanel().ItemPreview.PreviewSaleItem != null && OverlayForm.GetStatusPanel().SelectedSaleNo == SaleItem.saleNo;
         OverlayForm.GetStatusPanel().SelectedSaleNo = SaleItem.saleNo;
-        OverlayForm.GetStatusPanel().InfoBar.TitleLabel.Text = SaleItem.name;
+        OverlayForm.GetStatusPanel().InfoBox.NameLabel.Text = SaleItem.name;
         // A positive salePoint means the item is priced in points, and the price text is not
         // shown. A salePoint of zero or below shows salePrice instead.
         if (SaleItem.salePoint > 0)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString70() + SaleItem.salePoint.ToString(StringTable.GetString71()) + StringTable.GetString1366();
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = StringTable.GetString70() + SaleItem.salePoint.ToString(StringTable.GetString71()) + StringTable.GetString1366();
         }
         else
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString70() + SaleItem.salePrice.ToString(StringTable.GetString71()) + StringTable.GetString1367();
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = StringTable.GetString70() + SaleItem.salePrice.ToString(StringTable.GetString71()) + StringTable.GetString1367();
         }
 
-        // Reads the first character of the shop code. An empty code would throw here. The count is
+        // Reads the first character of ShopCode. An empty ShopCode would throw here. The count is
         // appended only when that character differs from GetString1368.
-        if (OverlayForm.GetStatusPanel().CurrentTitle.Substring(0, 1) != StringTable.GetString1368())
+        if (OverlayForm.GetStatusPanel().ShopCode.Substring(0, 1) != StringTable.GetString1368())
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1369() + SaleItem.count.ToString();
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1369() + SaleItem.count.ToString();
         }
 
         // Each stat is appended only when it is nonzero, so an item with no stats shows just the
         // price line and, if present, the count and description.
         if (SaleItem.hp != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1370() + SaleItem.hp.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1370() + SaleItem.hp.ToString(StringTable.GetString71());
         }
 
         if (SaleItem.exp != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1371() + SaleItem.exp.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1371() + SaleItem.exp.ToString(StringTable.GetString71());
         }
 
         // bn is compared as a long, unlike the other stats.
         if (SaleItem.bn != 0L)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1372() + SaleItem.bn.ToString(StringTable.GetString71()) + StringTable.GetString76();
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1372() + SaleItem.bn.ToString(StringTable.GetString71()) + StringTable.GetString76();
         }
 
         if (SaleItem.hit != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1373() + SaleItem.hit.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1373() + SaleItem.hit.ToString(StringTable.GetString71());
         }
 
         if (SaleItem.fuel != 0)
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString1374() + SaleItem.fuel.ToString(StringTable.GetString71());
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString1374() + SaleItem.fuel.ToString(StringTable.GetString71());
         }
 
         // Quality is shown as current and maximum. The check is on qualityMax, so a quality of
         // zero is still shown when a maximum exists.
         if (SaleItem.qualityMax != 0)
         {
-            Label detailLabel = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel;
+            Label detailLabel = OverlayForm.GetStatusPanel().InfoBox.DetailLabel;
             detailLabel.Text = detailLabel.Text + StringTable.GetString1375() + SaleItem.quality.ToString(StringTable.GetString71()) + StringTable.GetString80() + SaleItem.qualityMax.ToString(StringTable.GetString71());
         }
 
         if (!string.IsNullOrEmpty(SaleItem.description))
         {
-            OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text + StringTable.GetString72() + SaleItem.description;
+            OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text = OverlayForm.GetStatusPanel().InfoBox.DetailLabel.Text + StringTable.GetString72() + SaleItem.description;
         }
 
         // A panel with detail text is widened to 500. Otherwise it goes back to 270, so switching
@@ -440,17 +440,17 @@ public class SaleItemView : UserControl
             OverlayForm.GetStatusPanel().Width = 270;
         }
 
-        // A new GameObject is assigned before CurrentItem so that LoadItemDetails starts from an
+        // A new GameObject is assigned before PreviewSaleItem so that LoadPreview starts from an
         // empty object and not from the previous item's.
         if (!flag)
         {
-            OverlayForm.GetStatusPanel().ItemPreview.CurrentObject = new GameObject();
-            OverlayForm.GetStatusPanel().ItemPreview.CurrentItem = SaleItem;
-            OverlayForm.GetStatusPanel().ItemPreview.LoadItemDetails();
+            OverlayForm.GetStatusPanel().ItemPreview.PreviewObject = new GameObject();
+            OverlayForm.GetStatusPanel().ItemPreview.PreviewSaleItem = SaleItem;
+            OverlayForm.GetStatusPanel().ItemPreview.LoadPreview();
         }
         else
         {
-            OverlayForm.GetStatusPanel().ItemPreview.ReloadItem();
+            OverlayForm.GetStatusPanel().ItemPreview.RefreshPreview();
         }
     }
 
@@ -469,7 +469,7 @@ public class SaleItemView : UserControl
                 {
                     // The sale grid selection is taken modulo 24, so slot 30 selects position 6
                     // and slot 24 selects position 0.
-                    OverlayForm.GetStatusPanel().SaleGrid.SelectedIndex = SlotIndex % 24;
+                    OverlayForm.GetStatusPanel().SaleGrid.SelectedSlot = SlotIndex % 24;
                     RefreshSaleInfo();
                 }
             }
