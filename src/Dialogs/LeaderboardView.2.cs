@@ -17,26 +17,26 @@ public partial class LeaderboardView : BaseForm
         // Without a profile nothing is updated, and the labels keep whatever they showed last.
         if (Profile == null) return;
 
-        titleLabel.Text = $"{Profile.Title}{StringTable.GetString665()}{Profile.TierLabel}{StringTable.GetString182()}";
-        nameLabel.Text = $"{StringTable.GetString2952()}{Profile.Label}";
-        valueLabel.Text = $"{Profile.MinBytes:N0}{StringTable.GetString1344()}";
-        infoLabel.Text = $"{Profile.MaxBytes:N0}{StringTable.GetString1344()}";
-        hintLabel.Text = $"{Profile.EndBytes:N0}{StringTable.GetString1344()}";
-        noteLabel.Text = $"{Profile.Weight}{StringTable.GetString1405()}";
-        captionLabel.Text = $"{Profile.Cap:N0}{StringTable.GetString2953()}";
-        detailLabel.Text = $"{StringTable.GetString2954()}{Profile.Budget:N0}{StringTable.GetString1344()}";
-        prefixLabel.Text = $"{StringTable.GetString2955()}{Profile.Reserve:N0}{StringTable.GetString1344()}";
-        suffixLabel.Text = $"{StringTable.GetString2956()}{Profile.Limit}{StringTable.GetString2957()}";
-        macroTitle.Text = $"{StringTable.GetString2958()}{Profile.Ratio:F2}";
-        macroSubtitle.Text = $"{Profile.Minimum}{StringTable.GetString2959()}";
-        macroHint.Text = $"{Profile.Window}{StringTable.GetString80()}{Profile.Threshold}{StringTable.GetString2960()}";
-        macroDetail.Text = $"{Profile.Retries}{StringTable.GetString80()}{Profile.Batch}{StringTable.GetString2960()}";
-        macroNote.Text = $"{Profile.Rules.Count}{StringTable.GetString80()}{Profile.Factor}{StringTable.GetString2961()}";
+        titleLabel.Text = $"{Profile.Name()}{StringTable.GetString665()}{Profile.TierLabel()}{StringTable.GetString182()}";
+        nameLabel.Text = $"{StringTable.GetString2952()}{Profile.Label()}";
+        valueLabel.Text = $"{Profile.MinBytes():N0}{StringTable.GetString1344()}";
+        infoLabel.Text = $"{Profile.MaxBytes():N0}{StringTable.GetString1344()}";
+        hintLabel.Text = $"{Profile.EndBytes():N0}{StringTable.GetString1344()}";
+        noteLabel.Text = $"{Profile.Weight()}{StringTable.GetString1405()}";
+        captionLabel.Text = $"{Profile.Cap():N0}{StringTable.GetString2953()}";
+        detailLabel.Text = $"{StringTable.GetString2954()}{Profile.Budget():N0}{StringTable.GetString1344()}";
+        prefixLabel.Text = $"{StringTable.GetString2955()}{Profile.Reserve():N0}{StringTable.GetString1344()}";
+        suffixLabel.Text = $"{StringTable.GetString2956()}{Profile.Limit()}{StringTable.GetString2957()}";
+        macroTitle.Text = $"{StringTable.GetString2958()}{Profile.Ratio():F2}";
+        macroSubtitle.Text = $"{Profile.Minimum()}{StringTable.GetString2959()}";
+        macroHint.Text = $"{Profile.Window()}{StringTable.GetString80()}{Profile.Threshold()}{StringTable.GetString2960()}";
+        macroDetail.Text = $"{Profile.Retries()}{StringTable.GetString80()}{Profile.Batch()}{StringTable.GetString2960()}";
+        macroNote.Text = $"{Profile.Rules().Count}{StringTable.GetString80()}{Profile.Factor()}{StringTable.GetString2961()}";
 
-        macroValue.Text = $"{Profile.Margin}";
-        if (Profile.Enabled)
+        macroValue.Text = $"{Profile.Points()}";
+        if (Profile.Enabled())
         {
-            macroUnit.Text = $"{StringTable.GetString2962()}{Profile.Mode}{StringTable.GetString2963()}";
+            macroUnit.Text = $"{StringTable.GetString2962()}{Profile.Mode()}{StringTable.GetString2963()}";
             macroUnit.ForeColor = Color.LimeGreen;
             macroStopButton.Enabled = true;
             macroStartButton.Enabled = false;
@@ -49,7 +49,7 @@ public partial class LeaderboardView : BaseForm
             macroStartButton.Enabled = true;
         }
 
-        bool isIdentified = Profile.Verbose;
+        bool isIdentified = Profile.Verbose();
         if (isIdentified)
         {
             moveButton.Text = StringTable.GetString2965();
@@ -63,53 +63,53 @@ public partial class LeaderboardView : BaseForm
             moveButton.FlatAppearance.BorderColor = Color.FromArgb(130, 70, 70);
         }
 
-        historyTitle.Text = $"{StringTable.GetString2967()}{Profile.Threshold}{StringTable.GetString2968()}{Profile.Timeout}{StringTable.GetString1346()}";
-        historyDate.Text = $"{StringTable.GetString2967()}{Profile.Batch}{StringTable.GetString2968()}{Profile.Quota}{StringTable.GetString1346()}";
-        historyStatus.Text = $"{StringTable.GetString2967()}{Profile.Factor}{StringTable.GetString2969()}{Profile.Spacing}{StringTable.GetString2961()}";
-        historyTotal.Text = $"{StringTable.GetString2967()}{Profile.Minimum}{StringTable.GetString2970()}";
+        historyTitle.Text = $"{StringTable.GetString2967()}{Profile.Threshold()}{StringTable.GetString2968()}{Profile.Timeout()}{StringTable.GetString1346()}";
+        historyDate.Text = $"{StringTable.GetString2967()}{Profile.Batch()}{StringTable.GetString2968()}{Profile.Quota()}{StringTable.GetString1346()}";
+        historyStatus.Text = $"{StringTable.GetString2967()}{Profile.Factor()}{StringTable.GetString2969()}{Profile.Spacing()}{StringTable.GetString2961()}";
+        historyTotal.Text = $"{StringTable.GetString2967()}{Profile.Minimum()}{StringTable.GetString2970()}";
         // Each button is enabled only while its current value is still below its cap. Minimum is
         // capped at 3.
-        historyExportButton.Enabled = Profile.Threshold < Profile.Timeout;
-        historyClearButton.Enabled = Profile.Batch < Profile.Quota;
-        historyRefreshButton.Enabled = Profile.Factor < Profile.Spacing;
-        historyPrevButton.Enabled = Profile.Minimum < 3;
+        historyExportButton.Enabled = Profile.Threshold() < Profile.Timeout();
+        historyClearButton.Enabled = Profile.Batch() < Profile.Quota();
+        historyRefreshButton.Enabled = Profile.Factor() < Profile.Spacing();
+        historyPrevButton.Enabled = Profile.Minimum() < 3;
 
         // undoButton is optional, so it is checked for null. It is hidden whenever the profile has
         // a tier limit.
         if (undoButton != null)
-            undoButton.Visible = !Profile.HasTierLimit;
+            undoButton.Visible = !Profile.HasTierLimit();
 
         // Actions are reset and given the profile's priority before the panels are rebuilt, so the
         // new cards are created under the current priority.
         GameActions.Reset();
-        GameActions.SetPriority(Profile.Priority);
+        GameActions.SetPriority(Profile.Priority());
         RebuildPanels();
 
         pagesList.Items.Clear();
-        foreach (var it in Profile.Rules)
+        foreach (var it in Profile.Rules())
         {
-            var item = new ListViewItem(it.Name);
-            item.SubItems.Add(it.IsActive ? StringTable.GetString2971() : it.KindName);
+            var item = new ListViewItem(it.Name());
+            item.SubItems.Add(it.IsActive() ? StringTable.GetString2971() : it.KindName());
 
-            string detail = !it.IsActive
-                ? $"{it.Ceiling}{StringTable.GetString755()}"
+            string detail = !it.IsActive()
+                ? $"{it.Ceiling()}{StringTable.GetString755()}"
                 : StringTable.GetString2972();
-            if (!string.IsNullOrEmpty(it.Summary))
+            if (!string.IsNullOrEmpty(it.Summary()))
                 detail += StringTable.GetString2973();
             item.SubItems.Add(detail);
 
-            item.SubItems.Add($"{it.Amount:N0}");
+            item.SubItems.Add($"{it.Amount():N0}");
 
             // The fourth column switches format with the tier limit, so the same column shows
             // cost, reward and penalty in one mode, and phase, score, bonus and penalty in the
             // other.
-            if (Profile.HasTierLimit)
+            if (Profile.HasTierLimit())
             {
-                item.SubItems.Add($"{StringTable.GetString2974()}{it.Cost}{StringTable.GetString2975()}{it.Reward}{StringTable.GetString2976()}{it.Penalty}");
+                item.SubItems.Add($"{StringTable.GetString2974()}{it.Cost()}{StringTable.GetString2975()}{it.Reward()}{StringTable.GetString2976()}{it.Penalty()}");
             }
             else
             {
-                item.SubItems.Add($"{it.Phase}{StringTable.GetString80()}{it.Score}{StringTable.GetString80()}{it.Bonus}{StringTable.GetString80()}{it.Penalty}");
+                item.SubItems.Add($"{it.Phase()}{StringTable.GetString80()}{it.Score()}{StringTable.GetString80()}{it.Bonus()}{StringTable.GetString80()}{it.Penalty()}");
             }
 
             // The rule object goes in Tag so a selected row can be mapped back to its rule.
@@ -127,7 +127,7 @@ public partial class LeaderboardView : BaseForm
 
         // With a tier limit the export button is hidden and the other two buttons show the
         // alternate text and colours. Without one, all three are shown.
-        if (Profile.HasTierLimit)
+        if (Profile.HasTierLimit())
         {
             clearButton.Text = StringTable.GetString2977();
             clearButton.BackColor = Color.FromArgb(120, 80, 40);
@@ -186,14 +186,14 @@ public partial class LeaderboardView : BaseForm
             return;
         }
 
-        int patternCount = Profile.Entries.Count;
-        // Groups may be null and is counted as 0. The ! at the loop below relies on cardCount
-        // being greater than 0 only when Groups holds a list.
-        int cardCount = Profile.Groups?.Count ?? 0;
+        int patternCount = Profile.Entries().Count;
+        // Groups() may be null and is counted as 0. The ! at the loop below relies on cardCount
+        // being greater than 0 only when Groups() returned a list.
+        int cardCount = Profile.Groups()?.Count ?? 0;
 
         if (cardCount > 0)
         {
-            foreach (var card in Profile.Groups!)
+            foreach (var card in Profile.Groups()!)
             {
                 var cardPanel = this.BuildItemPanel(card);
                 panelHost.Controls.Add(cardPanel);
@@ -204,7 +204,7 @@ public partial class LeaderboardView : BaseForm
         {
             // Entries are shown newest id first. ToList snapshots the ordering before any controls
             // are added.
-            foreach (var p in Profile.Entries.OrderByDescending(x => x.Id).ToList())
+            foreach (var p in Profile.Entries().OrderByDescending(x => x.Id()).ToList())
             {
                 var card = new ReportPanel();
                 card.SetEntry(p);
@@ -297,17 +297,17 @@ public partial class LeaderboardView : BaseForm
         entryItem = card.Entry;
         if (entryItem != null)
         {
-            var sb = $"{entryItem.Title}{StringTable.GetString72()}"
-                + $"{StringTable.GetString2988()}{entryItem.Latest:N0}{StringTable.GetString2989()}"
-                + $"{StringTable.GetString2990()}{entryItem.Level}{StringTable.GetString2991()}"
-                + $"{StringTable.GetString2992()}{entryItem.Ratio}{StringTable.GetString755()}";
+            var sb = $"{entryItem.Name()}{StringTable.GetString72()}"
+                + $"{StringTable.GetString2988()}{entryItem.Value():N0}{StringTable.GetString2989()}"
+                + $"{StringTable.GetString2990()}{entryItem.Level()}{StringTable.GetString2991()}"
+                + $"{StringTable.GetString2992()}{entryItem.Rate()}{StringTable.GetString755()}";
             // The link line appears only when a link name exists and differs from the string that
             // marks no link. The count is added only when it is positive.
-            if (!string.IsNullOrEmpty(entryItem.Category) && entryItem.Category != StringTable.GetString1350())
+            if (!string.IsNullOrEmpty(entryItem.LinkName()) && entryItem.LinkName() != StringTable.GetString1350())
             {
-                sb += $"{StringTable.GetString2993()}{entryItem.Category}";
-                if (entryItem.Streak > 0)
-                    sb += $"{StringTable.GetString665()}{entryItem.Streak}{StringTable.GetString2994()}";
+                sb += $"{StringTable.GetString2993()}{entryItem.LinkName()}";
+                if (entryItem.LinkCount() > 0)
+                    sb += $"{StringTable.GetString665()}{entryItem.LinkCount()}{StringTable.GetString2994()}";
             }
             MessageDialog.ShowMessage(sb, StringTable.GetString2995());
         }
@@ -321,30 +321,30 @@ public partial class LeaderboardView : BaseForm
             return;
         }
 
-        fieldLabel.Text = entryItem.Title;
+        fieldLabel.Text = entryItem.Name();
 
         // With no profile this falls back to the labels for no tier limit.
-        bool isIdentified = Profile?.HasTierLimit ?? false;
+        bool isIdentified = Profile?.HasTierLimit() ?? false;
         string atkLabel = isIdentified ? StringTable.GetString2997() : StringTable.GetString2996();
         string defLabel = isIdentified ? StringTable.GetString2998() : StringTable.GetString2980();
-        string detail = StringTable.GetString2999() + $"{entryItem.Previous:N0}{StringTable.GetString72()}" +
-                       $"{StringTable.GetString2988()}{entryItem.Latest:N0}{StringTable.GetString72()}" +
-                       $"{atkLabel}{StringTable.GetString235()}{entryItem.Rank}{StringTable.GetString2991()}" +
-                       $"{defLabel}{StringTable.GetString235()}{entryItem.Count}{StringTable.GetString2991()}" +
-                       $"{StringTable.GetString2956()}{entryItem.Stage}{StringTable.GetString2991()}" +
-                       $"{StringTable.GetString2992()}{entryItem.Ratio}{StringTable.GetString755()}";
-        if (!string.IsNullOrEmpty(entryItem.Category) && entryItem.Category != StringTable.GetString1350())
+        string detail = StringTable.GetString2999() + $"{entryItem.StartValue():N0}{StringTable.GetString72()}" +
+                       $"{StringTable.GetString2988()}{entryItem.Value():N0}{StringTable.GetString72()}" +
+                       $"{atkLabel}{StringTable.GetString235()}{entryItem.FirstStat()}{StringTable.GetString2991()}" +
+                       $"{defLabel}{StringTable.GetString235()}{entryItem.SecondStat()}{StringTable.GetString2991()}" +
+                       $"{StringTable.GetString2956()}{entryItem.Limit()}{StringTable.GetString2991()}" +
+                       $"{StringTable.GetString2992()}{entryItem.Rate()}{StringTable.GetString755()}";
+        if (!string.IsNullOrEmpty(entryItem.LinkName()) && entryItem.LinkName() != StringTable.GetString1350())
         {
-            detail += $"{StringTable.GetString3000()}{entryItem.Category}";
-            if (entryItem.Streak > 0)
-                detail += $"{StringTable.GetString3001()}{entryItem.Streak}{StringTable.GetString61()}";
+            detail += $"{StringTable.GetString3000()}{entryItem.LinkName()}";
+            if (entryItem.LinkCount() > 0)
+                detail += $"{StringTable.GetString3001()}{entryItem.LinkCount()}{StringTable.GetString61()}";
         }
         // undoButton may be absent. When it exists it is enabled only for entries with a positive
-        // Rank.
+        // FirstStat.
         if (undoButton != null)
-            undoButton.Enabled = entryItem.Rank > 0;
+            undoButton.Enabled = entryItem.FirstStat() > 0;
         valueHint.Text = detail;
-        idLabel.Text = entryItem.Latest.ToString();
+        idLabel.Text = entryItem.Value().ToString();
     }
 
     private void ClearDetails()
@@ -364,7 +364,7 @@ public partial class LeaderboardView : BaseForm
         int capturedScrollY = v ? selectionRow.VerticalScroll.Value : 0;
         // The id of the selected session is remembered so the same session can be highlighted
         // again after the cards are rebuilt. 0 stands for no previous selection.
-        int prevSelectedSord = pageItem?.Id ?? 0;
+        int prevSelectedSord = pageItem?.Id() ?? 0;
 
         // The old cards are disposed and the selection is cleared before rebuilding, so pageItem
         // never points at a card that no longer exists.
@@ -392,7 +392,7 @@ public partial class LeaderboardView : BaseForm
             selectionRow.Controls.Add(card);
 
             // リフレッシュ時は元の項目を再選択
-            if (v && sword.Id == prevSelectedSord)
+            if (v && sword.Id() == prevSelectedSord)
             {
                 card.IsHighlighted = true;
                 pageItem = sword;
@@ -416,7 +416,7 @@ public partial class LeaderboardView : BaseForm
         {
             // マルチ選択モード: チェックをトグル
             if (card.Item == null) return;
-            int s = card.Item.Id;
+            int s = card.Item.Id();
             int laboAdd = (int)amountInput.Value;
             if (selectedCounts.ContainsKey(s))
             {
@@ -457,7 +457,7 @@ public partial class LeaderboardView : BaseForm
         {
             // A double-click makes the card the current session and runs the same handler as the
             // action button. The null sender and args mean that handler must not depend on them.
-            OnApplyAmountClick(null, null);
+            OnPageActionClick(null, null);
         }
     }
 
@@ -469,20 +469,20 @@ public partial class LeaderboardView : BaseForm
             return;
         }
 
-        summaryLabel.Text = pageItem.Title;
+        summaryLabel.Text = pageItem.Title();
 
-        string detail = $"{StringTable.GetString2999()}{pageItem.Previous:N0}{StringTable.GetString72()}" +
-                       $"{StringTable.GetString3003()}{pageItem.Current:N0}{StringTable.GetString72()}" +
-                       $"{StringTable.GetString3004()}{pageItem.Target:N0}";
+        string detail = $"{StringTable.GetString2999()}{pageItem.Previous():N0}{StringTable.GetString72()}" +
+                       $"{StringTable.GetString3003()}{pageItem.Current():N0}{StringTable.GetString72()}" +
+                       $"{StringTable.GetString3004()}{pageItem.Target():N0}";
 
-        if (pageItem.Hours > 0)
+        if (pageItem.Hours() > 0)
         {
             // Durations of 24 hours or more are shown in whole days using integer division, so 47
             // hours displays as 1 day. Shorter durations are shown in hours.
-            if (pageItem.Hours >= 24)
-                detail += $"{StringTable.GetString3005()}{pageItem.Hours / 24}{StringTable.GetString1405()}";
+            if (pageItem.Hours() >= 24)
+                detail += $"{StringTable.GetString3005()}{pageItem.Hours() / 24}{StringTable.GetString1405()}";
             else
-                detail += $"{StringTable.GetString3005()}{pageItem.Hours}{StringTable.GetString1406()}";
+                detail += $"{StringTable.GetString3005()}{pageItem.Hours()}{StringTable.GetString1406()}";
         }
         else
         {
@@ -505,7 +505,7 @@ public partial class LeaderboardView : BaseForm
     private void FillEventList()
     {
         selectedList.Items.Clear();
-        int sordId = Profile?.Tier ?? 0;
+        int sordId = Profile?.Tier() ?? 0;
         // Only records whose timestamp is at least the profile's tier are listed. With no profile
         // the threshold is 0, so every record with a non-negative timestamp is listed.
         var available = Listings.Where(c => c.GetTimestamp() >= sordId).ToList();

@@ -199,6 +199,9 @@ namespace Dialogs
 
         private void OnCategoryChanged(object? s, EventArgs a) { RebuildList(); }
 
+        // A double-clicked item card runs the action button's handler.
+        private void OnPageActionClick(object? s, EventArgs a) { OnApplyAmountClick(s, a); }
+
         /// <summary>
         /// Asks the same request as the multi-select apply button, for the selected item alone and
         /// the quantity in the box.
@@ -442,6 +445,10 @@ namespace Dialogs
             /// Only tiers 1 and 2 count as limited, so tier 3 has a label but no limit.
             /// </summary>
             public bool HasTierLimit => Tier == 1 || Tier == 2;
+
+            // The shop tab (LeaderboardView.2.cs) reads the title and the margin by these names.
+            public string Name() => Title;
+            public int Points() => Margin;
         }
         
         /// <summary>

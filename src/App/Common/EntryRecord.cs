@@ -39,5 +39,16 @@ namespace App.Common
         public string Category { get => category; set => category = value; }
         public int Streak { get => streak; set => streak = value; }
         public string Note { get => note; set => note = value; }
+
+        // The entry card's details (LeaderboardView.2.cs) read the entry by these names.
+        public string Name() => Title;
+        public long StartValue() => Previous;
+        public long Value() => Latest;
+        public int FirstStat() => Rank;
+        public int SecondStat() => Count;
+        public int Limit() => Stage;
+        public double Rate() => Ratio;
+        public string LinkName() => Category;
+        public int LinkCount() => Streak;
     }
 }
