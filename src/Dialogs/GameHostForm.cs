@@ -242,7 +242,7 @@ namespace Dialogs {
             }
             catch (Exception ex)
             {
-                Logger.Log(StringTable.BridgeMessageErrorLog(), ex, null);
+                Logger.Error(StringTable.BridgeMessageErrorLog(), ex, null);
             }
         }
         public void HandleHostMessage(string raw)
@@ -383,7 +383,7 @@ namespace Dialogs {
             }
             catch (Exception ex)
             {
-                Logger.Log(StringTable.HostMessageErrorLog(), ex, null);
+                Logger.Error(StringTable.HostMessageErrorLog(), ex, null);
             }
         }
 
@@ -464,7 +464,7 @@ namespace Dialogs {
             // CefSharp.
             if (!a.IsSuccess)
             {
-                Logger.Log(StringTable.WebViewInitFailedLog(), a.InitializationException?.Message ?? StringTable.UnknownError(), null);
+                Logger.Error(StringTable.WebViewInitFailedLog(), a.InitializationException?.Message ?? StringTable.UnknownError(), null);
                 hostPanel.Controls.Remove(webView);
                 try { webView!.Dispose(); } catch { }
                 webView = null;

@@ -89,7 +89,7 @@ public void UpdateAudioMute(){SetAudioMuted(AudioEnabled&&AudioMuteOption&&!isAc
 /// </summary>
 private async Task<bool>SendLineAsync(string text){byte[]payloadBytes=Encoding.UTF8.GetBytes(text+StringTable.GetString72());bool gotLock=false;try{try{gotLock=await
 renderGate.WaitAsync(5000);if(!gotLock)
-{try{Logger.Log(StringTable.GetString1831(),new TimeoutException(StringTable.GetString1832()+text.Substring(0,Math.Min(80,text.Length))),null);}catch{}return false;}
+{try{Logger.LogError(StringTable.GetString1831(),new TimeoutException(StringTable.GetString1832()+text.Substring(0,Math.Min(80,text.Length))));}catch{}return false;}
 // Without a connected, writable stream nothing is sent and the result is false.
 if(tcpClient!=null&&tcpClient.Connected&&tcpStream!=null&&tcpStream.CanWrite)
 {await tcpStream.WriteAsync(payloadBytes,0,payloadBytes.Length);return true;}}catch{}}finally{if(gotLock)

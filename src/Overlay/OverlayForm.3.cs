@@ -285,7 +285,7 @@ namespace Overlay {
                 // new render target.
                 layoutState = null;
             } catch (Exception ex) {
-                try { Logger.Log("游戏", ex, MapName ?? "未知"); } catch { }
+                try { Logger.Error("游戏", ex, MapName ?? "未知"); } catch { }
             }
         }
 

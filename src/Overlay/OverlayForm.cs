@@ -256,7 +256,7 @@ namespace Overlay {
                 }
             }
         } catch (Exception ex) {
-            Logger.Log(StringTable.GetString237(), ex, null);
+            Logger.LogException(StringTable.GetString237(), ex, null);
             return ((ID2D1Bitmap?)null, 0, 0);
         }
     }
