@@ -1086,6 +1086,11 @@ namespace Overlay
         public int SourceTop;
         public int SourceRight;
         public int SourceBottom;
+        // The tint a layer is drawn with (OverlayForm.12.cs writes red, green and blue to
+        // SourceTop, SourceRight and SourceBottom); the board's sprite key reads them by these names.
+        public int Red => SourceTop;
+        public int Green => SourceRight;
+        public int Blue => SourceBottom;
         public List<uint> Frames;
         public SpriteData(uint width, uint height, string name, string tag, string path, uint offsetX, uint offsetY, uint atlasX, uint atlasY, uint clipWidth, uint clipHeight, int boundLeft, int boundBottom, int boundTop, uint id, uint group, List<uint> frames)
         {

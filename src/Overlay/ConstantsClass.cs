@@ -6,6 +6,9 @@ namespace Overlay
 		/// Member order sets the underlying values, starting at zero.
 		/// </summary>
 		Narrowband, Wideband,SuperWideband,Fullband,Automatic,
+		// The kinds a floating status note (NotificationHub) also takes; the board colours each
+		// note by its kind.
+		Mediumband, Gold = Narrowband, Heal = Mediumband,
 	}
 
 	public static class AudioDefaults
@@ -29,14 +32,6 @@ namespace Overlay
 	public enum StreamDirection
 	{
 		Input, Output,
-	}
-
-	/// <summary>
-	/// Kind of a floating status note (NotificationHub); the board colours each note by its kind.
-	/// </summary>
-	public enum StatusKind
-	{
-		Narrowband, Mediumband, Wideband, Fullband, Gold = Narrowband, Heal = Mediumband,
 	}
 
 	/// <summary>

@@ -644,7 +644,7 @@ namespace Overlay
         int gain = this.NewScore - this.OldScore;
         if (gain > 0 && OverlayForm.Instance().playerId > 0L)
         {
-          NotificationHub.Instance.AddWithCount(OverlayForm.Instance().playerId, gain);
+          NetworkSession.Current().SendScore(OverlayForm.Instance().playerId, gain);
         }
 
         OverlayForm.Instance().SetBounds(this.NewScore, this.Level);

@@ -733,7 +733,7 @@ namespace Overlay
                     }
                 }
 
-                bool hasWork = hasMovingObjects || EffectMode != 0 || layoutDirty || overlayDirty || NotificationHub.Instance.HasEntries || HasPendingWork() || HasRecentChat();
+                bool hasWork = hasMovingObjects || EffectMode != 0 || layoutDirty || overlayDirty || NetworkSession.Instance().HasPending() || HasPendingWork() || HasRecentChat();
                 // A frame is drawn when work is pending, an animation step is due, caching is off,
                 // nothing has been presented yet, a post-draw task waits, or frameCount was
                 // exactly 1 when swapped to 0. The exchange always clears the counter, so a

@@ -15,6 +15,7 @@ using Vortice.Mathematics;
 using Point = System.Drawing.Point;
 using Rectangle = System.Drawing.Rectangle;
 using Rect = Vortice.Mathematics.Rect;
+using StatusEffect = Overlay.TimedEntry;
 
 public partial class OverlayForm : Form
 {
@@ -612,7 +613,7 @@ public partial class OverlayForm : Form
 		try
 		{
 			// Status effects are refreshed once per frame, before the loop reads them per object.
-			NotificationHub.Instance.Update();
+			NetworkSession.GetInstance().Refresh();
 
 			foreach(var keyValuePair in GameObjectMap())
 			{
@@ -622,33 +623,33 @@ public partial class OverlayForm : Form
 					continue;
 				}
 
-				List<TimedEntry> list = NotificationHub.Instance.GetEntries(gameObject.no);
+				List<StatusEffect> list = NetworkSession.GetInstance().GetStatusEffects(gameObject.no);
 				if(list.Count == 0)
 				{
 					continue;
 				}
 
-				foreach(TimedEntry statusEffect in list)
+				foreach(StatusEffect statusEffect in list)
 				{
 					Color4 value;
-					switch(statusEffect.Kind)
+					switch(statusEffect.GetKind())
 					{
-						case StatusKind.Narrowband:
+						case Bandwidth.Narrowband:
 							// Color follows the effect kind. Alpha comes from the effect, so each
 							// label can fade on its own.
-							value = new Color4(1f, 0.85f, 0f, statusEffect.Opacity);
+							value = new Color4(1f, 0.85f, 0f, statusEffect.GetAlpha());
 							break;
-						case StatusKind.Mediumband:
-							value = new Color4(0f, 1f, 0f, statusEffect.Opacity);
+						case Bandwidth.Mediumband:
+							value = new Color4(0f, 1f, 0f, statusEffect.GetAlpha());
 							break;
-						case StatusKind.Wideband:
-							value = new Color4(1f, 0f, 0f, statusEffect.Opacity);
+						case Bandwidth.Wideband:
+							value = new Color4(1f, 0f, 0f, statusEffect.GetAlpha());
 							break;
-						case StatusKind.Fullband:
-							value = new Color4(1f, 0.65f, 0f, statusEffect.Opacity);
+						case Bandwidth.Fullband:
+							value = new Color4(1f, 0.65f, 0f, statusEffect.GetAlpha());
 							break;
 						default:
-							value = new Color4(1f, 1f, 1f, statusEffect.Opacity);
+							value = new Color4(1f, 1f, 1f, statusEffect.GetAlpha());
 							break;
 					}
 
@@ -668,9 +669,9 @@ public partial class OverlayForm : Form
 					// keeps several labels from stacking on one line.
 					float x = gameObject.DX * 64 + 5 + pixelX;
 					float y = (gameObject.DY - 1) * 32 + gameObject.PY
-						- gameObject.EY / 4 + statusEffect.Offset;
+						- gameObject.EY / 4 + statusEffect.GetOffsetY();
 					var rect = new Rect((int)x, (int)y, 100f, 24f);
-					RenderTarget.DrawText(statusEffect.Message, textFormat, rect, id2D1SolidColorBrush,
+					RenderTarget.DrawText(statusEffect.GetText(), textFormat, rect, id2D1SolidColorBrush,
 						DrawTextOptions.None);
 				}
 			}
@@ -715,8 +716,8 @@ public partial class OverlayForm : Form
 	}
 
 	/// <summary>
-	/// Packs four 16-bit fields into one 64-bit key: bitmap id in bits 48-63, then the data's tint
-	/// red, green and blue (SourceTop, SourceRight, SourceBottom) in 32-47, 16-31 and 0-15. Each is masked to 16 bits, so values above
+	/// Packs four 16-bit fields into one 64-bit key: bitmap id in bits 48-63, then the data's Red,
+	/// Green and Blue fields in 32-47, 16-31 and 0-15. Each is masked to 16 bits, so values above
 	/// 65535 collide. A sprite or data of null maps to 0.
 	/// </summary>
 	private static long GetObjectKey(Sprite a)
@@ -729,8 +730,8 @@ public partial class OverlayForm : Form
 		// The top field is shifted into the sign bit, so a bitmap id of 0x8000 or more yields a
 		// negative key.
 		return (long)(a.GetBitmapId() & 65535u) << 48
-			| (long)(a.GetData().SourceTop & 65535u) << 32
-			| (long)(a.GetData().SourceRight & 65535u) << 16
-			| (a.GetData().SourceBottom & 65535u);
+			| (long)(a.GetData().Red & 65535u) << 32
+			| (long)(a.GetData().Green & 65535u) << 16
+			| (a.GetData().Blue & 65535u);
 	}
 }

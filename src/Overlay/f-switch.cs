@@ -24,9 +24,9 @@ public class TimedEntry
     public float Opacity { get; set; }
     public DateTime Created { get; set; }
     public float Duration { get; set; }
-    public StatusKind Kind { get; set; }
+    public Bandwidth Kind { get; set; }
 
-    public TimedEntry(long key, string message, StatusKind kind = StatusKind.Heal, float duration = 1.5f)
+    public TimedEntry(long key, string message, Bandwidth kind = Bandwidth.Heal, float duration = 1.5f)
     {
         this.Key = key;
         this.Message = message;
@@ -65,6 +65,12 @@ public class TimedEntry
         this.Offset = -40f * progress;
         this.Opacity = 1f - progress;
     }
+
+    // The board reads a note by these names (it calls a note a StatusEffect).
+    public Bandwidth GetKind() => this.Kind;
+    public float GetAlpha() => this.Opacity;
+    public float GetOffsetY() => this.Offset;
+    public string GetText() => this.Message;
 }
 
 public class NotificationHub
@@ -104,7 +110,7 @@ public class NotificationHub
     {
     }
 
-    public void Add(long key, string message, StatusKind kind = StatusKind.Heal)
+    public void Add(long key, string message, Bandwidth kind = Bandwidth.Heal)
     {
         lock (this.syncRoot)
         {
@@ -123,7 +129,7 @@ public class NotificationHub
         // Zero and negative counts add no note.
         if (count > 0)
         {
-            this.Add(key, $"{StringTable.AmountPrefix()}{count}", StatusKind.Heal);
+            this.Add(key, $"{StringTable.AmountPrefix()}{count}", Bandwidth.Heal);
         }
     }
 
@@ -132,7 +138,7 @@ public class NotificationHub
         // Non-positive amounts add no note. Amounts use Gold, where counts use Heal.
         if (amount > 0L)
         {
-            this.Add(key, StringTable.AmountPrefix() + amount.ToString(StringTable.AmountFormat()), StatusKind.Gold);
+            this.Add(key, StringTable.AmountPrefix() + amount.ToString(StringTable.AmountFormat()), Bandwidth.Gold);
         }
     }
 
@@ -190,6 +196,13 @@ public class NotificationHub
             this.entriesByKey.Clear();
         }
     }
+
+    // The names the message handlers and the board call the notes by, through NetworkSession.
+    public bool HasPending() => this.HasEntries;
+    public void hpk(long key, long amount) => this.AddWithAmount(key, amount);
+    public void SendScore(long key, int count) => this.AddWithCount(key, count);
+    public List<TimedEntry> GetStatusEffects(long key) => this.GetEntries(key);
+    public void Refresh() => this.Update();
 }
 
 /// <summary>
