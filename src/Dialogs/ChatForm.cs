@@ -41,7 +41,7 @@ namespace Dialogs
         private string currentThreadKey;
         private Panel selectedThreadPanel;
         private Panel bottomSpacer;
-        private ChatViewMode viewMode;
+        private StreamDirection viewMode;
         private bool suggestionsVisible;
         private string contextThreadKey;
         private NoteEntry contextMessage;
@@ -690,7 +690,7 @@ namespace Dialogs
             {
                 // The form reloads data each time it becomes visible, choosing the group or the
                 // private-message source to match the current tab.
-                if (viewMode == ChatViewMode.Group)
+                if (viewMode == StreamDirection.Group)
                 {
                     GameActions.dcl();
                     return;
@@ -949,7 +949,7 @@ namespace Dialogs
             UpdateUnreadBadge();
             // The list panel is shared with the Groups tab, so threads are drawn only while the
             // Messages tab shows; the badge above still counts them.
-            if (viewMode != ChatViewMode.Message)
+            if (viewMode != StreamDirection.Message)
             {
                 return;
             }
@@ -1521,7 +1521,7 @@ namespace Dialogs
             }
             // In group mode the sent text is added as a local bubble right away, with id 0, before
             // any server echo. The group preview and time are also updated locally.
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1571,7 +1571,7 @@ namespace Dialogs
             }
             // A thread is shown in the Messages tab, so opening one from the Groups tab switches
             // tabs first.
-            SwitchMode(ChatViewMode.Message);
+            SwitchMode(StreamDirection.Message);
             // Opening an unknown key creates an empty thread, so a conversation can start with
             // someone who has no history.
             if (!threads.ContainsKey(threadKey))
@@ -1869,7 +1869,7 @@ namespace Dialogs
 
         private void OnAttachButtonClick(object sender, EventArgs e)
         {
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1914,7 +1914,7 @@ namespace Dialogs
 
         private void OnDragDrop(object sender, DragEventArgs e)
         {
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 if (!selectedGroupId.HasValue)
                 {
@@ -1974,7 +1974,7 @@ namespace Dialogs
                 }
                 // The mode and selection are checked again after the await, because the user may
                 // have switched tab or thread while compressing.
-                if (viewMode == ChatViewMode.Group && selectedGroupId.HasValue)
+                if (viewMode == StreamDirection.Group && selectedGroupId.HasValue)
                 {
                     GameActions.dbo(selectedGroupId.Value, base64);
                     OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
@@ -2151,7 +2151,7 @@ namespace Dialogs
             }
             // The group list is redrawn only while its tab is showing. Otherwise the data is just
             // stored.
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 RefreshGroupList();
             }
@@ -2214,7 +2214,7 @@ namespace Dialogs
                 AddMessageBubble(message);
                 RequestScrollToBottom();
             }
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 RefreshGroupList();
             }
@@ -2296,7 +2296,7 @@ namespace Dialogs
                 selectedGroupId = null;
                 ClearControls(messagePanel);
             }
-            if (viewMode == ChatViewMode.Group)
+            if (viewMode == StreamDirection.Group)
             {
                 RefreshGroupList();
             }
@@ -2304,12 +2304,12 @@ namespace Dialogs
 
         private void OnMessagesTabClick(object sender, EventArgs e)
         {
-            SwitchMode(ChatViewMode.Message);
+            SwitchMode(StreamDirection.Message);
         }
 
         private void OnGroupsTabClick(object sender, EventArgs e)
         {
-            SwitchMode(ChatViewMode.Group);
+            SwitchMode(StreamDirection.Group);
         }
 
         private void OnCreateGroupClick(object sender, EventArgs e)
@@ -2321,7 +2321,7 @@ namespace Dialogs
             }
         }
 
-        private void SwitchMode(ChatViewMode mode)
+        private void SwitchMode(StreamDirection mode)
         {
             // Re-selecting the current tab does nothing, so no reload or clearing happens.
             if (viewMode == mode)
@@ -2332,7 +2332,7 @@ namespace Dialogs
             // Both lists share one panel, so the cached states are dropped and the tab's list is
             // always rebuilt.
             threadListState = groupListState = StringTable.GetString31();
-            if (mode == ChatViewMode.Message)
+            if (mode == StreamDirection.Message)
             {
                 messagesTabButton.BackColor = Color.FromArgb(76, 175, 80);
                 messagesTabButton.ForeColor = Color.White;

@@ -27,26 +27,15 @@ namespace Overlay
 	public enum ChannelLayout
 	{
 		Mono, Stereo,
+		// The colour theme of the panels (ThemeColors); the options window calls the same two
+		// themes Modern and Classic.
+		Dark = Mono, Light = Stereo, Modern = Dark, Classic = Light,
 	}
 
 	public enum StreamDirection
 	{
 		Input, Output,
-	}
-
-	/// <summary>
-	/// The colour theme of the panels (ThemeColors); the options window calls the same two themes Modern and Classic.
-	/// </summary>
-	public enum ThemeStyle
-	{
-		Dark, Light, Modern = Dark, Classic = Light,
-	}
-
-	/// <summary>
-	/// Which list the chat window shows: private message threads or group chats.
-	/// </summary>
-	public enum ChatViewMode
-	{
-		Message, Group,
+		// Which list the chat window shows: private message threads or group chats.
+		Message = Input, Group = Output,
 	}
 }

@@ -595,7 +595,7 @@ public partial class OverlayForm : Form
         StringBuilder themeNightModeEnabled = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString362(), StringTable.GetString363(), themeNightModeEnabled, 255, Application.StartupPath + StringTable.GetString330());
         // The theme comparison ignores case, unlike the flag checks above, which compare exactly.
-        ThemeColors.SetTheme(themeNightModeEnabled.ToString().Equals(StringTable.GetString364(), StringComparison.OrdinalIgnoreCase) ? ThemeStyle.Dark : ThemeStyle.Light);
+        ThemeColors.SetTheme(themeNightModeEnabled.ToString().Equals(StringTable.GetString364(), StringComparison.OrdinalIgnoreCase) ? ChannelLayout.Dark : ChannelLayout.Light);
 
         StringBuilder sClusterDataOpening19 = new StringBuilder(255);
         // Font options are read from the same INI file the settings windows write them to.

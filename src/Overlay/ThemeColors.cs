@@ -10,35 +10,35 @@ public static class ThemeColors
     /// Starts dark; every theme-dependent getter reads this on each call, so callers must re-query
     /// colours after SetTheme rather than caching them.
     /// </summary>
-    private static ThemeStyle currentTheme = ThemeStyle.Dark;
+    private static ChannelLayout currentTheme = ChannelLayout.Dark;
 
-    public static ThemeStyle GetTheme()
+    public static ChannelLayout GetTheme()
         => currentTheme;
 
     /// <summary>
     /// Any value other than Light falls through to the dark branch in every getter below.
     /// </summary>
-    public static void SetTheme(ThemeStyle a)
+    public static void SetTheme(ChannelLayout a)
         => currentTheme = a;
 
     public static Color PanelColor()
-        => GetTheme() == ThemeStyle.Light ? Color.FromArgb(227, 161, 65) : Color.FromArgb(62, 44, 30);
+        => GetTheme() == ChannelLayout.Light ? Color.FromArgb(227, 161, 65) : Color.FromArgb(62, 44, 30);
 
     public static Color HeaderColor()
-        => GetTheme() == ThemeStyle.Light ? Color.FromArgb(200, 138, 50) : Color.FromArgb(46, 32, 22);
+        => GetTheme() == ChannelLayout.Light ? Color.FromArgb(200, 138, 50) : Color.FromArgb(46, 32, 22);
 
     public static Color TextColor()
-        => GetTheme() == ThemeStyle.Light ? Color.FromArgb(58, 40, 16) : Color.FromArgb(212, 165, 116);
+        => GetTheme() == ChannelLayout.Light ? Color.FromArgb(58, 40, 16) : Color.FromArgb(212, 165, 116);
 
     /// <summary>
     /// In the dark theme this equals AccentOrange; in light it is near-black.
     /// </summary>
     public static Color AccentColor()
-        => GetTheme() == ThemeStyle.Light ? Color.FromArgb(31, 20, 8) : Color.FromArgb(255, 140, 66);
+        => GetTheme() == ChannelLayout.Light ? Color.FromArgb(31, 20, 8) : Color.FromArgb(255, 140, 66);
 
     /// <summary>"i" 图标背景：(底色, 边线)。跟随 UI 主题。</summary>
     public static (Color bg, Color border) GradientColors
-        => GetTheme() == ThemeStyle.Light ? (Color.FromArgb(58, 35, 15), Color.FromArgb(120, 75, 35)) : (Color.FromArgb(255, 140, 66), Color.FromArgb(255, 179, 102));
+        => GetTheme() == ChannelLayout.Light ? (Color.FromArgb(58, 35, 15), Color.FromArgb(120, 75, 35)) : (Color.FromArgb(255, 140, 66), Color.FromArgb(255, 179, 102));
 
     public static readonly Color AccentOrange = Color.FromArgb(255, 140, 66);
 

@@ -176,7 +176,7 @@ namespace App.Common
                 AutoSize = true,
                 ForeColor = Color.White,
                 Text = StringTable.GetString1665(),
-                Checked = ThemeColors.GetTheme() == ThemeStyle.Modern,
+                Checked = ThemeColors.GetTheme() == ChannelLayout.Modern,
                 Location = new Point(12, kiosk_reopen.Top + 28)
             };
             input_parent.Controls.Add(modern_ui_radio);
@@ -256,9 +256,9 @@ namespace App.Common
                 // The layout is written to the file every time. The overlay is refreshed only when
                 // the layout actually differs from the current one, which avoids a redraw on every
                 // save.
-                ThemeStyle layout = modern_ui_radio.Checked ? ThemeStyle.Modern : ThemeStyle.Classic;
+                ChannelLayout layout = modern_ui_radio.Checked ? ChannelLayout.Modern : ChannelLayout.Classic;
                 WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.GetString362(),
-                    layout == ThemeStyle.Modern ? StringTable.GetString364() : StringTable.GetString363(), ini_path);
+                    layout == ChannelLayout.Modern ? StringTable.GetString364() : StringTable.GetString363(), ini_path);
                 if (ThemeColors.GetTheme() != layout)
                 {
                     ThemeColors.SetTheme(layout);
