@@ -366,12 +366,12 @@ namespace Overlay {
 
         /// <summary>
         /// Connects to the game server named by the settings (keys ServerHostKey/ServerPortKey in
-        /// the settings file, default 127.0.0.1 and DefaultServerPort) and starts reading its
+        /// the settings file, default DefaultServerHost and DefaultServerPort) and starts reading its
         /// messages. A failed connect is logged and leaves the window without a connection.
         /// </summary>
         public async System.Threading.Tasks.Task ConnectToServerAsync() {
             System.Text.StringBuilder hostSetting = new System.Text.StringBuilder(255);
-            GetPrivateProfileString(ResolveConfigDirectory(), StringTable.ServerHostKey(), "127.0.0.1", hostSetting, 255, Application.StartupPath + StringTable.GetString330());
+            GetPrivateProfileString(ResolveConfigDirectory(), StringTable.ServerHostKey(), StringTable.DefaultServerHost(), hostSetting, 255, Application.StartupPath + StringTable.GetString330());
             System.Text.StringBuilder portSetting = new System.Text.StringBuilder(255);
             GetPrivateProfileString(ResolveConfigDirectory(), StringTable.ServerPortKey(), DefaultServerPort.ToString(), portSetting, 255, Application.StartupPath + StringTable.GetString330());
             if (!int.TryParse(portSetting.ToString(), out int port)) port = DefaultServerPort;

@@ -8,9 +8,8 @@ one per line, on standard output (what it does itself goes to standard error). W
 goes, it waits for the next one.
 
 The client ends each message with string-table entry 72 and splits what it receives on the same
-entry. The string table here answers the placeholder "s72" (the real table's entry is a line
-break), so that is the default terminator; --terminator takes another, with backslash escapes
-(e.g. --terminator '\\n').
+entry. The string table here answers the placeholder "s72", so that is the default terminator;
+--terminator takes another, with backslash escapes (e.g. --terminator '\\n').
 
     python3 stubs/server/game_server.py 7000 messages.txt
 """

@@ -13,7 +13,8 @@ namespace Quavarex.Tests
 {
     /// <summary>
     /// Starts the program as a user does (Program.Main on its own UI thread) against a game server
-    /// played by the test: a listener on 127.0.0.1 whose port the program's own settings file names.
+    /// played by the test: a listener on 127.0.0.1, whose host and port the program's own settings
+    /// file names.
     /// Messages both ways end with the program's terminator, string-table entry 72.
     /// </summary>
     public sealed class ProgramFixture : IDisposable
@@ -36,6 +37,7 @@ namespace Quavarex.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             string settingsFile = Application.StartupPath + StringTable.GetString330();
             System.IO.File.Delete(settingsFile);
+            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerHostKey(), "127.0.0.1", settingsFile);
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.ServerPortKey(), port.ToString(), settingsFile);
             // Sound files play through Windows' sound APIs, which this machine lacks: the sound option is off.
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.GetString334(), StringTable.GetString158(), settingsFile);

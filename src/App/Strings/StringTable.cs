@@ -2397,5 +2397,6 @@ namespace App.Strings
 		public static string InventoryType() => CachedStrings[5331] ?? DecodeString(5331, 0, 0);
 		public static string TradeWindowType() => CachedStrings[5332] ?? DecodeString(5332, 0, 0);
 		public static string ArenaWindowType() => CachedStrings[5333] ?? DecodeString(5333, 0, 0);
+		public static string DefaultServerHost() => CachedStrings[5468] ?? DecodeString(5468, 0, 0);
 	}
 }
