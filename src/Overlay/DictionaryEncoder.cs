@@ -15,6 +15,12 @@ namespace Overlay
             return JsonSerializer.Serialize(a);
         }
 
+        /// <summary>Encode under the name most message handlers call it by.</summary>
+        public static string cyv(Dictionary<string, string> a)
+        {
+            return Encode(a);
+        }
+
         /// <summary>The walk request: target cell, current cell and the half-column flag.</summary>
         public static string Encode(int toX, int toY, int fromX, int fromY, int half)
         {
@@ -33,7 +39,7 @@ namespace Overlay
         /// The fields of <paramref name="a"/> sent as a message of type <paramref name="c"/>;
         /// without <paramref name="b"/> no type is added.
         /// </summary>
-        public static string Encode(Dictionary<string, string> a, bool b, string c)
+        public static string cyv(Dictionary<string, string> a, bool b, string c)
         {
             var message = new Dictionary<string, string>(a);
             if (b)
@@ -43,16 +49,30 @@ namespace Overlay
             return Encode(message);
         }
 
-        public static bool HasProperty(JsonElement a, string b)
+        /// <summary>Whether <paramref name="a"/> has the property <paramref name="b"/>.</summary>
+        public static bool cyv(JsonElement a, string b)
         {
             return a.TryGetProperty(b, out _);
         }
 
         /// <summary>The property as text: a JSON string as it is, any other value as its JSON.</summary>
-        public static string GetPropertyString(JsonElement a, string b)
+        public static string cyw(JsonElement a, string b)
         {
             JsonElement value = a.GetProperty(b);
             return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
         }
+    }
+
+    /// <summary>
+    /// The names the item drop and its hover preview (OverlayFormA.cs) call DictionaryEncoder's
+    /// members by.
+    /// </summary>
+    public static class ActionMenuBuilder
+    {
+        public static string Serialize(Dictionary<string, string> a) => DictionaryEncoder.Encode(a);
+
+        public static bool HasProperty(JsonElement a, string b) => DictionaryEncoder.cyv(a, b);
+
+        public static string GetPropertyString(JsonElement a, string b) => DictionaryEncoder.cyw(a, b);
     }
 }

@@ -84,7 +84,7 @@ namespace Overlay {
                         { StringTable.GetString426(), StringTable.lvu() },
                         { StringTable.lvv(), a.ToString().ToLower() }
                     };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(responseData));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(responseData));
             }
             internal void RefreshScreen() => OverlayForm.ShowOverlayPanel();
             internal void UpdateVisibleSection() {
@@ -294,7 +294,7 @@ namespace Overlay {
                             { StringTable.jsr(), RoomId },
                             { StringTable.lvv(), r.ToString().ToLower() }
                         };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(ai));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(ai));
             }
         }
 
@@ -585,7 +585,7 @@ namespace Overlay {
                             {
                                 { StringTable.GetString426(), StringTable.lwv() }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
                 else if (Choice == StringTable.lww()) {
@@ -597,7 +597,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lwz() },
                                 { StringTable.lxa(), _i }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
                 else if (Choice == StringTable.lxb()) {
@@ -611,7 +611,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxd() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                     else {
                         var response = new Dictionary<string, string>
@@ -619,7 +619,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxe() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
             }
@@ -730,13 +730,13 @@ namespace Overlay {
             public bool Pending;
 
             /// <summary>
-            /// Clears the one-shot flag WorkStarted on both branches, so the event window is shown at most
+            /// Clears the one-shot flag bks on both branches, so the event window is shown at most
             /// once per setting of the flag. The window opens only when this message is pending and
             /// the flag was still set.
             /// </summary>
             internal void RunShutdownSequence() {
-                if (Pending && OverlayForm.WorkStarted) {
-                    OverlayForm.WorkStarted = false;
+                if (Pending && OverlayForm.bks) {
+                    OverlayForm.bks = false;
                     // The item sync runs before the event window is shown, so the window opens on
                     // synced data. A payload without this property still opens the window.
                     if (Payload.TryGetProperty(StringTable.lxy(), out var rel)) {
@@ -746,7 +746,7 @@ namespace Overlay {
                     OverlayForm.GetEventForm().RefreshSlots();
                 }
                 else {
-                    OverlayForm.WorkStarted = false;
+                    OverlayForm.bks = false;
                 }
             }
         }
@@ -788,7 +788,7 @@ namespace Overlay {
                 var sw = Stopwatch.StartNew();
                 await Task.Delay(Seconds);
                 try {
-                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode([], true, Label));
+                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv([], true, Label));
                 }
                 catch { }
             }

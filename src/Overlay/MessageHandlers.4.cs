@@ -27,11 +27,11 @@ public partial class MessageHandlers
         {
             // Text length is taken before and after the write so the log entry covers exactly the
             // span just appended to the chat box.
-            int start = OverlayForm.Instance().chatLog.TextLength;
+            int start = OverlayForm.Instance().ChatBox.TextLength;
             // Colour is built from chatColor indices 0, 2, 1 in that order as red, green, blue, so
             // the stored array is not read in plain RGB order.
             OverlayForm.Instance().WriteText(StringTable.GetString72() + Player.name + StringTable.GetString1956() + Message, Color.FromArgb(255, Player.chatColor[0], Player.chatColor[2], Player.chatColor[1]), false);
-            int end = OverlayForm.Instance().chatLog.TextLength;
+            int end = OverlayForm.Instance().ChatBox.TextLength;
             OverlayForm.Instance().AddLogEntry(start, end, PlayerId, Player.name);
         }
     }
@@ -314,11 +314,11 @@ public partial class MessageHandlers
 
         internal void AppendSystemNote()
         {
-            int start = OverlayForm.Instance().chatLog.TextLength;
+            int start = OverlayForm.Instance().ChatBox.TextLength;
             // Same start/end bracketing as the chat writer so the link entry maps to the appended
             // note.
             OverlayForm.Instance().WriteText(StringTable.GetString72() + Name + StringTable.GetString1971(), Color.FromArgb(255, 120, 200, 255), false);
-            int end = OverlayForm.Instance().chatLog.TextLength;
+            int end = OverlayForm.Instance().ChatBox.TextLength;
             OverlayForm.Instance().AddLinkEntry(start, end, Name, Text);
         }
     }

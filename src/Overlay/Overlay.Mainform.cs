@@ -257,6 +257,33 @@ public partial class OverlayForm : Form
     public static bool PauseOnFocus;
     public bool extraOptionEnabled;
 
+    // Other names that first-commit lines give the fields above and a few others of this window
+    // (LoadSettings, the board's mouse handling, the message handlers); each stands for the field
+    // it returns.
+    private static bool settingFlag2 { get => reopenAfterEnd; set => reopenAfterEnd = value; }
+    private static bool settingFlag3 { get => AutoStart; set => AutoStart = value; }
+    private static bool settingFlag4 { get => ShowTray; set => ShowTray = value; }
+    private static bool settingFlag5 { get => ShowHints; set => ShowHints = value; }
+    private static bool settingFlag6 { get => AudioMuteOption; set => AudioMuteOption = value; }
+    private static bool settingFlag7 { get => Notifications; set => Notifications = value; }
+    private static bool settingFlag8 { get => Logging; set => Logging = value; }
+    private static bool settingFlag9 { get => AudioEnabled; set => AudioEnabled = value; }
+    private static bool settingFlag10 { get => SpeakOnSelect; set => SpeakOnSelect = value; }
+    private static bool settingFlag11 { get => ShowProgress; set => ShowProgress = value; }
+    private static bool settingFlag12 { get => EchoKeys; set => EchoKeys = value; }
+    private static bool settingFlag13 { get => PauseOnFocus; set => PauseOnFocus = value; }
+    private static int chatFontSize { get => BannerFontSize; set => BannerFontSize = value; }
+    internal static bool bks { get => WorkStarted; set => WorkStarted = value; }
+    internal System.Windows.Forms.RichTextBox ChatBox => chatLog;
+    private BitmapRenderer BitmapTools => layoutState;
+    private int boardOffsetY => pixelOffsetY;
+    private int offsetY => pixelOffsetY;
+    private int mouseX => boardMouseX;
+    private int mouseY => boardMouseY;
+    private long hoveredCharacterHandle { get => hoveredObjectId; set => hoveredObjectId = value; }
+    private long hoveredItemHandle { get => contextTargetId; set => contextTargetId = value; }
+    private bool isTimingActive => effectActive;
+
     // Screen and game state that the server messages set and the other windows read.
     public bool isPaused;
     public bool isScoring;
@@ -467,7 +494,7 @@ public partial class OverlayForm : Form
         if (bitmap == null) return null;
         try
         {
-            return layoutState.TintBitmap(bitmap, red, green, blue);
+            return BitmapTools.TintBitmap(bitmap, red, green, blue);
         }
         catch
         {
@@ -485,7 +512,7 @@ public partial class OverlayForm : Form
         if (pixels == null || width <= 0 || height <= 0) return null;
         try
         {
-            return layoutState.CreateBitmap(pixels, width, height, Format.B8G8R8A8_UNorm);
+            return BitmapTools.CreateBitmap(pixels, width, height, Format.B8G8R8A8_UNorm);
         }
         catch
         {
@@ -540,22 +567,22 @@ public partial class OverlayForm : Form
         turboMode = sClusterDataOpening2.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening3 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString346(), StringTable.GetString159(), sClusterDataOpening3, 255, Application.StartupPath + StringTable.GetString330());
-        reopenAfterEnd = sClusterDataOpening3.ToString() == StringTable.GetString159();
+        settingFlag2 = sClusterDataOpening3.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening4 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString347(), StringTable.GetString158(), sClusterDataOpening4, 255, Application.StartupPath + StringTable.GetString330());
         IsSuppressed = sClusterDataOpening4.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening5 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString348(), StringTable.GetString158(), sClusterDataOpening5, 255, Application.StartupPath + StringTable.GetString330());
-        AutoStart = sClusterDataOpening5.ToString() == StringTable.GetString159();
+        settingFlag3 = sClusterDataOpening5.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening6 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString349(), StringTable.GetString158(), sClusterDataOpening6, 255, Application.StartupPath + StringTable.GetString330());
-        ShowTray = sClusterDataOpening6.ToString() == StringTable.GetString159();
+        settingFlag4 = sClusterDataOpening6.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening7 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString350(), StringTable.GetString158(), sClusterDataOpening7, 255, Application.StartupPath + StringTable.GetString330());
-        ShowHints = sClusterDataOpening7.ToString() == StringTable.GetString159();
+        settingFlag5 = sClusterDataOpening7.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening8 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString351(), StringTable.GetString158(), sClusterDataOpening8, 255, Application.StartupPath + StringTable.GetString330());
-        AudioMuteOption = sClusterDataOpening8.ToString() == StringTable.GetString159();
+        settingFlag6 = sClusterDataOpening8.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening9 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString352(), StringTable.GetString158(), sClusterDataOpening9, 255, Application.StartupPath + StringTable.GetString330());
         ShowAllChats = sClusterDataOpening9.ToString() == StringTable.GetString159();
@@ -567,19 +594,19 @@ public partial class OverlayForm : Form
         HighlightBots = sClusterDataOpening11.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening12 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString355(), StringTable.GetString158(), sClusterDataOpening12, 255, Application.StartupPath + StringTable.GetString330());
-        Notifications = sClusterDataOpening12.ToString() == StringTable.GetString159();
+        settingFlag7 = sClusterDataOpening12.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening13 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString356(), StringTable.GetString158(), sClusterDataOpening13, 255, Application.StartupPath + StringTable.GetString330());
-        Logging = sClusterDataOpening13.ToString() == StringTable.GetString159();
+        settingFlag8 = sClusterDataOpening13.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening14 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString357(), StringTable.GetString158(), sClusterDataOpening14, 255, Application.StartupPath + StringTable.GetString330());
-        AudioEnabled = sClusterDataOpening14.ToString() == StringTable.GetString159();
+        settingFlag9 = sClusterDataOpening14.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening15 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString358(), StringTable.GetString158(), sClusterDataOpening15, 255, Application.StartupPath + StringTable.GetString330());
-        SpeakOnSelect = sClusterDataOpening15.ToString() == StringTable.GetString159();
+        settingFlag10 = sClusterDataOpening15.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening16 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString359(), StringTable.GetString158(), sClusterDataOpening16, 255, Application.StartupPath + StringTable.GetString330());
-        ShowProgress = sClusterDataOpening16.ToString() == StringTable.GetString159();
+        settingFlag11 = sClusterDataOpening16.ToString() == StringTable.GetString159();
 
         // Runs midway through the read so that it sees the flags loaded above, before the
         // remaining ones are read.
@@ -587,10 +614,10 @@ public partial class OverlayForm : Form
 
         StringBuilder sClusterDataOpening17 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString360(), StringTable.GetString158(), sClusterDataOpening17, 255, Application.StartupPath + StringTable.GetString330());
-        EchoKeys = sClusterDataOpening17.ToString() == StringTable.GetString159();
+        settingFlag12 = sClusterDataOpening17.ToString() == StringTable.GetString159();
         StringBuilder sClusterDataOpening18 = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString361(), StringTable.GetString158(), sClusterDataOpening18, 255, Application.StartupPath + StringTable.GetString330());
-        PauseOnFocus = sClusterDataOpening18.ToString() == StringTable.GetString159();
+        settingFlag13 = sClusterDataOpening18.ToString() == StringTable.GetString159();
 
         StringBuilder themeNightModeEnabled = new StringBuilder(255);
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString362(), StringTable.GetString363(), themeNightModeEnabled, 255, Application.StartupPath + StringTable.GetString330());
@@ -605,13 +632,13 @@ public partial class OverlayForm : Form
         GetPrivateProfileString(ResolveConfigDirectory(), StringTable.GetString367(), StringTable.GetString368(), sClusterDataOpening20, 255, Application.StartupPath + StringTable.GetString330());
         if (int.TryParse(sClusterDataOpening20.ToString(), out int parsedWeb))
         {
-            // A non-numeric size leaves the previous BannerFontSize in place; a numeric one is held
+            // A non-numeric size leaves the previous chatFontSize in place; a numeric one is held
             // to 8 through 22, so 30 becomes 22 and 4 becomes 8.
-            BannerFontSize = Math.Clamp(parsedWeb, 8, 22);
+            chatFontSize = Math.Clamp(parsedWeb, 8, 22);
         }
         // The input box always uses size 10; only the chat log follows the configured size.
         ApplyFont(inputBox, FontFamily, 10);
-        ApplyFont(chatLog, FontFamily, BannerFontSize);
+        ApplyFont(chatLog, FontFamily, chatFontSize);
 
         LoadWordLists();
 

@@ -495,7 +495,7 @@ namespace Overlay {
                     // timestamp is shared with right clicks.
                     if (timeSpan.TotalMilliseconds < 100) break; // 小于 100ms 不响应
                     lastRedrawTime = DateTime.Now; // 更新时间
-                    if (effectActive) {
+                    if (isTimingActive) {
                         ReportElapsed();
                         return;
                     }
@@ -531,9 +531,9 @@ namespace Overlay {
                         // When HoverY is zero or disabled, the hit test is shifted 16 pixels down
                         // and the row offset j becomes 2 instead of 3, so both paths give the same
                         // tile row.
-                        var camTop = (HoverY == 0u || HoverYDisabled) ? boardMouseY + 16 : boardMouseY;
+                        var camTop = (HoverY == 0u || HoverYDisabled) ? mouseY + 16 : mouseY;
                         foreach (EffectSource cl in effects) {
-                            if (cl.HitTest(boardMouseX, camTop)) {
+                            if (cl.HitTest(mouseX, camTop)) {
                                 var j = (HoverY == 0u || HoverYDisabled) ? 2 : 3;
                                 vr = (int)((long)HoverY + (cl.Top - 16) / 32) + j;
                                 var ax = (int)Math.Floor((cl.Left - 32) / (double)32);
@@ -569,7 +569,7 @@ namespace Overlay {
                         return;
                     }
                     foreach (EffectSource cl in effects) {
-                        if (cl.HitTest(boardMouseX, boardMouseY)) {
+                        if (cl.HitTest(mouseX, mouseY)) {
                             foreach (uint[] bx in PixelRows) {
                                 uint vs = bx[0];
                                 uint vt = bx[1];
@@ -593,7 +593,7 @@ namespace Overlay {
                             if (GameObjectMap().ContainsKey(playerId)) {
                                 var player = GameObjectMap()[playerId];
                                 int ioh = 2;
-                                int iox = (int)(HoverY + Math.Floor((boardMouseY - 16) / (double)32)) + ioh, ioo = (int)Math.Floor((boardMouseX - 16) / (double)32);
+                                int iox = (int)(HoverY + Math.Floor((mouseY - 16) / (double)32)) + ioh, ioo = (int)Math.Floor((mouseX - 16) / (double)32);
                                 // ax is a half-tile column index: txy is the whole tile (ax>>1),
                                 // and the low bit is the half flag, so ax 13 means tile 6 plus
                                 // half.
@@ -636,18 +636,18 @@ namespace Overlay {
                     }
                     if (contextTargetId > 0) {
                         if (IsRegistryInstalled) {
-                            PopupMenu.ShowMenu(canvas.PointToScreen(new Point(boardMouseX, boardMouseY)), new (string, Action)[] {
+                            PopupMenu.ShowMenu(canvas.PointToScreen(new Point(mouseX, mouseY)), new (string, Action)[] {
                                 ("选项一", new Action(RunFirstMenuAction)),
                                 ("选项二", new Action(RunSecondMenuAction)),
                                 ("选项三", new Action(RunThirdMenuAction))
                             });
                             return;
                         }
-                        trayMenu.Show(canvas, new Point(boardMouseX, boardMouseY));
+                        trayMenu.Show(canvas, new Point(mouseX, mouseY));
                         return;
                     }
                     var x = me.X - 64 - frameRate;
-                    var y = me.Y - 32 - pixelOffsetY;
+                    var y = me.Y - 32 - offsetY;
                     // Column is in half-tile units with a 16 px rounding offset; odd columns use a
                     // row offset of -8 instead of +16, because those tiles are shifted by half a
                     // row.
@@ -658,7 +658,7 @@ namespace Overlay {
                     // One move is sent for each effect whose hit test passes, so overlapping
                     // effects can send more than one.
                     foreach (EffectSource cl in effects) {
-                        if (cl.HitTest(boardMouseX, boardMouseY)) {
+                        if (cl.HitTest(mouseX, mouseY)) {
                             Dictionary<string, string> obj1 = new Dictionary<string, string> { { "cmd", "wayseatMove" }, { "toX", inJ.ToString() }, { "toY", inJy.ToString() } };
                             ValidateAsync(DictionaryEncoder.Encode(obj1));
                         }

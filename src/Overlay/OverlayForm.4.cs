@@ -533,7 +533,7 @@ namespace Overlay {
 			lastClickX = e.X;
 			lastClickY = e.Y;
 			boardMouseX = scaledX - frameRate - 64;
-			boardMouseY = scaledY - pixelOffsetY - 32;
+			boardMouseY = scaledY - boardOffsetY - 32;
 			// Tile cells are 64 px wide and 32 px tall, matching the constants used in layout and
 			// drop math.
 			hoverTileX = scaledX / 64;
@@ -564,7 +564,7 @@ namespace Overlay {
 							}
 						}
 					}
-					hoveredObjectId = 0;
+					hoveredCharacterHandle = 0;
 					int bestAvatarY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString60() || GameObjectMap()[entry.Key].type == StringTable.GetString453()) {
@@ -574,7 +574,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestAvatarY) {
-												hoveredObjectId = entry.Key;
+												hoveredCharacterHandle = entry.Key;
 												bestAvatarY = objectY;
 											}
 										}
@@ -583,7 +583,7 @@ namespace Overlay {
 							}
 						}
 					}
-					contextTargetId = 0;
+					hoveredItemHandle = 0;
 					int bestItemY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString68() && GameObjectMap()[entry.Key].itemFilename == StringTable.GetString67()) {
@@ -593,7 +593,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestItemY) {
-												contextTargetId = entry.Key;
+												hoveredItemHandle = entry.Key;
 												bestItemY = objectY;
 											}
 										}
@@ -891,7 +891,7 @@ namespace Overlay {
 						var scaledX = point.Item1;
 						var scaledY = point.Item2;
 						var boardX = scaledX - frameRate - 64;
-						var boardY = scaledY - pixelOffsetY - 32;
+						var boardY = scaledY - boardOffsetY - 32;
 
 						// The grab offset is measured from the object's drawn top-left, one tile
 						// left and up from DX*64 + PX and DY*32 + PY.
@@ -915,7 +915,7 @@ namespace Overlay {
 				var scaledY = point.Item2;
 
 				int dropX = scaledX - 64 - frameRate - dragOffsetX;
-				int dropY = scaledY - 32 - pixelOffsetY - dragOffsetY;
+				int dropY = scaledY - 32 - boardOffsetY - dragOffsetY;
 				// Columns are counted in half-tiles, hence HoverX * 2. Adding 16 before dividing
 				// rounds to the nearest 32 px step. Example: HoverX = 3 and dropX = 40 give 6 +
 				// CeilDivide(56, 32) + 2 = 9.

@@ -359,7 +359,7 @@ public partial class OverlayForm : Form
         }
 
         int offsetX = x - 64 - frameRate;
-        int offsetY = y - 32 - pixelOffsetY;
+        int offsetY = y - 32 - boardOffsetY;
         // The board uses staggered columns: each HoverX step spans two columns, and the +16 rounds
         // to the nearest 32-pixel cell. Odd columns sit half a cell lower, so their row below is
         // computed without the +16.
@@ -394,7 +394,7 @@ public partial class OverlayForm : Form
             { StringTable.GetString435(), column.ToString() },
             { StringTable.GetString436(), row.ToString() }
         };
-        ValidateAsync(DictionaryEncoder.Encode(request));
+        ValidateAsync(ActionMenuBuilder.Serialize(request));
     }
 
     public bool IsHoverActive()
@@ -446,25 +446,25 @@ public partial class OverlayForm : Form
                         JsonElement root = document.RootElement;
                         for (int y = 0; y < 15; y++)
                         {
-                            if (DictionaryEncoder.HasProperty(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()))
+                            if (ActionMenuBuilder.HasProperty(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()))
                             {
                                 // Colour channels are read only for slots that have a preorder
                                 // entry. Any parse failure drops the rest of the detail, but the
                                 // preview is still shown.
-                                hover.preorder[y] = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()));
-                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()))
+                                hover.preorder[y] = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString114() + y.ToString() + StringTable.GetString115()));
+                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].r = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].r = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString116() + y.ToString() + StringTable.GetString115()));
                                 }
 
-                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()))
+                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].g = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].g = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString117() + y.ToString() + StringTable.GetString115()));
                                 }
 
-                                if (DictionaryEncoder.HasProperty(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()))
+                                if (ActionMenuBuilder.HasProperty(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()))
                                 {
-                                    hover.itemColor[y].b = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()));
+                                    hover.itemColor[y].b = int.Parse(ActionMenuBuilder.GetPropertyString(root, StringTable.GetString118() + y.ToString() + StringTable.GetString115()));
                                 }
                             }
                         }
@@ -524,7 +524,7 @@ public partial class OverlayForm : Form
         row = 0;
         (int x, int y) = ScalePoint(point.X, point.Y);
         int offsetX = x - 64 - frameRate;
-        int offsetY = y - 32 - pixelOffsetY;
+        int offsetY = y - 32 - boardOffsetY;
         // Same tile formula as OnDragDrop; the two must stay in step, or the hover preview and the
         // actual drop land on different tiles.
         column = (int)HoverX * 2 + CeilDivide(offsetX + 16, 32) + 2;
@@ -938,7 +938,7 @@ public partial class OverlayForm : Form
         {
             { StringTable.GetString426(), StringTable.GetString618() }
         };
-        ValidateAsync(DictionaryEncoder.Encode(request));
+        ValidateAsync(ActionMenuBuilder.Serialize(request));
     }
 
     internal void ResetSyncFlag()
@@ -1132,7 +1132,7 @@ public partial class OverlayForm : Form
             { StringTable.GetString426(), StringTable.GetString620() },
             { StringTable.GetString621(), value.ToString() }
         };
-        ValidateAsync(DictionaryEncoder.Encode(request));
+        ValidateAsync(ActionMenuBuilder.Serialize(request));
     }
 
     private static int GetJobLevelBonus()
