@@ -741,7 +741,7 @@ namespace Dialogs
         /// The reply to GameActions.RequestToolState: the profile's tools, each with its parts,
         /// shown on the Tools tab.
         /// </summary>
-        public void LoadToolState(JsonElement root)
+        public void gsx(JsonElement root)
         {
             try
             {
@@ -792,7 +792,7 @@ namespace Dialogs
         /// <summary>
         /// The targets of the Macros tab: the combo box shows each record's Describe text.
         /// </summary>
-        public void LoadTargets(JsonElement root)
+        public void gsy(JsonElement root)
         {
             try
             {
@@ -825,7 +825,7 @@ namespace Dialogs
             }
         }
 
-        public void LoadDefaults(JsonElement root)
+        public void gsz(JsonElement root)
         {
             try
             {
@@ -843,7 +843,7 @@ namespace Dialogs
             }
         }
 
-        public void LoadFlags(JsonElement root)
+        public void gta(JsonElement root)
         {
             try
             {
@@ -861,19 +861,19 @@ namespace Dialogs
         }
 
         // Each of these shows the text of its message in one label that nothing else fills.
-        public void LoadMacroInfo(JsonElement root) { LoadLabelText(root, macroLabel, StringTable.LeaderboardMacroInfoError()); }
+        public void gtb(JsonElement root) { LoadLabelText(root, macroLabel, StringTable.LeaderboardMacroInfoError()); }
 
-        public void LoadMacroStatus(JsonElement root) { LoadLabelText(root, macroStatus, StringTable.LeaderboardMacroStatusError()); }
+        public void gtc(JsonElement root) { LoadLabelText(root, macroStatus, StringTable.LeaderboardMacroStatusError()); }
 
-        public void LoadAutoDelay(JsonElement root) { LoadLabelText(root, macroDelayLabel, StringTable.LeaderboardAutoDelayError()); }
+        public void gtd(JsonElement root) { LoadLabelText(root, macroDelayLabel, StringTable.LeaderboardAutoDelayError()); }
 
-        public void LoadThresholdNote(JsonElement root) { LoadLabelText(root, historySubtitle, StringTable.LeaderboardThresholdNoteError()); }
+        public void gte(JsonElement root) { LoadLabelText(root, historySubtitle, StringTable.LeaderboardThresholdNoteError()); }
 
-        public void LoadBatchNote(JsonElement root) { LoadLabelText(root, historyTime, StringTable.LeaderboardBatchNoteError()); }
+        public void gtf(JsonElement root) { LoadLabelText(root, historyTime, StringTable.LeaderboardBatchNoteError()); }
 
-        public void LoadFactorNote(JsonElement root) { LoadLabelText(root, historyCount, StringTable.LeaderboardFactorNoteError()); }
+        public void gtg(JsonElement root) { LoadLabelText(root, historyCount, StringTable.LeaderboardFactorNoteError()); }
 
-        public void LoadMinimumNote(JsonElement root) { LoadLabelText(root, historyNote, StringTable.LeaderboardMinimumNoteError()); }
+        public void gth(JsonElement root) { LoadLabelText(root, historyNote, StringTable.LeaderboardMinimumNoteError()); }
 
         private void LoadLabelText(JsonElement root, Label label, string error)
         {

@@ -21,7 +21,7 @@ namespace Dialogs
             WindowDarkMode.ApplyDarkMode(this);
         }
 
-        public void LoadRecords(JsonElement payload)
+        public void fkw(JsonElement payload)
         {
             recordList.BeginUpdate();
             recordList.Items.Clear();

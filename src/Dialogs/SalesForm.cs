@@ -32,9 +32,17 @@ namespace Dialogs
         public Panel FooterBar;
         public GameSalesPanel SaleGrid;
         public InfoPanel InfoBar;
-        /// <summary>The info panel and the shop code, as the offers' tiles call them.</summary>
+        /// <summary>
+        /// The info panel and the shop code under the names the offers' tiles (InfoBox, ShopCode)
+        /// and the hide message (fhl) use.
+        /// </summary>
         public InfoPanel InfoBox => InfoBar;
         public string ShopCode => CurrentTitle;
+        public string fhl => CurrentTitle;
+        /// <summary>The grid, the selected offer and the page under the names the panel message uses.</summary>
+        public GameSalesPanel EntryList => SaleGrid;
+        public long SelectedId { get => SelectedSaleNo; set => SelectedSaleNo = value; }
+        public int ScrollOffset { get => CurrentSalePage; set => CurrentSalePage = value; }
         public GamePreviewControl ItemPreview;
         private Button prevPageButton;
         private Button nextPageButton;

@@ -243,7 +243,7 @@ namespace Overlay {
                 // The disposed check keeps payloads from reaching a list panel that was already
                 // closed.
                 if (OverlayForm.GetListPanel() != null && !OverlayForm.GetListPanel().IsDisposed) {
-                    OverlayForm.GetListPanel().LoadRecords(Payload);
+                    OverlayForm.GetListPanel().fkw(Payload);
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace Overlay {
             internal void ShowDialog3() {
                 // The callback delegate is cached in OnSetBusy by ??=, so every notice after the
                 // first reuses the same SendFlagUpdate delegate instead of creating a new one.
-                Services.EventHub.AskConsent(Text + StringTable.lwi(),
+                Services.EventHub.ivu(Text + StringTable.lwi(),
                     StringTable.lwj(),
                     ActionCache.OnSetBusy ??= ActionCache.Instance.SendFlagUpdate);
             }
@@ -282,7 +282,7 @@ namespace Overlay {
             internal void NotifySystem() {
                 // The overload taking a bool is the answer callback. It sends the user's choice
                 // back to the server together with this hint's RoomId.
-                Services.EventHub.AskConsent(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
+                Services.EventHub.ivu(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
             }
             /// <summary>
             /// Receives the dialog's result. The value is lowercased so the server gets "true" or
@@ -332,7 +332,7 @@ namespace Overlay {
             public List<SearchRecord> SecondList;
 
             internal void ShowLists() {
-                OverlayForm.GetSkillForm().ShowLists(FirstList, SecondList);
+                OverlayForm.GetSkillForm().fct(FirstList, SecondList);
             }
         }
 
@@ -340,7 +340,7 @@ namespace Overlay {
             public List<SearchRecord> Items;
 
             internal void ShowList() {
-                OverlayForm.GetSkillForm().ShowLists(Items);
+                OverlayForm.GetSkillForm().fct(Items);
             }
         }
 
@@ -399,7 +399,7 @@ namespace Overlay {
             internal void HideWindow() {
                 // Hides the status panel and shows the notice only when that panel is visible and
                 // bound to this key. Otherwise the message is ignored.
-                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().CurrentTitle == Key) {
+                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().fhl == Key) {
                     OverlayForm.GetStatusPanel().Hide();
                     MessageDialog.ShowMessage(StringTable.lwo(), StringTable.lwp());
                 }
@@ -480,7 +480,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsx() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadToolState(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsx(Payload);
             }
         }
 
@@ -488,7 +488,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsy() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadTargets(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsy(Payload);
             }
         }
 
@@ -496,7 +496,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsz() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadDefaults(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsz(Payload);
             }
         }
 
@@ -504,7 +504,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGta() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFlags(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gta(Payload);
             }
         }
 
@@ -512,7 +512,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtb() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroInfo(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtb(Payload);
             }
         }
 
@@ -520,7 +520,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtc() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroStatus(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtc(Payload);
             }
         }
 
@@ -528,7 +528,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtd() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadAutoDelay(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtd(Payload);
             }
         }
 
@@ -536,7 +536,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGte() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadThresholdNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gte(Payload);
             }
         }
 
@@ -544,7 +544,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtf() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadBatchNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtf(Payload);
             }
         }
 
@@ -561,7 +561,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtg() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFactorNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtg(Payload);
             }
         }
 
@@ -569,7 +569,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGth() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMinimumNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gth(Payload);
             }
         }
 

@@ -45,10 +45,10 @@ namespace Overlay
         bool flag = OverlayForm.GetStatusPanel().CurrentTitle != this.Title;
         if (flag)
         {
-          OverlayForm.GetStatusPanel().SaleGrid.SelectedIndex = -1;
-          OverlayForm.GetStatusPanel().SelectedSaleNo = -1L;
-          OverlayForm.GetStatusPanel().CurrentSalePage = 0;
-          OverlayForm.GetStatusPanel().SaleGrid.SetPage(0);
+          OverlayForm.GetStatusPanel().EntryList.SelectedIndex = -1;
+          OverlayForm.GetStatusPanel().SelectedId = -1L;
+          OverlayForm.GetStatusPanel().ScrollOffset = 0;
+          OverlayForm.GetStatusPanel().EntryList.SetScroll(0);
           OverlayForm.GetStatusPanel().CurrentTitle = this.Title;
         }
         // Modes 1 and 4 use the narrow 270-pixel layout; every other mode, including unknown
@@ -69,7 +69,7 @@ namespace Overlay
         OverlayForm.GetStatusPanel().Refresh();
         OverlayForm.GetStatusPanel().InfoBar.TitleLabel.Text = StringTable.GetString31();
         OverlayForm.GetStatusPanel().InfoBar.SubtitleLabel.Text = StringTable.GetString31();
-        OverlayForm.GetStatusPanel().SaleGrid.RefreshTiles();
+        OverlayForm.GetStatusPanel().EntryList.RefreshEntries();
         // Reopening the last entry happens only for the same title and within 5000 ms of the last
         // close; LastCloseTicks is zeroed first so it fires at most once per close.
         if (!flag && OverlayForm.GetStatusPanel().LastCloseTicks != 0L && (Environment.TickCount64 - OverlayForm.GetStatusPanel().LastCloseTicks < 5000L))
@@ -87,7 +87,7 @@ namespace Overlay
 
       internal void ApplyTitle()
       {
-        OverlayForm.Instance().OnPopupCommand(this.Name);
+        OverlayForm.Instance().SendCommandText(this.Name);
       }
     }
 

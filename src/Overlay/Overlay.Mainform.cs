@@ -943,6 +943,12 @@ public partial class OverlayForm : Form
         ValidateAsync(DictionaryEncoder.Encode(message));
     }
 
+    /// <summary>OnPopupCommand, as the server's command-text message calls it.</summary>
+    public void SendCommandText(string text)
+    {
+        OnPopupCommand(text);
+    }
+
     /// <summary>
     /// Called when the popup closes by itself: ends the pin and the restore block that
     /// ToggleOverlay set, and brings the main window back.

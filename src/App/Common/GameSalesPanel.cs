@@ -125,6 +125,16 @@ namespace App.Common
 			return null;
 		}
 
+		/// <summary>SetPage and RefreshTiles, as the panel message calls them.</summary>
+		public void SetScroll(int page)
+		{
+			SetPage(page);
+		}
+		public void RefreshEntries()
+		{
+			RefreshTiles();
+		}
+
 		/// <summary>
 		/// Rebinds every tile to the current page in three passes: slot numbers, then offers, then
 		/// pictures. The selected tile's details are refreshed last.
