@@ -429,6 +429,38 @@ namespace Overlay
                 }
             }
         }
+        /// <summary>
+        /// DrawTo and Draw (and amr) are the names the windows call DisplayIn, DisplayRegion and
+        /// DisplayRegionAt by.
+        /// </summary>
+        public void DrawTo(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
+        public void DrawTo(PictureBox pic, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegion(pic, sx, sy, sw, sh);
+        }
+        public void DrawTo(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegionAt(pic, dx, dy, sx, sy, sw, sh);
+        }
+        public void Draw(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
+        public void Draw(PictureBox pic, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegion(pic, sx, sy, sw, sh);
+        }
+        public void Draw(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
+        {
+            DisplayRegionAt(pic, dx, dy, sx, sy, sw, sh);
+        }
+        public void amr(PictureBox pic)
+        {
+            DisplayIn(pic);
+        }
         public void DisplayRegionAt(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
         {
             if (Mimg != null)
@@ -1054,6 +1086,11 @@ namespace Overlay
         public int SourceTop;
         public int SourceRight;
         public int SourceBottom;
+        // The tint a layer is drawn with (OverlayForm.12.cs writes red, green and blue to
+        // SourceTop, SourceRight and SourceBottom); the board's sprite key reads them by these names.
+        public int Red => SourceTop;
+        public int Green => SourceRight;
+        public int Blue => SourceBottom;
         public List<uint> Frames;
         public SpriteData(uint width, uint height, string name, string tag, string path, uint offsetX, uint offsetY, uint atlasX, uint atlasY, uint clipWidth, uint clipHeight, int boundLeft, int boundBottom, int boundTop, uint id, uint group, List<uint> frames)
         {

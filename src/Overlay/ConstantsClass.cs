@@ -6,6 +6,9 @@ namespace Overlay
 		/// Member order sets the underlying values, starting at zero.
 		/// </summary>
 		Narrowband, Wideband,SuperWideband,Fullband,Automatic,
+		// The kinds a floating status note (NotificationHub) also takes; the board colours each
+		// note by its kind.
+		Mediumband, Gold = Narrowband, Heal = Mediumband,
 	}
 
 	public static class AudioDefaults
@@ -24,34 +27,15 @@ namespace Overlay
 	public enum ChannelLayout
 	{
 		Mono, Stereo,
+		// The colour theme of the panels (ThemeColors); the options window calls the same two
+		// themes Modern and Classic.
+		Dark = Mono, Light = Stereo, Modern = Dark, Classic = Light,
 	}
 
 	public enum StreamDirection
 	{
 		Input, Output,
-	}
-
-	/// <summary>
-	/// Kind of a floating status note (NotificationHub); the board colours each note by its kind.
-	/// </summary>
-	public enum StatusKind
-	{
-		Narrowband, Mediumband, Wideband, Fullband, Gold = Narrowband, Heal = Mediumband,
-	}
-
-	/// <summary>
-	/// The colour theme of the panels (ThemeColors); the options window calls the same two themes Modern and Classic.
-	/// </summary>
-	public enum ThemeStyle
-	{
-		Dark, Light, Modern = Dark, Classic = Light,
-	}
-
-	/// <summary>
-	/// Which list the chat window shows: private message threads or group chats.
-	/// </summary>
-	public enum ChatViewMode
-	{
-		Message, Group,
+		// Which list the chat window shows: private message threads or group chats.
+		Message = Input, Group = Output,
 	}
 }

@@ -84,7 +84,7 @@ namespace Overlay {
                         { StringTable.GetString426(), StringTable.lvu() },
                         { StringTable.lvv(), a.ToString().ToLower() }
                     };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(responseData));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(responseData));
             }
             internal void RefreshScreen() => OverlayForm.ShowOverlayPanel();
             internal void UpdateVisibleSection() {
@@ -243,7 +243,7 @@ namespace Overlay {
                 // The disposed check keeps payloads from reaching a list panel that was already
                 // closed.
                 if (OverlayForm.GetListPanel() != null && !OverlayForm.GetListPanel().IsDisposed) {
-                    OverlayForm.GetListPanel().LoadRecords(Payload);
+                    OverlayForm.GetListPanel().fkw(Payload);
                 }
             }
         }
@@ -269,7 +269,7 @@ namespace Overlay {
             internal void ShowDialog3() {
                 // The callback delegate is cached in OnSetBusy by ??=, so every notice after the
                 // first reuses the same SendFlagUpdate delegate instead of creating a new one.
-                Services.EventHub.AskConsent(Text + StringTable.lwi(),
+                Services.EventHub.ivu(Text + StringTable.lwi(),
                     StringTable.lwj(),
                     ActionCache.OnSetBusy ??= ActionCache.Instance.SendFlagUpdate);
             }
@@ -282,7 +282,7 @@ namespace Overlay {
             internal void NotifySystem() {
                 // The overload taking a bool is the answer callback. It sends the user's choice
                 // back to the server together with this hint's RoomId.
-                Services.EventHub.AskConsent(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
+                Services.EventHub.ivu(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
             }
             /// <summary>
             /// Receives the dialog's result. The value is lowercased so the server gets "true" or
@@ -294,7 +294,7 @@ namespace Overlay {
                             { StringTable.jsr(), RoomId },
                             { StringTable.lvv(), r.ToString().ToLower() }
                         };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(ai));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(ai));
             }
         }
 
@@ -332,7 +332,7 @@ namespace Overlay {
             public List<SearchRecord> SecondList;
 
             internal void ShowLists() {
-                OverlayForm.GetSkillForm().ShowLists(FirstList, SecondList);
+                OverlayForm.GetSkillForm().fct(FirstList, SecondList);
             }
         }
 
@@ -340,7 +340,7 @@ namespace Overlay {
             public List<SearchRecord> Items;
 
             internal void ShowList() {
-                OverlayForm.GetSkillForm().ShowLists(Items);
+                OverlayForm.GetSkillForm().fct(Items);
             }
         }
 
@@ -399,7 +399,7 @@ namespace Overlay {
             internal void HideWindow() {
                 // Hides the status panel and shows the notice only when that panel is visible and
                 // bound to this key. Otherwise the message is ignored.
-                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().CurrentTitle == Key) {
+                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().fhl == Key) {
                     OverlayForm.GetStatusPanel().Hide();
                     MessageDialog.ShowMessage(StringTable.lwo(), StringTable.lwp());
                 }
@@ -455,7 +455,7 @@ namespace Overlay {
             /// Removal goes through the network session using the current player id together with
             /// the item id.
             /// </summary>
-            internal void RemoveGameItem() => NotificationHub.Instance.AddWithAmount(OverlayForm.Instance().playerId, Id);
+            internal void RemoveGameItem() => NetworkSession.hpk().hpk(OverlayForm.Instance().playerId, Id);
         }
 
         private sealed class ForwardToPanelGssWithFlag {
@@ -480,7 +480,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsx() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadToolState(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsx(Payload);
             }
         }
 
@@ -488,7 +488,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsy() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadTargets(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsy(Payload);
             }
         }
 
@@ -496,7 +496,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsz() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadDefaults(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsz(Payload);
             }
         }
 
@@ -504,7 +504,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGta() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFlags(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gta(Payload);
             }
         }
 
@@ -512,7 +512,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtb() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroInfo(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtb(Payload);
             }
         }
 
@@ -520,7 +520,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtc() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroStatus(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtc(Payload);
             }
         }
 
@@ -528,7 +528,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtd() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadAutoDelay(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtd(Payload);
             }
         }
 
@@ -536,7 +536,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGte() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadThresholdNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gte(Payload);
             }
         }
 
@@ -544,7 +544,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtf() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadBatchNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtf(Payload);
             }
         }
 
@@ -561,7 +561,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtg() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFactorNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtg(Payload);
             }
         }
 
@@ -569,7 +569,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGth() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMinimumNote(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gth(Payload);
             }
         }
 
@@ -585,7 +585,7 @@ namespace Overlay {
                             {
                                 { StringTable.GetString426(), StringTable.lwv() }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
                 else if (Choice == StringTable.lww()) {
@@ -597,7 +597,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lwz() },
                                 { StringTable.lxa(), _i }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
                 else if (Choice == StringTable.lxb()) {
@@ -611,7 +611,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxd() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                     else {
                         var response = new Dictionary<string, string>
@@ -619,7 +619,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxe() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
                     }
                 }
             }
@@ -730,13 +730,13 @@ namespace Overlay {
             public bool Pending;
 
             /// <summary>
-            /// Clears the one-shot flag WorkStarted on both branches, so the event window is shown at most
+            /// Clears the one-shot flag bks on both branches, so the event window is shown at most
             /// once per setting of the flag. The window opens only when this message is pending and
             /// the flag was still set.
             /// </summary>
             internal void RunShutdownSequence() {
-                if (Pending && OverlayForm.WorkStarted) {
-                    OverlayForm.WorkStarted = false;
+                if (Pending && OverlayForm.bks) {
+                    OverlayForm.bks = false;
                     // The item sync runs before the event window is shown, so the window opens on
                     // synced data. A payload without this property still opens the window.
                     if (Payload.TryGetProperty(StringTable.lxy(), out var rel)) {
@@ -746,7 +746,7 @@ namespace Overlay {
                     OverlayForm.GetEventForm().RefreshSlots();
                 }
                 else {
-                    OverlayForm.WorkStarted = false;
+                    OverlayForm.bks = false;
                 }
             }
         }
@@ -788,7 +788,7 @@ namespace Overlay {
                 var sw = Stopwatch.StartNew();
                 await Task.Delay(Seconds);
                 try {
-                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode([], true, Label));
+                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv([], true, Label));
                 }
                 catch { }
             }

@@ -197,7 +197,7 @@ namespace Overlay
                     { StringTable.GetString426(), StringTable.lto() },
                     { StringTable.kkl(), Value }
                 };
-                Owner.ValidateAsync(DictionaryEncoder.Encode(query));
+                Owner.ValidateAsync(DictionaryEncoder.cyv(query));
             }
         }
 
@@ -372,7 +372,7 @@ namespace Overlay
                 {
                     try
                     {
-                        Logger.Log(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
+                        Logger.ikl(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
                     }
                     catch { }
                 }
@@ -468,7 +468,7 @@ namespace Overlay
                             {
                                 { StringTable.GetString426(), StringTable.jzu() }
                             };
-                            ValidateAsync(DictionaryEncoder.Encode(query));
+                            ValidateAsync(DictionaryEncoder.cyv(query));
                         }
 
                         // With lastFrame 10, the count is pinned at 9. Max keeps it at 0 when
@@ -624,7 +624,7 @@ namespace Overlay
                         {
                             try
                             {
-                                Logger.Log(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
+                                Logger.ikl(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
                             }
                             catch { }
                         }
@@ -738,7 +738,10 @@ namespace Overlay
                 return;
             }
 
-            // The object's catalog layers are queued only after at least one layer was processed.
+            // The object is passed to TryRemoveAsync only after at least one layer was processed.
+            // TryRemoveAsync's state machine is lost (OverlayFormA.cs, under LOST_PARTS); its work is
+            // QueueObjectSpritesAsync's, the one body of its shape (a GameObject in, a Task<bool> out),
+            // which nothing in the first commit called.
             await QueueObjectSpritesAsync(gameObject);
         }
 

@@ -26,6 +26,49 @@ namespace Overlay {
 
 			ValidateAsync(DictionaryEncoder.Encode(c));
 		}
+		public static void FillRoundedRectangle(ID2D1RenderTarget rt, ID2D1Brush brush, Rectangle rc, int radius, ID2D1Factory factory) {
+			if(rt == null) throw new ArgumentNullException(StringTable.GetString250());
+			if(brush == null) throw new ArgumentNullException(StringTable.GetString251());
+			if(factory == null) throw new ArgumentNullException(StringTable.GetString252());
+
+			using ID2D1PathGeometry geo = factory.CreatePathGeometry();
+			using ID2D1GeometrySink sink = geo.Open();
+
+			System.Numerics.Vector2 tl = new System.Numerics.Vector2(rc.Left, rc.Top);
+			System.Numerics.Vector2 tr = new System.Numerics.Vector2(rc.Right, rc.Top);
+			System.Numerics.Vector2 br = new System.Numerics.Vector2(rc.Right, rc.Bottom);
+			System.Numerics.Vector2 bl = new System.Numerics.Vector2(rc.Left, rc.Bottom);
+
+			float r = radius;
+
+			// The outline starts on the left edge one radius below the top and runs clockwise: a
+			// corner arc, then a straight edge, four times.
+			sink.BeginFigure(new System.Numerics.Vector2(tl.X, tl.Y + r), FigureBegin.Filled);
+
+			// 1사분면 호를 그립니다.
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tl.X + r, tl.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+
+			// 1 상단
+			sink.AddLine(new System.Numerics.Vector2(tr.X - r, tr.Y));
+
+			// 2사분면 호를 그립니다.
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(tr.X, tr.Y + r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 2 우측
+			sink.AddLine(new System.Numerics.Vector2(br.X, br.Y - r));
+			// 3사분면 호
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(br.X - r, br.Y), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 3하단
+			sink.AddLine(new System.Numerics.Vector2(bl.X + r, bl.Y));
+			// 4사분면 호
+			sink.AddArc(new ArcSegment(new System.Numerics.Vector2(bl.X, bl.Y - r), new Vortice.Mathematics.Size(r, r), 0, SweepDirection.Clockwise, ArcSize.Small));
+			// 4 좌측
+			sink.AddLine(new System.Numerics.Vector2(tl.X, tl.Y + r));
+
+			sink.EndFigure(FigureEnd.Closed);
+			sink.Close();
+
+			rt.FillGeometry(geo, brush);
+		}
 		public static System.Drawing.Drawing2D.GraphicsPath GetRoundedRectPath(System.Drawing.Rectangle a, int r) {
 			int diameter = r * 2;
 			Size arcSize = new Size(diameter, diameter);
@@ -490,7 +533,7 @@ namespace Overlay {
 			lastClickX = e.X;
 			lastClickY = e.Y;
 			boardMouseX = scaledX - frameRate - 64;
-			boardMouseY = scaledY - pixelOffsetY - 32;
+			boardMouseY = scaledY - boardOffsetY - 32;
 			// Tile cells are 64 px wide and 32 px tall, matching the constants used in layout and
 			// drop math.
 			hoverTileX = scaledX / 64;
@@ -521,7 +564,7 @@ namespace Overlay {
 							}
 						}
 					}
-					hoveredObjectId = 0;
+					hoveredCharacterHandle = 0;
 					int bestAvatarY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString60() || GameObjectMap()[entry.Key].type == StringTable.GetString453()) {
@@ -531,7 +574,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestAvatarY) {
-												hoveredObjectId = entry.Key;
+												hoveredCharacterHandle = entry.Key;
 												bestAvatarY = objectY;
 											}
 										}
@@ -540,7 +583,7 @@ namespace Overlay {
 							}
 						}
 					}
-					contextTargetId = 0;
+					hoveredItemHandle = 0;
 					int bestItemY = int.MaxValue;
 					foreach(var entry in GameObjectMap()) {
 						if(GameObjectMap()[entry.Key].type == StringTable.GetString68() && GameObjectMap()[entry.Key].itemFilename == StringTable.GetString67()) {
@@ -550,7 +593,7 @@ namespace Overlay {
 										if(boardMouseY < GameObjectMap()[entry.Key].DY * 32 + GameObjectMap()[entry.Key].PY - 48) {
 											int objectY = GameObjectMap()[entry.Key].OY;
 											if(objectY <= bestItemY) {
-												contextTargetId = entry.Key;
+												hoveredItemHandle = entry.Key;
 												bestItemY = objectY;
 											}
 										}
@@ -848,7 +891,7 @@ namespace Overlay {
 						var scaledX = point.Item1;
 						var scaledY = point.Item2;
 						var boardX = scaledX - frameRate - 64;
-						var boardY = scaledY - pixelOffsetY - 32;
+						var boardY = scaledY - boardOffsetY - 32;
 
 						// The grab offset is measured from the object's drawn top-left, one tile
 						// left and up from DX*64 + PX and DY*32 + PY.
@@ -872,7 +915,7 @@ namespace Overlay {
 				var scaledY = point.Item2;
 
 				int dropX = scaledX - 64 - frameRate - dragOffsetX;
-				int dropY = scaledY - 32 - pixelOffsetY - dragOffsetY;
+				int dropY = scaledY - 32 - boardOffsetY - dragOffsetY;
 				// Columns are counted in half-tiles, hence HoverX * 2. Adding 16 before dividing
 				// rounds to the nearest 32 px step. Example: HoverX = 3 and dropX = 40 give 6 +
 				// CeilDivide(56, 32) + 2 = 9.
