@@ -422,7 +422,7 @@ namespace Overlay {
             // The size is recorded after ResumeLayout, so it matches the canvas's final size in
             // either mode.
             this.SetPendingSize(canvas.Width, canvas.Height);
-            try { LayoutBoardControls(this, EventArgs.Empty); } catch { }
+            try { LayoutConsole(this, EventArgs.Empty); } catch { }
             ShowStatusLater(isBorderlessMode ? StringTable.jqt() : StringTable.jqs());
         }
         /// <summary>
@@ -509,9 +509,11 @@ namespace Overlay {
             }
         }
         private HotkeyService hotkeys;
+        /// <summary>A key the hotkey service caught: handled as a key pressed in the window.</summary>
+        private void OnHotkeyTriggered(Keys key) => HandleFunctionKey(key);
         private void InitHotkeys() {
             hotkeys = new HotkeyService();
-            hotkeys.iuz(HandleFunctionKey);
+            hotkeys.iuz(OnHotkeyTriggered);
 #if LOST_PARTS // q is lost: no file defines it and nothing shows what q.abr did (README, "Parts left out").
             hotkeys.ivb(_ => q.abr());
 #endif

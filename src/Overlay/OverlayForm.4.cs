@@ -305,6 +305,10 @@ namespace Overlay {
 		void FocusOutputBox(object sender, EventArgs e) {
 			try { inputBox.Focus(); } catch { }
 		}
+		/// <summary>The status banner: a click puts the focus back in the input box, as a click on the panel does.</summary>
+		void OnEmptyClick(object sender, EventArgs e) => FocusOutputBox(sender, e);
+		/// <summary>The window was resized or the chat panel changed: the board is laid out again.</summary>
+		void LayoutConsole(object sender, EventArgs e) => LayoutBoardControls(sender, e);
 
 		/// <summary>The chat panel's height changed: the board is laid out again.</summary>
 		void OnChatPanelResized(object sender, EventArgs e) {
@@ -363,6 +367,8 @@ namespace Overlay {
 		}
 		/// <summary>Btn_Item, F1: the inventory.</summary>
 		void ShowHomePanel(object sender, EventArgs e) { ToggleWindow(GetSettingsForm()); }
+		/// <summary>The inventory's footer button: the same window as Btn_Item.</summary>
+		void ShowMainPanel(object sender, EventArgs e) => ShowHomePanel(sender, e);
 		/// <summary>Btn_Work, F2: the job menu; the job list is asked for first when it is empty.</summary>
 		void ShowCommandPanel(object sender, EventArgs e) {
 			if(UserJobLists.Count == 0) { GameActions.dbn(); }

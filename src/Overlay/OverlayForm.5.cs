@@ -194,7 +194,7 @@ namespace Overlay
 
         private void RaiseLoaded()
         {
-            try { LayoutBoardControls(this, EventArgs.Empty); }
+            try { LayoutConsole(this, EventArgs.Empty); }
             catch { }
             try { if (isBorderlessMode) ShowStatusLater(StringTable.GetString623()); }
             catch { }

@@ -473,7 +473,7 @@ namespace Overlay
             statusBanner.Size = new System.Drawing.Size(134, 28);
             statusBanner.TabIndex = 10;
             statusBanner.TabStop = false;
-            statusBanner.Click += new System.EventHandler(FocusOutputBox);
+            statusBanner.Click += new System.EventHandler(OnEmptyClick);
             // 
             // button1
             // 
@@ -484,7 +484,7 @@ namespace Overlay
             extraButton6.Text = App.Strings.StringTable.GetString103();
             extraButton6.UseVisualStyleBackColor = true;
             extraButton6.Visible = false;
-            extraButton6.Click += new System.EventHandler(ShowHomePanel);
+            extraButton6.Click += new System.EventHandler(ShowMainPanel);
             // 
             // panel3
             // 
@@ -578,7 +578,7 @@ namespace Overlay
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(ShutdownApplication);
             this.Load += new System.EventHandler(OnFormLoad);
             this.Shown += new System.EventHandler(OnResizeEvent);
-            this.Resize += new System.EventHandler(LayoutBoardControls);
+            this.Resize += new System.EventHandler(LayoutConsole);
             this.ResizeEnd += new System.EventHandler(SaveBoundsOnResize);
             ((System.ComponentModel.ISupportInitialize)(canvas)).EndInit();
             contentPanel.ResumeLayout(false);
