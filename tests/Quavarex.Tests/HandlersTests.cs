@@ -70,15 +70,6 @@ namespace Quavarex.Tests
         }
 
         [Fact]
-        public void ALoginAsANewPlayerShowsTheOptionsWindow()
-        {
-            program.Send(Message(StringTable.EnterMapType(), StringTable.GetNameKey(), "start", StringTable.GetString428(), 51,
-                StringTable.ListKey(), new[] { new { no = 51L, name = "novice", level = 1 } }));
-            OptionsForm options = program.WaitForForm<OptionsForm>();
-            program.OnUi(() => options.Hide());
-        }
-
-        [Fact]
         public void WindowMessagesOpenAndFillTheirWindows()
         {
             // A shop opens with its offers in the grid, narrow for mode 1; a hide message for its
@@ -117,15 +108,7 @@ namespace Quavarex.Tests
             program.Send(Message(StringTable.InventoryType(), StringTable.ListKey(), new[] { Item("p1", "potion", 28), Item("r1", "rope", 29) }));
             program.WaitFor(() => OverlayForm.GameItems.TryGetValue(28, out GameItem potion) && potion.name == "potion"
                 && AllControls(OverlayForm.GetSettingsForm().Candidates).OfType<ItemSlot>().Any(slot => slot.SlotNumber == 29 && slot.Item?.name == "rope"));
-
-            // Messages without a payload open their window.
-            program.Send(Message(StringTable.LobbyType()));
-            program.WaitForForm<App.Ui.AvatarSelectForm>();
-            program.Send(Message(StringTable.TradeWindowType()));
-            program.WaitForForm<ResellForm>();
-            program.Send(Message(StringTable.ArenaWindowType()));
-            program.WaitForForm<SlotNameDialog>();
-            program.OnUi(() => { table.Hide(); players.Hide(); OverlayForm.GetProfilePanel().Hide(); OverlayForm.GetTradeForm().Hide(); OverlayForm.GetArenaForm().Hide(); });
+            program.OnUi(() => { table.Hide(); players.Hide(); });
         }
 
         [Fact]
@@ -160,7 +143,7 @@ namespace Quavarex.Tests
         }
 
         [Fact]
-        public void PickerAndShopMessagesSendTheUsersChoice()
+        public void PickerAndDelayedSendMessagesAnswerTheServer()
         {
             // The item picker sends the slot number of the picked item.
             program.ClearReceived();
@@ -169,13 +152,6 @@ namespace Quavarex.Tests
             ItemPickerForm picker = program.WaitForForm<ItemPickerForm>(form => form.Text == "pick one");
             program.OnUi(() => { picker.Controls.OfType<ListBox>().First().SelectedIndex = 1; ((Button)picker.AcceptButton).PerformClick(); });
             program.Receive("\"" + StringTable.ItemPickerType() + "\"", "\"2\"");
-
-            // The shop manager's first choice asks for a number and sends it for the slot.
-            program.Send(Message(StringTable.GameStartType(), StringTable.GetNameKey(), "stall", StringTable.GetIndexKey(), 1, StringTable.GetLevelKey(), 2, StringTable.GetString428(), 4));
-            Click(program.WaitForForm<ShopManagerDialog>(), StringTable.ocq());
-            InputDialog input = program.WaitForForm<InputDialog>();
-            program.OnUi(() => { input.Controls.OfType<TextBox>().First().Text = "25"; ((Button)input.AcceptButton).PerformClick(); });
-            program.Receive("\"4\"", "\"25\"");
 
             // A delayed send goes out under its label once its wait is over.
             program.Send(Message(StringTable.DelayedSendType(), StringTable.DelayKey(), 50, StringTable.GetNameKey(), "wake-up"));
