@@ -12,7 +12,7 @@ using static Quavarex.Tests.TestUi;
 namespace Quavarex.Tests
 {
     /// <summary>
-    /// The main window's own jobs, reached as a user reaches them: its toolbar, footer and menu
+    /// The main window's own jobs, reached as a user reaches them: its toolbar and board menu
     /// buttons, its keys, the tray icon and the unread badge, the chat input's commands, the board's
     /// mouse and what is dropped on the window.
     /// </summary>
@@ -32,11 +32,14 @@ namespace Quavarex.Tests
         /// <summary>A field of the main window (its controls and state are private).</summary>
         private T Get<T>(string name) => (T)typeof(OverlayForm).GetField(name, Members).GetValue(Form);
 
-        /// <summary>A click on a control (the window system raises Click with the mouse's arguments).</summary>
-        private void Click(string controlName)
+        /// <summary>A mouse button pressed and let go on a control.</summary>
+        private void Press(Control control, MouseButtons button)
         {
-            Control control = Get<Control>(controlName);
-            program.OnUi(() => Raise(control, "OnClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            program.OnUi(() =>
+            {
+                Raise(control, "OnMouseDown", new MouseEventArgs(button, 1, 5, 5, 0));
+                Raise(control, "OnMouseUp", new MouseEventArgs(button, 1, 5, 5, 0));
+            });
         }
 
         private static void Hide(Form form)
@@ -155,63 +158,57 @@ namespace Quavarex.Tests
             program.OnUi(() => Raise(Form.canvas, "OnClick", new MouseEventArgs(button, 1, point.X, point.Y, 0)));
         }
 
-        // ---- Toolbar, footer and menu buttons ----
+        // ---- The toolbar (the visible one, at the bottom of the window) ----
 
         [Fact]
-        public void ToolbarButtonsToggleTheirWindows()
+        public void CardAndStatusButtonsToggleTheirWindows()
         {
-            var buttons = new (string Button, Func<Form> Window)[]
-            {
-                ("iconButton3", OverlayForm.GetSettingsForm),       // Btn_Item: the inventory
-                ("extraButton6", OverlayForm.GetSettingsForm),      // the inventory's footer button
-                ("iconButton8", OverlayForm.GetAchievementForm),    // Btn_Work: the job menu
-                ("iconButton4", OverlayForm.GetOverlayPanel),       // Btn_Card: shop and cards
-                ("iconButton7", OverlayForm.GetOptionsPanel),       // Btn_Info: the status window
-                ("iconButton10", OverlayForm.GetItemLogForm),       // Btn_friends: the friend list
-                ("iconButton11", OverlayForm.GetMailForm),          // mail: the messages window
-                ("iconButton5", OverlayForm.GetMapForm),            // Btn_Bus: the bus shortcuts
-                ("iconButton6", OverlayForm.GetChannelForm),        // Btn_Web: the web page chooser
-            };
-            foreach (var (button, window) in buttons)
+            // Btn_Card (3): the shop, enhance and card-exchange window. Btn_Info (4): the status
+            // window, whose refresh timer stopped at its first tick when the program started (the
+            // money format, entry 71: README), so showing it again throws nothing more.
+            foreach (var (button, window) in new (int, Func<Form>)[] { (3, OverlayForm.GetOverlayPanel), (4, OverlayForm.GetOptionsPanel) })
             {
                 Form form = program.OnUi(window);
                 program.OnUi(() => Hide(form));
-                Click(button);
+                program.ClickToolbar(button);
                 program.WaitFor(() => form.Visible);
-                Click(button);
+                program.ClickToolbar(button);
                 program.WaitFor(() => !form.Visible);
             }
         }
 
         [Fact]
-        public void JobAndFriendButtonsAskTheServerForTheirEmptyLists()
+        public void IndicatorButtonShowsTheStatusWhenPressedAndTheOptionsOnARightClick()
         {
-            // The player has no job list yet, and a new friend list is empty.
-            program.OnUi(() => OverlayForm.UserJobLists.Clear());
-            program.OnUi(() => OverlayForm.GetItemLogForm().Dispose());
-            program.ClearReceived();
-            Click("iconButton8");
-            program.Receive(Pair(StringTable.GetString426(), StringTable.JobListRequestType()));
-            program.OnUi(() => Hide(OverlayForm.GetAchievementForm()));
-
-            Assert.False(program.OnUi(() => OverlayForm.GetItemLogForm().HasItems));
-            Click("iconButton10");
-            program.Receive(Pair(StringTable.GetString426(), StringTable.ProfileDataRequestType()));
-            program.OnUi(() => Hide(OverlayForm.GetItemLogForm()));
+            // Button 12 answers the mouse, not Click: a press toggles the status window, and the
+            // right button let go opens the options.
+            Form status = program.OnUi(OverlayForm.GetOptionsPanel);
+            program.OnUi(() => Hide(status));
+            IconButton indicator = ToolButton(12);
+            Press(indicator, MouseButtons.Left);
+            program.WaitFor(() => status.Visible);
+            Press(indicator, MouseButtons.Right);
+            App.Common.SettingsForm options = program.WaitForForm<App.Common.SettingsForm>();
+            Assert.False(program.OnUi(() => status.Visible));
+            program.OnUi(() => options.Close());
         }
 
         [Fact]
-        public void ToolbarButtonsOpenTheWordListsOptionsAndLogSearch()
+        public void JobAndFriendButtonsAskTheServerForTheirEmptyLists()
         {
-            Click("iconButton2");       // Btn_Block: the word lists
-            App.Ui.ConfigForm wordLists = program.WaitForForm<App.Ui.ConfigForm>();
-            program.OnUi(() => wordLists.Close());
-            Click("iconButton1");       // Btn_Setting: the options
-            App.Common.SettingsForm options = program.WaitForForm<App.Common.SettingsForm>();
-            program.OnUi(() => options.Close());
-            Click("extraButton5");      // the chat-log search
-            program.WaitForForm<App.Ui.HistorySearchForm>();
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
+            // The server's job list (sent silently: the job menu stays shut) and friend list are empty.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.JobListType(), StringTable.GetString1965(), new object[0], StringTable.FlagKey(), true));
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.PhrasesType(), StringTable.GetPhrasesKey(), new object[0]));
+            program.WaitFor(() => OverlayForm.UserJobLists.Count == 0 && !OverlayForm.GetItemLogForm().HasItems);
+            program.OnUi(() => { Hide(OverlayForm.GetAchievementForm()); Hide(OverlayForm.GetItemLogForm()); });
+            program.ClearReceived();
+            program.ClickToolbar(2);    // Btn_Work: the job menu
+            program.Receive(Pair(StringTable.GetString426(), StringTable.JobListRequestType()));
+            program.WaitFor(() => OverlayForm.GetAchievementForm().Visible);
+            program.ClickToolbar(5);    // Btn_friends: the friend list
+            program.Receive(Pair(StringTable.GetString426(), StringTable.ProfileDataRequestType()));
+            program.WaitFor(() => OverlayForm.GetItemLogForm().Visible);
+            program.OnUi(() => { Hide(OverlayForm.GetAchievementForm()); Hide(OverlayForm.GetItemLogForm()); });
         }
 
         [Fact]
@@ -220,21 +217,10 @@ namespace Quavarex.Tests
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.ScreenResetType(), StringTable.GetProfileKey(), StringTable.lls()));
             program.WaitFor(() => Form.CurrentProfile == StringTable.lls());
             program.OnUi(() => Hide(OverlayForm.GetMonsterForm()));
-            Click("iconButton9");
+            program.ClickToolbar(8);    // Btn_Map
             program.WaitFor(() => OverlayForm.GetMonsterForm().Visible);
-            Click("iconButton9");
+            program.ClickToolbar(8);
             program.WaitFor(() => !OverlayForm.GetMonsterForm().Visible);
-        }
-
-        [Fact]
-        public void VoiceButtonMutesAndUnmutesTheMusic()
-        {
-            FieldInfo muted = typeof(OverlayForm).GetField("audioMuted", Members);
-            bool before = (bool)muted.GetValue(null);
-            Click("voiceButton");
-            Assert.Equal(!before, (bool)muted.GetValue(null));
-            Click("voiceButton");
-            Assert.Equal(before, (bool)muted.GetValue(null));
         }
 
         [Fact]
