@@ -473,34 +473,57 @@ namespace Quavarex.Tests
 
         // ---- Drops on the window ----
 
-        [Fact]
-        public void DroppingAnInventoryItemOnTheBoardPlacesIt()
+        /// <summary>
+        /// The left button let go over a control once a drag that started there has been taken in by
+        /// Mono's X11 drag and drop: its loop runs and its own window has had the drag's entry (an X
+        /// message that goes round the X server). The window system then posts the button's release,
+        /// which the drag's loop takes to drop on the control under the mouse.
+        /// </summary>
+        private void ReleaseLeftButtonAfterTheDragStarted(Control control)
         {
-            // The item is in the inventory, and its drag started on this screen (the inventory
-            // slot's drag start notes the screen in HintText).
-            var item = new GameItem { id = "i77", num = 77, name = "lamp" };
-            OverlayForm.GameItems[77] = item;
-            program.OnUi(() => Form.HintText = Form.CurrentProfile);
+            Assembly windowSystem = typeof(Control).Assembly;
+            object dragAndDrop = windowSystem.GetType("System.Windows.Forms.XplatUIX11").GetField("Dnd", Members).GetValue(null);
+            program.WaitFor(() => Field<bool>(dragAndDrop, "tracking") && Field<IntPtr>(dragAndDrop, "source") != IntPtr.Zero);
+            Type message = windowSystem.GetType("System.Windows.Forms.Msg");
+            MethodInfo post = windowSystem.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", Members, null,
+                new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null);
+            program.OnUi(() => post.Invoke(null, new object[] { control.Handle, Enum.ToObject(message, 0x202), IntPtr.Zero, IntPtr.Zero }));
+        }
+
+        [Fact]
+        public void DraggingAnItemFromTheInventoryOntoTheBoardPlacesIt()
+        {
+            // The server puts a lamp in slot 17 of the inventory; the user opens it (Btn_Item).
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[] { new { id = "i17", num = 17, name = "lamp", cnt = 1 } }));
+            App.Common.InventoryForm inventory = program.OnUi(OverlayForm.GetSettingsForm);
+            program.WaitFor(() => inventory.Candidates.FindSlot(17).Item?.id == "i17");
+            program.OnUi(() => Hide(inventory));
+            // The mouse is over a cell of the board when its button is let go.
+            Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
+            program.OnUi(() => Cursor.Position = Form.canvas.PointToScreen(target));
+            program.ClickToolbar(1);
+            program.WaitFor(() => inventory.Visible);
             try
             {
-                Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
+                // The lamp is pressed and moved in its slot, which starts the drag; Mono drops it
+                // on the control under the mouse.
+                PictureBox slot = program.OnUi(() => Field<PictureBox>(inventory.Candidates.FindSlot(17), "dragPictureBox"));
                 program.ClearReceived();
-                program.OnUi(() =>
+                program.BeginOnUi(() =>
                 {
-                    Point screen = Form.canvas.PointToScreen(target);
-                    var drag = new DragEventArgs(new DataObject(item.Clone()), 0, screen.X, screen.Y, DragDropEffects.Move, DragDropEffects.Move);
-                    typeof(Control).GetMethod("OnDragEnter", Members).Invoke(Form.canvas, new object[] { drag });
-                    Assert.Equal(DragDropEffects.Move, drag.Effect);
-                    typeof(Control).GetMethod("OnDragDrop", Members).Invoke(Form.canvas, new object[] { drag });
+                    Raise(slot, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                    Raise(slot, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 25, 25, 0));
                 });
+                ReleaseLeftButtonAfterTheDragStarted(slot);
                 // The cell is counted from the view origin, in half-tile columns: the point is in
                 // half-column 9 and row 7 of the view (an odd column takes its row unrounded).
-                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString610()), Pair(StringTable.GetString428(), "77"),
+                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString610()), Pair(StringTable.GetString428(), "17"),
                     Pair(StringTable.GetString435(), (Form.HoverX * 2 + 11).ToString()), Pair(StringTable.GetString436(), (Form.HoverY + 7).ToString()));
             }
             finally
             {
-                OverlayForm.GameItems.Remove(77);
+                program.ClickToolbar(1);
+                program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[] { new { num = 17 } }));
             }
         }
 
