@@ -344,7 +344,6 @@ namespace Quavarex.Tests
             {
                 (StringTable.GetString484(), "showTileOverlay", StringTable.GetString485() + StringTable.GetString487()),
                 (StringTable.GetString488(), "showObjectBounds", StringTable.GetString489() + StringTable.GetString491()),
-                (StringTable.GetString492(), "TimingEnabled", StringTable.GetString493() + StringTable.GetString494()),
             };
             foreach (var (command, field, on) in switches)
             {
@@ -358,6 +357,30 @@ namespace Quavarex.Tests
                 program.Receive(Pair(StringTable.GetString426(), StringTable.GetString498()), Pair(StringTable.GetString499(), command));
                 Type(command);
                 Assert.Equal(before, Get<bool>(field));
+            }
+        }
+
+        [Fact]
+        public void TimingCommandTimesTheFrameStagesWhichTheDebugCommandListsInTheChatLog()
+        {
+            // With timing on, the frame loop sums the time of each of its draw stages; the debug
+            // command lists them in the chat log, each time in the stage-time format (entry 215,
+            // which prints as its placeholder: README). The debug command is typed twice each time,
+            // which switches the debug view on and off again.
+            string cameraStage = StringTable.GetString628() + StringTable.StageTimeSeparator() + StringTable.GetString215();
+            Type(StringTable.GetString492());
+            try
+            {
+                program.WaitFor(() =>
+                {
+                    Type(StringTable.GetString464());
+                    Type(StringTable.GetString464());
+                    return Form.chatLog.Text.Contains(cameraStage);
+                });
+            }
+            finally
+            {
+                Type(StringTable.GetString492());
             }
         }
 
@@ -410,6 +433,13 @@ namespace Quavarex.Tests
             program.Receive(Pair("cmd", "ClickEvent"), Pair("opt", "5"), Pair("detId", "d42"));
             BoardClick(HoverOn(43), MouseButtons.Right);
             program.Receive(Pair("cmd", "wayPlayerInfo"), Pair("no", "43"));
+
+            // Moved by the server, the avatar is hit at its new cell once the frame loop has placed it there.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.GetString500(), StringTable.GetString428(), 42, StringTable.GetString435(), 4, StringTable.GetString436(), 6));
+            program.WaitFor(() => OverlayForm.GameObjectMap()[42].OX == 4);
+            program.ClearReceived();
+            BoardClick(HoverOn(42), MouseButtons.Left);
+            program.Receive(Pair("cmd", "ClickEvent"), Pair("opt", "5"), Pair("detId", "d42"));
         }
 
         [Fact]
