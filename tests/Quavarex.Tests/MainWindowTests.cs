@@ -269,18 +269,14 @@ namespace Quavarex.Tests
         }
 
         [Fact]
-        public void CtrlKeysSendTheirEventsAndCtrlShiftFOpensTheLogSearch()
+        public void CtrlKeysSendTheirEvents()
         {
+            // (Ctrl+Shift+F, the chat-log search, is run in AppTests.ChatLogSearchScansTheLogFolderForTheWord.)
             program.ClearReceived();
             PressKey(() => Form.inputBox, Keys.Control | Keys.Q);
             program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "62"));
             PressKey(() => Form.chatLog, Keys.Control | Keys.T);
             program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "102"));
-
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
-            PressKey(() => Form.inputBox, Keys.Control | Keys.Shift | Keys.F);
-            program.WaitFor(() => OverlayForm.GetSupportForm().Visible);
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
         }
 
         // ---- Tray icon, balloon notice and unread badge ----
