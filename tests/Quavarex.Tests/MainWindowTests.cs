@@ -524,9 +524,15 @@ namespace Quavarex.Tests
             App.Common.InventoryForm inventory = program.OnUi(OverlayForm.GetSettingsForm);
             program.WaitFor(() => inventory.Candidates.FindSlot(17).Item?.id == "i17");
             program.OnUi(() => Hide(inventory));
-            // The mouse is over a cell of the board when its button is let go.
+            // The mouse is over a cell of the board when its button is let go; windows that other
+            // jobs left open over that cell are put out of the way.
             Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
-            program.OnUi(() => Cursor.Position = Form.canvas.PointToScreen(target));
+            program.OnUi(() =>
+            {
+                Cursor.Position = Form.canvas.PointToScreen(target);
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.Visible && f.Bounds.Contains(Cursor.Position)).ToArray())
+                    other.Hide();
+            });
             program.ClickToolbar(1);
             program.WaitFor(() => inventory.Visible);
             try
