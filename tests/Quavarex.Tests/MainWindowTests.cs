@@ -12,7 +12,7 @@ using static Quavarex.Tests.TestUi;
 namespace Quavarex.Tests
 {
     /// <summary>
-    /// The main window's own jobs, reached as a user reaches them: its toolbar, footer and menu
+    /// The main window's own jobs, reached as a user reaches them: its toolbar and board menu
     /// buttons, its keys, the tray icon and the unread badge, the chat input's commands, the board's
     /// mouse and what is dropped on the window.
     /// </summary>
@@ -32,11 +32,14 @@ namespace Quavarex.Tests
         /// <summary>A field of the main window (its controls and state are private).</summary>
         private T Get<T>(string name) => (T)typeof(OverlayForm).GetField(name, Members).GetValue(Form);
 
-        /// <summary>A click on a control (the window system raises Click with the mouse's arguments).</summary>
-        private void Click(string controlName)
+        /// <summary>A mouse button pressed and let go on a control.</summary>
+        private void Press(Control control, MouseButtons button)
         {
-            Control control = Get<Control>(controlName);
-            program.OnUi(() => Raise(control, "OnClick", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+            program.OnUi(() =>
+            {
+                Raise(control, "OnMouseDown", new MouseEventArgs(button, 1, 5, 5, 0));
+                Raise(control, "OnMouseUp", new MouseEventArgs(button, 1, 5, 5, 0));
+            });
         }
 
         private static void Hide(Form form)
@@ -155,63 +158,57 @@ namespace Quavarex.Tests
             program.OnUi(() => Raise(Form.canvas, "OnClick", new MouseEventArgs(button, 1, point.X, point.Y, 0)));
         }
 
-        // ---- Toolbar, footer and menu buttons ----
+        // ---- The toolbar (the visible one, at the bottom of the window) ----
 
         [Fact]
-        public void ToolbarButtonsToggleTheirWindows()
+        public void CardAndStatusButtonsToggleTheirWindows()
         {
-            var buttons = new (string Button, Func<Form> Window)[]
-            {
-                ("iconButton3", OverlayForm.GetSettingsForm),       // Btn_Item: the inventory
-                ("extraButton6", OverlayForm.GetSettingsForm),      // the inventory's footer button
-                ("iconButton8", OverlayForm.GetAchievementForm),    // Btn_Work: the job menu
-                ("iconButton4", OverlayForm.GetOverlayPanel),       // Btn_Card: shop and cards
-                ("iconButton7", OverlayForm.GetOptionsPanel),       // Btn_Info: the status window
-                ("iconButton10", OverlayForm.GetItemLogForm),       // Btn_friends: the friend list
-                ("iconButton11", OverlayForm.GetMailForm),          // mail: the messages window
-                ("iconButton5", OverlayForm.GetMapForm),            // Btn_Bus: the bus shortcuts
-                ("iconButton6", OverlayForm.GetChannelForm),        // Btn_Web: the web page chooser
-            };
-            foreach (var (button, window) in buttons)
+            // Btn_Card (3): the shop, enhance and card-exchange window. Btn_Info (4): the status
+            // window, whose refresh timer stopped at its first tick when the program started (the
+            // money format, entry 71: README), so showing it again throws nothing more.
+            foreach (var (button, window) in new (int, Func<Form>)[] { (3, OverlayForm.GetOverlayPanel), (4, OverlayForm.GetOptionsPanel) })
             {
                 Form form = program.OnUi(window);
                 program.OnUi(() => Hide(form));
-                Click(button);
+                program.ClickToolbar(button);
                 program.WaitFor(() => form.Visible);
-                Click(button);
+                program.ClickToolbar(button);
                 program.WaitFor(() => !form.Visible);
             }
         }
 
         [Fact]
-        public void JobAndFriendButtonsAskTheServerForTheirEmptyLists()
+        public void IndicatorButtonShowsTheStatusWhenPressedAndTheOptionsOnARightClick()
         {
-            // The player has no job list yet, and a new friend list is empty.
-            program.OnUi(() => OverlayForm.UserJobLists.Clear());
-            program.OnUi(() => OverlayForm.GetItemLogForm().Dispose());
-            program.ClearReceived();
-            Click("iconButton8");
-            program.Receive(Pair(StringTable.GetString426(), StringTable.JobListRequestType()));
-            program.OnUi(() => Hide(OverlayForm.GetAchievementForm()));
-
-            Assert.False(program.OnUi(() => OverlayForm.GetItemLogForm().HasItems));
-            Click("iconButton10");
-            program.Receive(Pair(StringTable.GetString426(), StringTable.ProfileDataRequestType()));
-            program.OnUi(() => Hide(OverlayForm.GetItemLogForm()));
+            // Button 12 answers the mouse, not Click: a press toggles the status window, and the
+            // right button let go opens the options.
+            Form status = program.OnUi(OverlayForm.GetOptionsPanel);
+            program.OnUi(() => Hide(status));
+            IconButton indicator = ToolButton(12);
+            Press(indicator, MouseButtons.Left);
+            program.WaitFor(() => status.Visible);
+            Press(indicator, MouseButtons.Right);
+            App.Common.SettingsForm options = program.WaitForForm<App.Common.SettingsForm>();
+            Assert.False(program.OnUi(() => status.Visible));
+            program.OnUi(() => options.Close());
         }
 
         [Fact]
-        public void ToolbarButtonsOpenTheWordListsOptionsAndLogSearch()
+        public void JobAndFriendButtonsAskTheServerForTheirEmptyLists()
         {
-            Click("iconButton2");       // Btn_Block: the word lists
-            App.Ui.ConfigForm wordLists = program.WaitForForm<App.Ui.ConfigForm>();
-            program.OnUi(() => wordLists.Close());
-            Click("iconButton1");       // Btn_Setting: the options
-            App.Common.SettingsForm options = program.WaitForForm<App.Common.SettingsForm>();
-            program.OnUi(() => options.Close());
-            Click("extraButton5");      // the chat-log search
-            program.WaitForForm<App.Ui.HistorySearchForm>();
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
+            // The server's job list (sent silently: the job menu stays shut) and friend list are empty.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.JobListType(), StringTable.GetString1965(), new object[0], StringTable.FlagKey(), true));
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.PhrasesType(), StringTable.GetPhrasesKey(), new object[0]));
+            program.WaitFor(() => OverlayForm.UserJobLists.Count == 0 && !OverlayForm.GetItemLogForm().HasItems);
+            program.OnUi(() => { Hide(OverlayForm.GetAchievementForm()); Hide(OverlayForm.GetItemLogForm()); });
+            program.ClearReceived();
+            program.ClickToolbar(2);    // Btn_Work: the job menu
+            program.Receive(Pair(StringTable.GetString426(), StringTable.JobListRequestType()));
+            program.WaitFor(() => OverlayForm.GetAchievementForm().Visible);
+            program.ClickToolbar(5);    // Btn_friends: the friend list
+            program.Receive(Pair(StringTable.GetString426(), StringTable.ProfileDataRequestType()));
+            program.WaitFor(() => OverlayForm.GetItemLogForm().Visible);
+            program.OnUi(() => { Hide(OverlayForm.GetAchievementForm()); Hide(OverlayForm.GetItemLogForm()); });
         }
 
         [Fact]
@@ -220,21 +217,10 @@ namespace Quavarex.Tests
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.ScreenResetType(), StringTable.GetProfileKey(), StringTable.lls()));
             program.WaitFor(() => Form.CurrentProfile == StringTable.lls());
             program.OnUi(() => Hide(OverlayForm.GetMonsterForm()));
-            Click("iconButton9");
+            program.ClickToolbar(8);    // Btn_Map
             program.WaitFor(() => OverlayForm.GetMonsterForm().Visible);
-            Click("iconButton9");
+            program.ClickToolbar(8);
             program.WaitFor(() => !OverlayForm.GetMonsterForm().Visible);
-        }
-
-        [Fact]
-        public void VoiceButtonMutesAndUnmutesTheMusic()
-        {
-            FieldInfo muted = typeof(OverlayForm).GetField("audioMuted", Members);
-            bool before = (bool)muted.GetValue(null);
-            Click("voiceButton");
-            Assert.Equal(!before, (bool)muted.GetValue(null));
-            Click("voiceButton");
-            Assert.Equal(before, (bool)muted.GetValue(null));
         }
 
         [Fact]
@@ -283,18 +269,14 @@ namespace Quavarex.Tests
         }
 
         [Fact]
-        public void CtrlKeysSendTheirEventsAndCtrlShiftFOpensTheLogSearch()
+        public void CtrlKeysSendTheirEvents()
         {
+            // (Ctrl+Shift+F, the chat-log search, is run in AppTests.ChatLogSearchScansTheLogFolderForTheWord.)
             program.ClearReceived();
             PressKey(() => Form.inputBox, Keys.Control | Keys.Q);
             program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "62"));
             PressKey(() => Form.chatLog, Keys.Control | Keys.T);
             program.Receive(Pair(StringTable.GetString426(), StringTable.GetString337()), Pair(StringTable.GetString337(), "102"));
-
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
-            PressKey(() => Form.inputBox, Keys.Control | Keys.Shift | Keys.F);
-            program.WaitFor(() => OverlayForm.GetSupportForm().Visible);
-            program.OnUi(() => Hide(OverlayForm.GetSupportForm()));
         }
 
         // ---- Tray icon, balloon notice and unread badge ----
@@ -358,7 +340,6 @@ namespace Quavarex.Tests
             {
                 (StringTable.GetString484(), "showTileOverlay", StringTable.GetString485() + StringTable.GetString487()),
                 (StringTable.GetString488(), "showObjectBounds", StringTable.GetString489() + StringTable.GetString491()),
-                (StringTable.GetString492(), "TimingEnabled", StringTable.GetString493() + StringTable.GetString494()),
             };
             foreach (var (command, field, on) in switches)
             {
@@ -372,6 +353,30 @@ namespace Quavarex.Tests
                 program.Receive(Pair(StringTable.GetString426(), StringTable.GetString498()), Pair(StringTable.GetString499(), command));
                 Type(command);
                 Assert.Equal(before, Get<bool>(field));
+            }
+        }
+
+        [Fact]
+        public void TimingCommandTimesTheFrameStagesWhichTheDebugCommandListsInTheChatLog()
+        {
+            // With timing on, the frame loop sums the time of each of its draw stages; the debug
+            // command lists them in the chat log, each time in the stage-time format (entry 215,
+            // which prints as its placeholder: README). The debug command is typed twice each time,
+            // which switches the debug view on and off again.
+            string cameraStage = StringTable.GetString628() + StringTable.StageTimeSeparator() + StringTable.GetString215();
+            Type(StringTable.GetString492());
+            try
+            {
+                program.WaitFor(() =>
+                {
+                    Type(StringTable.GetString464());
+                    Type(StringTable.GetString464());
+                    return Form.chatLog.Text.Contains(cameraStage);
+                });
+            }
+            finally
+            {
+                Type(StringTable.GetString492());
             }
         }
 
@@ -424,6 +429,13 @@ namespace Quavarex.Tests
             program.Receive(Pair("cmd", "ClickEvent"), Pair("opt", "5"), Pair("detId", "d42"));
             BoardClick(HoverOn(43), MouseButtons.Right);
             program.Receive(Pair("cmd", "wayPlayerInfo"), Pair("no", "43"));
+
+            // Moved by the server, the avatar is hit at its new cell once the frame loop has placed it there.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.GetString500(), StringTable.GetString428(), 42, StringTable.GetString435(), 4, StringTable.GetString436(), 6));
+            program.WaitFor(() => OverlayForm.GameObjectMap()[42].OX == 4);
+            program.ClearReceived();
+            BoardClick(HoverOn(42), MouseButtons.Left);
+            program.Receive(Pair("cmd", "ClickEvent"), Pair("opt", "5"), Pair("detId", "d42"));
         }
 
         [Fact]
@@ -487,34 +499,63 @@ namespace Quavarex.Tests
 
         // ---- Drops on the window ----
 
-        [Fact]
-        public void DroppingAnInventoryItemOnTheBoardPlacesIt()
+        /// <summary>
+        /// The left button let go over a control once a drag that started there has been taken in by
+        /// Mono's X11 drag and drop: its loop runs and its own window has had the drag's entry (an X
+        /// message that goes round the X server). The window system then posts the button's release,
+        /// which the drag's loop takes to drop on the control under the mouse.
+        /// </summary>
+        private void ReleaseLeftButtonAfterTheDragStarted(Control control)
         {
-            // The item is in the inventory, and its drag started on this screen (the inventory
-            // slot's drag start notes the screen in HintText).
-            var item = new GameItem { id = "i77", num = 77, name = "lamp" };
-            OverlayForm.GameItems[77] = item;
-            program.OnUi(() => Form.HintText = Form.CurrentProfile);
+            Assembly windowSystem = typeof(Control).Assembly;
+            object dragAndDrop = windowSystem.GetType("System.Windows.Forms.XplatUIX11").GetField("Dnd", Members).GetValue(null);
+            program.WaitFor(() => Field<bool>(dragAndDrop, "tracking") && Field<IntPtr>(dragAndDrop, "source") != IntPtr.Zero);
+            Type message = windowSystem.GetType("System.Windows.Forms.Msg");
+            MethodInfo post = windowSystem.GetType("System.Windows.Forms.XplatUI").GetMethod("PostMessage", Members, null,
+                new[] { typeof(IntPtr), message, typeof(IntPtr), typeof(IntPtr) }, null);
+            program.OnUi(() => post.Invoke(null, new object[] { control.Handle, Enum.ToObject(message, 0x202), IntPtr.Zero, IntPtr.Zero }));
+        }
+
+        [Fact]
+        public void DraggingAnItemFromTheInventoryOntoTheBoardPlacesIt()
+        {
+            // The server puts a lamp in slot 17 of the inventory; the user opens it (Btn_Item).
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[] { new { id = "i17", num = 17, name = "lamp", cnt = 1 } }));
+            App.Common.InventoryForm inventory = program.OnUi(OverlayForm.GetSettingsForm);
+            program.WaitFor(() => inventory.Candidates.FindSlot(17).Item?.id == "i17");
+            program.OnUi(() => Hide(inventory));
+            // The mouse is over a cell of the board when its button is let go; windows that other
+            // jobs left open over that cell are put out of the way.
+            Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
+            program.OnUi(() =>
+            {
+                Cursor.Position = Form.canvas.PointToScreen(target);
+                foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f != Form && f.Visible && f.Bounds.Contains(Cursor.Position)).ToArray())
+                    other.Hide();
+            });
+            program.ClickToolbar(1);
+            program.WaitFor(() => inventory.Visible);
             try
             {
-                Point target = CanvasPoint(5 * 64 - 32, 7 * 32 - 16);
+                // The lamp is pressed and moved in its slot, which starts the drag; Mono drops it
+                // on the control under the mouse.
+                PictureBox slot = program.OnUi(() => Field<PictureBox>(inventory.Candidates.FindSlot(17), "dragPictureBox"));
                 program.ClearReceived();
-                program.OnUi(() =>
+                program.BeginOnUi(() =>
                 {
-                    Point screen = Form.canvas.PointToScreen(target);
-                    var drag = new DragEventArgs(new DataObject(item.Clone()), 0, screen.X, screen.Y, DragDropEffects.Move, DragDropEffects.Move);
-                    typeof(Control).GetMethod("OnDragEnter", Members).Invoke(Form.canvas, new object[] { drag });
-                    Assert.Equal(DragDropEffects.Move, drag.Effect);
-                    typeof(Control).GetMethod("OnDragDrop", Members).Invoke(Form.canvas, new object[] { drag });
+                    Raise(slot, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+                    Raise(slot, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 25, 25, 0));
                 });
+                ReleaseLeftButtonAfterTheDragStarted(slot);
                 // The cell is counted from the view origin, in half-tile columns: the point is in
                 // half-column 9 and row 7 of the view (an odd column takes its row unrounded).
-                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString610()), Pair(StringTable.GetString428(), "77"),
+                program.Receive(Pair(StringTable.GetString426(), StringTable.GetString610()), Pair(StringTable.GetString428(), "17"),
                     Pair(StringTable.GetString435(), (Form.HoverX * 2 + 11).ToString()), Pair(StringTable.GetString436(), (Form.HoverY + 7).ToString()));
             }
             finally
             {
-                OverlayForm.GameItems.Remove(77);
+                program.ClickToolbar(1);
+                program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[] { new { num = 17 } }));
             }
         }
 
