@@ -328,6 +328,36 @@ namespace Quavarex.Tests
             program.OnUi(() => Hide(mail));
         }
 
+        [Fact]
+        public void WithTheMuteOptionTheMusicIsSilentWhileAnotherApplicationIsActive()
+        {
+            // The settings file turns the sound and its mute option on (this edition's extra options
+            // leave both out); saving the options window applies the file.
+            void SaveOptions(string onOrOff)
+            {
+                foreach (string key in new[] { StringTable.GetString357(), StringTable.GetString351() })
+                    OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), key, onOrOff, Application.StartupPath + StringTable.GetString330());
+                program.ClickToolbar(10);
+                var options = program.WaitForForm<App.Common.SettingsForm>();
+                program.OnUi(() => Field<Button>(options, "save_button").PerformClick());
+                program.WaitFor(() => options.IsDisposed);
+            }
+            SaveOptions(StringTable.GetString159());
+            Assert.True(OverlayForm.AudioEnabled && OverlayForm.AudioMuteOption);
+
+            // Windows tells the window when another application becomes active (WM_ACTIVATEAPP, 28) and
+            // when it is back: the music's volume goes to 0, then back to what it was.
+            void ActivateApp(bool active) => program.OnUi(() => typeof(Control).GetMethod("WndProc", Members)
+                .Invoke(Form, new object[] { Message.Create(Form.Handle, 28, (IntPtr)(active ? 1 : 0), IntPtr.Zero) }));
+            float volume = program.OnUi(() => Form.AudioOutput.Volume);
+            Assert.NotEqual(0f, volume);
+            ActivateApp(false);
+            Assert.Equal(0f, program.OnUi(() => Form.AudioOutput.Volume));
+            ActivateApp(true);
+            Assert.Equal(volume, program.OnUi(() => Form.AudioOutput.Volume));
+            SaveOptions(StringTable.GetString158());
+        }
+
         // ---- Chat input and its local commands ----
 
         // The "/" commands (the skill board's aliases) are run in
