@@ -210,7 +210,7 @@ namespace Quavarex.Tests
             // with the table's number format, entry 71, which a placeholder cannot stand for.)
             program.ClearReceived();
             program.OnUi(() => OverlayForm.PeekOptionsPanel()?.Hide());
-            ClickIcon("iconButton7");
+            program.ClickToolbar(4);
             Dialogs.StatusForm status = program.WaitForForm<Dialogs.StatusForm>();
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.AwardListType(), StringTable.CaptionKey(), "rank 5", StringTable.ListKey(), awards));
             program.WaitFor(() => status.RankValue.Text == "rank 5" && AwardRows(status).Count == 3);
@@ -263,32 +263,24 @@ namespace Quavarex.Tests
             Dialogs.CountdownForm countdown = program.WaitForForm<Dialogs.CountdownForm>();
             program.WaitFor(() => program.Form.isPaused && !countdown.RevealButton.Visible && countdown.ProgressBar.Maximum == 60);
 
-            // A refinable item of the inventory dropped on its first slot goes to the server. No
-            // server message fills the inventory yet, so the item is put into it directly.
-            var ore = new GameItem { id = "ore", num = 57, cnt = 2, fileName = StringTable.GetString91(), fileNum = 80 };
-            program.OnUi(() => OverlayForm.GameItems[57] = ore);
-            try
+            // A refinable item of the server's inventory (a stack of 2 in slot 11) dropped on its
+            // first slot goes to the server and takes one from the stack.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[]
             {
-                program.ClearReceived();
-                program.OnUi(() =>
-                {
-                    Control target = (Control)typeof(ItemSlot).GetField("dragPictureBox", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(countdown.GetSlots()[0]);
-                    typeof(Control).GetMethod("OnDragDrop", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[]
-                        { new DragEventArgs(new DataObject(ore.Clone()), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move) });
-                });
-                program.Receive("\"" + StringTable.StatsSlotType() + "\"", "\"" + StringTable.ActionSlotKey() + "\":\"0\"", "\"" + StringTable.ActionItemKey() + "\":\"57\"");
-                program.WaitFor(() => countdown.GetSlots()[0].Item?.id == "ore" && ore.cnt == 1);
+                new { id = "ore", num = 11, cnt = 2, fileName = StringTable.GetString91(), fileNum = 80 }
+            }));
+            program.WaitFor(() => OverlayForm.GetSettingsForm().Candidates.FindSlot(11).Item?.id == "ore");
+            program.ClearReceived();
+            program.OnUi(() => Raise(Field<PictureBox>(countdown.GetSlots()[0], "dragPictureBox"), "OnDragDrop", new DragEventArgs(
+                new DataObject(OverlayForm.GetSettingsForm().Candidates.FindSlot(11).Item), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move)));
+            program.Receive("\"" + StringTable.StatsSlotType() + "\"", "\"" + StringTable.ActionSlotKey() + "\":\"0\"", "\"" + StringTable.ActionItemKey() + "\":\"11\"");
+            program.WaitFor(() => countdown.GetSlots()[0].Item?.id == "ore" && OverlayForm.GameItems[11].cnt == 1);
 
-                // Closing it tells the server to stop, empties the slots and ends the pause.
-                program.ClearReceived();
-                program.OnUi(() => countdown.Close());
-                program.Receive("\"" + StringTable.CommandKey() + "\":\"" + StringTable.StopCommand() + "\"");
-                program.WaitFor(() => !program.Form.isPaused && !countdown.Visible && countdown.GetSlots()[0].Item == null);
-            }
-            finally
-            {
-                program.OnUi(() => OverlayForm.GameItems.Remove(57));
-            }
+            // Closing it tells the server to stop, empties the slots and ends the pause.
+            program.ClearReceived();
+            program.OnUi(() => countdown.Close());
+            program.Receive("\"" + StringTable.CommandKey() + "\":\"" + StringTable.StopCommand() + "\"");
+            program.WaitFor(() => !program.Form.isPaused && !countdown.Visible && countdown.GetSlots()[0].Item == null);
         }
 
         [Fact]
@@ -382,7 +374,7 @@ namespace Quavarex.Tests
             // asks the server for it.
             program.ClearReceived();
             program.OnUi(() => menu.Hide());
-            ClickIcon("iconButton8");
+            program.ClickToolbar(2);
             program.WaitFor(() => menu.Visible);
             Control tile = program.OnUi(() => menu.SecondSlot.Controls[0]);
             program.BeginOnUi(() =>
@@ -395,13 +387,6 @@ namespace Quavarex.Tests
             program.Receive("\"" + StringTable.GetString3359() + "\"", "\"" + StringTable.GetString833() + "\":\"3\"");
             program.WaitFor(() => !menu.Visible);
             program.ExpectUiError<System.IO.FileNotFoundException>("JobMenuForm.ShowSelectedJob");
-        }
-
-        /// <summary>Clicks one of the main window's toolbar buttons.</summary>
-        private void ClickIcon(string name)
-        {
-            program.OnUi(() => typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic)
-                .Invoke(typeof(OverlayForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(program.Form), new object[] { EventArgs.Empty }));
         }
 
         private static object Job(int workId, int exp, int expMax, int level) => new System.Collections.Generic.Dictionary<string, object>
