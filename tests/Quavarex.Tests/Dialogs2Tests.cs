@@ -348,33 +348,5 @@ namespace Quavarex.Tests
                 web.Stop();
             }
         }
-
-        [Fact]
-        public void WithTheMainOptionOffTheStartAsksForTheSettingsSlotAndReadsTheSettingsFromIt()
-        {
-            // The options window's main option off: the settings would come from the per-user
-            // section, so the start asks which slot to read them from; the test's own settings
-            // stand in their section (the program's default one), which is picked.
-            string settings = Application.StartupPath + StringTable.GetString330();
-            OverlayForm.WritePrivateProfileString(StringTable.GetString328(), StringTable.GetString329(), StringTable.GetString158(), settings);
-            try
-            {
-                program.BeginOnUi(Program.ChooseSettingsSlot);
-                SaveSlotForm slots = program.WaitForForm<SaveSlotForm>();
-                program.OnUi(() =>
-                {
-                    foreach (Control row in Field<FlowLayoutPanel>(slots, "slotPanel").Controls)
-                        foreach (Control label in row.Controls)
-                            if (label.Text == StringTable.DefaultConfigSection())
-                                Raise(label, "OnClick", EventArgs.Empty);
-                });
-                program.WaitFor(() => !slots.Visible && OverlayForm.ResolveConfigDirectory() == StringTable.DefaultConfigSection());
-            }
-            finally
-            {
-                OverlayForm.configSectionOverride = null;
-                OverlayForm.WritePrivateProfileString(StringTable.GetString328(), StringTable.GetString329(), StringTable.GetString159(), settings);
-            }
-        }
     }
 }

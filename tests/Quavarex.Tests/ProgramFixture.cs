@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -49,25 +50,42 @@ namespace Quavarex.Tests
             foreach (string volume in new[] { StringTable.GetString332(), StringTable.GetString335(), StringTable.GetString338() })
                 OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), volume, "50", settingsFile);
             OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), StringTable.WebBaseKey(), WebBase, settingsFile);
+            // The options window's main option is off, as its Save writes it: the start then asks
+            // which settings slot to read (Program.ChooseSettingsSlot), and the user picks the one
+            // written above.
+            string section = OverlayForm.ResolveConfigDirectory();
+            OverlayForm.WritePrivateProfileString(StringTable.GetString328(), StringTable.GetString329(), StringTable.GetString158(), settingsFile);
 
             Application.ThreadException += (sender, e) => RecordUiError(e.Exception);
             uiThread = new Thread(RunProgram);
             uiThread.SetApartmentState(ApartmentState.STA);
             uiThread.IsBackground = true;
             uiThread.Start();
+            try
+            {
+                PickSettingsSlot(section);
 
-            IAsyncResult accept = listener.BeginAcceptTcpClient(null, null);
-            Assert.True(accept.AsyncWaitHandle.WaitOne(30000), "the program did not connect to the server");
-            connection = listener.EndAcceptTcpClient(accept);
-            stream = connection.GetStream();
-            new Thread(ReadLoop) { IsBackground = true }.Start();
-            WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
-            // The status window's refresh timer throws on its first tick, the money format being a
-            // placeholder (README, "Where a placeholder cannot serve"); under Mono that stops the timer
-            // and leaves the message loop, which RunProgram enters again. It happens here, before any
-            // test, so that it cannot break into the loop of a dialog that a test has open.
-            OnUi(() => OverlayForm.GetOptionsPanel());
-            ExpectUiError<FormatException>("StatusForm.OnRefreshTimerTick");
+                IAsyncResult accept = listener.BeginAcceptTcpClient(null, null);
+                Assert.True(accept.AsyncWaitHandle.WaitOne(30000), "the program did not connect to the server");
+                connection = listener.EndAcceptTcpClient(accept);
+                stream = connection.GetStream();
+                new Thread(ReadLoop) { IsBackground = true }.Start();
+                WaitFor(() => Form != null && Form.IsHandleCreated && Form.Visible);
+                // The status window's refresh timer throws on its first tick, the money format being a
+                // placeholder (README, "Where a placeholder cannot serve"); under Mono that stops the timer
+                // and leaves the message loop, which RunProgram enters again. It happens here, before any
+                // test, so that it cannot break into the loop of a dialog that a test has open.
+                OnUi(() => OverlayForm.GetOptionsPanel());
+                ExpectUiError<FormatException>("StatusForm.OnRefreshTimerTick");
+            }
+            catch (Exception)
+            {
+                // A start that fails leaves the program's message loop running, which would keep
+                // the run from ending: it is ended as Dispose ends it.
+                if (Form != null)
+                    try { Dispose(); } catch (Exception) { }
+                throw;
+            }
         }
 
         private void RecordUiError(Exception e)
@@ -144,6 +162,30 @@ namespace Quavarex.Tests
                     return;
                 }
             }
+        }
+
+        /// <summary>Waits for the window in which the start asks for the settings slot and clicks the slot's row.</summary>
+        private static void PickSettingsSlot(string section)
+        {
+            Dialogs.SaveSlotForm slots = null;
+            for (DateTime until = DateTime.UtcNow.AddSeconds(30); slots == null; Thread.Sleep(50))
+            {
+                Assert.True(DateTime.UtcNow < until, "the start did not ask for the settings slot");
+                try
+                {
+                    slots = Application.OpenForms.OfType<Dialogs.SaveSlotForm>().FirstOrDefault(f => f.IsHandleCreated && f.Visible);
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+            slots.Invoke(new Action(() =>
+            {
+                foreach (Control row in TestUi.Field<FlowLayoutPanel>(slots, "slotPanel").Controls)
+                    foreach (Control label in row.Controls)
+                        if (label.Text == section)
+                            TestUi.Raise(label, "OnClick", EventArgs.Empty);
+            }));
         }
 
         private void ReadLoop()
