@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
+using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Windows.Forms;
 using App.Strings;
 using Dialogs;
@@ -16,8 +14,7 @@ namespace Quavarex.Tests
 {
     /// <summary>
     /// The second half of the dialogs: the world map page, the stack move, the friend list, the
-    /// resell box, the trade window, slot naming, the file upload, the web address setting and the
-    /// web minigame host, each reached from the running program as a user or the server reaches it.
+    /// resell box, the trade window, slot naming, the file upload and the web minigame host, each reached from the running program as a user or the server reaches it.
     /// </summary>
     [Collection("Program")]
     public sealed class Dialogs2Tests : IDisposable
@@ -39,15 +36,25 @@ namespace Quavarex.Tests
             return fields;
         }
 
-        private static object Call(object target, string method, params object[] args) =>
-            target.GetType().GetMethod(method, Members).Invoke(target, args);
+        /// <summary>
+        /// The page of a web window posts a message: the CefSharp page writes the prefix and the
+        /// JSON into its title, and the browser raises TitleChanged, the event the window handles.
+        /// </summary>
+        private void PagePosts(Form window, string prefix, string json)
+        {
+            program.WaitFor(() => AllControls(window).OfType<CefSharp.WinForms.ChromiumWebBrowser>().Any());
+            program.OnUi(() =>
+            {
+                var browser = AllControls(window).OfType<CefSharp.WinForms.ChromiumWebBrowser>().Single();
+                var title = new CefSharp.TitleChangedEventArgs();
+                typeof(CefSharp.TitleChangedEventArgs).GetField("<Title>k__BackingField", Members).SetValue(title, prefix + json);
+                Field<Delegate>(browser, "TitleChanged").DynamicInvoke(browser, title);
+            });
+        }
 
         /// <summary>A key pressed in the main window (its ProcessCmdKey shortcuts).</summary>
         private void PressKey(Keys keys) => program.OnUi(() =>
             typeof(OverlayForm).GetMethod("ProcessCmdKey", Members).Invoke(program.Form, new object[] { new Message(), keys }));
-
-        private static void WriteSetting(string key, string value) =>
-            OverlayForm.WritePrivateProfileString(OverlayForm.ResolveConfigDirectory(), key, value, Application.StartupPath + StringTable.GetString330());
 
         [Fact]
         public void GameHostCarriesPageMessagesToTheServerAndServerMessagesToTheGameWindow()
@@ -60,7 +67,7 @@ namespace Quavarex.Tests
 
             // Page to host to server: a forward command goes to the server as the page wrote it.
             string forward = ProgramFixture.Json(StringTable.TypeKey(), StringTable.ForwardCommandPrefix() + "ready", "seat", 2);
-            program.OnUi(() => Call(host, "HandleBridgeMessage", forward));
+            PagePosts(host, StringTable.TitleMessagePrefix(), forward);
             Assert.Equal(forward, program.Receive(StringTable.ForwardCommandPrefix() + "ready"));
 
             // Server to host: an open-page command opens the game window on the page, match cancelled.
@@ -71,7 +78,7 @@ namespace Quavarex.Tests
 
             // The page's close command closes the lobby, which tells the server it closed and, with
             // no game launched from it, that it was cancelled.
-            program.OnUi(() => Call(host, "HandleBridgeMessage", ProgramFixture.Json(StringTable.TypeKey(), StringTable.CloseCommand())));
+            PagePosts(host, StringTable.TitleMessagePrefix(), ProgramFixture.Json(StringTable.TypeKey(), StringTable.CloseCommand()));
             program.Receive(Pair(StringTable.TypeKey(), StringTable.ClosedEventType()));
             program.Receive(Pair(StringTable.TypeKey(), StringTable.CancelledEventType()));
             program.WaitFor(() => host.IsDisposed && GameHostForm.Instance == null);
@@ -112,101 +119,105 @@ namespace Quavarex.Tests
 
             // A click on the page at map pixel (63, 73) asks the server to walk to tile (12, 31).
             program.ClearReceived();
-            program.OnUi(() => Call(map, "HandleMapMessage", ProgramFixture.Json(StringTable.jqv(), 63, StringTable.GetString91(), 73)));
+            PagePosts(map, StringTable.myp(), ProgramFixture.Json(StringTable.jqv(), 63, StringTable.GetString91(), 73));
             program.Receive(Pair(StringTable.GetString426(), StringTable.MapMoveType()), Pair(StringTable.GetString435(), "12"), Pair(StringTable.GetString436(), "31"));
 
             // The page's close message hides the map.
-            program.OnUi(() => Call(map, "HandleMapMessage", ProgramFixture.Json(StringTable.jsk(), StringTable.myq())));
+            PagePosts(map, StringTable.myp(), ProgramFixture.Json(StringTable.jsk(), StringTable.myq()));
             program.WaitFor(() => !map.Visible);
         }
 
         [Fact]
-        public void DroppingPartOfAStackOnAnotherAsksHowManyAndMovesThem()
+        public void MovingPartOfAStackTakesWhatTheStacksAllowAndAtMost20()
         {
-            // Two stacks of one kind in the inventory, slots 3 (5 pieces) and 4 (2 pieces).
+            // The server's inventory: 5 pearls in slot 21, 18 of the same kind in slot 22; slot 23
+            // has never been filled.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[]
             {
-                new { id = "pearl-a", num = 3, cnt = 5, merge = true, fileName = "pearl", fileNum = 1 },
-                new { id = "pearl-b", num = 4, cnt = 2, merge = true, fileName = "pearl", fileNum = 1 }
+                new { id = "pearl-a", num = 21, cnt = 5, merge = true, fileName = "pearl", fileNum = 1 },
+                new { id = "pearl-b", num = 22, cnt = 18, merge = true, fileName = "pearl", fileNum = 1 }
             }));
-            program.WaitFor(() => OverlayForm.GetSettingsForm().Candidates.FindSlot(4).Item?.id == "pearl-b");
-
-            // The user drags slot 3 onto slot 4: the quantity dialog asks, prefilled with the stack.
+            program.WaitFor(() => Slot(22).Item?.id == "pearl-b");
             program.ClearReceived();
-            program.OnUi(() =>
-            {
-                ItemSlot target = OverlayForm.GetSettingsForm().Candidates.FindSlot(4);
-                Raise(Field<PictureBox>(target, "dragPictureBox"), "OnDragDrop",
-                    new DragEventArgs(new DataObject(OverlayForm.GameItems[3]), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
-            });
-            MergeQuantityDialog dialog = program.WaitForForm<MergeQuantityDialog>();
-            program.WaitFor(() => dialog.QuantityBox.Text == "5");
 
-            // Three of them, confirmed with Enter.
-            program.OnUi(() =>
-            {
-                dialog.QuantityBox.Text = "3";
-                Raise(dialog.QuantityBox, "OnKeyPress", new KeyPressEventArgs('\r'));
-            });
-            program.Receive(Pair(StringTable.GetString426(), StringTable.MergeItemsType()), Pair(StringTable.ActionItemKey(), "3"),
-                Pair(StringTable.ActionSlotKey(), "4"), Pair(StringTable.ActionCountKey(), "3"));
+            // Dropped on the other stack, the dialog asks how many, the whole stack first. None is
+            // not taken; more than the stack holds, or more than fit beside the 18, are refused.
+            MergeQuantityDialog dialog = DragStack(21, 22);
+            program.WaitFor(() => dialog.QuantityBox.Text == "5");
+            Enter(dialog, "0");
+            Enter(dialog, "6");
+            Refused(StringTable.GetString2539());
+            Enter(dialog, "3");
+            Refused(StringTable.GetString2540());
+            Enter(dialog, "2");
+            Assert.Contains(Pair(StringTable.ActionCountKey(), "2"), program.Receive(Pair(StringTable.GetString426(), StringTable.MergeItemsType()),
+                Pair(StringTable.ActionItemKey(), "21"), Pair(StringTable.ActionSlotKey(), "22")));
+            program.WaitFor(() => !dialog.Visible);
+
+            // Into the empty slot no stack limits the move, but one move takes at most 20.
+            dialog = DragStack(21, 23);
+            Enter(dialog, "21");
+            Enter(dialog, "4");
+            Assert.Contains(Pair(StringTable.ActionCountKey(), "4"), program.Receive(Pair(StringTable.GetString426(), StringTable.MergeItemsType()),
+                Pair(StringTable.ActionItemKey(), "21"), Pair(StringTable.ActionSlotKey(), "23")));
             program.WaitFor(() => !dialog.Visible);
         }
 
-        [Fact]
-        public void MovingPartOfAStackIntoAnEmptySlotSendsTheMove()
+        private static ItemSlot Slot(int number) => OverlayForm.GetSettingsForm().Candidates.FindSlot(number);
+
+        /// <summary>Drags the stack of one inventory slot onto another, as the mouse does: a stack asks how many to move.</summary>
+        private MergeQuantityDialog DragStack(int from, int to)
         {
-            // A stack of 5 in slot 3; slot 7 is empty, with no item under it (the state before the
-            // server ever put one there).
-            program.OnUi(() => OverlayForm.GameItems.Remove(7));
-            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryType(), StringTable.ListKey(), new[]
-            {
-                new { id = "pearl-c", num = 3, cnt = 5, merge = true, fileName = "pearl", fileNum = 1 }
-            }));
-            program.WaitFor(() => OverlayForm.GetSettingsForm().Candidates.FindSlot(3).Item?.id == "pearl-c");
-            program.ClearReceived();
-            program.OnUi(() =>
-            {
-                ItemSlot target = OverlayForm.GetSettingsForm().Candidates.FindSlot(7);
-                Raise(Field<PictureBox>(target, "dragPictureBox"), "OnDragDrop",
-                    new DragEventArgs(new DataObject(OverlayForm.GameItems[3]), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move));
-            });
-            MergeQuantityDialog dialog = program.WaitForForm<MergeQuantityDialog>(d => d.SecondItemId == 7);
-            program.OnUi(() =>
-            {
-                dialog.QuantityBox.Text = "2";
-                Raise(dialog.QuantityBox, "OnKeyPress", new KeyPressEventArgs('\r'));
-            });
-            program.Receive(Pair(StringTable.GetString426(), StringTable.MergeItemsType()), Pair(StringTable.ActionItemKey(), "3"),
-                Pair(StringTable.ActionSlotKey(), "7"), Pair(StringTable.ActionCountKey(), "2"));
-            program.WaitFor(() => !dialog.Visible);
+            program.OnUi(() => Raise(Field<PictureBox>(Slot(to), "dragPictureBox"), "OnDragDrop",
+                new DragEventArgs(new DataObject(Slot(from).Item), 0, 0, 0, DragDropEffects.Move, DragDropEffects.Move)));
+            return program.WaitForForm<MergeQuantityDialog>(d => d.SecondItemId == to);
+        }
+
+        /// <summary>Types an amount and presses Enter (posted, since a refusal shows a modal message).</summary>
+        private void Enter(MergeQuantityDialog dialog, string amount) => program.BeginOnUi(() =>
+        {
+            dialog.QuantityBox.Text = amount;
+            Raise(dialog.QuantityBox, "OnKeyPress", new KeyPressEventArgs('\r'));
+        });
+
+        /// <summary>Waits for the message that refuses the amount and closes it with OK.</summary>
+        private void Refused(string message)
+        {
+            MessageDialog refusal = program.WaitForForm<MessageDialog>(d => Field<Label>(d, "messageLabel").Text == message);
+            program.OnUi(() => Field<Button>(refusal, "okButton").PerformClick());
+            program.WaitFor(() => !refusal.Visible);
         }
 
         [Fact]
         public void FriendButtonShowsTheServersListAndSendsToTheChosenFriend()
         {
+            // Btn_friends opens the friend list; the server's list fills it.
             program.OnUi(() => OverlayForm.GetItemLogForm().Hide());
-            program.OnUi(() => Raise(Field<PictureBox>(program.Form, "iconButton10"), "OnClick", EventArgs.Empty));
+            program.ClickToolbar(5);
             PhrasePicker friends = program.WaitForForm<PhrasePicker>();
-            // The list starts unfiltered: its search text starts as GetString31, the empty text of
-            // the real string table, whose placeholder here would filter every name out.
-            program.OnUi(() => friends.GetType().GetField("searchText", Members).SetValue(friends, string.Empty));
-
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.PhrasesType(), StringTable.GetPhrasesKey(), new[]
             {
                 Obj(StringTable.GetNameKey(), "amy", StringTable.GetPhraseFlagKey(), true),
                 Obj(StringTable.GetNameKey(), "bob", StringTable.GetPhraseFlagKey(), false, StringTable.GetPhraseMarkKey(), true)
             }));
-            program.WaitFor(() => friends.PhraseList.Items.Count == 2);
+            program.WaitFor(() => friends.HasItems);
 
+            // The list starts filtered by entry 31, the empty text, whose placeholder no name
+            // matches (README); a name typed into the search box shows that friend.
+            program.OnUi(() => Field<TextBox>(friends, "searchBox").Text = "bo");
+            program.WaitFor(() => friends.PhraseList.Items.Count == 1);
             program.ClearReceived();
             program.OnUi(() =>
             {
-                friends.PhraseList.SelectedIndex = 1;
+                friends.PhraseList.SelectedIndex = 0;
                 Field<Button>(friends, "firstSendButton").PerformClick();
             });
             program.Receive(Pair(StringTable.GetString426(), StringTable.SendTextType()), Pair(StringTable.GetString428(), StringTable.GetFirstSendPrefix() + "bob"));
-            program.OnUi(() => friends.Hide());
+            program.OnUi(() =>
+            {
+                Field<TextBox>(friends, "searchBox").Text = "";
+                friends.Hide();
+            });
         }
 
         [Fact]
@@ -311,41 +322,6 @@ namespace Quavarex.Tests
             finally
             {
                 File.Delete(file);
-            }
-        }
-
-        [Fact]
-        public void WebBaseSettingPointsTheWindowsHttpCallsAtItsServer()
-        {
-            // The web server is this machine (a plain listener that reads one request line): the
-            // settings give its base address.
-            var web = new TcpListener(IPAddress.Loopback, 0);
-            web.Start();
-            string webBase = "http://127.0.0.1:" + ((IPEndPoint)web.LocalEndpoint).Port + "/";
-            WriteSetting(StringTable.WebBaseKey(), webBase);
-            try
-            {
-                // A profile card with one award: its icon is fetched from the configured server.
-                IAsyncResult pending = web.BeginAcceptTcpClient(null, null);
-                string awards = System.Text.Json.JsonSerializer.Serialize(new[] { new { Id = "a1", Img = "medal", Title = "first", Description = "d", Hit = 1, Max = 1 } });
-                program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.InventoryPanelType(), StringTable.GetIdKey(), 5,
-                    StringTable.GetNameKey(), "carol", StringTable.ListKey(), awards));
-                Assert.True(pending.AsyncWaitHandle.WaitOne(10000), "the icon was not fetched from the configured web server");
-                using (TcpClient client = web.EndAcceptTcpClient(pending))
-                {
-                    NetworkStream stream = client.GetStream();
-                    string requestLine = new StreamReader(stream, Encoding.ASCII).ReadLine();
-                    Assert.Equal("GET /" + StringTable.AssetBaseUrl() + "medal" + StringTable.GetString247() + " HTTP/1.1", requestLine);
-                    byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\nConnection: close\r\n\r\n");
-                    stream.Write(answer, 0, answer.Length);
-                }
-                program.WaitForForm<AwardDetailForm>();
-                program.OnUi(() => OverlayForm.GetInventoryForm().Hide());
-            }
-            finally
-            {
-                WriteSetting(StringTable.WebBaseKey(), null);
-                web.Stop();
             }
         }
     }

@@ -56,6 +56,10 @@ namespace Quavarex.Tests
             string section = OverlayForm.ResolveConfigDirectory();
             OverlayForm.WritePrivateProfileString(StringTable.GetString328(), StringTable.GetString329(), StringTable.GetString158(), settingsFile);
 
+            // The CefSharp runtime ships beside the program (its stand-in, stubs/CefSharp): the web
+            // windows take the engine whose page writes its messages into the title, which a test plays.
+            System.IO.File.WriteAllText(System.IO.Path.Combine(Application.StartupPath, StringTable.CefRuntimeFileName()), "");
+
             Application.ThreadException += (sender, e) => RecordUiError(e.Exception);
             uiThread = new Thread(RunProgram);
             uiThread.SetApartmentState(ApartmentState.STA);
