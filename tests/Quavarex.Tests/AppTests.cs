@@ -141,36 +141,45 @@ namespace Quavarex.Tests
         }
 
         [Fact]
-        public void ExtraOptionsSaveEachChangeAndApplyIt()
+        public void ExtraOptionsSaveEachChangeAndTheMainWindowAppliesIt()
         {
-            // The options window's top-right button opens the searchable extra options.
+            // Key echo starts off; the extra options turn it on and write it at once.
+            Assert.False(OverlayForm.EchoKeys);
+            var options = ToggleKeyEcho();
+            Assert.True(OverlayForm.EchoKeys);
+            Assert.Equal(StringTable.GetString159(), ReadSetting(OverlayForm.ResolveConfigDirectory(), StringTable.GetString360()));
+
+            // Saving the options window reloads the settings into the main window, which reads the
+            // option back: what is typed into the input box is now sent as it is typed.
+            program.OnUi(() => Field<Button>(options, "save_button").PerformClick());
+            program.WaitFor(() => options.IsDisposed);
+            program.ClearReceived();
+            program.OnUi(() => program.Form.inputBox.Text = "typing now");
+            program.Receive(Quoted(StringTable.TypingMessageType()), Quoted("typing now"));
+            options = ToggleKeyEcho();
+            Assert.False(OverlayForm.EchoKeys);
+            program.OnUi(() => options.Close());
+        }
+
+        /// <summary>
+        /// Opens the options window (Btn_Setting) and its extra options (its top-right button),
+        /// narrows those to the key-echo row by a search and clicks it; the options window stays open.
+        /// </summary>
+        private App.Common.SettingsForm ToggleKeyEcho()
+        {
             program.ClickToolbar(10);
             var options = program.WaitForForm<App.Common.SettingsForm>();
             program.OnUi(() => Field<Panel>(options, "compat_panel").Controls.OfType<Button>().Single().PerformClick());
             var extra = program.WaitForForm<App.Ui.SettingsForm>();
-            bool before = OverlayForm.EchoKeys;
             program.OnUi(() =>
             {
-                // A search narrows the list to the row of the key-echo option; clicking that row toggles it.
-                var search = Field<TextBox>(extra, "searchBox");
-                search.Text = StringTable.GetString360();
+                Field<TextBox>(extra, "searchBox").Text = StringTable.GetString360();
                 var rows = Field<FlowLayoutPanel>(extra, "itemPanel").Controls.Cast<Control>().Where(r => r.Visible).ToList();
                 Assert.Single(rows);
                 LeftClick(rows[0]);
-            });
-            Assert.Equal(!before, OverlayForm.EchoKeys);
-            Assert.Equal(before ? StringTable.GetString158() : StringTable.GetString159(), ReadSetting(OverlayForm.ResolveConfigDirectory(), StringTable.GetString360()));
-            // The main window reads the same value back.
-            program.OnUi(() => program.Form.LoadSettings());
-            Assert.Equal(!before, OverlayForm.EchoKeys);
-            program.OnUi(() =>
-            {
-                var rows = Field<FlowLayoutPanel>(extra, "itemPanel").Controls.Cast<Control>().Where(r => r.Visible).ToList();
-                LeftClick(rows[0]);
                 extra.Close();
-                options.Close();
             });
-            Assert.Equal(before, OverlayForm.EchoKeys);
+            return options;
         }
 
         [Fact]
@@ -232,17 +241,19 @@ namespace Quavarex.Tests
         [Fact]
         public void WebChooserSendsTheChosenPageAfterConfirmation()
         {
-            // Btn_Web opens the chooser; the fifth page is applied and confirmed.
+            // The server's award list gives the player a rank, which the status window shows.
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.AwardListType(), StringTable.CaptionKey(), "rank 2", StringTable.ListKey(), "[]"));
+            program.WaitFor(() => OverlayForm.GetOptionsPanel().RankValue.Text == "rank 2");
+
+            // Btn_Web opens the chooser; with a rank, the fifth page applied and confirmed goes to
+            // the server as the rank choice.
             program.ClickToolbar(11);
             var chooser = program.WaitForForm<App.Ui.BrowserForm>();
             program.ClearReceived();
             program.OnUi(() => Field<ComboBox>(chooser, "optionComboBox").SelectedIndex = 4);
             program.BeginOnUi(() => Field<Button>(chooser, "applyButton").PerformClick());
             Answer(true);
-            // The request is the choice, or the rank choice when the status window shows a rank (its label is
-            // compared with entry 31, the empty text, whose placeholder is not empty).
-            string sent = program.Receive(Quoted(StringTable.ActionIndexKey()) + ":" + Quoted("4"));
-            Assert.True(sent.Contains(Quoted(StringTable.BrowserChoiceType())) || sent.Contains(Quoted(StringTable.BrowserRankChoiceType())), sent);
+            program.Receive(Quoted(StringTable.BrowserRankChoiceType()), Quoted(StringTable.ActionIndexKey()) + ":" + Quoted("4"));
             program.WaitFor(() => !chooser.Visible);
         }
 

@@ -466,23 +466,15 @@ namespace Quavarex.Tests
         private static string Pair(string key, string value) => System.Text.Json.JsonSerializer.Serialize(key) + ":" + System.Text.Json.JsonSerializer.Serialize(value);
 
         /// <summary>
-        /// Runs on the UI thread a step that ends by drawing a message bubble. ChatForm.AddDateHeader
-        /// makes each bubble's date chip with new CultureInfo(StringTable.mzr()), a culture name that
-        /// a placeholder cannot be, so under placeholders the step stops there; any other failure
-        /// still fails the test.
+        /// Runs a step that ends by drawing a message bubble, posted as a key or click comes through
+        /// the message loop. ChatForm.AddDateHeader makes each bubble's date chip with
+        /// new CultureInfo(StringTable.mzr()), a culture name that a placeholder cannot be (README),
+        /// so the step stops there: that throw is expected, and the test fails if it does not come.
         /// </summary>
         private void UpToBubble(Action step)
         {
-            program.OnUi(() =>
-            {
-                try
-                {
-                    step();
-                }
-                catch (Exception e) when ((e is TargetInvocationException ? e.InnerException : e) is CultureNotFoundException culture && culture.StackTrace.Contains("ChatForm.AddDateHeader"))
-                {
-                }
-            });
+            program.BeginOnUi(step);
+            program.ExpectUiError<CultureNotFoundException>("ChatForm.AddDateHeader");
         }
 
         private static Panel ThreadPanel(ChatForm chat, object tag)
