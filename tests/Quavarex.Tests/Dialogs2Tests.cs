@@ -14,7 +14,8 @@ namespace Quavarex.Tests
 {
     /// <summary>
     /// The second half of the dialogs: the world map page, the stack move, the friend list, the
-    /// resell box, the trade window, slot naming, the file upload and the web minigame host, each reached from the running program as a user or the server reaches it.
+    /// resell box, the trade window, slot naming, the file upload and the web minigame host, each
+    /// reached from the running program as a user or the server reaches it.
     /// </summary>
     [Collection("Program")]
     public sealed class Dialogs2Tests : IDisposable
