@@ -139,33 +139,22 @@ namespace Quavarex.Tests
         /// </summary>
         private void RunProgram()
         {
-            try
-            {
-                Program.Main();
-                return;
-            }
-            catch (Exception e) when (!ending)
-            {
-                RecordUiError(e);
-            }
-            catch (Exception)
-            {
-                return;
-            }
-            for (int restarts = 0; restarts < 100 && Form != null && !Form.IsDisposed; restarts++)
+            for (int runs = 0; runs <= 100 && (runs == 0 || Form != null && !Form.IsDisposed); runs++)
             {
                 try
                 {
-                    Application.Run(Form);
+                    if (runs == 0)
+                        Program.Main();
+                    else
+                        Application.Run(Form);
                     return;
                 }
-                catch (Exception e) when (!ending)
+                catch (Exception e)
                 {
+                    // The throw that Dispose brings on ends the thread.
+                    if (ending)
+                        return;
                     RecordUiError(e);
-                }
-                catch (Exception)
-                {
-                    return;
                 }
             }
         }
