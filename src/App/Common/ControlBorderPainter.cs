@@ -31,8 +31,10 @@ public static class ControlBorderPainter
             if (bsProp != null && bsProp.PropertyType == typeof(BorderStyle))
             {
                 BorderStyle cur = (BorderStyle?)bsProp.GetValue(control) ?? BorderStyle.None;
-                // Only FixedSingle is replaced; Fixed3D and None stay as they are.
-                if (cur == BorderStyle.FixedSingle)
+                // Only FixedSingle is replaced; Fixed3D and None stay as they are. Natively painted
+                // controls never raise Paint, so they keep their own border.
+                bool nativePainted = control is TextBoxBase || control is ListBox || control is ListView || control is TreeView;
+                if (cur == BorderStyle.FixedSingle && !nativePainted)
                 {
                     bsProp.SetValue(control, BorderStyle.None);
                     // After BorderStyle becomes None the control no longer matches, so a second
