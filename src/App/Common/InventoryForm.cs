@@ -30,6 +30,10 @@ namespace App.Common
 
 		private void OverlayForm_FormClosing(object sender, System.Windows.Forms.FormClosingEventArgs e)
 		{
+			if (e.CloseReason != System.Windows.Forms.CloseReason.UserClosing)
+			{
+				return;
+			}
 			base.Visible = false;
 			// Cancelling the close keeps the form and its controls alive, so the same instance can
 			// be shown again after being hidden.
