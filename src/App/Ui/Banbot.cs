@@ -249,6 +249,12 @@ namespace App.Ui
             try
             {
                 firstTextBox.Text = File.ReadAllText(StringTable.GetString259());
+            }
+            catch (System.Exception)
+            {
+            }
+            try
+            {
                 secondTextBox.Text = File.ReadAllText(StringTable.GetString260());
             }
             catch (System.Exception)
