@@ -305,6 +305,8 @@ namespace App.Ui
             /// </summary>
             private void OnFormClosing(object sender, FormClosingEventArgs e)
             {
+                if (e.CloseReason != CloseReason.UserClosing) return;
+
                 base.Visible = false; e.Cancel = true;
             }
 
