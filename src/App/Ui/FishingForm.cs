@@ -660,8 +660,8 @@ public class FishingForm : BaseForm
   private void OnFormClosing(object a, FormClosingEventArgs b)
   {
     EndGame();
-    // Closing is cancelled, so the window only hides and the form stays reusable.
-    b.Cancel = true;
+    // A user close is cancelled, so the window only hides and the form stays reusable.
+    b.Cancel = b.CloseReason == CloseReason.UserClosing;
   }
 
   protected override void Dispose(bool a)
