@@ -107,9 +107,9 @@ namespace App.Ui
 
             json_Str = System.Text.Json.JsonSerializer.Serialize(jsonObj);
 
-            // This assumes a slot item is present; with item.Item null this line throws before
-            // Close runs.
-            GameActions.dbj(item.Item.num, json_Str);
+            // The loadout is saved only when a slot item is present; the form closes either way.
+            if (item.Item != null)
+                GameActions.dbj(item.Item.num, json_Str);
             Close();
         }
 
