@@ -139,8 +139,8 @@ namespace App.Ui
                     mask[i, j] = false;
                 }
             }
-            DrawBoard();
             Visible = true;
+            DrawBoard();
         }
 
 
@@ -151,7 +151,7 @@ namespace App.Ui
                 // limit scales remaining time to the 35-pixel gauge height, e.g. score 52 of 105
                 // gives 17. Once score drops below zero, limit goes negative, which is the timeout
                 // test in Timer_Tick.
-                limit = (int)((double)score / (double)maxScore * 35.0);
+                limit = (int)Math.Floor((double)score / (double)maxScore * 35.0);
                 // total scales progress to a 170-pixel bar, e.g. 12 of 25 gives 81.
                 total = (int)((double)progress / (double)line * 170.0);
             }
