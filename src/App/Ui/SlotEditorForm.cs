@@ -111,26 +111,30 @@ namespace App.Ui
             // Empty or overflowing input returns here, before any slot value or label changes.
             if (!long.TryParse(AmountBox.Text.Replace(StringTable.GetGroupSeparator(), StringTable.GetString31()), out var amount)) return;
 
-            if (SelectedIndex == 0) FirstSlot.DisplayValue = amount;
-            if (SelectedIndex == 1) SecondSlot.DisplayValue = amount;
-            if (SelectedIndex == 2) ThirdSlot.DisplayValue = amount;
-            if (SelectedIndex == 3) FourthSlot.DisplayValue = amount;
-            if (SelectedIndex == 4) FifthSlot.DisplayValue = amount;
-
-            if (SelectedIndex == 0) firstValueLabel.Text = amount.ToString(StringTable.GetString71());
-            if (SelectedIndex == 1) secondValueLabel.Text = amount.ToString(StringTable.GetString71());
-            if (SelectedIndex == 2) thirdValueLabel.Text = amount.ToString(StringTable.GetString71());
-            if (SelectedIndex == 3) fourthValueLabel.Text = amount.ToString(StringTable.GetString71());
-            if (SelectedIndex == 4) fifthValueLabel.Text = amount.ToString(StringTable.GetString71());
-            
             // Any exception from the game call is discarded, so the inventory refresh below still
-            // runs. The slot value and label have already been updated by this point.
+            // runs. The slot value and label change only when the call has succeeded.
+            bool applied = false;
             try
             {
-                if (slot != null)
+                if (slot != null && slot.Item != null)
+                {
                     GameActions.SetItemAmount(slot.SourceId, slot.Item.num, amount);
+                    applied = true;
+                }
             }
             catch { }
+
+            if (applied && SelectedIndex == 0) FirstSlot.DisplayValue = amount;
+            if (applied && SelectedIndex == 1) SecondSlot.DisplayValue = amount;
+            if (applied && SelectedIndex == 2) ThirdSlot.DisplayValue = amount;
+            if (applied && SelectedIndex == 3) FourthSlot.DisplayValue = amount;
+            if (applied && SelectedIndex == 4) FifthSlot.DisplayValue = amount;
+
+            if (applied && SelectedIndex == 0) firstValueLabel.Text = amount.ToString(StringTable.GetString71());
+            if (applied && SelectedIndex == 1) secondValueLabel.Text = amount.ToString(StringTable.GetString71());
+            if (applied && SelectedIndex == 2) thirdValueLabel.Text = amount.ToString(StringTable.GetString71());
+            if (applied && SelectedIndex == 3) fourthValueLabel.Text = amount.ToString(StringTable.GetString71());
+            if (applied && SelectedIndex == 4) fifthValueLabel.Text = amount.ToString(StringTable.GetString71());
 
             try
             {
