@@ -187,6 +187,7 @@ namespace Dialogs {
                     // the teardown.
                     try { cefBrowser.LoadUrl(StringTable.GetString205()); } catch { }
                     try { hostPanel?.Controls.Remove(cefBrowser); } catch { }
+                    try { cefBrowser.Dispose(); } catch { }
                     cefBrowser = null;
                 }
                 if (webView != null)
@@ -304,11 +305,11 @@ namespace Dialogs {
                     var browser = MinigameWindow.Instance;
                     var owner = Owner;
                     // An existing, undisposed game window is reused. A new one is owned by this
-                    // form's owner, or by this form when it has none.
+                    // form's owner, or has no owner when this form has none.
                     if (browser == null || browser.IsDisposed)
                     {
                         browser = new MinigameWindow();
-                        browser.Show(owner ?? this);
+                        if (owner != null) browser.Show(owner); else browser.Show();
                     }
                     browser.NavigateWithUrl(audio, enc);
 
