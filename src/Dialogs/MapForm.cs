@@ -166,9 +166,10 @@ namespace Dialogs
 
         private void OnFormClosing(object? sender, FormClosingEventArgs e)
         {
-            // Closing is cancelled and the form is hidden instead, so the same instance and
+            // A user close is cancelled and the form is hidden instead, so the same instance and
             // browser are reused. The timer is stopped until the next refresh re-enables it.
             RefreshTimer.Stop();
+            if (e.CloseReason != CloseReason.UserClosing) return;
             Visible = false;
             e.Cancel = true;
         }
