@@ -128,13 +128,16 @@ public class OptionsForm2 : BaseForm
     }
 
     /// <summary>
-    /// The close is cancelled and the form is only hidden. The base method runs after Cancel is
+    /// A close by the user is cancelled and the form is only hidden. The base method runs after Cancel is
     /// set, so FormClosing subscribers see the cancelled state.
     /// </summary>
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-        Visible = false;
-        e.Cancel = true;
+        if (e.CloseReason == CloseReason.UserClosing)
+        {
+            Visible = false;
+            e.Cancel = true;
+        }
         base.OnFormClosing(e);
     }
 
