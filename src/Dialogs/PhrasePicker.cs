@@ -368,8 +368,12 @@ namespace Dialogs
         }
         private void HandleFormClosing(object a, FormClosingEventArgs b)
         {
-            // Closing is cancelled and the form is hidden, so the instance and its state survive
-            // to be shown again. Escape does the same through HandleKeyDown.
+            // When the user closes the form, closing is cancelled and the form is hidden, so the
+            // instance and its state survive to be shown again. Escape does the same through HandleKeyDown.
+            if (b.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             Visible = false;
             b.Cancel = true;
         }
