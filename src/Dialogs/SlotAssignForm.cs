@@ -217,8 +217,11 @@ namespace Dialogs
 
             // Cancelling the close keeps the form instance, so it can be shown again and its
             // fields stay valid.
-            Visible = false; // 隐藏窗口而不是销毁
-            e.Cancel = true; // 取消关闭操作
+            if (e.CloseReason == CloseReason.UserClosing)
+            {
+                Visible = false; // 隐藏窗口而不是销毁
+                e.Cancel = true; // 取消关闭操作
+            }
         }
         
         private void SlotAssignForm_KeyDown(object sender, KeyEventArgs e)
