@@ -148,6 +148,10 @@ public class StatusForm : BaseForm
     {
         // Cancelling the close keeps the form reusable, so later calls on it still reach live
         // controls.
+        if (e.CloseReason != CloseReason.UserClosing)
+        {
+            return;
+        }
         Visible = false;
         e.Cancel = true;
     }
