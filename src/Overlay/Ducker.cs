@@ -27,9 +27,9 @@ namespace Overlay
             long sum = 0;
             for (int i = 0; i < count; i++)
             {
-                // Math.Abs(short.MinValue) throws OverflowException, so a sample of -32768 aborts
-                // the call.
-                sum += Math.Abs(pcm[i]);
+                // Widened to int first, since Math.Abs(short.MinValue) would throw OverflowException
+                // for a sample of -32768.
+                sum += Math.Abs((int)pcm[i]);
             }
             // This is the mean absolute level, not RMS: samples {1000, -3000} give 2000.
             float rms = (float)sum / count;
