@@ -849,10 +849,10 @@ public class GamePreviewControl : UserControl {
             }
         }
         selectedPartIndex = 0;
-        // With no parts found, itemParts[0] throws.
+        // With no parts found, the previous selection is kept.
         if (itemPartCount == 1) {
             selectedItemId = lastPart;
-        } else {
+        } else if (itemParts.Count > 0) {
             selectedItemId = itemParts[0];
         }
         selectedPartIndex = 0;
