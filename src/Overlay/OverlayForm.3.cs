@@ -220,10 +220,9 @@ namespace Overlay {
                     // If the target does not expose a device context, d2dContext is left null and
                     // callers must handle that.
                     try { d2dContext = RenderTarget.QueryInterface<ID2D1DeviceContext>(); } catch { d2dContext = null; }
-                    // layoutState is only created once, and it keeps the render target it was
-                    // first given; ReleaseResources clears it so a later rebuild makes a fresh
-                    // one.
-                    if (layoutState == null) layoutState = new BitmapRenderer(RenderTarget, wicFactory);
+                    // layoutState is created again on every rebuild so it always holds the
+                    // current render target; ReleaseResources also clears it.
+                    layoutState = new BitmapRenderer(RenderTarget, wicFactory);
                 }
 
                 // Called last so the bounds are computed against the new swap chain and snap
@@ -626,9 +625,8 @@ namespace Overlay {
                         }
                         return;
                     }
-                    // The indexer is used without a key check here; this relies on the hovered id
-                    // being present in the map.
-                    if (hoveredObjectId > 0 && GameObjectMap()[hoveredObjectId].level != 0) {
+                    // The hovered id is checked against the map before the indexer is used.
+                    if (hoveredObjectId > 0 && GameObjectMap().ContainsKey(hoveredObjectId) && GameObjectMap()[hoveredObjectId].level != 0) {
                         var k = GameObjectMap()[hoveredObjectId].no;
                         var out1 = new Dictionary<string, string> { { "cmd", "wayPlayerInfo" }, { "no", k.ToString() } };
                         ValidateAsync(DictionaryEncoder.Encode(out1));
