@@ -614,14 +614,15 @@ namespace Overlay {
 
 			// While dragging, DX/DY are pinned to 1 and the pixel offset alone follows the mouse.
 			// dragOffset keeps the grab point under the cursor.
-			if(draggedHandle != 0) {
+			if(draggedHandle != 0 && GameObjectMap().ContainsKey(draggedHandle)) {
 				GameObjectMap()[draggedHandle].DX = 1;
 				GameObjectMap()[draggedHandle].DY = 1;
 
 				GameObjectMap()[draggedHandle].PX = boardMouseX - dragOffsetX;
 				GameObjectMap()[draggedHandle].PY = boardMouseY - dragOffsetY;
 
-				GameObjectMap()[SelectedObjectHandle].SortY = 1000;
+				if(GameObjectMap().ContainsKey(SelectedObjectHandle))
+					GameObjectMap()[SelectedObjectHandle].SortY = 1000;
 			}
 
 			try {
