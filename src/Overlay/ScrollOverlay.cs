@@ -35,6 +35,7 @@ public class ScrollOverlay : Control
     private bool _hovering;
     private bool _dragging;
     private int _dragOffset;
+    private int _dragPosition;
     /// <summary>
     /// Sentinel of -1 in every field, so the first poll tick always differs and triggers a repaint.
     /// </summary>
@@ -206,6 +207,7 @@ public class ScrollOverlay : Control
         {
             _dragging = true;
             _dragOffset = e.Y - num7;
+            _dragPosition = value;
             base.Capture = true;
         }
         else
@@ -246,6 +248,7 @@ public class ScrollOverlay : Control
             int num8 = minimum + (int)((float)num7 / (float)num4 * (float)num6);
             // SB_THUMBTRACK (5) in the low word and the position in the high word. Only the low 16
             // bits of the position fit in that word.
+            _dragPosition = num8;
             int wParam = 5 | (num8 << 16);
             SendMessage(_target.Handle, 277, wParam, IntPtr.Zero);
             Invalidate();
@@ -261,7 +264,7 @@ public class ScrollOverlay : Control
             _dragging = false;
             base.Capture = false;
             // SB_THUMBPOSITION (4) ends the drag so the target commits the position.
-            SendMessage(_target.Handle, 277, 4, IntPtr.Zero);
+            SendMessage(_target.Handle, 277, 4 | (_dragPosition << 16), IntPtr.Zero);
             Invalidate();
         }
 
