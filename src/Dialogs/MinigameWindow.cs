@@ -222,6 +222,7 @@ namespace Dialogs
                 {
                     try { cefBrowser.LoadUrl(StringTable.GetString205()); } catch { }
                     try { Controls.Remove(cefBrowser); } catch { }
+                    try { cefBrowser.Dispose(); } catch { }
                     cefBrowser = null;
                 }
                 if (webView != null)
