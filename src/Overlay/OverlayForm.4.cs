@@ -943,8 +943,10 @@ namespace Overlay {
 						if(entry.Key != draggedHandle) {
 							if(isCharacter && GameObjectMap()[entry.Key].type == StringTable.GetString289())
 								continue;
-							GameObjectMap()[draggedHandle].OX = dragStartX;
-							GameObjectMap()[draggedHandle].OY = dragStartY;
+							if(GameObjectMap().ContainsKey(draggedHandle)) {
+								GameObjectMap()[draggedHandle].OX = dragStartX;
+								GameObjectMap()[draggedHandle].OY = dragStartY;
+							}
 							this.UpdateObjectOffset(draggedHandle);
 							draggedHandle = 0;
 							return;
