@@ -133,7 +133,7 @@ public class MinigameForm : BaseForm
             // Each gauge scales to its pixel extent. Position 50 of 100 gives 47 px of 95, 15 s of
             // 30 gives 17 px of 35, and progress 60 of 120 gives 85 px of 170.
             _positionHeight = (int)(_position / _maxPosition * 95.0);
-            _timeHeight = (int)((double)_timeLeft / (double)_timeLimit * 35.0);
+            _timeHeight = (int)Math.Floor((double)_timeLeft / (double)_timeLimit * 35.0);
             _progressWidth = (int)((double)_progress / (double)_progressTarget * 170.0);
         }
         catch { }
@@ -399,9 +399,9 @@ public class MinigameForm : BaseForm
     private void OnFormClosing(object sender, FormClosingEventArgs e)
     {
         EndGame();
-        // Closing is always cancelled. The form is only hidden by EndGame and reused for the next
+        // A user's close is cancelled. The form is only hidden by EndGame and reused for the next
         // game.
-        e.Cancel = true;
+        e.Cancel = e.CloseReason == CloseReason.UserClosing;
     }
 
     private void OnGameTick(object sender, EventArgs e)
