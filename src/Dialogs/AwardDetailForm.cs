@@ -103,13 +103,13 @@ public class AwardDetailForm : BaseForm
     }
 
     /// <summary>
-    /// Closing only hides the form, so the one instance stays alive and can be shown again with new
-    /// data. Dispose therefore runs only when the owner disposes it.
+    /// A user's close only hides the form, so the one instance stays alive and can be shown again
+    /// with new data. Dispose therefore runs only when the owner disposes it or the application ends.
     /// </summary>
     private void OnFormClosing(object? sender, FormClosingEventArgs e)
     {
         this.Visible = false;
-        e.Cancel = true;
+        e.Cancel = e.CloseReason == CloseReason.UserClosing;
     }
 
     private void OnChatClick(object? sender, EventArgs e)

@@ -402,13 +402,13 @@ namespace Dialogs {
         }
 
         /// <summary>
-        /// Closing is cancelled and the form is only hidden, so the same instance can be shown
+        /// A user's close is cancelled and the form is only hidden, so the same instance can be shown
         /// again. The item map and slot contents are cleared so a later open does not show stale
         /// equipment before SetItems runs.
         /// </summary>
         void OnFormClosing(object sender, FormClosingEventArgs e) {
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
             itemsBySlot.Clear();
             foreach (var slot in slots) {
                 slot.Item = null;

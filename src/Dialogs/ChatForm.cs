@@ -1694,10 +1694,10 @@ namespace Dialogs
 
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing only hides the form and cancels the close, so the single instance and its
+            // A user's close only hides the form and is cancelled, so the single instance and its
             // data survive.
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void OnFormKeyDown(object sender, KeyEventArgs e)

@@ -81,7 +81,7 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Closing only hides the form: the close is cancelled, so the same instance and its timers
+        /// A user's close only hides the form: it is cancelled, so the same instance and its timers
         /// stay alive for reuse.
         /// </summary>
         private void HandleFormClosing(object a, System.Windows.Forms.FormClosingEventArgs b)
@@ -105,7 +105,7 @@ namespace Dialogs
             Overlay.OverlayForm.GetSettingsForm().Candidates.Refresh();
             Overlay.OverlayForm.Instance().isPaused = false;
             this.Visible = false;
-            b.Cancel = true;
+            b.Cancel = b.CloseReason == System.Windows.Forms.CloseReason.UserClosing;
         }
 
         /// <summary>

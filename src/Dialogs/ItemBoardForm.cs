@@ -730,7 +730,7 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Closing only hides the form and cancels the close, so the instance, its list and its
+        /// A user's close only hides the form and is cancelled, so the instance, its list and its
         /// loaded state survive for the next show. The input panel is reset so it does not reappear
         /// half-filled.
         /// </summary>
@@ -739,7 +739,7 @@ namespace Dialogs
             Visible = false;
             inputPanel.Visible = false;
             ResetInputBox();
-            b.Cancel = true;
+            b.Cancel = b.CloseReason == CloseReason.UserClosing;
         }
 
         private async Task LoadImageAsync(PictureBox a, string b)

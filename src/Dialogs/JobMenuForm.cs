@@ -519,13 +519,13 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Closing is cancelled and the form only hides, so the same instance and its state can be
-        /// shown again.
+        /// A user's close is cancelled and the form only hides, so the same instance and its state
+        /// can be shown again.
         /// </summary>
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void OnBattleButtonClick(object sender, EventArgs e)

@@ -95,14 +95,14 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Closing only hides the form, resetting the amount, so the same instance can be shown
+        /// A user's close only hides the form, resetting the amount, so the same instance can be shown
         /// again.
         /// </summary>
         private void MergeQuantityDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
             QuantityBox.Text = StringTable.GetString159();
             base.Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         protected override void Dispose(bool disposing)

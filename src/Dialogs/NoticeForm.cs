@@ -33,7 +33,7 @@ namespace Dialogs
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void InitializeComponent()

@@ -102,7 +102,7 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Closing is always cancelled and the form is only hidden, so the same instance and its
+        /// A user's close is cancelled and the form is only hidden, so the same instance and its
         /// slots survive to be shown again. Items not already in the excluded state get their state
         /// reset, the overlay is told the dialog closed, and the settings form is notified.
         /// </summary>
@@ -132,7 +132,7 @@ namespace Dialogs
             this.Visible = false;
             // Without this the form would be disposed and later calls to show it or read its slots
             // would fail.
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void OnFormLoad(object sender, EventArgs e)

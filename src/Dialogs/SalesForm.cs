@@ -84,14 +84,14 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Hidden, not closed, so the binding and the selection are still there for the next panel
+        /// Hidden, not closed, when the user closes it, so the binding and the selection are still there for the next panel
         /// message; the time is kept so that one coming within 5 s reopens the last entry.
         /// </summary>
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
             LastCloseTicks = Environment.TickCount64;
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void InitializeComponent()

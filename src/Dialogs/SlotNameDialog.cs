@@ -81,12 +81,12 @@ namespace Dialogs
         }
 
         /// <summary>
-        /// Cancelling the close keeps the instance alive for reuse; the form is only hidden.
+        /// Cancelling a user's close keeps the instance alive for reuse; the form is only hidden.
         /// </summary>
         private void SlotNameDialog_FormClosing(object sender, FormClosingEventArgs e)
         {
             base.Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         protected override void Dispose(bool disposing)

@@ -669,13 +669,13 @@ namespace App.Common
         }
 
         /// <summary>
-        /// Closing is cancelled and the form is hidden instead, so the window and its loaded order
-        /// live for the whole application run.
+        /// A user's close is cancelled and the form is hidden instead, so the window and its loaded
+        /// order live for the whole application run.
         /// </summary>
         private void ShortcutForm_FormClosing(object sender, FormClosingEventArgs e)
         {
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void InitializeComponent()

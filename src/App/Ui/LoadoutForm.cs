@@ -63,8 +63,8 @@ namespace App.Ui
         }
 
         /// <summary>
-        /// Closing is cancelled and the form only hidden, so the same instance and its controls are
-        /// reused on the next show.
+        /// A user's close is cancelled and the form only hidden, so the same instance and its
+        /// controls are reused on the next show.
         /// </summary>
         private void setc_Close(object sender, FormClosingEventArgs e)
         {
@@ -80,7 +80,7 @@ namespace App.Ui
             item.Item = null;
             OverlayForm.GetSettingsForm().Candidates.Refresh();
             this.Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void button1_Click(object sender, EventArgs e)

@@ -452,8 +452,8 @@ namespace App.Ui
         private void Form_End(object sender, FormClosingEventArgs e)
         {
             EndGame();
-            // Closing is cancelled so the form is only hidden and can be reused for the next game.
-            e.Cancel = true;
+            // A user's close is cancelled so the form is only hidden and can be reused for the next game.
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void SoundStop(object sender, EventArgs e)

@@ -88,9 +88,9 @@ namespace App.Ui
 
             private void OnFormClosing(object sender, FormClosingEventArgs e)
             {
-                // Cancelling and hiding keeps the instance and its controls alive for the next
-                // show.
-                this.Visible = false; e.Cancel = true;
+                // Cancelling a user's close and hiding keeps the instance and its controls alive for
+                // the next show.
+                this.Visible = false; e.Cancel = e.CloseReason == CloseReason.UserClosing;
             }
 
             private void OnInputKeyPress(object sender, KeyPressEventArgs e)

@@ -104,7 +104,7 @@ namespace App.Ui
         private void OnFormClosing(object sender, FormClosingEventArgs e)
         {
             Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         protected override void Dispose(bool disposing)

@@ -93,9 +93,9 @@ namespace App.Ui
                 { StringTable.GetValueKey(), StringTable.GetString161() }
             };
             OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(message));
-            // Cancelling the close keeps the form alive and only hides it, so the same instance
-            // can be shown again.
-            Visible = false; e.Cancel = true;
+            // Cancelling a user's close keeps the form alive and only hides it, so the same
+            // instance can be shown again.
+            Visible = false; e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void HandleApplyClick(object sender, EventArgs e)
