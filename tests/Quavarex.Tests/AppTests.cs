@@ -204,6 +204,14 @@ namespace Quavarex.Tests
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.GetString498(), StringTable.GetString428(), 8, StringTable.GetString499(), "after the word"));
             program.WaitFor(() => program.Form.chatLog.Text.Contains("after the word"));
             Assert.DoesNotContain("zzblocked", program.OnUi(() => program.Form.chatLog.Text));
+
+            // Without the first list's file the window still shows the second list, which its next
+            // save would otherwise empty.
+            program.OnUi(() => lists.Close());
+            System.IO.File.Delete(StringTable.GetString259());
+            program.ClickToolbar(9);
+            lists = program.WaitForForm<App.Ui.ConfigForm>();
+            Assert.Equal("zzblocked", program.OnUi(() => Field<TextBox>(lists, "secondTextBox").Text));
             program.OnUi(() =>
             {
                 Field<TextBox>(lists, "secondTextBox").Text = "";
@@ -408,8 +416,9 @@ namespace Quavarex.Tests
         [Fact]
         public void OutfitEditorTakesAnItemAndGivesItBackOnClose()
         {
-            // At level 2 of work 4 the job menu offers the outfit editor.
-            SendInventory(new { id = "i5", num = 5, name = "coat", cnt = 1 });
+            // At level 2 of work 4 the job menu offers the outfit editor. The coat's details name
+            // none of its parts.
+            SendInventory(new { id = "i5", num = 5, name = "coat", cnt = 1, detail = "{}" });
             var menu = StartJob(4, 2);
             program.OnUi(() => Field<Button>(menu, "battleButton").PerformClick());
             var editor = program.WaitForForm<App.Ui.LoadoutForm>();

@@ -460,6 +460,12 @@ namespace Quavarex.Tests
             BoardClick(HoverOn(43), MouseButtons.Right);
             program.Receive(Pair("cmd", "wayPlayerInfo"), Pair("no", "43"));
 
+            // An avatar that leaves while the mouse rests on it is not asked for.
+            Point resting = HoverOn(43);
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.RemoveObjectType(), StringTable.GetString428(), 43, StringTable.DelayKey(), 0));
+            program.WaitFor(() => !OverlayForm.GameObjectMap().ContainsKey(43));
+            BoardClick(resting, MouseButtons.Right);
+
             // Moved by the server, the avatar is hit at its new cell once the frame loop has placed it there.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.GetString500(), StringTable.GetString428(), 42, StringTable.GetString435(), 4, StringTable.GetString436(), 6));
             program.WaitFor(() => OverlayForm.GameObjectMap()[42].OX == 4);
@@ -484,6 +490,14 @@ namespace Quavarex.Tests
             string move = program.Receive(Pair(StringTable.GetString426(), StringTable.GetString500()), Pair(StringTable.GetString428(), "51"));
             Assert.Contains(Pair(StringTable.GetString435(), "4"), move);
             Assert.Contains(Pair(StringTable.GetString436(), "2"), move);
+
+            // The server may take the character away while it is carried: the mouse goes on moving.
+            start = HoverOn(51, 32);
+            program.OnUi(() => Raise(Form.canvas, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, start.X, start.Y, 0)));
+            program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.RemoveObjectType(), StringTable.GetString428(), 51, StringTable.DelayKey(), 0));
+            program.WaitFor(() => !OverlayForm.GameObjectMap().ContainsKey(51));
+            program.OnUi(() => Raise(Form.canvas, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, end.X, end.Y, 0)));
+            program.OnUi(() => Raise(Form.canvas, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, end.X, end.Y, 0)));
         }
 
         [Fact]
