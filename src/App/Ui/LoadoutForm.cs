@@ -63,8 +63,8 @@ namespace App.Ui
         }
 
         /// <summary>
-        /// Closing is cancelled and the form only hidden, so the same instance and its controls are
-        /// reused on the next show.
+        /// A user's close is cancelled and the form only hidden, so the same instance and its
+        /// controls are reused on the next show.
         /// </summary>
         private void setc_Close(object sender, FormClosingEventArgs e)
         {
@@ -80,7 +80,7 @@ namespace App.Ui
             item.Item = null;
             OverlayForm.GetSettingsForm().Candidates.Refresh();
             this.Visible = false;
-            e.Cancel = true;
+            e.Cancel = e.CloseReason == CloseReason.UserClosing;
         }
 
         private void button1_Click(object sender, EventArgs e)
@@ -107,9 +107,9 @@ namespace App.Ui
 
             json_Str = System.Text.Json.JsonSerializer.Serialize(jsonObj);
 
-            // This assumes a slot item is present; with item.Item null this line throws before
-            // Close runs.
-            GameActions.dbj(item.Item.num, json_Str);
+            // The loadout is saved only when a slot item is present; the form closes either way.
+            if (item.Item != null)
+                GameActions.dbj(item.Item.num, json_Str);
             Close();
         }
 
