@@ -1086,7 +1086,7 @@ namespace Overlay
         public int SourceTop;
         public int SourceRight;
         public int SourceBottom;
-        // The tint a layer is drawn with (OverlayForm.12.cs writes red, green and blue to
+        // The tint a layer is drawn with (OverlayForm.SpriteQueueAndAudio.cs writes red, green and blue to
         // SourceTop, SourceRight and SourceBottom); the board's sprite key reads them by these names.
         public int Red => SourceTop;
         public int Green => SourceRight;

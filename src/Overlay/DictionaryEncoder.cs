@@ -64,7 +64,7 @@ namespace Overlay
     }
 
     /// <summary>
-    /// The names the item drop and its hover preview (OverlayFormA.cs) call DictionaryEncoder's
+    /// The names the item drop and its hover preview (OverlayForm.ItemDrop.cs) call DictionaryEncoder's
     /// members by.
     /// </summary>
     public static class ActionMenuBuilder

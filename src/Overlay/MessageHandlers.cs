@@ -256,7 +256,7 @@ namespace Overlay {
         }
 
         /// <summary>
-        /// Moves an object to a cell, in the form the client sends a move in (OverlayForm.4's
+        /// Moves an object to a cell, in the form the client sends a move in (OverlayForm.EventHandlers's
         /// board drop): number, column, row.
         /// </summary>
         private static async Task MoveObjectAsync(JsonElement element) {

@@ -739,7 +739,7 @@ namespace Overlay
             }
 
             // The object is passed to TryRemoveAsync only after at least one layer was processed.
-            // TryRemoveAsync's state machine is lost (OverlayFormA.cs, under LOST_PARTS); its work is
+            // TryRemoveAsync's state machine is lost (OverlayForm.ItemDrop.cs, under LOST_PARTS); its work is
             // QueueObjectSpritesAsync's, the one body of its shape (a GameObject in, a Task<bool> out),
             // which nothing in the first commit called.
             await QueueObjectSpritesAsync(gameObject);

@@ -272,7 +272,7 @@ public partial class OverlayForm : Form
     }
 #endif
 
-#if LOST_PARTS // its state machine is lost; its caller (OverlayForm.11.cs) runs QueueObjectSpritesAsync (README, "Parts left out").
+#if LOST_PARTS // its state machine is lost; its caller (OverlayForm.ObjectAnimation.cs) runs QueueObjectSpritesAsync (README, "Parts left out").
     [AsyncStateMachine(typeof(RemoveRequestState))]
     public Task<bool> TryRemoveAsync(GameObject gameObject)
     {
