@@ -4,7 +4,7 @@ using App.Common;
 namespace Dialogs
 {
     /// <summary>
-    /// The shop tab (LeaderboardView.2.cs) reads the profile, its rules and entries and the items
+    /// The shop tab (LeaderboardView.Tabs.cs) reads the profile, its rules and entries and the items
     /// with call syntax (Profile.Tier(), it.Name()), while LeaderboardView.cs fills the same members
     /// as properties (loaded.Tier = ...). A type cannot hold a property and a method of one name, so
     /// each read of that form is an extension method returning the property.

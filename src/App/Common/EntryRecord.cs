@@ -40,7 +40,7 @@ namespace App.Common
         public int Streak { get => streak; set => streak = value; }
         public string Note { get => note; set => note = value; }
 
-        // The entry card's details (LeaderboardView.2.cs) read the entry by these names.
+        // The entry card's details (LeaderboardView.Tabs.cs) read the entry by these names.
         public string Name() => Title;
         public long StartValue() => Previous;
         public long Value() => Latest;

@@ -446,7 +446,7 @@ namespace Dialogs
             /// </summary>
             public bool HasTierLimit => Tier == 1 || Tier == 2;
 
-            // The shop tab (LeaderboardView.2.cs) reads the title and the margin by these names.
+            // The shop tab (LeaderboardView.Tabs.cs) reads the title and the margin by these names.
             public string Name() => Title;
             public int Points() => Margin;
         }
