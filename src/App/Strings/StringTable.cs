@@ -1,6 +1,6 @@
 namespace App.Strings
 {
-	// The accessors the code calls beside the 44 of AppSettingsDialog.xeto.cs, in their pattern. The
+	// The accessors the code calls beside the 44 of StringTable.KnownEntries.cs, in their pattern. The
 	// table's data is not in the project, so offsets and lengths are not known (0); accessors whose
 	// index the code does not show are numbered on from 3510. DecodeString decodes nothing: it returns
 	// an opaque placeholder that names the entry.
