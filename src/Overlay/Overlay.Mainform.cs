@@ -257,7 +257,7 @@ public partial class OverlayForm : Form
     public static bool PauseOnFocus;
     public bool extraOptionEnabled;
 
-    // Other names that first-commit lines give the fields above and a few others of this window
+    // Other names that the code gives the fields above and a few others of this window
     // (LoadSettings, the board's mouse handling, the message handlers); each stands for the field
     // it returns.
     private static bool settingFlag2 { get => reopenAfterEnd; set => reopenAfterEnd = value; }

@@ -740,8 +740,7 @@ namespace Overlay
 
             // The object is passed to TryRemoveAsync only after at least one layer was processed.
             // TryRemoveAsync's state machine is lost (OverlayFormA.cs, under LOST_PARTS); its work is
-            // QueueObjectSpritesAsync's, the one body of its shape (a GameObject in, a Task<bool> out),
-            // which nothing in the first commit called.
+            // QueueObjectSpritesAsync's, the one body of its shape (a GameObject in, a Task<bool> out).
             await QueueObjectSpritesAsync(gameObject);
         }
 

@@ -111,7 +111,7 @@ namespace Quavarex.Tests
             });
             program.WaitFor(() => options.IsDisposed);
 
-            // The values are in the settings file (issue 3: written through WritePrivateProfileString,
+            // The values are in the settings file (written through WritePrivateProfileString,
             // read back through GetPrivateProfileString by the main window's LoadSettings).
             Assert.Equal("RoundTripFont", ReadSetting(OverlayForm.ResolveConfigDirectory(), StringTable.GetString365()));
             Assert.Equal("RoundTripFont", program.OnUi(() => program.Form.FontFamily));
