@@ -85,7 +85,7 @@ public class ScrollOverlay : Control
     {
         try
         {
-            ShowScrollBar(_target.Handle, 3, show: false);
+            ShowScrollBar(_target.Handle, SB_BOTH, show: false);
         }
         catch
         {
@@ -153,9 +153,9 @@ public class ScrollOverlay : Control
         ScrollInfo scrollInfo = new ScrollInfo
         {
             cbSize = Marshal.SizeOf<ScrollInfo>(),
-            fMask = 23
+            fMask = SIF_ALL
         };
-        if (!GetScrollInfo(_target.Handle, 1, ref scrollInfo))
+        if (!GetScrollInfo(_target.Handle, SB_VERT, ref scrollInfo))
         {
             return false;
         }
@@ -214,8 +214,8 @@ public class ScrollOverlay : Control
         {
             // A click above the thumb sends SB_PAGEUP (2), below it SB_PAGEDOWN (3), as WM_VSCROLL
             // (277).
-            int wParam = ((e.Y < num7) ? 2 : 3);
-            SendMessage(_target.Handle, 277, wParam, IntPtr.Zero);
+            int wParam = ((e.Y < num7) ? SB_PAGEUP : SB_PAGEDOWN);
+            SendMessage(_target.Handle, WM_VSCROLL, wParam, IntPtr.Zero);
         }
 
         base.OnMouseDown(e);
@@ -249,8 +249,8 @@ public class ScrollOverlay : Control
             // SB_THUMBTRACK (5) in the low word and the position in the high word. Only the low 16
             // bits of the position fit in that word.
             _dragPosition = num8;
-            int wParam = 5 | (num8 << 16);
-            SendMessage(_target.Handle, 277, wParam, IntPtr.Zero);
+            int wParam = SB_THUMBTRACK | (num8 << 16);
+            SendMessage(_target.Handle, WM_VSCROLL, wParam, IntPtr.Zero);
             Invalidate();
         }
 
@@ -264,7 +264,7 @@ public class ScrollOverlay : Control
             _dragging = false;
             base.Capture = false;
             // SB_THUMBPOSITION (4) ends the drag so the target commits the position.
-            SendMessage(_target.Handle, 277, 4 | (_dragPosition << 16), IntPtr.Zero);
+            SendMessage(_target.Handle, WM_VSCROLL, SB_THUMBPOSITION | (_dragPosition << 16), IntPtr.Zero);
             Invalidate();
         }
 
