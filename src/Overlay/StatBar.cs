@@ -135,7 +135,7 @@ public class StatBar : Control
         if (_animationTimer == null)
         {
             _animationTimer = new System.Windows.Forms.Timer();
-            _animationTimer.Interval = 16;
+            _animationTimer.Interval = FrameInterval;
             _animationTimer.Tick += OnAnimationTick;
         }
 
@@ -153,7 +153,7 @@ public class StatBar : Control
         float num2 = (float)_percent - _displayPercent;
         if (Math.Abs(num2) > 0.05f)
         {
-            _displayPercent += num2 * 0.18f;
+            _displayPercent += num2 * EaseFactor;
             num = true;
         }
         else
@@ -164,7 +164,7 @@ public class StatBar : Control
         float num3 = (float)_value - _displayValue;
         if (Math.Abs(num3) > 0.05f)
         {
-            _displayValue += num3 * 0.18f;
+            _displayValue += num3 * EaseFactor;
             num = true;
         }
         else
@@ -175,13 +175,13 @@ public class StatBar : Control
         // The flash fades by 0.045 per frame, about 22 frames (roughly 0.36 s) from 1 to 0.
         if (_percentFlash > 0f)
         {
-            _percentFlash = Math.Max(0f, _percentFlash - 0.045f);
+            _percentFlash = Math.Max(0f, _percentFlash - FlashDecay);
             num = true;
         }
 
         if (_valueFlash > 0f)
         {
-            _valueFlash = Math.Max(0f, _valueFlash - 0.045f);
+            _valueFlash = Math.Max(0f, _valueFlash - FlashDecay);
             num = true;
         }
 

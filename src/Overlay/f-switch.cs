@@ -326,13 +326,13 @@ public class ShimmerBar : UserControl
     public ShimmerBar()
     {
         base.SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.ResizeRedraw | ControlStyles.UserPaint, value: true);
-        base.Height = 46;
+        base.Height = BarHeight;
         base.Dock = DockStyle.Bottom;
         base.DoubleBuffered = true;
         // Equal minimum and maximum heights pin the height. A width of 0 leaves width
         // unconstrained for docking.
-        base.MinimumSize = new Size(0, 46);
-        base.MaximumSize = new Size(0, 46);
+        base.MinimumSize = new Size(0, BarHeight);
+        base.MaximumSize = new Size(0, BarHeight);
         base.MouseMove += OnBarMouseMove;
         base.MouseDown += OnBarMouseDown;
         base.MouseUp += OnBarMouseUp;
@@ -368,7 +368,7 @@ public class ShimmerBar : UserControl
     protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
     {
         // Width may change so docking works, but the height stays locked to 46.
-        height = 46;
+        height = BarHeight;
         // Marking height as specified makes the forced 46 apply even when the caller only set
         // location or width.
         specified |= BoundsSpecified.Height;
@@ -388,7 +388,7 @@ public class ShimmerBar : UserControl
             int parentHeight = base.Parent?.ClientSize.Height ?? newHeight;
             // Leaves room for this 46 px bar plus 100 px, but never below 80. A 600 px parent
             // gives 454. Without a parent, the limit is taken from the requested height itself.
-            int maxHeight = System.Math.Max(80, parentHeight - 46 - 100);
+            int maxHeight = System.Math.Max(80, parentHeight - BarHeight - 100);
             int minHeight = System.Math.Max(40, this.ResizeTarget.MinimumSize.Height);
             newHeight = System.Math.Clamp(newHeight, minHeight, maxHeight);
             // HeightChanged fires only on a real change, not on every mouse move.
@@ -401,7 +401,7 @@ public class ShimmerBar : UserControl
         }
         else
         {
-            this.Cursor = ((a.Y < 4) ? Cursors.HSplit : Cursors.Default);
+            this.Cursor = ((a.Y < GripHeight) ? Cursors.HSplit : Cursors.Default);
         }
     }
 
@@ -413,7 +413,7 @@ public class ShimmerBar : UserControl
         }
         // A press on the grip starts a resize only when a target is set. Otherwise the press
         // counts as a click on the bar.
-        if (a.Y < 4 && this.ResizeTarget is not null)
+        if (a.Y < GripHeight && this.ResizeTarget is not null)
         {
             this.isResizing = true;
             this.resizeStartY = Cursor.Position.Y;
