@@ -253,9 +253,9 @@ namespace Dialogs
             TextRenderer.DrawText(b.Graphics, text, b.Font, layoutRectangle, color, TextFormatFlags.VerticalCenter | TextFormatFlags.NoPadding);
             // The star position must match the hit box computed in OnListMouseDown, or clicks will
             // miss the drawn star.
-            int num3 = b.Bounds.Right - 14 - 8;
-            int num4 = b.Bounds.Y + (b.Bounds.Height - 14) / 2;
-            DrawStar(b.Graphics, num3, num4, 14, flag2);
+            int num3 = b.Bounds.Right - StarSize - StarMargin;
+            int num4 = b.Bounds.Y + (b.Bounds.Height - StarSize) / 2;
+            DrawStar(b.Graphics, num3, num4, StarSize, flag2);
             using (Pen pen = new Pen(Color.FromArgb(60, 60, 60)))
             {
                 b.Graphics.DrawLine(pen, b.Bounds.X, b.Bounds.Bottom - 1, b.Bounds.Right, b.Bounds.Bottom - 1);
@@ -305,8 +305,8 @@ namespace Dialogs
             if (phrase != null)
             {
                 Rectangle itemRectangle = PhraseList.GetItemRectangle(num);
-                int num2 = itemRectangle.Right - 14 - 8;
-                int num3 = itemRectangle.Y + (itemRectangle.Height - 14) / 2;
+                int num2 = itemRectangle.Right - StarSize - StarMargin;
+                int num3 = itemRectangle.Y + (itemRectangle.Height - StarSize) / 2;
                 // The hit box is the 14px star plus 2px on each side (18x18), which makes it
                 // easier to hit.
                 Rectangle rectangle = new Rectangle(num2 - 2, num3 - 2, 18, 18);
