@@ -654,8 +654,8 @@ namespace Overlay
                 byte[] data = new byte[(long)fileStream.Length];
                 fileStream.ReadExactly(data);
                 uint offset = 0u;
-                string signature = ByteReader.ReadLatin1String(data, offset, 14u);
-                offset += 14u;
+                string signature = ByteReader.ReadLatin1String(data, offset, SignatureSize);
+                offset += SignatureSize;
                 if (signature != StringTable.GetString43())
                 {
                     throw new System.Exception();
