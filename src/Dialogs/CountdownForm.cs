@@ -271,7 +271,7 @@ namespace Dialogs
                 if (IsDisposed || !IsHandleCreated || !UiTimer.Enabled)
                     return;
 
-                BeginInvoke((System.Delegate)new System.Windows.Forms.MethodInvoker(InvokeTick));
+                BeginInvoke(new System.Windows.Forms.MethodInvoker(InvokeTick));
             }
             catch
             {
@@ -304,7 +304,7 @@ namespace Dialogs
             internal void HandleRevealTimerTick(object s2, System.EventArgs a)
             {
                 revealTimer.Stop();
-                ((System.ComponentModel.Component)revealTimer).Dispose();
+                revealTimer.Dispose();
                 try
                 {
                     // The button is not shown again while the overlay is paused or if it was

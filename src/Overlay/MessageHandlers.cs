@@ -358,7 +358,7 @@ namespace Overlay {
             // Any value other than the expected one, including the default read when the key is
             // absent, restores the overlay.
             if (port.ToString() != StringTable.GetString158()) {
-                ((Control)OverlayForm.Instance()).BeginInvoke(new MethodInvoker(ActionCache.Instance.RestoreIfMinimized));
+                OverlayForm.Instance().BeginInvoke(new MethodInvoker(ActionCache.Instance.RestoreIfMinimized));
             }
         }
 

@@ -570,7 +570,7 @@ namespace Overlay {
             try {
                 // Pinning ends on a later message-loop pass, after this call has returned. If
                 // posting fails, pinning is cleared at once so the window does not stay locked.
-                BeginInvoke((Delegate)new System.Windows.Forms.MethodInvoker(EndDrag));
+                BeginInvoke(new System.Windows.Forms.MethodInvoker(EndDrag));
             } catch {
                 isDragging = false;
             }
@@ -790,7 +790,7 @@ namespace Overlay {
                 return;
             }
 
-            BeginInvoke((Delegate)new System.Windows.Forms.MethodInvoker(dispatch.ShowPanel));
+            BeginInvoke(new System.Windows.Forms.MethodInvoker(dispatch.ShowPanel));
         } catch {
         }
     }
@@ -846,7 +846,7 @@ namespace Overlay {
             keyboardHook = null;
             try {
                 if (tip.InvokeRequired) {
-                    tip.BeginInvoke((Delegate)new System.Windows.Forms.MethodInvoker(() => tip.Dispose()));
+                    tip.BeginInvoke(new System.Windows.Forms.MethodInvoker(() => tip.Dispose()));
                 } else {
                     tip.Dispose();
                 }
