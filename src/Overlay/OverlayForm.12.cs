@@ -102,7 +102,7 @@ if(tcpClient!=null&&tcpClient.Connected&&tcpStream!=null&&tcpStream.CanWrite)
 public async Task PlayEffectAsync(string fileName){WaveStopRelease handler=new WaveStopRelease();handler.Owner=this;if(string.IsNullOrEmpty(fileName))return;if(SettingBuffer4.ToString()!=StringTable.GetString158())
 {string path=Path.GetFullPath(Path.Combine(StringTable.GetString1837(),StringTable.GetString1838(),fileName+StringTable.GetString1839()));if(!File.Exists(path))return;if(SettingBuffer6.ToString()==StringTable.GetString159())
 {try{new System.Media.SoundPlayer(path).Play();}catch(Exception ex){Console.WriteLine(StringTable.GetString1840()+ex.Message);}return;}handler.Player=null;handler.Stream=null;try
-{WaveChannel32 channel=new WaveChannel32((WaveStream)OpenAudioReader(path)){Volume=float.Parse(SettingBuffer5.ToString())*0.01f,PadWithZeroes=false};handler.Stream=channel;handler.Player=new DirectSoundOut();handler.Player.PlaybackStopped+=handler.OnPlayerStopped;handler.Player.Init(handler.Stream);lock(playersLock)
+{WaveChannel32 channel=new WaveChannel32(OpenAudioReader(path)){Volume=float.Parse(SettingBuffer5.ToString())*0.01f,PadWithZeroes=false};handler.Stream=channel;handler.Player=new DirectSoundOut();handler.Player.PlaybackStopped+=handler.OnPlayerStopped;handler.Player.Init(handler.Stream);lock(playersLock)
 {activePlayers.Add(handler.Player);}handler.Player.Play();}catch(Exception ex)
 {MessageDialog.ShowMessage(StringTable.GetString1841()+ex.Message,StringTable.GetString529());handler.Stream?.Dispose();handler.Player?.Dispose();}}}
 /// <summary>
@@ -117,7 +117,7 @@ PlayFileAsync(path);}
 public async Task PlayFileAsync(string fullPath){WaveStopHandler handler=new WaveStopHandler();handler.Owner=this;if(SettingBuffer1.ToString()!=StringTable.GetString158())
 {string path=Path.GetFullPath(fullPath);if(!File.Exists(path))return;Uri uri=new Uri(path);if(SettingBuffer3.ToString()==StringTable.GetString159())
 {new System.Media.SoundPlayer(uri.AbsoluteUri).Play();}else{handler.Player=null;handler.Stream=null;try
-{WaveChannel32 channel=new WaveChannel32((WaveStream)OpenAudioReader(path)){Volume=float.Parse(SettingBuffer2.ToString())*0.01f,PadWithZeroes=false};handler.Stream=channel;handler.Player=new DirectSoundOut();handler.Player.PlaybackStopped+=handler.OnStopped;handler.Player.Init(handler.Stream);lock(playersLock)
+{WaveChannel32 channel=new WaveChannel32(OpenAudioReader(path)){Volume=float.Parse(SettingBuffer2.ToString())*0.01f,PadWithZeroes=false};handler.Stream=channel;handler.Player=new DirectSoundOut();handler.Player.PlaybackStopped+=handler.OnStopped;handler.Player.Init(handler.Stream);lock(playersLock)
 {activePlayers.Add(handler.Player);}handler.Player.Play();}catch(Exception ex)
 {MessageDialog.ShowMessage(StringTable.GetString1841()+ex.Message,StringTable.GetString529());handler.Stream?.Dispose();handler.Player?.Dispose();}}}}
 /// <summary>

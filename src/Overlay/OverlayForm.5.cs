@@ -278,8 +278,8 @@ namespace Overlay
             dragY = camTop;
 
             // ------ 玩家摄像机居中控制 ------
-            float posLeft = ((System.Windows.Forms.Control)canvas).Width / 2.0f;
-            float posTop = ((System.Windows.Forms.Control)canvas).Height / 2.0f;
+            float posLeft = canvas.Width / 2.0f;
+            float posTop = canvas.Height / 2.0f;
 
             // Player centring applies only when zoomed in. At scale 1 or below, the zoom pivot
             // stays at the canvas centre.
@@ -545,8 +545,8 @@ namespace Overlay
                 // 复用已缓存的黑色画刷，避免每帧创建
                 if (maskBrush == null)
                     maskBrush = RenderTarget.CreateSolidColorBrush(new Vortice.Mathematics.Color4(0f, 0f, 0f, 1f));
-                int vw = ((System.Windows.Forms.Control)canvas).Width;
-                int vh = ((System.Windows.Forms.Control)canvas).Height;
+                int vw = canvas.Width;
+                int vh = canvas.Height;
                 // 左侧
                 var bar = new Vortice.Mathematics.Rect(0, 0, 64, vh);
                 RenderTarget.FillRectangle(ref bar, maskBrush);
@@ -816,7 +816,7 @@ namespace Overlay
                             // D2DERR_RECREATE_TARGET → 必须完整重建
                             ReleaseResources();
                             // 强制重置为当前实际客户区尺寸
-                            try { this.SetPendingSize(((System.Windows.Forms.Control)canvas).Width, ((System.Windows.Forms.Control)canvas).Height); } catch { }
+                            try { this.SetPendingSize(canvas.Width, canvas.Height); } catch { }
                             Logger.Log(StringTable.GetString641(), ex, MapName + StringTable.GetString642());
                             bannerAlpha = 0;
                         }
@@ -836,7 +836,7 @@ namespace Overlay
                         {
                             ReleaseResources();
                             // 强制重置为实际客户区尺寸
-                            try { this.SetPendingSize(((System.Windows.Forms.Control)canvas).Width, ((System.Windows.Forms.Control)canvas).Height); } catch { }
+                            try { this.SetPendingSize(canvas.Width, canvas.Height); } catch { }
                             try { Logger.Log(StringTable.GetString641(), ex, MapName + StringTable.GetString646() + bannerAlpha); } catch { }
                             bannerAlpha = 0;
                         }

@@ -311,8 +311,8 @@ namespace Overlay
 					float num12 = (float)(item.GetHeight() * 32) + item.GetData().BoundBottom + item.GetPixelY();
 					float num13 = (0f - OffsetX) / GetEffectiveScale();
 					float num14 = (0f - OffsetY) / GetEffectiveScale();
-					float num15 = ((Control)canvas).Width - OffsetX;
-					float num16 = ((Control)canvas).Height - OffsetY;
+					float num15 = canvas.Width - OffsetX;
+					float num16 = canvas.Height - OffsetY;
 					float num17 = num15 / GetEffectiveScale();
 					float num18 = num16 / GetEffectiveScale();
 					// Sprites are culled against the visible area after dividing by scale, with a
@@ -338,7 +338,7 @@ namespace Overlay
 					{
 						num19 = 0.3f;
 					}
-					else if ((item.GetOwner() == null) && (((uint)item.GetData().Id & 4u) == 4u))
+					else if ((item.GetOwner() == null) && ((item.GetData().Id & 4u) == 4u))
 					{
 						num19 = 0.9f;
 					}
@@ -566,7 +566,7 @@ namespace Overlay
 					cacheTarget = RenderTarget.CreateCompatibleRenderTarget(new global::Vortice.Mathematics.Size(num3, num4), default(global::Vortice.Mathematics.SizeI?), new global::Vortice.DCommon.PixelFormat((global::Vortice.DXGI.Format)87, (global::Vortice.DCommon.AlphaMode)1), (global::Vortice.Direct2D1.CompatibleRenderTargetOptions)0);
 					try
 					{
-						((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget).SetDpi(96f, 96f);
+						cacheTarget.SetDpi(96f, 96f);
 					}
 					catch
 					{
@@ -586,13 +586,13 @@ namespace Overlay
 					}
 					bool flag3 = true;
 					errorCount = 0;
-					((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget).BeginDraw();
+					cacheTarget.BeginDraw();
 					try
 					{
 						try
 						{
-							((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget).Clear(new global::Vortice.Mathematics.Color4((global::System.Numerics.Vector4)new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget, 1, ref drawArgs);
+							cacheTarget.Clear(new global::Vortice.Mathematics.Color4(new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
+							cca(cacheTarget, 1, ref drawArgs);
 						}
 						catch
 						{
@@ -603,7 +603,7 @@ namespace Overlay
 					{
 						try
 						{
-							((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget).EndDraw();
+							cacheTarget.EndDraw();
 						}
 						catch
 						{
@@ -647,7 +647,7 @@ namespace Overlay
 						overlayTarget = RenderTarget.CreateCompatibleRenderTarget(new global::Vortice.Mathematics.Size(num3, num4), default(global::Vortice.Mathematics.SizeI?), new global::Vortice.DCommon.PixelFormat((global::Vortice.DXGI.Format)87, (global::Vortice.DCommon.AlphaMode)1), (global::Vortice.Direct2D1.CompatibleRenderTargetOptions)0);
 						try
 						{
-							((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget).SetDpi(96f, 96f);
+							overlayTarget.SetDpi(96f, 96f);
 						}
 						catch
 						{
@@ -656,13 +656,13 @@ namespace Overlay
 						overlayWidth = num3;
 						overlayHeight = num4;
 					}
-					((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget).BeginDraw();
+					overlayTarget.BeginDraw();
 					try
 					{
 						try
 						{
-							((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget).Clear(new global::Vortice.Mathematics.Color4((global::System.Numerics.Vector4)new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget, 2, ref drawArgs);
+							overlayTarget.Clear(new global::Vortice.Mathematics.Color4(new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
+							cca(overlayTarget, 2, ref drawArgs);
 						}
 						catch
 						{
@@ -672,7 +672,7 @@ namespace Overlay
 					{
 						try
 						{
-							((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget).EndDraw();
+							overlayTarget.EndDraw();
 						}
 						catch
 						{

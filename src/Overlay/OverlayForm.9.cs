@@ -474,7 +474,7 @@ namespace Overlay
                         brush.Color = ToColor4(c[0], c[1], c[2], (byte)(190f * emph));
                         RenderTarget.FillEllipse(new Ellipse(new System.Numerics.Vector2(ox, 4f), 7f, 7f), brush);
 
-                        brush.Color = ToColor4(c[0], c[1], c[2], (byte)(trailA));
+                        brush.Color = ToColor4(c[0], c[1], c[2], trailA);
                         RenderTarget.FillEllipse(new Ellipse(new System.Numerics.Vector2(by, burstY),
                                         22f + 36f * flash, 11f), brush);
                     }

@@ -691,7 +691,7 @@ public partial class OverlayForm : Form
             }
 
             LayoutStore.Restore(this);
-            RestoreWindow((Form)GetHelpForm());
+            RestoreWindow(GetHelpForm());
             StopBounce();
             ResetBadge();
         }
