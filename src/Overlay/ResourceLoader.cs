@@ -130,7 +130,7 @@ namespace Overlay
             {
                 TileGrid result = null;
                 using System.IO.FileStream fileStream = System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-                byte[] data = new byte[(long)fileStream.Length];
+                byte[] data = new byte[fileStream.Length];
                 fileStream.ReadExactly(data);
                 fileStream.Close();
                 uint offset = 0u;
@@ -220,13 +220,13 @@ namespace Overlay
                         offset++;
                         // The tile index is 11 bits: the low 7 bits of byte 1 above the high
                         // nibble of byte 0. For bytes 0x50 and 0x03 it is (3<<4)+5 = 53.
-                        uint tileIndex = ((uint)(cell[1] & 0x7F) << 4) + (uint)((int)(cell[0] & 0xF0) >> 4);
+                        uint tileIndex = ((uint)(cell[1] & 0x7F) << 4) + (uint)((cell[0] & 0xF0) >> 4);
                         uint extraFlags = (uint)(cell[7] >> 1);
                         // The object index is 10 bits: byte 3 above the top two bits of byte 2.
-                        uint objectIndex = ((uint)(cell[3] & 0xFF) << 2) + (uint)((int)(cell[2] & 0xC0) >> 6);
+                        uint objectIndex = ((uint)(cell[3] & 0xFF) << 2) + (uint)((cell[2] & 0xC0) >> 6);
                         // The variant is 7 bits: the low 6 bits of byte 2 above the top bit of
                         // byte 1.
-                        uint tileVariant = ((uint)(cell[2] & 0x3F) << 1) + (uint)((int)(cell[1] & 0x80) >> 7);
+                        uint tileVariant = ((uint)(cell[2] & 0x3F) << 1) + (uint)((cell[1] & 0x80) >> 7);
                         uint attribute = cell[6];
                         // Byte 4 divided by 8 keeps its top 5 bits, 0..31.
                         uint layerValue = (uint)(cell[4] / 8);
@@ -651,7 +651,7 @@ namespace Overlay
             try
             {
                 using System.IO.FileStream fileStream = System.IO.File.Open(path, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read);
-                byte[] data = new byte[(long)fileStream.Length];
+                byte[] data = new byte[fileStream.Length];
                 fileStream.ReadExactly(data);
                 uint offset = 0u;
                 string signature = ByteReader.ReadLatin1String(data, offset, SignatureSize);
@@ -955,7 +955,7 @@ namespace Overlay
         {
             SpriteSheet sheet = new SpriteSheet();
             FileStream fileStream = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            byte[] data = new byte[(long)fileStream.Length];
+            byte[] data = new byte[fileStream.Length];
             fileStream.ReadExactly(data);
             fileStream.Close();
             uint offset = 0u;
