@@ -51,8 +51,7 @@ namespace App.Common
             if (state.TryGetValue(btn, out _))
                 return;
             HoverState st = new HoverState();
-            System.Runtime.CompilerServices.ConditionalWeakTable<Button, HoverState> ConditionalWeakTable = state;
-            ConditionalWeakTable.Add(btn, st);
+            state.Add(btn, st);
 
             btn.MouseDown += delegate (object s, MouseEventArgs e)
             {
