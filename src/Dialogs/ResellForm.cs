@@ -45,7 +45,7 @@ namespace Dialogs
         [StringTable.lzm()] = StringTable.kkg()
             };
 
-            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(message));
+            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(message));
             this.Visible = false;
         }
 
@@ -127,7 +127,7 @@ namespace Dialogs
         [StringTable.lzm()] = StringTable.kkg()
             };
 
-            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(message));
+            OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(message));
             OverlayForm.GetSettingsForm().Candidates.Refresh();
             this.Visible = false;
             // Without this the form would be disposed and later calls to show it or read its slots

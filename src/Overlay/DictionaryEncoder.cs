@@ -15,12 +15,6 @@ namespace Overlay
             return JsonSerializer.Serialize(a);
         }
 
-        /// <summary>Encode under the name most message handlers call it by.</summary>
-        public static string cyv(Dictionary<string, string> a)
-        {
-            return Encode(a);
-        }
-
         /// <summary>The walk request: target cell, current cell and the half-column flag.</summary>
         public static string Encode(int toX, int toY, int fromX, int fromY, int half)
         {

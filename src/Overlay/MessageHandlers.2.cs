@@ -84,7 +84,7 @@ namespace Overlay {
                         { StringTable.GetString426(), StringTable.lvu() },
                         { StringTable.lvv(), a.ToString().ToLower() }
                     };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(responseData));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(responseData));
             }
             internal void RefreshScreen() => OverlayForm.ShowOverlayPanel();
             internal void UpdateVisibleSection() {
@@ -294,7 +294,7 @@ namespace Overlay {
                             { StringTable.jsr(), RoomId },
                             { StringTable.lvv(), r.ToString().ToLower() }
                         };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(ai));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(ai));
             }
         }
 
@@ -585,7 +585,7 @@ namespace Overlay {
                             {
                                 { StringTable.GetString426(), StringTable.lwv() }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lww()) {
@@ -597,7 +597,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lwz() },
                                 { StringTable.lxa(), _i }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lxb()) {
@@ -611,7 +611,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxd() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                     else {
                         var response = new Dictionary<string, string>
@@ -619,7 +619,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxe() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
             }

@@ -197,7 +197,7 @@ namespace Overlay
                     { StringTable.GetString426(), StringTable.lto() },
                     { StringTable.kkl(), Value }
                 };
-                Owner.ValidateAsync(DictionaryEncoder.cyv(query));
+                Owner.ValidateAsync(DictionaryEncoder.Encode(query));
             }
         }
 
@@ -468,7 +468,7 @@ namespace Overlay
                             {
                                 { StringTable.GetString426(), StringTable.jzu() }
                             };
-                            ValidateAsync(DictionaryEncoder.cyv(query));
+                            ValidateAsync(DictionaryEncoder.Encode(query));
                         }
 
                         // With lastFrame 10, the count is pinned at 9. Max keeps it at 0 when
