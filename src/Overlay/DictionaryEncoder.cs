@@ -33,7 +33,7 @@ namespace Overlay
         /// The fields of <paramref name="a"/> sent as a message of type <paramref name="c"/>;
         /// without <paramref name="b"/> no type is added.
         /// </summary>
-        public static string cyv(Dictionary<string, string> a, bool b, string c)
+        public static string EncodeWithType(Dictionary<string, string> a, bool b, string c)
         {
             var message = new Dictionary<string, string>(a);
             if (b)
@@ -44,13 +44,13 @@ namespace Overlay
         }
 
         /// <summary>Whether <paramref name="a"/> has the property <paramref name="b"/>.</summary>
-        public static bool cyv(JsonElement a, string b)
+        public static bool HasProperty(JsonElement a, string b)
         {
             return a.TryGetProperty(b, out _);
         }
 
         /// <summary>The property as text: a JSON string as it is, any other value as its JSON.</summary>
-        public static string cyw(JsonElement a, string b)
+        public static string GetPropertyString(JsonElement a, string b)
         {
             JsonElement value = a.GetProperty(b);
             return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
@@ -65,8 +65,8 @@ namespace Overlay
     {
         public static string Serialize(Dictionary<string, string> a) => DictionaryEncoder.Encode(a);
 
-        public static bool HasProperty(JsonElement a, string b) => DictionaryEncoder.cyv(a, b);
+        public static bool HasProperty(JsonElement a, string b) => DictionaryEncoder.HasProperty(a, b);
 
-        public static string GetPropertyString(JsonElement a, string b) => DictionaryEncoder.cyw(a, b);
+        public static string GetPropertyString(JsonElement a, string b) => DictionaryEncoder.GetPropertyString(a, b);
     }
 }

@@ -828,20 +828,20 @@ public class GamePreviewControl : UserControl {
                 // A part counts as present when its key exists. The parsed value becomes both its
                 // frame variant and its stock. A parse failure skips the rest of that part but not
                 // the other parts.
-                if (DictionaryEncoder.cyv(root, StringTable.GetString114() + part + StringTable.GetString115())) {
+                if (DictionaryEncoder.HasProperty(root, StringTable.GetString114() + part + StringTable.GetString115())) {
                     itemPartCount++;
                     lastPart = part;
-                    CurrentObject.preorder[part] = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString114() + part + StringTable.GetString115()));
+                    CurrentObject.preorder[part] = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString114() + part + StringTable.GetString115()));
                     ItemStock[part] = CurrentObject.preorder[part];
                     itemParts.Add(part);
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString116() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].r = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString116() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString116() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].r = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString116() + part + StringTable.GetString115()));
                     }
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString117() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].g = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString117() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString117() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].g = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString117() + part + StringTable.GetString115()));
                     }
-                    if (DictionaryEncoder.cyv(root, StringTable.GetString118() + part + StringTable.GetString115())) {
-                        CurrentObject.itemColor[part].b = int.Parse(DictionaryEncoder.cyw(root, StringTable.GetString118() + part + StringTable.GetString115()));
+                    if (DictionaryEncoder.HasProperty(root, StringTable.GetString118() + part + StringTable.GetString115())) {
+                        CurrentObject.itemColor[part].b = int.Parse(DictionaryEncoder.GetPropertyString(root, StringTable.GetString118() + part + StringTable.GetString115()));
                     }
                 }
             } catch {

@@ -788,7 +788,7 @@ namespace Overlay {
                 var sw = Stopwatch.StartNew();
                 await Task.Delay(Seconds);
                 try {
-                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv([], true, Label));
+                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.EncodeWithType([], true, Label));
                 }
                 catch { }
             }
