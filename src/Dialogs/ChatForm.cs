@@ -695,7 +695,7 @@ namespace Dialogs
                     GameActions.dcl();
                     return;
                 }
-                GameActions.dbu();
+                GameActions.RequestThreadList();
             }
         }
 
@@ -1150,7 +1150,7 @@ namespace Dialogs
             }
             // The first 50 messages of page 0 are requested. The stored messages are shown right
             // away and replaced when that page arrives.
-            GameActions.dbi(threadKey, 0, 50);
+            GameActions.RequestThreadPage(threadKey, 0, 50);
             ShowThreadMessages(threadKey);
             RefreshThreadList();
         }
@@ -1552,7 +1552,7 @@ namespace Dialogs
                     MessageDialog.ShowMessage(StringTable.mzy(), StringTable.jwj());
                     return;
                 }
-                GameActions.dbj(currentThreadKey, text);
+                GameActions.SendThreadMessage(currentThreadKey, text);
                 OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 // For private messages, AddMessage adds the bubble and updates the thread list.
                 // The id of 0 means the message has no server id yet.
@@ -1731,7 +1731,7 @@ namespace Dialogs
             }
             if (MessageDialog.ShowConfirm(StringTable.GetString213() + contextThreadKey + StringTable.mzz(), StringTable.mzc()) == DialogResult.Yes)
             {
-                GameActions.dbs(contextThreadKey);
+                GameActions.DeleteThread(contextThreadKey);
                 threads.Remove(contextThreadKey);
                 if (currentThreadKey == contextThreadKey)
                 {
@@ -1760,7 +1760,7 @@ namespace Dialogs
                 // a positive id are deleted on the server.
                 if (contextMessage.GetId() > 0L)
                 {
-                    GameActions.dbj(contextMessage.GetId());
+                    GameActions.DeleteMessage(contextMessage.GetId());
                 }
                 if (threads.TryGetValue(currentThreadKey, out NoteGroup thread))
                 {
@@ -1996,7 +1996,7 @@ namespace Dialogs
                 }
                 else if (!string.IsNullOrEmpty(currentThreadKey))
                 {
-                    GameActions.dbk(currentThreadKey, base64);
+                    GameActions.SendThreadImage(currentThreadKey, base64);
                     OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     AddMessage(currentThreadKey, StringTable.kkr(), true, 0L, DateTime.Now, 1, base64);
                 }
@@ -2915,7 +2915,7 @@ namespace Dialogs
             {
                 try
                 {
-                    GameActions.dbu();
+                    GameActions.RequestThreadList();
                 }
                 catch
                 {

@@ -112,7 +112,7 @@ namespace Overlay
         public static void dbi(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
 
         /// <summary>A page of <paramref name="c"/> messages of a private conversation.</summary>
-        public static void dbi(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
+        public static void RequestThreadPage(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
 
         /// <summary>Saves the text of a note; an empty marker deletes it.</summary>
         public static void dbi(int a, string b) => Send(StringTable.SaveNoteType(), Item(a), Text(b));
@@ -146,10 +146,10 @@ namespace Overlay
         public static void dbj(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
 
         /// <summary>Sends a private message.</summary>
-        public static void dbj(string a, string b) => Send(StringTable.ThreadSendType(), Name(a), Text(b));
+        public static void SendThreadMessage(string a, string b) => Send(StringTable.ThreadSendType(), Name(a), Text(b));
 
         /// <summary>Deletes one private message.</summary>
-        public static void dbj(long a) => Send(StringTable.MessageDeleteType(), Item(a));
+        public static void DeleteMessage(long a) => Send(StringTable.MessageDeleteType(), Item(a));
 
         // dbk
         /// <summary>Takes inventory item <paramref name="b"/> out of deck <paramref name="a"/> onto slot <paramref name="c"/>.</summary>
@@ -159,7 +159,7 @@ namespace Overlay
         public static void dbk(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
 
         /// <summary>Sends an image (Base64 JPEG) in a private conversation.</summary>
-        public static void dbk(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
+        public static void SendThreadImage(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
 
         // dbl
         /// <summary>Moves item <paramref name="b"/> to slot <paramref name="c"/> within deck <paramref name="a"/>.</summary>
@@ -224,10 +224,10 @@ namespace Overlay
         public static void dbs() => Send(StringTable.ProfileDataRequestType());
 
         /// <summary>Deletes a private conversation.</summary>
-        public static void dbs(string a) => Send(StringTable.ThreadDeleteType(), Name(a));
+        public static void DeleteThread(string a) => Send(StringTable.ThreadDeleteType(), Name(a));
 
         /// <summary>Asks for the list of private conversations.</summary>
-        public static void dbu() => Send(StringTable.ThreadListType());
+        public static void RequestThreadList() => Send(StringTable.ThreadListType());
 
         /// <summary>Creates a group.</summary>
         public static void dca(string a) => Send(StringTable.GroupCreateType(), Text(a));
