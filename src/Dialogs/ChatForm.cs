@@ -692,7 +692,7 @@ namespace Dialogs
                 // private-message source to match the current tab.
                 if (viewMode == StreamDirection.Group)
                 {
-                    GameActions.dcl();
+                    GameActions.RequestGroupList();
                     return;
                 }
                 GameActions.RequestThreadList();
@@ -1528,7 +1528,7 @@ namespace Dialogs
                     MessageDialog.ShowMessage(StringTable.mzw(), StringTable.jwj());
                     return;
                 }
-                GameActions.dbn(selectedGroupId.Value, text);
+                GameActions.SendGroupMessage(selectedGroupId.Value, text);
                 OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 NoteEntry message = new NoteEntry();
                 message.SetId(0L);
@@ -1814,7 +1814,7 @@ namespace Dialogs
             {
                 return;
             }
-            GameActions.dcv(contextGroupId.Value);
+            GameActions.OpenGroup(contextGroupId.Value);
             contextGroupId = null;
         }
 
@@ -1827,7 +1827,7 @@ namespace Dialogs
             string text = PromptText(StringTable.nab(), StringTable.mzg());
             if (!string.IsNullOrWhiteSpace(text))
             {
-                GameActions.dbl(contextGroupId.Value, text);
+                GameActions.RenameGroup(contextGroupId.Value, text);
             }
             contextGroupId = null;
         }
@@ -1840,7 +1840,7 @@ namespace Dialogs
             }
             if (MessageDialog.ShowConfirm(StringTable.nac(), StringTable.nad()) == DialogResult.Yes)
             {
-                GameActions.dcu(contextGroupId.Value);
+                GameActions.DeleteGroup(contextGroupId.Value);
             }
             contextGroupId = null;
         }
@@ -1857,7 +1857,7 @@ namespace Dialogs
             {
                 if (MessageDialog.ShowConfirm(StringTable.nae(), StringTable.naf()) == DialogResult.Yes)
                 {
-                    GameActions.dcs(contextGroupId.Value);
+                    GameActions.ClearGroup(contextGroupId.Value);
                 }
             }
             else
@@ -1976,7 +1976,7 @@ namespace Dialogs
                 // have switched tab or thread while compressing.
                 if (viewMode == StreamDirection.Group && selectedGroupId.HasValue)
                 {
-                    GameActions.dbo(selectedGroupId.Value, base64);
+                    GameActions.SendGroupImage(selectedGroupId.Value, base64);
                     OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     NoteEntry message = new NoteEntry();
                     message.SetId(0L);
@@ -2317,7 +2317,7 @@ namespace Dialogs
             string name = PromptText(StringTable.nav(), StringTable.naw());
             if (!string.IsNullOrWhiteSpace(name))
             {
-                GameActions.dca(name);
+                GameActions.CreateGroup(name);
             }
         }
 
@@ -2361,7 +2361,7 @@ namespace Dialogs
             listHeaderLabel.Text = StringTable.nay();
             currentThreadKey = null;
             selectedThreadPanel = null;
-            GameActions.dcl();
+            GameActions.RequestGroupList();
             RefreshGroupList();
             ClearControls(messagePanel);
         }
@@ -2544,7 +2544,7 @@ namespace Dialogs
                 group.geg(0);
             }
             // The first 50 messages of page 0 are requested for the chosen group.
-            GameActions.dbo(groupId, 0, 50);
+            GameActions.RequestGroupPage(groupId, 0, 50);
             RefreshGroupList();
         }
 

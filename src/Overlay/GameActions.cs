@@ -169,7 +169,7 @@ namespace Overlay
         public static void dbl(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));
 
         /// <summary>Renames a group.</summary>
-        public static void dbl(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
+        public static void RenameGroup(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
 
         // dbm
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the stats window.</summary>
@@ -192,14 +192,14 @@ namespace Overlay
         public static void dbn(int a) => Send(StringTable.NumberEntryType(), Count(a));
 
         /// <summary>Sends a text to a group.</summary>
-        public static void dbn(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));
+        public static void SendGroupMessage(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));
 
         // dbo
         /// <summary>A page of <paramref name="c"/> messages of a group.</summary>
-        public static void dbo(int a, int b, int c) => Send(StringTable.GroupPageType(), Item(a), Index(b), Count(c));
+        public static void RequestGroupPage(int a, int b, int c) => Send(StringTable.GroupPageType(), Item(a), Index(b), Count(c));
 
         /// <summary>Sends an image (Base64 JPEG) to a group.</summary>
-        public static void dbo(int a, string b) => Send(StringTable.GroupImageType(), Item(a), Text(b));
+        public static void SendGroupImage(int a, string b) => Send(StringTable.GroupImageType(), Item(a), Text(b));
 
         // dbp, dbq, dbr: the slot picker's answers.
         /// <summary>Uses the item in an inventory slot (double click).</summary>
@@ -230,7 +230,7 @@ namespace Overlay
         public static void RequestThreadList() => Send(StringTable.ThreadListType());
 
         /// <summary>Creates a group.</summary>
-        public static void dca(string a) => Send(StringTable.GroupCreateType(), Text(a));
+        public static void CreateGroup(string a) => Send(StringTable.GroupCreateType(), Text(a));
 
         // Pet window slots.
         /// <summary>Puts inventory item <paramref name="a"/> into pet slot <paramref name="b"/>.</summary>
@@ -243,7 +243,7 @@ namespace Overlay
         public static void dcl(int a, int b) => Send(StringTable.PetSlotMoveType(), Item(a), Slot(b));
 
         /// <summary>Asks for the list of groups.</summary>
-        public static void dcl() => Send(StringTable.GroupListType());
+        public static void RequestGroupList() => Send(StringTable.GroupListType());
 
         /// <summary>Wears the item of pet slot <paramref name="a"/> (its file number <paramref name="b"/>).</summary>
         public static void dcm(int a, int b) => Send(StringTable.PetWearType(), Slot(a), Index(b));
@@ -258,12 +258,12 @@ namespace Overlay
         public static void dcx(int a) => Send(StringTable.PetUnwearType(), Slot(a));
 
         // Groups.
-        public static void dcs(int a) => Send(StringTable.GroupClearType(), Item(a));
+        public static void ClearGroup(int a) => Send(StringTable.GroupClearType(), Item(a));
 
-        public static void dcu(int a) => Send(StringTable.GroupDeleteType(), Item(a));
+        public static void DeleteGroup(int a) => Send(StringTable.GroupDeleteType(), Item(a));
 
         /// <summary>Opens a group; the answer is its member list.</summary>
-        public static void dcv(int a) => Send(StringTable.GroupOpenType(), Item(a));
+        public static void OpenGroup(int a) => Send(StringTable.GroupOpenType(), Item(a));
 
         /// <summary>Confirms the exit the server asked about.</summary>
         public static void dct(int a) => Send(StringTable.ConfirmExitType(), Index(a));
