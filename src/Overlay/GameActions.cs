@@ -131,7 +131,7 @@ namespace Overlay
 
         // dbj
         /// <summary>Adds inventory item <paramref name="b"/> to deck <paramref name="a"/> at slot <paramref name="c"/>.</summary>
-        public static void dbj(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
+        public static void AddToDeck(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Selects a cell on the map window.</summary>
         public static void dbj(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
@@ -153,7 +153,7 @@ namespace Overlay
 
         // dbk
         /// <summary>Takes inventory item <paramref name="b"/> out of deck <paramref name="a"/> onto slot <paramref name="c"/>.</summary>
-        public static void dbk(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
+        public static void RemoveFromDeck(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Applies a choice of the browser window (when a rank is shown).</summary>
         public static void dbk(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
@@ -163,7 +163,7 @@ namespace Overlay
 
         // dbl
         /// <summary>Moves item <paramref name="b"/> to slot <paramref name="c"/> within deck <paramref name="a"/>.</summary>
-        public static void dbl(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
+        public static void MoveInDeck(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the filter window.</summary>
         public static void dbl(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));

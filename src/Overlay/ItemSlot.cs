@@ -723,7 +723,7 @@ namespace Overlay
                 if (ownerDeck != null && parentDeck != null && parentDeck.hko == ownerDeck.hko)
                 {
                     if (item.num != SlotNumber)
-                        GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                        GameActions.MoveInDeck(ownerDeck.hko, item.num, SlotNumber);
 
                     return;
                 }
@@ -839,7 +839,7 @@ namespace Overlay
                                 Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                                 Item.state = StringTable.GetString83();
                                 OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                                GameActions.dbj(deck.hko, item.num, SlotNumber);
+                                GameActions.AddToDeck(deck.hko, item.num, SlotNumber);
                                 OverlayForm.GetSettingsForm().Candidates.Refresh();
                             }
                         }
@@ -1035,13 +1035,13 @@ namespace Overlay
                                 // reordered. On any other slot it is taken out of the deck.
                                 if (parentDeck != null && parentDeck.hko == ownerDeck.hko && item.num != SlotNumber)
                                 {
-                                    GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                                    GameActions.MoveInDeck(ownerDeck.hko, item.num, SlotNumber);
                                     return;
                                 }
                             }
                             else
                             {
-                                GameActions.dbk(ownerDeck.hko, item.num, SlotNumber);
+                                GameActions.RemoveFromDeck(ownerDeck.hko, item.num, SlotNumber);
                             }
                         }
                     }
