@@ -79,8 +79,8 @@ namespace Dialogs {
 
         /// <summary>
         /// Double-click does nothing unless the owner view is open and the slot holds an item with
-        /// a non-empty id. Type 8 sends dcw. Type 9 sends dcx when wear is 1, and otherwise sends
-        /// dcm with the item's fileNum. Any other type is ignored.
+        /// a non-empty id. Type 8 sends UsePetItem. Type 9 sends TakeOffPetItem when wear is 1, and otherwise sends
+        /// WearPetItem with the item's fileNum. Any other type is ignored.
         /// </summary>
         void OnSlotDoubleClick(object sender, EventArgs e) {
             if (!IsOpen()) return;
@@ -88,15 +88,15 @@ namespace Dialogs {
             if (slot?.Item == null || string.IsNullOrEmpty(slot.Item.id)) return;
             var item = slot.Item;
             if (item.type == 8) {
-                GameActions.dcw(slot.SlotNumber);
+                GameActions.UsePetItem(slot.SlotNumber);
                 return;
             }
             if (item.type == 9) {
                 if (item.wear == 1) {
-                    GameActions.dcx(slot.SlotNumber);
+                    GameActions.TakeOffPetItem(slot.SlotNumber);
                     return;
                 }
-                GameActions.dcm(slot.SlotNumber, item.fileNum);
+                GameActions.WearPetItem(slot.SlotNumber, item.fileNum);
                 return;
             }
         }
@@ -131,10 +131,10 @@ namespace Dialogs {
             UpdateOwnerControls();
             pnlRadar.Invalidate();
             pnlStorage.Invalidate();
-            // The parameterless dcm call is made only for the owner view, after every control has
+            // The parameterless RequestPetState call is made only for the owner view, after every control has
             // been updated.
             if (IsOpen()) {
-                GameActions.dcm();
+                GameActions.RequestPetState();
             }
         }
 
@@ -234,11 +234,11 @@ namespace Dialogs {
         }
 
         public void RequestIncrease(int first, int second) {
-            GameActions.dcj(first, second);
+            GameActions.AddToPetSlot(first, second);
         }
 
         public void RequestDecrease(int first, int second) {
-            GameActions.dck(first, second);
+            GameActions.RemoveFromPetSlot(first, second);
         }
 
         void OnRadarPaint(object sender, PaintEventArgs e) {
@@ -389,14 +389,14 @@ namespace Dialogs {
         /// </summary>
         void OnSleepClick(object sender, EventArgs e) {
             if (!IsOpen()) return;
-            GameActions.dbj(false);
+            GameActions.SetPetCare(false);
             cleaningSelected = false;
             UpdateButtons();
         }
 
         void OnCleaningClick(object sender, EventArgs e) {
             if (!IsOpen()) return;
-            GameActions.dbj(true);
+            GameActions.SetPetCare(true);
             cleaningSelected = true;
             UpdateButtons();
         }

@@ -137,7 +137,7 @@ namespace Overlay
         public static void dbj(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
 
         /// <summary>The pet's care mode: false sleep, true cleaning.</summary>
-        public static void dbj(bool a) => Send(StringTable.PetCareType(), Flag(a));
+        public static void SetPetCare(bool a) => Send(StringTable.PetCareType(), Flag(a));
 
         /// <summary>Applies a choice of the browser window (when no rank is shown).</summary>
         public static void dbj(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
@@ -234,28 +234,28 @@ namespace Overlay
 
         // Pet window slots.
         /// <summary>Puts inventory item <paramref name="a"/> into pet slot <paramref name="b"/>.</summary>
-        public static void dcj(int a, int b) => Send(StringTable.PetSlotAddType(), Item(a), Slot(b));
+        public static void AddToPetSlot(int a, int b) => Send(StringTable.PetSlotAddType(), Item(a), Slot(b));
 
         /// <summary>Takes the item of pet slot <paramref name="a"/> back to inventory slot <paramref name="b"/>.</summary>
-        public static void dck(int a, int b) => Send(StringTable.PetSlotRemoveType(), Item(a), Slot(b));
+        public static void RemoveFromPetSlot(int a, int b) => Send(StringTable.PetSlotRemoveType(), Item(a), Slot(b));
 
         /// <summary>Moves an item from pet slot <paramref name="a"/> to pet slot <paramref name="b"/>.</summary>
-        public static void dcl(int a, int b) => Send(StringTable.PetSlotMoveType(), Item(a), Slot(b));
+        public static void MoveBetweenPetSlots(int a, int b) => Send(StringTable.PetSlotMoveType(), Item(a), Slot(b));
 
         /// <summary>Asks for the list of groups.</summary>
         public static void RequestGroupList() => Send(StringTable.GroupListType());
 
         /// <summary>Wears the item of pet slot <paramref name="a"/> (its file number <paramref name="b"/>).</summary>
-        public static void dcm(int a, int b) => Send(StringTable.PetWearType(), Slot(a), Index(b));
+        public static void WearPetItem(int a, int b) => Send(StringTable.PetWearType(), Slot(a), Index(b));
 
         /// <summary>Asks for the pet's state.</summary>
-        public static void dcm() => Send(StringTable.PetStateType());
+        public static void RequestPetState() => Send(StringTable.PetStateType());
 
         /// <summary>Uses the item of pet slot <paramref name="a"/>.</summary>
-        public static void dcw(int a) => Send(StringTable.PetUseType(), Slot(a));
+        public static void UsePetItem(int a) => Send(StringTable.PetUseType(), Slot(a));
 
         /// <summary>Takes off the item of pet slot <paramref name="a"/>.</summary>
-        public static void dcx(int a) => Send(StringTable.PetUnwearType(), Slot(a));
+        public static void TakeOffPetItem(int a) => Send(StringTable.PetUnwearType(), Slot(a));
 
         // Groups.
         public static void ClearGroup(int a) => Send(StringTable.GroupClearType(), Item(a));

@@ -852,7 +852,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString86();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dcj(item.num, SlotNumber);
+                            GameActions.AddToPetSlot(item.num, SlotNumber);
 
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
 
@@ -1050,7 +1050,7 @@ namespace Overlay
                         if (Mode == 7)
                         {
                             if (item.num != SlotNumber)
-                                GameActions.dcl(item.num, SlotNumber);
+                                GameActions.MoveBetweenPetSlots(item.num, SlotNumber);
                         }
                         else
                         {
@@ -1060,7 +1060,7 @@ namespace Overlay
                                 if (current.state == StringTable.GetString52() ||
                                     current.state == StringTable.GetString86())
                                     current.state = StringTable.GetString31();
-                            GameActions.dck(item.num, SlotNumber);
+                            GameActions.RemoveFromPetSlot(item.num, SlotNumber);
                         }
                     }
                     else if (item.num != SlotNumber)
@@ -1168,15 +1168,15 @@ namespace Overlay
             if (Mode == 7)
             {
                 if (Item.type == 8)
-                    GameActions.dcw(SlotNumber);
+                    GameActions.UsePetItem(SlotNumber);
                 else if (Item.type == 9)
                     if (Item.wear == 1)
                     {
-                        GameActions.dcx(SlotNumber);
+                        GameActions.TakeOffPetItem(SlotNumber);
                     }
                     else
                     {
-                        GameActions.dcm(SlotNumber, Item.fileNum);
+                        GameActions.WearPetItem(SlotNumber, Item.fileNum);
                     }
 
                 return;
