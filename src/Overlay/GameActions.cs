@@ -109,7 +109,7 @@ namespace Overlay
 
         // dbi
         /// <summary>Clears (or sets) the ready flag of the filter window before its slots change.</summary>
-        public static void dbi(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
+        public static void SetReady(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
 
         /// <summary>A page of <paramref name="c"/> messages of a private conversation.</summary>
         public static void RequestThreadPage(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
@@ -166,21 +166,21 @@ namespace Overlay
         public static void MoveInDeck(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the filter window.</summary>
-        public static void dbl(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));
+        public static void SetFilterSlot(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));
 
         /// <summary>Renames a group.</summary>
         public static void RenameGroup(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
 
         // dbm
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the stats window.</summary>
-        public static void dbm(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
+        public static void SetStatsSlot(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
 
         /// <summary>Chooses an avatar.</summary>
         public static void dbm(int a) => Send(StringTable.AvatarSelectType(), Item(a));
 
         // dbn
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the party, guild, ranking or pet window.</summary>
-        public static void dbn(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
+        public static void SetGameSlot(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the player's job list.</summary>
         public static void dbn() => Send(StringTable.JobListRequestType());
@@ -203,7 +203,7 @@ namespace Overlay
 
         // dbp, dbq, dbr: the slot picker's answers.
         /// <summary>Uses the item in an inventory slot (double click).</summary>
-        public static void dbp(int a) => Send(StringTable.SlotUseType(), Slot(a));
+        public static void UseSlot(int a) => Send(StringTable.SlotUseType(), Slot(a));
 
         public static void dbp(int a, int b) => Send(StringTable.SlotIndexType(), Slot(a), Index(b));
 
@@ -212,13 +212,13 @@ namespace Overlay
         public static void dbq(int a, int b) => Send(StringTable.SlotLevelType(), Slot(a), Index(b));
 
         /// <summary>Chooses the item (-1: none) of the loadout window.</summary>
-        public static void dbr(int a) => Send(StringTable.LoadoutItemType(), Item(a));
+        public static void SetLoadoutItem(int a) => Send(StringTable.LoadoutItemType(), Item(a));
 
         public static void dbr(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
 
         // dbs
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the trade window.</summary>
-        public static void dbs(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
+        public static void SetTradeSlot(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the profile page's data before the monster window opens.</summary>
         public static void dbs() => Send(StringTable.ProfileDataRequestType());

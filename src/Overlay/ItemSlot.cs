@@ -752,7 +752,7 @@ namespace Overlay
 
                             if (item.type == 6)
                                 OverlayForm.CloseGameItemWindow(item.id);
-                            GameActions.dbi(false);
+                            GameActions.SetReady(false);
                             // The slot holds a clone with its own state. The original in GameItems
                             // is marked with the hidden state so the inventory stops showing it
                             // while it is placed.
@@ -760,7 +760,7 @@ namespace Overlay
                             Item.state = StringTable.GetString87();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                             OverlayForm.GetFilterForm().LoadSlots();
-                            GameActions.dbl(SourceId, item.num);
+                            GameActions.SetFilterSlot(SourceId, item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
                         }
 
@@ -770,7 +770,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString88();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dbr(item.num);
+                            GameActions.SetLoadoutItem(item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
                             if (OverlayForm.GetBattleForm().Visible)
                                 OverlayForm.GetBattleForm().Reset();
@@ -786,7 +786,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString89();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dbs(SourceId, item.num);
+                            GameActions.SetTradeSlot(SourceId, item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
 
 
@@ -884,7 +884,7 @@ namespace Overlay
                                         OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                                     else
                                         OverlayForm.GameItems[item.num].cnt -= 1;
-                                    GameActions.dbm(SourceId, item.num);
+                                    GameActions.SetStatsSlot(SourceId, item.num);
                                     OverlayForm.GetSettingsForm().Candidates.Refresh();
                                     RefreshSlot();
                                     try
@@ -908,7 +908,7 @@ namespace Overlay
                                     OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                                 else
                                     OverlayForm.GameItems[item.num].cnt -= 1;
-                                GameActions.dbn(SourceId, item.num);
+                                GameActions.SetGameSlot(SourceId, item.num);
                                 OverlayForm.GetSettingsForm().Candidates.Refresh();
                                 RefreshSlot();
                                 try
@@ -939,11 +939,11 @@ namespace Overlay
                 }
                 else if (item.state == StringTable.GetString87())
                 {
-                    GameActions.dbi(false);
+                    GameActions.SetReady(false);
                     Item = (GameItem)item.Clone();
                     Item.state = StringTable.GetString31();
                     OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                    GameActions.dbl(OverlayForm.Instance().scrollOffset, -1);
+                    GameActions.SetFilterSlot(OverlayForm.Instance().scrollOffset, -1);
                     item.id = StringTable.GetString31();
 
                     if (OverlayForm.GetFilterForm().Visible)
@@ -956,7 +956,7 @@ namespace Overlay
                         Item = (GameItem)item.Clone();
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbs(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetTradeSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -967,7 +967,7 @@ namespace Overlay
                         Item = (GameItem)item.Clone();
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbr(-1);
+                        GameActions.SetLoadoutItem(-1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -984,7 +984,7 @@ namespace Overlay
                         // to 5.
                         OverlayForm.GameItems[item.num].cnt += 1;
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbm(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetStatsSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -996,7 +996,7 @@ namespace Overlay
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].cnt += 1;
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbn(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetGameSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -1186,7 +1186,7 @@ namespace Overlay
             // Only plain slots, which neither block dragging nor accept placement, send the
             // double-click action.
             if (!DragDisabled && !AllowPlace)
-                GameActions.dbp(SlotNumber);
+                GameActions.UseSlot(SlotNumber);
         }
 
         private DeckPanel? FindParentDeck()
