@@ -205,16 +205,16 @@ namespace Overlay
         /// <summary>Uses the item in an inventory slot (double click).</summary>
         public static void UseSlot(int a) => Send(StringTable.SlotUseType(), Slot(a));
 
-        public static void dbp(int a, int b) => Send(StringTable.SlotIndexType(), Slot(a), Index(b));
+        public static void SetSlotIndex(int a, int b) => Send(StringTable.SlotIndexType(), Slot(a), Index(b));
 
-        public static void dbq(int a) => Send(StringTable.SlotLevelResetType(), Slot(a));
+        public static void ResetSlotLevel(int a) => Send(StringTable.SlotLevelResetType(), Slot(a));
 
-        public static void dbq(int a, int b) => Send(StringTable.SlotLevelType(), Slot(a), Index(b));
+        public static void SetSlotLevel(int a, int b) => Send(StringTable.SlotLevelType(), Slot(a), Index(b));
 
         /// <summary>Chooses the item (-1: none) of the loadout window.</summary>
         public static void SetLoadoutItem(int a) => Send(StringTable.LoadoutItemType(), Item(a));
 
-        public static void dbr(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
+        public static void SetSlotSubIndex(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
 
         // dbs
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the trade window.</summary>

@@ -653,25 +653,25 @@ namespace Overlay {
                     // Values that are empty, not an integer, or negative are rejected silently,
                     // and no action is sent.
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbp(Slot, p);
+                        GameActions.SetSlotIndex(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.kjj()) {
                     string val = MessageDialog.PromptInput(StringTable.GetString267() + Name + StringTable.lxn() + SubIndex.ToString(StringTable.kfe()) + StringTable.lxo(), StringTable.lxp(), StringTable.GetString31());
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbr(Slot, p);
+                        GameActions.SetSlotSubIndex(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.lxq()) {
                     string val = MessageDialog.PromptInput(StringTable.GetString267() + Name + StringTable.lxr() + Level + StringTable.lxs(), StringTable.lxt(), StringTable.GetString31());
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbq(Slot, p);
+                        GameActions.SetSlotLevel(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.lxu()) {
                     if (MessageDialog.ShowConfirm(StringTable.GetString267() + Name + StringTable.lxv(), StringTable.lxw()) == DialogResult.Yes) {
                         // This overload takes no value and is used only after the user confirms.
-                        GameActions.dbq(Slot);
+                        GameActions.ResetSlotLevel(Slot);
                     }
                 }
             }
