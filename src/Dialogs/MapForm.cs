@@ -460,11 +460,11 @@ namespace Dialogs
                         // When OverlayForm.bss is false, a select click is dropped rather than
                         // falling back to a move.
                         if (!OverlayForm.bss) return;
-                        GameActions.dbj(x, y);
+                        GameActions.SelectMapTile(x, y);
                     }
                     else
                     {
-                        GameActions.dbi(x, y);
+                        GameActions.MoveToMapTile(x, y);
                     }
                 }
             }

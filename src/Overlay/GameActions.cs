@@ -121,7 +121,7 @@ namespace Overlay
         public static void dbi(string a, string b) => Send(StringTable.RunBoardItemType(), Name(a), Text(b));
 
         /// <summary>Walks to a cell picked on the map window.</summary>
-        public static void dbi(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
+        public static void MoveToMapTile(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
 
         /// <summary>The number entry window's confirm button.</summary>
         public static void dbi() => Send(StringTable.NumberConfirmType());
@@ -134,7 +134,7 @@ namespace Overlay
         public static void AddToDeck(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Selects a cell on the map window.</summary>
-        public static void dbj(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
+        public static void SelectMapTile(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
 
         /// <summary>The pet's care mode: false sleep, true cleaning.</summary>
         public static void SetPetCare(bool a) => Send(StringTable.PetCareType(), Flag(a));
