@@ -124,7 +124,7 @@ namespace Overlay
         public static void MoveToMapTile(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
 
         /// <summary>The number entry window's confirm button.</summary>
-        public static void dbi() => Send(StringTable.NumberConfirmType());
+        public static void ConfirmNumber() => Send(StringTable.NumberConfirmType());
 
         /// <summary>The answer to a server's confirm question, sent either way.</summary>
         public static void dbi(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
@@ -140,7 +140,7 @@ namespace Overlay
         public static void SetPetCare(bool a) => Send(StringTable.PetCareType(), Flag(a));
 
         /// <summary>Applies a choice of the browser window (when no rank is shown).</summary>
-        public static void dbj(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
+        public static void ApplyBrowserChoice(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
 
         /// <summary>Saves the part orders and colours (JSON) of an item.</summary>
         public static void dbj(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
@@ -156,7 +156,7 @@ namespace Overlay
         public static void RemoveFromDeck(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Applies a choice of the browser window (when a rank is shown).</summary>
-        public static void dbk(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
+        public static void ApplyBrowserRankChoice(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
 
         /// <summary>Sends an image (Base64 JPEG) in a private conversation.</summary>
         public static void SendThreadImage(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
@@ -189,7 +189,7 @@ namespace Overlay
         public static void dbn(string a) => Send(StringTable.ShortcutType(), Name(a));
 
         /// <summary>The number typed into the number entry window.</summary>
-        public static void dbn(int a) => Send(StringTable.NumberEntryType(), Count(a));
+        public static void SubmitNumber(int a) => Send(StringTable.NumberEntryType(), Count(a));
 
         /// <summary>Sends a text to a group.</summary>
         public static void SendGroupMessage(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));

@@ -172,7 +172,7 @@ namespace App.Ui
             private void OnFormLoad(object sender, EventArgs e)
             {
                 // The order of these nine items fixes the indices used by OnOptionChanged and
-                // passed to dbk and dbj.
+                // passed to ApplyBrowserRankChoice and ApplyBrowserChoice.
                 optionComboBox.Items.Add(StringTable.min());
                 optionComboBox.Items.Add(StringTable.mio());
                 optionComboBox.Items.Add(StringTable.mip());
@@ -188,7 +188,7 @@ namespace App.Ui
                 optionComboBox.SelectedIndex = 0;
 
                 // The label switches when RankValue text differs from GetString31(). OnApplyClick uses
-                // the same test to choose between dbk and dbj.
+                // the same test to choose between ApplyBrowserRankChoice and ApplyBrowserChoice.
                 if ((OverlayForm.GetOptionsPanel().RankValue.Text) != StringTable.GetString31())
                 {
                     applyButton.Text = (StringTable.miw());
@@ -202,7 +202,7 @@ namespace App.Ui
                 {
                     if (MessageDialog.ShowConfirm((StringTable.mix()), StringTable.lzh()) == DialogResult.Yes)
                     {
-                        GameActions.dbk(optionComboBox.SelectedIndex);
+                        GameActions.ApplyBrowserRankChoice(optionComboBox.SelectedIndex);
                         base.Visible = false;
                     }
                 }
@@ -210,7 +210,7 @@ namespace App.Ui
                 {
                     if (MessageDialog.ShowConfirm((StringTable.miy()), StringTable.lzh()) == DialogResult.Yes)
                     {
-                        GameActions.dbj(optionComboBox.SelectedIndex);
+                        GameActions.ApplyBrowserChoice(optionComboBox.SelectedIndex);
                         base.Visible = false;
                     }
                 }

@@ -58,7 +58,7 @@ namespace App.Ui
                     return;
                 }
 
-                GameActions.dbn(value);
+                GameActions.SubmitNumber(value);
 
                 // The form is hidden only after a parsed value has been passed on.
                 base.Visible = false;
@@ -105,10 +105,10 @@ namespace App.Ui
 
             private void OnConfirmClick(object sender, EventArgs e)
             {
-                // dbi runs only when the user answers Yes.
+                // ConfirmNumber runs only when the user answers Yes.
                 if (MessageDialog.ShowConfirm((StringTable.mif()), StringTable.lzh()) == DialogResult.Yes)
                 {
-                    GameActions.dbi();
+                    GameActions.ConfirmNumber();
                 }
             }
 
