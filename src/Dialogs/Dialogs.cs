@@ -33,7 +33,7 @@ namespace Dialogs
             // Trim drops leading and trailing whitespace, so a box of only spaces is saved as an
             // empty string.
             string text = this.noteTextBox.Text.Trim();
-			GameActions.dbi(this.noteId, text);
+			GameActions.SaveNote(this.noteId, text);
 			base.Close();
 		}
 
@@ -51,7 +51,7 @@ namespace Dialogs
 				// Deleting is a write of the GetString31 value through the same call as Save, so
 				// the store must treat that value as removal; Save can send the same kind of value
 				// when the box holds only whitespace.
-				GameActions.dbi(this.noteId, StringTable.GetString31());
+				GameActions.SaveNote(this.noteId, StringTable.GetString31());
 				base.Close();
 			}
 		}

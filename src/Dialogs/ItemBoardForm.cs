@@ -647,7 +647,7 @@ namespace Dialogs
 
         private void RunItem(string a, string b)
         {
-            GameActions.dbi(a, b);
+            GameActions.RunBoardItem(a, b);
             // In colour mode the box is read-only, and focusing it would reopen the picker through
             // its Click handler. So focus and selection happen only in text mode.
             if (!_colorMode)
@@ -995,7 +995,7 @@ namespace Dialogs
                 // sends the stored colour, and other values pass the argument through.
                 if (mod.Offset == 0)
                 {
-                    GameActions.dbi(mod.Title, StringTable.GetString31());
+                    GameActions.RunBoardItem(mod.Title, StringTable.GetString31());
                 }
                 else if (mod.Offset == 1 || mod.Offset == 2)
                 {
@@ -1005,23 +1005,23 @@ namespace Dialogs
                         MessageDialog.ShowMessage(text4, StringTable.jwj());
                         return true;
                     }
-                    GameActions.dbi(mod.Title, text2);
+                    GameActions.RunBoardItem(mod.Title, text2);
                 }
                 else if (mod.Offset == 3)
                 {
                     string defaultColor = LoadColor();
-                    GameActions.dbi(mod.Title, defaultColor);
+                    GameActions.RunBoardItem(mod.Title, defaultColor);
                 }
                 else
                 {
-                    GameActions.dbi(mod.Title, text2);
+                    GameActions.RunBoardItem(mod.Title, text2);
                 }
             }
             else
             {
                 // An alias whose item is not in the current list still runs, using the stored key
                 // directly with no enabled check.
-                GameActions.dbi(originalId2, text2);
+                GameActions.RunBoardItem(originalId2, text2);
             }
             return true;
         }

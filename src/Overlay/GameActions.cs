@@ -115,10 +115,10 @@ namespace Overlay
         public static void RequestThreadPage(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
 
         /// <summary>Saves the text of a note; an empty marker deletes it.</summary>
-        public static void dbi(int a, string b) => Send(StringTable.SaveNoteType(), Item(a), Text(b));
+        public static void SaveNote(int a, string b) => Send(StringTable.SaveNoteType(), Item(a), Text(b));
 
         /// <summary>Runs an item of the item board with its argument.</summary>
-        public static void dbi(string a, string b) => Send(StringTable.RunBoardItemType(), Name(a), Text(b));
+        public static void RunBoardItem(string a, string b) => Send(StringTable.RunBoardItemType(), Name(a), Text(b));
 
         /// <summary>Walks to a cell picked on the map window.</summary>
         public static void MoveToMapTile(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
@@ -143,7 +143,7 @@ namespace Overlay
         public static void ApplyBrowserChoice(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
 
         /// <summary>Saves the part orders and colours (JSON) of an item.</summary>
-        public static void dbj(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
+        public static void SaveLoadout(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
 
         /// <summary>Sends a private message.</summary>
         public static void SendThreadMessage(string a, string b) => Send(StringTable.ThreadSendType(), Name(a), Text(b));
@@ -176,7 +176,7 @@ namespace Overlay
         public static void SetStatsSlot(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
 
         /// <summary>Chooses an avatar.</summary>
-        public static void dbm(int a) => Send(StringTable.AvatarSelectType(), Item(a));
+        public static void SelectAvatar(int a) => Send(StringTable.AvatarSelectType(), Item(a));
 
         // dbn
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the party, guild, ranking or pet window.</summary>
@@ -186,7 +186,7 @@ namespace Overlay
         public static void dbn() => Send(StringTable.JobListRequestType());
 
         /// <summary>Runs a shortcut by its key.</summary>
-        public static void dbn(string a) => Send(StringTable.ShortcutType(), Name(a));
+        public static void RunShortcut(string a) => Send(StringTable.ShortcutType(), Name(a));
 
         /// <summary>The number typed into the number entry window.</summary>
         public static void SubmitNumber(int a) => Send(StringTable.NumberEntryType(), Count(a));

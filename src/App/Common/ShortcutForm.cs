@@ -348,7 +348,7 @@ namespace App.Common
                     SetHighlight(panel, false);
                 }
 
-                GameActions.dbn(key);
+                GameActions.RunShortcut(key);
                 // The form is only hidden, never closed, so the same instance and its tiles are
                 // reused.
                 Visible = false;

@@ -58,7 +58,7 @@ namespace App.Ui
             string caption = StringTable.mju();
             if (MessageDialog.ShowConfirm(message, caption) == DialogResult.Yes)
             {
-                GameActions.dbm(a);
+                GameActions.SelectAvatar(a);
                 Close();
             }
         }

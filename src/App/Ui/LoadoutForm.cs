@@ -109,7 +109,7 @@ namespace App.Ui
 
             // The loadout is saved only when a slot item is present; the form closes either way.
             if (item.Item != null)
-                GameActions.dbj(item.Item.num, json_Str);
+                GameActions.SaveLoadout(item.Item.num, json_Str);
             Close();
         }
 
