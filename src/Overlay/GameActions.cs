@@ -127,7 +127,7 @@ namespace Overlay
         public static void ConfirmNumber() => Send(StringTable.NumberConfirmType());
 
         /// <summary>The answer to a server's confirm question, sent either way.</summary>
-        public static void dbi(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
+        public static void AnswerConfirm(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
 
         // dbj
         /// <summary>Adds inventory item <paramref name="b"/> to deck <paramref name="a"/> at slot <paramref name="c"/>.</summary>
@@ -266,6 +266,6 @@ namespace Overlay
         public static void OpenGroup(int a) => Send(StringTable.GroupOpenType(), Item(a));
 
         /// <summary>Confirms the exit the server asked about.</summary>
-        public static void dct(int a) => Send(StringTable.ConfirmExitType(), Index(a));
+        public static void ConfirmExit(int a) => Send(StringTable.ConfirmExitType(), Index(a));
     }
 }

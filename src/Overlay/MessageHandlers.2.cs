@@ -214,7 +214,7 @@ namespace Overlay {
                 // Title and message are joined with separator strings into one confirm text. The
                 // exit action runs only on Yes.
                 if (MessageDialog.ShowConfirm(Title + StringTable.lwe() + Message + StringTable.lwf(), StringTable.lwg()) == DialogResult.Yes) {
-                    GameActions.dct(ExitCode);
+                    GameActions.ConfirmExit(ExitCode);
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace Overlay {
                 // The server action is sent whichever button is pressed, with the answer carried
                 // in the flag.
                 bool confirmed = MessageDialog.ShowConfirm(Title, Message) == DialogResult.Yes;
-                GameActions.dbi(Caption, Id, Code, confirmed);
+                GameActions.AnswerConfirm(Caption, Id, Code, confirmed);
             }
         }
 
