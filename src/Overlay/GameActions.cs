@@ -183,7 +183,7 @@ namespace Overlay
         public static void SetGameSlot(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the player's job list.</summary>
-        public static void dbn() => Send(StringTable.JobListRequestType());
+        public static void RequestJobList() => Send(StringTable.JobListRequestType());
 
         /// <summary>Runs a shortcut by its key.</summary>
         public static void RunShortcut(string a) => Send(StringTable.ShortcutType(), Name(a));
@@ -221,7 +221,7 @@ namespace Overlay
         public static void SetTradeSlot(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the profile page's data before the monster window opens.</summary>
-        public static void dbs() => Send(StringTable.ProfileDataRequestType());
+        public static void RequestPhraseList() => Send(StringTable.ProfileDataRequestType());
 
         /// <summary>Deletes a private conversation.</summary>
         public static void DeleteThread(string a) => Send(StringTable.ThreadDeleteType(), Name(a));

@@ -66,7 +66,7 @@ namespace Overlay {
                     case Keys.S: SelectSlot(0); break;
                     case Keys.D: SelectSlot(1); break;
                     case Keys.F: SelectSlot(2); break;
-                    case Keys.G: if (UserJobLists.Count == 0) { GameActions.dbn(); } GetAchievementForm().StartJob(9); break;
+                    case Keys.G: if (UserJobLists.Count == 0) { GameActions.RequestJobList(); } GetAchievementForm().StartJob(9); break;
                     case Keys.V:
                         break;
                     case Keys.X:
@@ -79,7 +79,7 @@ namespace Overlay {
         /// order, so they read the new slot.
         /// </summary>
         private void SelectSlot(int slot) {
-            if (UserJobLists.Count == 0) { GameActions.dbn(); }
+            if (UserJobLists.Count == 0) { GameActions.RequestJobList(); }
             GetAchievementForm().SelectedIndex = slot;
             GetAchievementForm().ShowSelectedJob();
             GetAchievementForm().StartSelectedJob(this, EventArgs.Empty);
@@ -331,7 +331,7 @@ namespace Overlay {
                         settingsPanel.Visible = false;
                     } else if (GetMonsterForm().IsKnownName(CurrentProfile)) {
                         if (!GetItemLogForm().HasItems) {
-                            GameActions.dbs();
+                            GameActions.RequestPhraseList();
                         }
                         GetMonsterForm().Visible = true;
                         GetMonsterForm().LoadContent(AppPaths.GetProfilePath(CurrentProfile));

@@ -371,7 +371,7 @@ namespace Overlay {
 		void ShowMainPanel(object sender, EventArgs e) => ShowHomePanel(sender, e);
 		/// <summary>Btn_Work, F2: the job menu; the job list is asked for first when it is empty.</summary>
 		void ShowCommandPanel(object sender, EventArgs e) {
-			if(UserJobLists.Count == 0) { GameActions.dbn(); }
+			if(UserJobLists.Count == 0) { GameActions.RequestJobList(); }
 			ToggleWindow(GetAchievementForm());
 		}
 		/// <summary>Btn_Card, F3: the shop, enhance and card-exchange window.</summary>
@@ -380,7 +380,7 @@ namespace Overlay {
 		void ShowOptionsPanel(object sender, EventArgs e) { ToggleWindow(GetOptionsPanel()); }
 		/// <summary>Btn_friends, F5: the friend list; the list is asked for first when it is empty.</summary>
 		void OnHistoryClick(object sender, EventArgs e) {
-			if(!GetItemLogForm().HasItems) { GameActions.dbs(); }
+			if(!GetItemLogForm().HasItems) { GameActions.RequestPhraseList(); }
 			ToggleWindow(GetItemLogForm());
 		}
 		/// <summary>The mail button, F6: the messages window; opening it clears the unread badge.</summary>
