@@ -7,8 +7,7 @@ namespace Overlay
 {
     /// <summary>
     /// The requests the windows send to the server. Each method sends one JSON line: the request
-    /// type under the type key (GetString426) and its values, as text, under the keys below. The
-    /// same obfuscated name carries unrelated requests; each overload is its own request.
+    /// type under the type key (GetString426) and its values, as text, under the keys below.
     /// Keys: ActionItemKey a numeric id (item, user, group, note, message, sale), ActionSlotKey
     /// a slot number, ActionIndexKey a second number (target slot, page, choice), ActionCountKey
     /// a count or amount, ActionNameKey a textual id (deck, thread, option, caption),
@@ -107,7 +106,6 @@ namespace Overlay
 
         public static void SaveOption(string a, bool b) => Send(StringTable.SaveOptionType(), Name(a), Flag(b));
 
-        // dbi
         /// <summary>Clears (or sets) the ready flag of the filter window before its slots change.</summary>
         public static void SetReady(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
 
@@ -129,7 +127,6 @@ namespace Overlay
         /// <summary>The answer to a server's confirm question, sent either way.</summary>
         public static void AnswerConfirm(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
 
-        // dbj
         /// <summary>Adds inventory item <paramref name="b"/> to deck <paramref name="a"/> at slot <paramref name="c"/>.</summary>
         public static void AddToDeck(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
 
@@ -151,7 +148,6 @@ namespace Overlay
         /// <summary>Deletes one private message.</summary>
         public static void DeleteMessage(long a) => Send(StringTable.MessageDeleteType(), Item(a));
 
-        // dbk
         /// <summary>Takes inventory item <paramref name="b"/> out of deck <paramref name="a"/> onto slot <paramref name="c"/>.</summary>
         public static void RemoveFromDeck(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
 
@@ -161,7 +157,6 @@ namespace Overlay
         /// <summary>Sends an image (Base64 JPEG) in a private conversation.</summary>
         public static void SendThreadImage(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
 
-        // dbl
         /// <summary>Moves item <paramref name="b"/> to slot <paramref name="c"/> within deck <paramref name="a"/>.</summary>
         public static void MoveInDeck(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
 
@@ -171,14 +166,12 @@ namespace Overlay
         /// <summary>Renames a group.</summary>
         public static void RenameGroup(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
 
-        // dbm
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the stats window.</summary>
         public static void SetStatsSlot(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
 
         /// <summary>Chooses an avatar.</summary>
         public static void SelectAvatar(int a) => Send(StringTable.AvatarSelectType(), Item(a));
 
-        // dbn
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the party, guild, ranking or pet window.</summary>
         public static void SetGameSlot(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
 
@@ -194,14 +187,13 @@ namespace Overlay
         /// <summary>Sends a text to a group.</summary>
         public static void SendGroupMessage(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));
 
-        // dbo
         /// <summary>A page of <paramref name="c"/> messages of a group.</summary>
         public static void RequestGroupPage(int a, int b, int c) => Send(StringTable.GroupPageType(), Item(a), Index(b), Count(c));
 
         /// <summary>Sends an image (Base64 JPEG) to a group.</summary>
         public static void SendGroupImage(int a, string b) => Send(StringTable.GroupImageType(), Item(a), Text(b));
 
-        // dbp, dbq, dbr: the slot picker's answers.
+        // SetSlotIndex, ResetSlotLevel, SetSlotLevel, SetSlotSubIndex: the slot picker's answers.
         /// <summary>Uses the item in an inventory slot (double click).</summary>
         public static void UseSlot(int a) => Send(StringTable.SlotUseType(), Slot(a));
 
@@ -216,7 +208,6 @@ namespace Overlay
 
         public static void SetSlotSubIndex(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
 
-        // dbs
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the trade window.</summary>
         public static void SetTradeSlot(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
 
