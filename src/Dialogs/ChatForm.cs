@@ -692,10 +692,10 @@ namespace Dialogs
                 // private-message source to match the current tab.
                 if (viewMode == StreamDirection.Group)
                 {
-                    GameActions.dcl();
+                    GameActions.RequestGroupList();
                     return;
                 }
-                GameActions.dbu();
+                GameActions.RequestThreadList();
             }
         }
 
@@ -1150,7 +1150,7 @@ namespace Dialogs
             }
             // The first 50 messages of page 0 are requested. The stored messages are shown right
             // away and replaced when that page arrives.
-            GameActions.dbi(threadKey, 0, 50);
+            GameActions.RequestThreadPage(threadKey, 0, 50);
             ShowThreadMessages(threadKey);
             RefreshThreadList();
         }
@@ -1528,7 +1528,7 @@ namespace Dialogs
                     MessageDialog.ShowMessage(StringTable.mzw(), StringTable.jwj());
                     return;
                 }
-                GameActions.dbn(selectedGroupId.Value, text);
+                GameActions.SendGroupMessage(selectedGroupId.Value, text);
                 OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 NoteEntry message = new NoteEntry();
                 message.SetId(0L);
@@ -1552,7 +1552,7 @@ namespace Dialogs
                     MessageDialog.ShowMessage(StringTable.mzy(), StringTable.jwj());
                     return;
                 }
-                GameActions.dbj(currentThreadKey, text);
+                GameActions.SendThreadMessage(currentThreadKey, text);
                 OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                 // For private messages, AddMessage adds the bubble and updates the thread list.
                 // The id of 0 means the message has no server id yet.
@@ -1731,7 +1731,7 @@ namespace Dialogs
             }
             if (MessageDialog.ShowConfirm(StringTable.GetString213() + contextThreadKey + StringTable.mzz(), StringTable.mzc()) == DialogResult.Yes)
             {
-                GameActions.dbs(contextThreadKey);
+                GameActions.DeleteThread(contextThreadKey);
                 threads.Remove(contextThreadKey);
                 if (currentThreadKey == contextThreadKey)
                 {
@@ -1760,7 +1760,7 @@ namespace Dialogs
                 // a positive id are deleted on the server.
                 if (contextMessage.GetId() > 0L)
                 {
-                    GameActions.dbj(contextMessage.GetId());
+                    GameActions.DeleteMessage(contextMessage.GetId());
                 }
                 if (threads.TryGetValue(currentThreadKey, out NoteGroup thread))
                 {
@@ -1814,7 +1814,7 @@ namespace Dialogs
             {
                 return;
             }
-            GameActions.dcv(contextGroupId.Value);
+            GameActions.OpenGroup(contextGroupId.Value);
             contextGroupId = null;
         }
 
@@ -1827,7 +1827,7 @@ namespace Dialogs
             string text = PromptText(StringTable.nab(), StringTable.mzg());
             if (!string.IsNullOrWhiteSpace(text))
             {
-                GameActions.dbl(contextGroupId.Value, text);
+                GameActions.RenameGroup(contextGroupId.Value, text);
             }
             contextGroupId = null;
         }
@@ -1840,7 +1840,7 @@ namespace Dialogs
             }
             if (MessageDialog.ShowConfirm(StringTable.nac(), StringTable.nad()) == DialogResult.Yes)
             {
-                GameActions.dcu(contextGroupId.Value);
+                GameActions.DeleteGroup(contextGroupId.Value);
             }
             contextGroupId = null;
         }
@@ -1857,7 +1857,7 @@ namespace Dialogs
             {
                 if (MessageDialog.ShowConfirm(StringTable.nae(), StringTable.naf()) == DialogResult.Yes)
                 {
-                    GameActions.dcs(contextGroupId.Value);
+                    GameActions.ClearGroup(contextGroupId.Value);
                 }
             }
             else
@@ -1976,7 +1976,7 @@ namespace Dialogs
                 // have switched tab or thread while compressing.
                 if (viewMode == StreamDirection.Group && selectedGroupId.HasValue)
                 {
-                    GameActions.dbo(selectedGroupId.Value, base64);
+                    GameActions.SendGroupImage(selectedGroupId.Value, base64);
                     OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     NoteEntry message = new NoteEntry();
                     message.SetId(0L);
@@ -1996,7 +1996,7 @@ namespace Dialogs
                 }
                 else if (!string.IsNullOrEmpty(currentThreadKey))
                 {
-                    GameActions.dbk(currentThreadKey, base64);
+                    GameActions.SendThreadImage(currentThreadKey, base64);
                     OverlayForm.Instance().PlaySoundAsync(StringTable.mzx());
                     AddMessage(currentThreadKey, StringTable.kkr(), true, 0L, DateTime.Now, 1, base64);
                 }
@@ -2317,7 +2317,7 @@ namespace Dialogs
             string name = PromptText(StringTable.nav(), StringTable.naw());
             if (!string.IsNullOrWhiteSpace(name))
             {
-                GameActions.dca(name);
+                GameActions.CreateGroup(name);
             }
         }
 
@@ -2361,7 +2361,7 @@ namespace Dialogs
             listHeaderLabel.Text = StringTable.nay();
             currentThreadKey = null;
             selectedThreadPanel = null;
-            GameActions.dcl();
+            GameActions.RequestGroupList();
             RefreshGroupList();
             ClearControls(messagePanel);
         }
@@ -2544,7 +2544,7 @@ namespace Dialogs
                 group.geg(0);
             }
             // The first 50 messages of page 0 are requested for the chosen group.
-            GameActions.dbo(groupId, 0, 50);
+            GameActions.RequestGroupPage(groupId, 0, 50);
             RefreshGroupList();
         }
 
@@ -2915,7 +2915,7 @@ namespace Dialogs
             {
                 try
                 {
-                    GameActions.dbu();
+                    GameActions.RequestThreadList();
                 }
                 catch
                 {

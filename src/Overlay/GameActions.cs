@@ -7,8 +7,7 @@ namespace Overlay
 {
     /// <summary>
     /// The requests the windows send to the server. Each method sends one JSON line: the request
-    /// type under the type key (GetString426) and its values, as text, under the keys below. The
-    /// same obfuscated name carries unrelated requests; each overload is its own request.
+    /// type under the type key (GetString426) and its values, as text, under the keys below.
     /// Keys: ActionItemKey a numeric id (item, user, group, note, message, sale), ActionSlotKey
     /// a slot number, ActionIndexKey a second number (target slot, page, choice), ActionCountKey
     /// a count or amount, ActionNameKey a textual id (deck, thread, option, caption),
@@ -107,165 +106,157 @@ namespace Overlay
 
         public static void SaveOption(string a, bool b) => Send(StringTable.SaveOptionType(), Name(a), Flag(b));
 
-        // dbi
         /// <summary>Clears (or sets) the ready flag of the filter window before its slots change.</summary>
-        public static void dbi(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
+        public static void SetReady(bool a) => Send(StringTable.ReadyFlagType(), Flag(a));
 
         /// <summary>A page of <paramref name="c"/> messages of a private conversation.</summary>
-        public static void dbi(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
+        public static void RequestThreadPage(string a, int b, int c) => Send(StringTable.ThreadPageType(), Name(a), Index(b), Count(c));
 
         /// <summary>Saves the text of a note; an empty marker deletes it.</summary>
-        public static void dbi(int a, string b) => Send(StringTable.SaveNoteType(), Item(a), Text(b));
+        public static void SaveNote(int a, string b) => Send(StringTable.SaveNoteType(), Item(a), Text(b));
 
         /// <summary>Runs an item of the item board with its argument.</summary>
-        public static void dbi(string a, string b) => Send(StringTable.RunBoardItemType(), Name(a), Text(b));
+        public static void RunBoardItem(string a, string b) => Send(StringTable.RunBoardItemType(), Name(a), Text(b));
 
         /// <summary>Walks to a cell picked on the map window.</summary>
-        public static void dbi(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
+        public static void MoveToMapTile(int a, int b) => Send(StringTable.MapMoveType(), Column(a), Row(b));
 
         /// <summary>The number entry window's confirm button.</summary>
-        public static void dbi() => Send(StringTable.NumberConfirmType());
+        public static void ConfirmNumber() => Send(StringTable.NumberConfirmType());
 
         /// <summary>The answer to a server's confirm question, sent either way.</summary>
-        public static void dbi(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
+        public static void AnswerConfirm(string a, int b, int c, bool d) => Send(StringTable.ConfirmAnswerType(), Name(a), Item(b), Index(c), Flag(d));
 
-        // dbj
         /// <summary>Adds inventory item <paramref name="b"/> to deck <paramref name="a"/> at slot <paramref name="c"/>.</summary>
-        public static void dbj(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
+        public static void AddToDeck(string a, int b, int c) => Send(StringTable.DeckAddType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Selects a cell on the map window.</summary>
-        public static void dbj(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
+        public static void SelectMapTile(int a, int b) => Send(StringTable.MapSelectType(), Column(a), Row(b));
 
         /// <summary>The pet's care mode: false sleep, true cleaning.</summary>
-        public static void dbj(bool a) => Send(StringTable.PetCareType(), Flag(a));
+        public static void SetPetCare(bool a) => Send(StringTable.PetCareType(), Flag(a));
 
         /// <summary>Applies a choice of the browser window (when no rank is shown).</summary>
-        public static void dbj(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
+        public static void ApplyBrowserChoice(int a) => Send(StringTable.BrowserChoiceType(), Index(a));
 
         /// <summary>Saves the part orders and colours (JSON) of an item.</summary>
-        public static void dbj(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
+        public static void SaveLoadout(int a, string b) => Send(StringTable.SaveLoadoutType(), Item(a), Text(b));
 
         /// <summary>Sends a private message.</summary>
-        public static void dbj(string a, string b) => Send(StringTable.ThreadSendType(), Name(a), Text(b));
+        public static void SendThreadMessage(string a, string b) => Send(StringTable.ThreadSendType(), Name(a), Text(b));
 
         /// <summary>Deletes one private message.</summary>
-        public static void dbj(long a) => Send(StringTable.MessageDeleteType(), Item(a));
+        public static void DeleteMessage(long a) => Send(StringTable.MessageDeleteType(), Item(a));
 
-        // dbk
         /// <summary>Takes inventory item <paramref name="b"/> out of deck <paramref name="a"/> onto slot <paramref name="c"/>.</summary>
-        public static void dbk(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
+        public static void RemoveFromDeck(string a, int b, int c) => Send(StringTable.DeckRemoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Applies a choice of the browser window (when a rank is shown).</summary>
-        public static void dbk(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
+        public static void ApplyBrowserRankChoice(int a) => Send(StringTable.BrowserRankChoiceType(), Index(a));
 
         /// <summary>Sends an image (Base64 JPEG) in a private conversation.</summary>
-        public static void dbk(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
+        public static void SendThreadImage(string a, string b) => Send(StringTable.ThreadImageType(), Name(a), Text(b));
 
-        // dbl
         /// <summary>Moves item <paramref name="b"/> to slot <paramref name="c"/> within deck <paramref name="a"/>.</summary>
-        public static void dbl(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
+        public static void MoveInDeck(string a, int b, int c) => Send(StringTable.DeckMoveType(), Name(a), Item(b), Slot(c));
 
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the filter window.</summary>
-        public static void dbl(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));
+        public static void SetFilterSlot(int a, int b) => Send(StringTable.FilterSlotType(), Slot(a), Item(b));
 
         /// <summary>Renames a group.</summary>
-        public static void dbl(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
+        public static void RenameGroup(int a, string b) => Send(StringTable.GroupRenameType(), Item(a), Text(b));
 
-        // dbm
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the stats window.</summary>
-        public static void dbm(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
+        public static void SetStatsSlot(int a, int b) => Send(StringTable.StatsSlotType(), Slot(a), Item(b));
 
         /// <summary>Chooses an avatar.</summary>
-        public static void dbm(int a) => Send(StringTable.AvatarSelectType(), Item(a));
+        public static void SelectAvatar(int a) => Send(StringTable.AvatarSelectType(), Item(a));
 
-        // dbn
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the party, guild, ranking or pet window.</summary>
-        public static void dbn(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
+        public static void SetGameSlot(int a, int b) => Send(StringTable.GameSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the player's job list.</summary>
-        public static void dbn() => Send(StringTable.JobListRequestType());
+        public static void RequestJobList() => Send(StringTable.JobListRequestType());
 
         /// <summary>Runs a shortcut by its key.</summary>
-        public static void dbn(string a) => Send(StringTable.ShortcutType(), Name(a));
+        public static void RunShortcut(string a) => Send(StringTable.ShortcutType(), Name(a));
 
         /// <summary>The number typed into the number entry window.</summary>
-        public static void dbn(int a) => Send(StringTable.NumberEntryType(), Count(a));
+        public static void SubmitNumber(int a) => Send(StringTable.NumberEntryType(), Count(a));
 
         /// <summary>Sends a text to a group.</summary>
-        public static void dbn(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));
+        public static void SendGroupMessage(int a, string b) => Send(StringTable.GroupSendType(), Item(a), Text(b));
 
-        // dbo
         /// <summary>A page of <paramref name="c"/> messages of a group.</summary>
-        public static void dbo(int a, int b, int c) => Send(StringTable.GroupPageType(), Item(a), Index(b), Count(c));
+        public static void RequestGroupPage(int a, int b, int c) => Send(StringTable.GroupPageType(), Item(a), Index(b), Count(c));
 
         /// <summary>Sends an image (Base64 JPEG) to a group.</summary>
-        public static void dbo(int a, string b) => Send(StringTable.GroupImageType(), Item(a), Text(b));
+        public static void SendGroupImage(int a, string b) => Send(StringTable.GroupImageType(), Item(a), Text(b));
 
-        // dbp, dbq, dbr: the slot picker's answers.
+        // SetSlotIndex, ResetSlotLevel, SetSlotLevel, SetSlotSubIndex: the slot picker's answers.
         /// <summary>Uses the item in an inventory slot (double click).</summary>
-        public static void dbp(int a) => Send(StringTable.SlotUseType(), Slot(a));
+        public static void UseSlot(int a) => Send(StringTable.SlotUseType(), Slot(a));
 
-        public static void dbp(int a, int b) => Send(StringTable.SlotIndexType(), Slot(a), Index(b));
+        public static void SetSlotIndex(int a, int b) => Send(StringTable.SlotIndexType(), Slot(a), Index(b));
 
-        public static void dbq(int a) => Send(StringTable.SlotLevelResetType(), Slot(a));
+        public static void ResetSlotLevel(int a) => Send(StringTable.SlotLevelResetType(), Slot(a));
 
-        public static void dbq(int a, int b) => Send(StringTable.SlotLevelType(), Slot(a), Index(b));
+        public static void SetSlotLevel(int a, int b) => Send(StringTable.SlotLevelType(), Slot(a), Index(b));
 
         /// <summary>Chooses the item (-1: none) of the loadout window.</summary>
-        public static void dbr(int a) => Send(StringTable.LoadoutItemType(), Item(a));
+        public static void SetLoadoutItem(int a) => Send(StringTable.LoadoutItemType(), Item(a));
 
-        public static void dbr(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
+        public static void SetSlotSubIndex(int a, int b) => Send(StringTable.SlotSubIndexType(), Slot(a), Index(b));
 
-        // dbs
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the trade window.</summary>
-        public static void dbs(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
+        public static void SetTradeSlot(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
 
         /// <summary>Asks for the profile page's data before the monster window opens.</summary>
-        public static void dbs() => Send(StringTable.ProfileDataRequestType());
+        public static void RequestPhraseList() => Send(StringTable.ProfileDataRequestType());
 
         /// <summary>Deletes a private conversation.</summary>
-        public static void dbs(string a) => Send(StringTable.ThreadDeleteType(), Name(a));
+        public static void DeleteThread(string a) => Send(StringTable.ThreadDeleteType(), Name(a));
 
         /// <summary>Asks for the list of private conversations.</summary>
-        public static void dbu() => Send(StringTable.ThreadListType());
+        public static void RequestThreadList() => Send(StringTable.ThreadListType());
 
         /// <summary>Creates a group.</summary>
-        public static void dca(string a) => Send(StringTable.GroupCreateType(), Text(a));
+        public static void CreateGroup(string a) => Send(StringTable.GroupCreateType(), Text(a));
 
         // Pet window slots.
         /// <summary>Puts inventory item <paramref name="a"/> into pet slot <paramref name="b"/>.</summary>
-        public static void dcj(int a, int b) => Send(StringTable.PetSlotAddType(), Item(a), Slot(b));
+        public static void AddToPetSlot(int a, int b) => Send(StringTable.PetSlotAddType(), Item(a), Slot(b));
 
         /// <summary>Takes the item of pet slot <paramref name="a"/> back to inventory slot <paramref name="b"/>.</summary>
-        public static void dck(int a, int b) => Send(StringTable.PetSlotRemoveType(), Item(a), Slot(b));
+        public static void RemoveFromPetSlot(int a, int b) => Send(StringTable.PetSlotRemoveType(), Item(a), Slot(b));
 
         /// <summary>Moves an item from pet slot <paramref name="a"/> to pet slot <paramref name="b"/>.</summary>
-        public static void dcl(int a, int b) => Send(StringTable.PetSlotMoveType(), Item(a), Slot(b));
+        public static void MoveBetweenPetSlots(int a, int b) => Send(StringTable.PetSlotMoveType(), Item(a), Slot(b));
 
         /// <summary>Asks for the list of groups.</summary>
-        public static void dcl() => Send(StringTable.GroupListType());
+        public static void RequestGroupList() => Send(StringTable.GroupListType());
 
         /// <summary>Wears the item of pet slot <paramref name="a"/> (its file number <paramref name="b"/>).</summary>
-        public static void dcm(int a, int b) => Send(StringTable.PetWearType(), Slot(a), Index(b));
+        public static void WearPetItem(int a, int b) => Send(StringTable.PetWearType(), Slot(a), Index(b));
 
         /// <summary>Asks for the pet's state.</summary>
-        public static void dcm() => Send(StringTable.PetStateType());
+        public static void RequestPetState() => Send(StringTable.PetStateType());
 
         /// <summary>Uses the item of pet slot <paramref name="a"/>.</summary>
-        public static void dcw(int a) => Send(StringTable.PetUseType(), Slot(a));
+        public static void UsePetItem(int a) => Send(StringTable.PetUseType(), Slot(a));
 
         /// <summary>Takes off the item of pet slot <paramref name="a"/>.</summary>
-        public static void dcx(int a) => Send(StringTable.PetUnwearType(), Slot(a));
+        public static void TakeOffPetItem(int a) => Send(StringTable.PetUnwearType(), Slot(a));
 
         // Groups.
-        public static void dcs(int a) => Send(StringTable.GroupClearType(), Item(a));
+        public static void ClearGroup(int a) => Send(StringTable.GroupClearType(), Item(a));
 
-        public static void dcu(int a) => Send(StringTable.GroupDeleteType(), Item(a));
+        public static void DeleteGroup(int a) => Send(StringTable.GroupDeleteType(), Item(a));
 
         /// <summary>Opens a group; the answer is its member list.</summary>
-        public static void dcv(int a) => Send(StringTable.GroupOpenType(), Item(a));
+        public static void OpenGroup(int a) => Send(StringTable.GroupOpenType(), Item(a));
 
         /// <summary>Confirms the exit the server asked about.</summary>
-        public static void dct(int a) => Send(StringTable.ConfirmExitType(), Index(a));
+        public static void ConfirmExit(int a) => Send(StringTable.ConfirmExitType(), Index(a));
     }
 }

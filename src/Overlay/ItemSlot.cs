@@ -723,7 +723,7 @@ namespace Overlay
                 if (ownerDeck != null && parentDeck != null && parentDeck.hko == ownerDeck.hko)
                 {
                     if (item.num != SlotNumber)
-                        GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                        GameActions.MoveInDeck(ownerDeck.hko, item.num, SlotNumber);
 
                     return;
                 }
@@ -752,7 +752,7 @@ namespace Overlay
 
                             if (item.type == 6)
                                 OverlayForm.CloseGameItemWindow(item.id);
-                            GameActions.dbi(false);
+                            GameActions.SetReady(false);
                             // The slot holds a clone with its own state. The original in GameItems
                             // is marked with the hidden state so the inventory stops showing it
                             // while it is placed.
@@ -760,7 +760,7 @@ namespace Overlay
                             Item.state = StringTable.GetString87();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                             OverlayForm.GetFilterForm().LoadSlots();
-                            GameActions.dbl(SourceId, item.num);
+                            GameActions.SetFilterSlot(SourceId, item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
                         }
 
@@ -770,7 +770,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString88();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dbr(item.num);
+                            GameActions.SetLoadoutItem(item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
                             if (OverlayForm.GetBattleForm().Visible)
                                 OverlayForm.GetBattleForm().Reset();
@@ -786,7 +786,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString89();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dbs(SourceId, item.num);
+                            GameActions.SetTradeSlot(SourceId, item.num);
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
 
 
@@ -839,7 +839,7 @@ namespace Overlay
                                 Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                                 Item.state = StringTable.GetString83();
                                 OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                                GameActions.dbj(deck.hko, item.num, SlotNumber);
+                                GameActions.AddToDeck(deck.hko, item.num, SlotNumber);
                                 OverlayForm.GetSettingsForm().Candidates.Refresh();
                             }
                         }
@@ -852,7 +852,7 @@ namespace Overlay
                             Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                             Item.state = StringTable.GetString86();
                             OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                            GameActions.dcj(item.num, SlotNumber);
+                            GameActions.AddToPetSlot(item.num, SlotNumber);
 
                             OverlayForm.GetSettingsForm().Candidates.Refresh();
 
@@ -884,7 +884,7 @@ namespace Overlay
                                         OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                                     else
                                         OverlayForm.GameItems[item.num].cnt -= 1;
-                                    GameActions.dbm(SourceId, item.num);
+                                    GameActions.SetStatsSlot(SourceId, item.num);
                                     OverlayForm.GetSettingsForm().Candidates.Refresh();
                                     RefreshSlot();
                                     try
@@ -908,7 +908,7 @@ namespace Overlay
                                     OverlayForm.GameItems[item.num].state = StringTable.GetString52();
                                 else
                                     OverlayForm.GameItems[item.num].cnt -= 1;
-                                GameActions.dbn(SourceId, item.num);
+                                GameActions.SetGameSlot(SourceId, item.num);
                                 OverlayForm.GetSettingsForm().Candidates.Refresh();
                                 RefreshSlot();
                                 try
@@ -939,11 +939,11 @@ namespace Overlay
                 }
                 else if (item.state == StringTable.GetString87())
                 {
-                    GameActions.dbi(false);
+                    GameActions.SetReady(false);
                     Item = (GameItem)item.Clone();
                     Item.state = StringTable.GetString31();
                     OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                    GameActions.dbl(OverlayForm.Instance().scrollOffset, -1);
+                    GameActions.SetFilterSlot(OverlayForm.Instance().scrollOffset, -1);
                     item.id = StringTable.GetString31();
 
                     if (OverlayForm.GetFilterForm().Visible)
@@ -956,7 +956,7 @@ namespace Overlay
                         Item = (GameItem)item.Clone();
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbs(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetTradeSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -967,7 +967,7 @@ namespace Overlay
                         Item = (GameItem)item.Clone();
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbr(-1);
+                        GameActions.SetLoadoutItem(-1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -984,7 +984,7 @@ namespace Overlay
                         // to 5.
                         OverlayForm.GameItems[item.num].cnt += 1;
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbm(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetStatsSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -996,7 +996,7 @@ namespace Overlay
                         Item.state = StringTable.GetString31();
                         OverlayForm.GameItems[item.num].cnt += 1;
                         OverlayForm.GameItems[item.num].state = StringTable.GetString31();
-                        GameActions.dbn(OverlayForm.Instance().scrollOffset, -1);
+                        GameActions.SetGameSlot(OverlayForm.Instance().scrollOffset, -1);
                         item.id = StringTable.GetString31();
                         RefreshSlot();
                         OverlayForm.GetSettingsForm().Candidates.Refresh();
@@ -1035,13 +1035,13 @@ namespace Overlay
                                 // reordered. On any other slot it is taken out of the deck.
                                 if (parentDeck != null && parentDeck.hko == ownerDeck.hko && item.num != SlotNumber)
                                 {
-                                    GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                                    GameActions.MoveInDeck(ownerDeck.hko, item.num, SlotNumber);
                                     return;
                                 }
                             }
                             else
                             {
-                                GameActions.dbk(ownerDeck.hko, item.num, SlotNumber);
+                                GameActions.RemoveFromDeck(ownerDeck.hko, item.num, SlotNumber);
                             }
                         }
                     }
@@ -1050,7 +1050,7 @@ namespace Overlay
                         if (Mode == 7)
                         {
                             if (item.num != SlotNumber)
-                                GameActions.dcl(item.num, SlotNumber);
+                                GameActions.MoveBetweenPetSlots(item.num, SlotNumber);
                         }
                         else
                         {
@@ -1060,7 +1060,7 @@ namespace Overlay
                                 if (current.state == StringTable.GetString52() ||
                                     current.state == StringTable.GetString86())
                                     current.state = StringTable.GetString31();
-                            GameActions.dck(item.num, SlotNumber);
+                            GameActions.RemoveFromPetSlot(item.num, SlotNumber);
                         }
                     }
                     else if (item.num != SlotNumber)
@@ -1168,15 +1168,15 @@ namespace Overlay
             if (Mode == 7)
             {
                 if (Item.type == 8)
-                    GameActions.dcw(SlotNumber);
+                    GameActions.UsePetItem(SlotNumber);
                 else if (Item.type == 9)
                     if (Item.wear == 1)
                     {
-                        GameActions.dcx(SlotNumber);
+                        GameActions.TakeOffPetItem(SlotNumber);
                     }
                     else
                     {
-                        GameActions.dcm(SlotNumber, Item.fileNum);
+                        GameActions.WearPetItem(SlotNumber, Item.fileNum);
                     }
 
                 return;
@@ -1186,7 +1186,7 @@ namespace Overlay
             // Only plain slots, which neither block dragging nor accept placement, send the
             // double-click action.
             if (!DragDisabled && !AllowPlace)
-                GameActions.dbp(SlotNumber);
+                GameActions.UseSlot(SlotNumber);
         }
 
         private DeckPanel? FindParentDeck()

@@ -84,7 +84,7 @@ namespace Overlay {
                         { StringTable.GetString426(), StringTable.lvu() },
                         { StringTable.lvv(), a.ToString().ToLower() }
                     };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(responseData));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(responseData));
             }
             internal void RefreshScreen() => OverlayForm.ShowOverlayPanel();
             internal void UpdateVisibleSection() {
@@ -214,7 +214,7 @@ namespace Overlay {
                 // Title and message are joined with separator strings into one confirm text. The
                 // exit action runs only on Yes.
                 if (MessageDialog.ShowConfirm(Title + StringTable.lwe() + Message + StringTable.lwf(), StringTable.lwg()) == DialogResult.Yes) {
-                    GameActions.dct(ExitCode);
+                    GameActions.ConfirmExit(ExitCode);
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace Overlay {
                 // The server action is sent whichever button is pressed, with the answer carried
                 // in the flag.
                 bool confirmed = MessageDialog.ShowConfirm(Title, Message) == DialogResult.Yes;
-                GameActions.dbi(Caption, Id, Code, confirmed);
+                GameActions.AnswerConfirm(Caption, Id, Code, confirmed);
             }
         }
 
@@ -294,7 +294,7 @@ namespace Overlay {
                             { StringTable.jsr(), RoomId },
                             { StringTable.lvv(), r.ToString().ToLower() }
                         };
-                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(ai));
+                OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(ai));
             }
         }
 
@@ -585,7 +585,7 @@ namespace Overlay {
                             {
                                 { StringTable.GetString426(), StringTable.lwv() }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lww()) {
@@ -597,7 +597,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lwz() },
                                 { StringTable.lxa(), _i }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
                 else if (Choice == StringTable.lxb()) {
@@ -611,7 +611,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxd() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                     else {
                         var response = new Dictionary<string, string>
@@ -619,7 +619,7 @@ namespace Overlay {
                                 { StringTable.GetString426(), StringTable.lxe() },
                                 { StringTable.lxc(), __n }
                             };
-                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv(response));
+                        OverlayForm.Instance().ValidateAsync(DictionaryEncoder.Encode(response));
                     }
                 }
             }
@@ -653,25 +653,25 @@ namespace Overlay {
                     // Values that are empty, not an integer, or negative are rejected silently,
                     // and no action is sent.
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbp(Slot, p);
+                        GameActions.SetSlotIndex(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.kjj()) {
                     string val = MessageDialog.PromptInput(StringTable.GetString267() + Name + StringTable.lxn() + SubIndex.ToString(StringTable.kfe()) + StringTable.lxo(), StringTable.lxp(), StringTable.GetString31());
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbr(Slot, p);
+                        GameActions.SetSlotSubIndex(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.lxq()) {
                     string val = MessageDialog.PromptInput(StringTable.GetString267() + Name + StringTable.lxr() + Level + StringTable.lxs(), StringTable.lxt(), StringTable.GetString31());
                     if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int p) && p >= 0) {
-                        GameActions.dbq(Slot, p);
+                        GameActions.SetSlotLevel(Slot, p);
                     }
                 }
                 else if (dialog == StringTable.lxu()) {
                     if (MessageDialog.ShowConfirm(StringTable.GetString267() + Name + StringTable.lxv(), StringTable.lxw()) == DialogResult.Yes) {
                         // This overload takes no value and is used only after the user confirms.
-                        GameActions.dbq(Slot);
+                        GameActions.ResetSlotLevel(Slot);
                     }
                 }
             }
@@ -788,7 +788,7 @@ namespace Overlay {
                 var sw = Stopwatch.StartNew();
                 await Task.Delay(Seconds);
                 try {
-                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.cyv([], true, Label));
+                    OverlayForm.Instance().ValidateAsync(DictionaryEncoder.EncodeWithType([], true, Label));
                 }
                 catch { }
             }
