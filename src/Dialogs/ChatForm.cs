@@ -922,8 +922,8 @@ namespace Dialogs
                 foreach (Note group in groups.Values)
                 {
                     // The badge total adds the thread unread counts and the per-group counts
-                    // returned by gei.
-                    total += group.gei();
+                    // returned by GetUnreadCount.
+                    total += group.GetUnreadCount();
                 }
                 OverlayForm.Instance()?.SetBadgeCount(total);
             }
@@ -941,7 +941,7 @@ namespace Dialogs
 
         private static string GetGroupSignature(Note group)
         {
-            return $"{group.gee()}{StringTable.kdy()}{group.gef().Length}{StringTable.kdy()}{group.gef()}{StringTable.kdy()}{group.geh()}{StringTable.kdy()}{group.gek().Length}{StringTable.kdy()}{group.gek()}{StringTable.kdy()}{group.gei()}{StringTable.kdy()}{group.gej().Length}{StringTable.kdy()}{group.gej()}";
+            return $"{group.GetId()}{StringTable.kdy()}{group.GetName().Length}{StringTable.kdy()}{group.GetName()}{StringTable.kdy()}{group.GetMemberCount()}{StringTable.kdy()}{group.GetTimeText().Length}{StringTable.kdy()}{group.GetTimeText()}{StringTable.kdy()}{group.GetUnreadCount()}{StringTable.kdy()}{group.GetPreview().Length}{StringTable.kdy()}{group.GetPreview()}";
         }
 
         private void RefreshThreadList()
@@ -1541,8 +1541,8 @@ namespace Dialogs
                 RequestScrollToBottom();
                 if (groups.TryGetValue(selectedGroupId.Value, out Note group))
                 {
-                    group.geg(text);
-                    group.geh(DateTime.Now.ToString(StringTable.kez()));
+                    group.SetPreview(text);
+                    group.SetTimeText(DateTime.Now.ToString(StringTable.kez()));
                 }
             }
             else
@@ -1851,9 +1851,9 @@ namespace Dialogs
             {
                 return;
             }
-            // Clearing is offered only where gel is true. Otherwise a message is shown and no
+            // Clearing is offered only where GetIsOwner is true. Otherwise a message is shown and no
             // request is sent.
-            if (groups.TryGetValue(contextGroupId.Value, out Note group) && group.gel())
+            if (groups.TryGetValue(contextGroupId.Value, out Note group) && group.GetIsOwner())
             {
                 if (MessageDialog.ShowConfirm(StringTable.nae(), StringTable.naf()) == DialogResult.Yes)
                 {
@@ -1990,8 +1990,8 @@ namespace Dialogs
                     RequestScrollToBottom();
                     if (groups.TryGetValue(selectedGroupId.Value, out Note group))
                     {
-                        group.geg(StringTable.kkr());
-                        group.geh(DateTime.Now.ToString(StringTable.kez()));
+                        group.SetPreview(StringTable.kkr());
+                        group.SetTimeText(DateTime.Now.ToString(StringTable.kez()));
                     }
                 }
                 else if (!string.IsNullOrEmpty(currentThreadKey))
@@ -2138,14 +2138,14 @@ namespace Dialogs
                 if (id > 0)
                 {
                     Note group = new Note();
-                    group.gee(id);
-                    group.gee(name);
-                    group.gef(description);
-                    group.gef(memberCount);
-                    group.geg(unread);
-                    group.geg(preview);
-                    group.geh(timeText);
-                    group.gee(isOwner);
+                    group.SetId(id);
+                    group.SetName(name);
+                    group.SetDescription(description);
+                    group.SetMemberCount(memberCount);
+                    group.SetUnreadCount(unread);
+                    group.SetPreview(preview);
+                    group.SetTimeText(timeText);
+                    group.SetIsOwner(isOwner);
                     groups[id] = group;
                 }
             }
@@ -2186,13 +2186,13 @@ namespace Dialogs
             }
             if (groups.TryGetValue(noteId, out Note group))
             {
-                group.geg(messageType == 1 ? StringTable.kkr() : text);
-                group.geh(timeText);
+                group.SetPreview(messageType == 1 ? StringTable.kkr() : text);
+                group.SetTimeText(timeText);
                 // Unread increases only for a group that is not open. Messages in the open group
                 // are added as bubbles.
                 if (selectedGroupId != noteId)
                 {
-                    group.geg(group.gei() + 1);
+                    group.SetUnreadCount(group.GetUnreadCount() + 1);
                 }
             }
             OverlayForm.Instance().PlaySoundAsync(StringTable.mzk());
@@ -2277,7 +2277,7 @@ namespace Dialogs
             // Loading the open group resets its unread count locally.
             if (groups.TryGetValue(noteId, out Note group))
             {
-                group.geg(0);
+                group.SetUnreadCount(0);
             }
         }
 
@@ -2369,8 +2369,8 @@ namespace Dialogs
         private void RefreshGroupList()
         {
             UpdateUnreadBadge();
-            // Groups sort by the value returned by gek, newest first, compared as it is returned.
-            List<Note> list = groups.Values.OrderByDescending(group => group.gek()).ToList();
+            // Groups sort by the value returned by GetTimeText, newest first, compared as it is returned.
+            List<Note> list = groups.Values.OrderByDescending(group => group.GetTimeText()).ToList();
             string state = $"{viewMode}{StringTable.kaa()}{selectedGroupId}{StringTable.kaa()}{threadListPanel.ClientSize.Width}{StringTable.kaa()}{list.Count}{StringTable.kaa()}"
                 + string.Join(StringTable.kaa(), list.Select(GetGroupSignature));
             // Groups use their own cached state, separate from threads; SwitchMode drops both, so
@@ -2406,7 +2406,7 @@ namespace Dialogs
 
         private Panel CreateGroupItem(Note group)
         {
-            Color itemColor = selectedGroupId == group.gee() ? Color.FromArgb(60, 60, 60) : Color.FromArgb(45, 45, 45);
+            Color itemColor = selectedGroupId == group.GetId() ? Color.FromArgb(60, 60, 60) : Color.FromArgb(45, 45, 45);
             int width = threadListPanel.ClientSize.Width - SystemInformation.VerticalScrollBarWidth - 6;
             Panel panel = new Panel
             {
@@ -2414,11 +2414,11 @@ namespace Dialogs
                 BackColor = itemColor,
                 Margin = new Padding(2),
                 Cursor = Cursors.Hand,
-                Tag = group.gee()
+                Tag = group.GetId()
             };
             Label nameLabel = new Label
             {
-                Text = $"{group.gef()}{StringTable.kbp()}{group.geh()}{StringTable.GetString182()}",
+                Text = $"{group.GetName()}{StringTable.kbp()}{group.GetMemberCount()}{StringTable.GetString182()}",
                 Font = NormalBoldFont,
                 ForeColor = Color.White,
                 Location = new Point(10, 8),
@@ -2426,7 +2426,7 @@ namespace Dialogs
                 BackColor = Color.Transparent
             };
             panel.Controls.Add(nameLabel);
-            string preview = group.gej().Length > 20 ? group.gej().Substring(0, 20) + StringTable.GetString253() : group.gej();
+            string preview = group.GetPreview().Length > 20 ? group.GetPreview().Substring(0, 20) + StringTable.GetString253() : group.GetPreview();
             Label previewLabel = new Label
             {
                 Text = preview,
@@ -2437,11 +2437,11 @@ namespace Dialogs
                 BackColor = Color.Transparent
             };
             panel.Controls.Add(previewLabel);
-            if (group.gei() > 0)
+            if (group.GetUnreadCount() > 0)
             {
                 Label badgeLabel = new Label
                 {
-                    Text = group.gei() <= 99 ? group.gei().ToString() : StringTable.lam(),
+                    Text = group.GetUnreadCount() <= 99 ? group.GetUnreadCount().ToString() : StringTable.lam(),
                     Font = SmallBoldFont,
                     ForeColor = Color.White,
                     BackColor = Color.FromArgb(244, 67, 54),
@@ -2451,7 +2451,7 @@ namespace Dialogs
                 };
                 panel.Controls.Add(badgeLabel);
             }
-            if (group.gel())
+            if (group.GetIsOwner())
             {
                 Label ownerLabel = new Label
                 {
@@ -2468,31 +2468,31 @@ namespace Dialogs
             Color normalColor = panel.BackColor;
             EventHandler onEnter = (sender, args) =>
             {
-                if (selectedGroupId != group.gee())
+                if (selectedGroupId != group.GetId())
                 {
                     panel.BackColor = Color.FromArgb(55, 55, 55);
                 }
             };
             EventHandler onLeave = (sender, args) =>
             {
-                if (selectedGroupId != group.gee())
+                if (selectedGroupId != group.GetId())
                 {
                     panel.BackColor = normalColor;
                 }
             };
-            EventHandler onClick = (sender, args) => SelectGroup(group.gee(), panel);
+            EventHandler onClick = (sender, args) => SelectGroup(group.GetId(), panel);
             MouseEventHandler onMouseUp = (sender, args) =>
             {
                 if (args.Button == MouseButtons.Right)
                 {
-                    contextGroupId = group.gee();
+                    contextGroupId = group.GetId();
                     // The clear item's Enabled state is set again on every open, because the menu
                     // is shared by all groups.
                     foreach (ToolStripItem item in groupMenu.Items)
                     {
                         if (item is ToolStripMenuItem menuItem && menuItem.Text == StringTable.mzi())
                         {
-                            menuItem.Enabled = group.gel();
+                            menuItem.Enabled = group.GetIsOwner();
                         }
                     }
                     if (Quavarex.Program.cyo())
@@ -2503,7 +2503,7 @@ namespace Dialogs
                             (StringTable.mzg(), () => OnRenameGroupClick(this, EventArgs.Empty)),
                             (StringTable.mzh(), () => OnDeleteGroupClick(this, EventArgs.Empty))
                         };
-                        if (group.gel())
+                        if (group.GetIsOwner())
                         {
                             items.Add((StringTable.mzi(), () => OnClearGroupClick(this, EventArgs.Empty)));
                         }
@@ -2541,7 +2541,7 @@ namespace Dialogs
             panel.BackColor = Color.FromArgb(60, 60, 60);
             if (groups.TryGetValue(groupId, out Note group))
             {
-                group.geg(0);
+                group.SetUnreadCount(0);
             }
             // The first 50 messages of page 0 are requested for the chosen group.
             GameActions.dbo(groupId, 0, 50);

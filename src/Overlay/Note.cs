@@ -4,62 +4,61 @@ namespace Overlay
 {
     /// <summary>
     /// One group chat of the chat window's Groups tab: id, name, description, member count, unread
-    /// count, last message preview, last message time and whether the user owns it. Each setter is
-    /// told apart from its namesake by its parameter type; the getters follow the same field order.
+    /// count, last message preview, last message time and whether the user owns it.
     /// </summary>
     public class Note
     {
-        public int gee()
+        public int GetId()
         {
             return this.id;
         }
 
-        public void gee(int value)
+        public void SetId(int value)
         {
             this.id = value;
         }
 
-        public string gef()
+        public string GetName()
         {
             return this.name;
         }
 
-        public void gee(string value)
+        public void SetName(string value)
         {
             this.name = value;
         }
 
-        public void gef(string value)
+        public void SetDescription(string value)
         {
             this.description = value;
         }
 
-        public int geh()
+        public int GetMemberCount()
         {
             return this.memberCount;
         }
 
-        public void gef(int value)
+        public void SetMemberCount(int value)
         {
             this.memberCount = value;
         }
 
-        public int gei()
+        public int GetUnreadCount()
         {
             return this.unread;
         }
 
-        public void geg(int value)
+        public void SetUnreadCount(int value)
         {
             this.unread = value;
         }
 
-        public string gej()
+        public string GetPreview()
         {
             return this.preview;
         }
 
-        public void geg(string value)
+        public void SetPreview(string value)
         {
             this.preview = value;
         }
@@ -67,22 +66,22 @@ namespace Overlay
         /// <summary>
         /// The time stays the text it arrived as; the list sorts groups by this text.
         /// </summary>
-        public string gek()
+        public string GetTimeText()
         {
             return this.timeText;
         }
 
-        public void geh(string value)
+        public void SetTimeText(string value)
         {
             this.timeText = value;
         }
 
-        public bool gel()
+        public bool GetIsOwner()
         {
             return this.isOwner;
         }
 
-        public void gee(bool value)
+        public void SetIsOwner(bool value)
         {
             this.isOwner = value;
         }

@@ -161,8 +161,8 @@ namespace Quavarex.Tests
             // A message of the open group arrives: it becomes the group's preview, not counted unread.
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.MatchResultType(), StringTable.kqa(), 5, StringTable.kkz(), 23, StringTable.lwc(), "bob",
                 StringTable.GetString255(), "see you", StringTable.kks(), 0, StringTable.lwd(), "2024-05-01 10:00:00"));
-            Until(() => Groups(chat)[5].gej() == "see you");
-            Assert.Equal(0, program.OnUi(() => Groups(chat)[5].gei()));
+            Until(() => Groups(chat)[5].GetPreview() == "see you");
+            Assert.Equal(0, program.OnUi(() => Groups(chat)[5].GetUnreadCount()));
 
             // Creating a group sends the name typed into the prompt.
             program.ClearReceived();
