@@ -9,27 +9,27 @@ namespace Overlay
     /// <summary>
     /// The window of a game item that holds other items: one deck slot (ItemSlot mode 6) per place,
     /// filled from the items by slot number. OverlayForm.OpenGameItemWindow shows it and keeps it in
-    /// OverlayForm.bli under its key; a new item list for that key reloads it through hkw.
+    /// OverlayForm.bli under its key; a new item list for that key reloads it through ShowItems.
     /// </summary>
     public class DeckPanel : BaseForm
     {
         /// <summary>The slots, index = slot number.</summary>
-        public ItemSlot[] hkr;
+        public ItemSlot[] Slots;
 
         /// <summary>The key in OverlayForm.bli, sent with every move in or out of this window.</summary>
-        public string hko;
+        public string Key;
 
         /// <summary>Id of the item whose window this is.</summary>
-        public string hkp;
+        public string ItemId;
 
         /// <summary>The items shown, by slot number.</summary>
-        public Dictionary<int, GameItem> hks = new Dictionary<int, GameItem>();
+        public Dictionary<int, GameItem> Items = new Dictionary<int, GameItem>();
 
         public DeckPanel(string key, string itemId, string caption, Dictionary<int, GameItem> items, int count)
         {
-            hko = key;
-            hkp = itemId;
-            hkr = new ItemSlot[count];
+            Key = key;
+            ItemId = itemId;
+            Slots = new ItemSlot[count];
             SuspendLayout();
             // Five slots of 44 pixels to a row, 8 pixels apart, as in the other slot windows.
             for (int i = 0; i < count; i++)
@@ -42,7 +42,7 @@ namespace Overlay
                 slot.Size = new Size(44, 44);
                 slot.SlotNumber = i;
                 slot.Mode = 6;
-                hkr[i] = slot;
+                Slots[i] = slot;
                 Controls.Add(slot);
             }
             AutoScaleMode = AutoScaleMode.None;
@@ -55,18 +55,18 @@ namespace Overlay
             Text = caption;
             ResumeLayout(false);
             WindowDarkMode.ApplyDarkMode(this);
-            hkw(items);
+            ShowItems(items);
         }
 
         /// <summary>
         /// Shows the items: each slot takes the item stored under its number, or none.
         /// </summary>
-        public void hkw(Dictionary<int, GameItem> items)
+        public void ShowItems(Dictionary<int, GameItem> items)
         {
-            hks = items;
-            foreach (ItemSlot slot in hkr)
+            Items = items;
+            foreach (ItemSlot slot in Slots)
             {
-                slot.Item = hks.TryGetValue(slot.SlotNumber, out GameItem item) ? item : null;
+                slot.Item = Items.TryGetValue(slot.SlotNumber, out GameItem item) ? item : null;
                 slot.RefreshSlot();
             }
         }

@@ -576,8 +576,8 @@ namespace Overlay
         private static ItemSlot? FindEmptySlot(DeckPanel? deck)
         {
             // The first slot with no item or an empty id is chosen. Null entries are skipped.
-            if (deck?.hkr == null) return null;
-            foreach (ItemSlot slot in deck.hkr)
+            if (deck?.Slots == null) return null;
+            foreach (ItemSlot slot in deck.Slots)
                 if (slot != null && (slot.Item == null || string.IsNullOrEmpty(slot.Item.id)))
                     return slot;
             return null;
@@ -720,10 +720,10 @@ namespace Overlay
             {
                 DeckPanel? ownerDeck = FindOwnerDeck(item);
                 DeckPanel? parentDeck = FindParentDeck();
-                if (ownerDeck != null && parentDeck != null && parentDeck.hko == ownerDeck.hko)
+                if (ownerDeck != null && parentDeck != null && parentDeck.Key == ownerDeck.Key)
                 {
                     if (item.num != SlotNumber)
-                        GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                        GameActions.dbl(ownerDeck.Key, item.num, SlotNumber);
 
                     return;
                 }
@@ -822,10 +822,10 @@ namespace Overlay
                             DeckPanel? deck = FindParentDeck();
                             if (deck != null)
                             {
-                                // Dropping the item that matches this deck's hkp onto it restores
+                                // Dropping the item that matches this deck's ItemId onto it restores
                                 // the item's inventory state. The item is not placed.
-                                if (deck.hko.StartsWith(StringTable.GetString90()) && deck.hkp != null &&
-                                    item.id == deck.hkp)
+                                if (deck.Key.StartsWith(StringTable.GetString90()) && deck.ItemId != null &&
+                                    item.id == deck.ItemId)
                                 {
                                     if (OverlayForm.GameItems.TryGetValue(item.num, out GameItem? existing) &&
                                         existing.state == StringTable.GetString52())
@@ -839,7 +839,7 @@ namespace Overlay
                                 Item = (GameItem)OverlayForm.GameItems[item.num].Clone();
                                 Item.state = StringTable.GetString83();
                                 OverlayForm.GameItems[item.num].state = StringTable.GetString52();
-                                GameActions.dbj(deck.hko, item.num, SlotNumber);
+                                GameActions.dbj(deck.Key, item.num, SlotNumber);
                                 OverlayForm.GetSettingsForm().Candidates.Refresh();
                             }
                         }
@@ -1033,15 +1033,15 @@ namespace Overlay
                                 DeckPanel? parentDeck = FindParentDeck();
                                 // A deck item dropped on another slot of its own deck is
                                 // reordered. On any other slot it is taken out of the deck.
-                                if (parentDeck != null && parentDeck.hko == ownerDeck.hko && item.num != SlotNumber)
+                                if (parentDeck != null && parentDeck.Key == ownerDeck.Key && item.num != SlotNumber)
                                 {
-                                    GameActions.dbl(ownerDeck.hko, item.num, SlotNumber);
+                                    GameActions.dbl(ownerDeck.Key, item.num, SlotNumber);
                                     return;
                                 }
                             }
                             else
                             {
-                                GameActions.dbk(ownerDeck.hko, item.num, SlotNumber);
+                                GameActions.dbk(ownerDeck.Key, item.num, SlotNumber);
                             }
                         }
                     }
@@ -1210,8 +1210,8 @@ namespace Overlay
             foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.bli)
             {
                 DeckPanel holder = kvp.Value;
-                // The owner is the deck whose hks maps the item's num to an item with the same id.
-                if (holder.hks.TryGetValue(dragged.num, out GameItem? slot)
+                // The owner is the deck whose Items maps the item's num to an item with the same id.
+                if (holder.Items.TryGetValue(dragged.num, out GameItem? slot)
                     && slot.id == dragged.id)
                     return holder;
             }

@@ -688,7 +688,7 @@ namespace Overlay {
     /// </summary>
     public static void OpenGameItemWindow(string key, string caption, Dictionary<int, Quavarex.GameItem> items, int count, string itemId) {
         if (bli.TryGetValue(key, out DeckPanel open) && open != null && !open.IsDisposed) {
-            open.hkw(items);
+            open.ShowItems(items);
             RestoreWindow(open);
             return;
         }
@@ -701,7 +701,7 @@ namespace Overlay {
     /// <summary>Closes the windows opened by the item with this id.</summary>
     public static void CloseGameItemWindow(string itemId) {
         foreach (DeckPanel deck in new List<DeckPanel>(bli.Values)) {
-            if (deck != null && !deck.IsDisposed && deck.hkp == itemId) {
+            if (deck != null && !deck.IsDisposed && deck.ItemId == itemId) {
                 deck.Close();
             }
         }

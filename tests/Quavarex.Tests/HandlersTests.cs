@@ -87,10 +87,10 @@ namespace Quavarex.Tests
             // refills it.
             program.Send(Message(StringTable.CaptureCallType(), StringTable.GetNameKey(), "box-1", StringTable.CaptionKey(), "Box", StringTable.kje(), 5,
                 StringTable.TagKey(), "it9", StringTable.ListKey(), new Dictionary<string, object> { { "0", Item("it1", "sword", 0) }, { "2", Item("it2", "shield", 2) } }));
-            DeckPanel deck = program.WaitForForm<DeckPanel>(form => form.hko == "box-1");
-            program.WaitFor(() => deck.Text == "Box" && deck.hkp == "it9" && deck.hkr.Length == 5 && deck.hkr[2].Item.name == "shield");
+            DeckPanel deck = program.WaitForForm<DeckPanel>(form => form.Key == "box-1");
+            program.WaitFor(() => deck.Text == "Box" && deck.ItemId == "it9" && deck.Slots.Length == 5 && deck.Slots[2].Item.name == "shield");
             program.Send(Message(StringTable.GameCatalogType(), StringTable.jsr(), "box-1", StringTable.ListKey(), new Dictionary<string, object> { { "1", Item("it3", "bow", 1) } }));
-            program.WaitFor(() => deck.hkr[1].Item?.name == "bow" && deck.hkr[2].Item == null);
+            program.WaitFor(() => deck.Slots[1].Item?.name == "bow" && deck.Slots[2].Item == null);
             program.OnUi(() => deck.Close());
 
             // A table window lists its players; a player-list message fills both lists.
