@@ -741,7 +741,7 @@ namespace Dialogs
         /// The reply to GameActions.RequestToolState: the profile's tools, each with its parts,
         /// shown on the Tools tab.
         /// </summary>
-        public void gsx(JsonElement root)
+        public void LoadTools(JsonElement root)
         {
             try
             {
@@ -792,7 +792,7 @@ namespace Dialogs
         /// <summary>
         /// The targets of the Macros tab: the combo box shows each record's Describe text.
         /// </summary>
-        public void gsy(JsonElement root)
+        public void LoadTargets(JsonElement root)
         {
             try
             {
@@ -825,7 +825,7 @@ namespace Dialogs
             }
         }
 
-        public void gsz(JsonElement root)
+        public void LoadDefaults(JsonElement root)
         {
             try
             {
@@ -843,7 +843,7 @@ namespace Dialogs
             }
         }
 
-        public void gta(JsonElement root)
+        public void LoadFlags(JsonElement root)
         {
             try
             {
@@ -861,19 +861,19 @@ namespace Dialogs
         }
 
         // Each of these shows the text of its message in one label that nothing else fills.
-        public void gtb(JsonElement root) { LoadLabelText(root, macroLabel, StringTable.LeaderboardMacroInfoError()); }
+        public void LoadMacroInfo(JsonElement root) { LoadLabelText(root, macroLabel, StringTable.LeaderboardMacroInfoError()); }
 
-        public void gtc(JsonElement root) { LoadLabelText(root, macroStatus, StringTable.LeaderboardMacroStatusError()); }
+        public void LoadMacroStatus(JsonElement root) { LoadLabelText(root, macroStatus, StringTable.LeaderboardMacroStatusError()); }
 
-        public void gtd(JsonElement root) { LoadLabelText(root, macroDelayLabel, StringTable.LeaderboardAutoDelayError()); }
+        public void LoadAutoDelay(JsonElement root) { LoadLabelText(root, macroDelayLabel, StringTable.LeaderboardAutoDelayError()); }
 
-        public void gte(JsonElement root) { LoadLabelText(root, historySubtitle, StringTable.LeaderboardThresholdNoteError()); }
+        public void LoadThresholdNote(JsonElement root) { LoadLabelText(root, historySubtitle, StringTable.LeaderboardThresholdNoteError()); }
 
-        public void gtf(JsonElement root) { LoadLabelText(root, historyTime, StringTable.LeaderboardBatchNoteError()); }
+        public void LoadBatchNote(JsonElement root) { LoadLabelText(root, historyTime, StringTable.LeaderboardBatchNoteError()); }
 
-        public void gtg(JsonElement root) { LoadLabelText(root, historyCount, StringTable.LeaderboardFactorNoteError()); }
+        public void LoadFactorNote(JsonElement root) { LoadLabelText(root, historyCount, StringTable.LeaderboardFactorNoteError()); }
 
-        public void gth(JsonElement root) { LoadLabelText(root, historyNote, StringTable.LeaderboardMinimumNoteError()); }
+        public void LoadMinimumNote(JsonElement root) { LoadLabelText(root, historyNote, StringTable.LeaderboardMinimumNoteError()); }
 
         private void LoadLabelText(JsonElement root, Label label, string error)
         {

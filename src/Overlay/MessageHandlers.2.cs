@@ -480,7 +480,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsx() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsx(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadTools(Payload);
             }
         }
 
@@ -488,7 +488,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsy() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsy(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadTargets(Payload);
             }
         }
 
@@ -496,7 +496,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGsz() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gsz(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadDefaults(Payload);
             }
         }
 
@@ -504,7 +504,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGta() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gta(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFlags(Payload);
             }
         }
 
@@ -512,7 +512,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtb() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtb(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroInfo(Payload);
             }
         }
 
@@ -520,7 +520,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtc() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtc(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMacroStatus(Payload);
             }
         }
 
@@ -528,7 +528,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtd() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtd(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadAutoDelay(Payload);
             }
         }
 
@@ -536,7 +536,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGte() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gte(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadThresholdNote(Payload);
             }
         }
 
@@ -544,7 +544,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtf() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtf(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadBatchNote(Payload);
             }
         }
 
@@ -561,7 +561,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGtg() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gtg(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadFactorNote(Payload);
             }
         }
 
@@ -569,7 +569,7 @@ namespace Overlay {
             public JsonElement Payload;
 
             internal void ForwardGth() {
-                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().gth(Payload);
+                if (OverlayForm.GetOverlayPanel() != null) OverlayForm.GetOverlayPanel().LoadMinimumNote(Payload);
             }
         }
 
