@@ -565,7 +565,7 @@ namespace Dialogs
              private int phase;
              private int shift;
              private int ratio;
-             private int gap;
+             private int level;
              private int cost;
              private int limit2;
         }

@@ -39,7 +39,7 @@ public partial class LeaderboardView : BaseForm
 
         /// <summary>
         /// GetRank and SetRank work on the kind field. GetPriority works on ordinal, GetStage on
-        /// shift, GetWeight on ratio and GetLevel on gap. Keep each pair on the same field when
+        /// shift, GetWeight on ratio and GetLevel on level. Keep each pair on the same field when
         /// renaming.
         /// </summary>
         [System.Runtime.CompilerServices.SpecialName]
@@ -157,13 +157,13 @@ public partial class LeaderboardView : BaseForm
         [System.Runtime.CompilerServices.SpecialName]
         public int GetLevel()
         {
-            return this.gap;
+            return this.level;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
         public void SetLevel(int a)
         {
-            this.gap = a;
+            this.level = a;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
