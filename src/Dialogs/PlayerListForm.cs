@@ -23,7 +23,7 @@ namespace Dialogs
             WindowDarkMode.ApplyDarkMode(this);
         }
 
-        public void fct(List<SearchRecord> first, List<SearchRecord> second)
+        public void ShowLists(List<SearchRecord> first, List<SearchRecord> second)
         {
             FillList(firstList, first);
             FillList(secondList, second);
@@ -31,9 +31,9 @@ namespace Dialogs
         }
 
         /// <summary>A message with one list leaves the second list empty.</summary>
-        public void fct(List<SearchRecord> items)
+        public void ShowLists(List<SearchRecord> items)
         {
-            fct(items, new List<SearchRecord>());
+            ShowLists(items, new List<SearchRecord>());
         }
 
         private static void FillList(ListView list, List<SearchRecord> records)

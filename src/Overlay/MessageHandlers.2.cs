@@ -332,7 +332,7 @@ namespace Overlay {
             public List<SearchRecord> SecondList;
 
             internal void ShowLists() {
-                OverlayForm.GetSkillForm().fct(FirstList, SecondList);
+                OverlayForm.GetSkillForm().ShowLists(FirstList, SecondList);
             }
         }
 
@@ -340,7 +340,7 @@ namespace Overlay {
             public List<SearchRecord> Items;
 
             internal void ShowList() {
-                OverlayForm.GetSkillForm().fct(Items);
+                OverlayForm.GetSkillForm().ShowLists(Items);
             }
         }
 
