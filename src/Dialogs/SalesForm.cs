@@ -34,11 +34,10 @@ namespace Dialogs
         public InfoPanel InfoBar;
         /// <summary>
         /// The info panel and the shop code under the names the offers' tiles (InfoBox, ShopCode)
-        /// and the hide message (fhl) use.
+        /// use.
         /// </summary>
         public InfoPanel InfoBox => InfoBar;
         public string ShopCode => CurrentTitle;
-        public string fhl => CurrentTitle;
         /// <summary>The grid, the selected offer and the page under the names the panel message uses.</summary>
         public GameSalesPanel EntryList => SaleGrid;
         public long SelectedId { get => SelectedSaleNo; set => SelectedSaleNo = value; }

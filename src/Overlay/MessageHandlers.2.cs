@@ -399,7 +399,7 @@ namespace Overlay {
             internal void HideWindow() {
                 // Hides the status panel and shows the notice only when that panel is visible and
                 // bound to this key. Otherwise the message is ignored.
-                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().fhl == Key) {
+                if (OverlayForm.GetStatusPanel() != null && OverlayForm.GetStatusPanel().Visible && OverlayForm.GetStatusPanel().CurrentTitle == Key) {
                     OverlayForm.GetStatusPanel().Hide();
                     MessageDialog.ShowMessage(StringTable.lwo(), StringTable.lwp());
                 }
