@@ -21,7 +21,7 @@ namespace Dialogs
             WindowDarkMode.ApplyDarkMode(this);
         }
 
-        public void fkw(JsonElement payload)
+        public void LoadRecords(JsonElement payload)
         {
             recordList.BeginUpdate();
             recordList.Items.Clear();

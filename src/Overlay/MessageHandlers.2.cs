@@ -243,7 +243,7 @@ namespace Overlay {
                 // The disposed check keeps payloads from reaching a list panel that was already
                 // closed.
                 if (OverlayForm.GetListPanel() != null && !OverlayForm.GetListPanel().IsDisposed) {
-                    OverlayForm.GetListPanel().fkw(Payload);
+                    OverlayForm.GetListPanel().LoadRecords(Payload);
                 }
             }
         }
