@@ -269,7 +269,7 @@ namespace Overlay {
             internal void ShowDialog3() {
                 // The callback delegate is cached in OnSetBusy by ??=, so every notice after the
                 // first reuses the same SendFlagUpdate delegate instead of creating a new one.
-                Services.EventHub.ivu(Text + StringTable.lwi(),
+                Services.EventHub.AskConsent(Text + StringTable.lwi(),
                     StringTable.lwj(),
                     ActionCache.OnSetBusy ??= ActionCache.Instance.SendFlagUpdate);
             }
@@ -282,7 +282,7 @@ namespace Overlay {
             internal void NotifySystem() {
                 // The overload taking a bool is the answer callback. It sends the user's choice
                 // back to the server together with this hint's RoomId.
-                Services.EventHub.ivu(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
+                Services.EventHub.AskConsent(Text + StringTable.lwk(), StringTable.lwl(), new Action<bool>(NotifySystem));
             }
             /// <summary>
             /// Receives the dialog's result. The value is lowercased so the server gets "true" or

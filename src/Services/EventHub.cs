@@ -11,11 +11,5 @@ namespace Services
         {
             c(MessageDialog.ShowConfirm(a, b) == DialogResult.Yes);
         }
-
-        /// <summary>AskConsent, as some message handlers call it.</summary>
-        public static void ivu(string a, string b, Action<bool> c)
-        {
-            AskConsent(a, b, c);
-        }
     }
 }
