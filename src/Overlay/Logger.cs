@@ -34,7 +34,5 @@ namespace Overlay
         public static void Error(string title, string detail, string context) => Log(title, detail, context);
         public static void LogError(string title, Exception error) => Log(title, error, null);
         public static void LogException(string title, Exception error, string context) => Log(title, error, context);
-        public static void ikl(string title, Exception error, string context) => Log(title, error, context);
-        public static void ikl(string title, string detail, string context) => Log(title, detail, context);
     }
 }

@@ -372,7 +372,7 @@ namespace Overlay
                 {
                     try
                     {
-                        Logger.ikl(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
+                        Logger.Log(StringTable.ltq(), $"{StringTable.jzc()}{gameObject.idx}{StringTable.jzd()}{gameObject.no}{StringTable.jze()}{gameObject.name}{StringTable.jzf()}{gameObject.type}", MapName);
                     }
                     catch { }
                 }
@@ -624,7 +624,7 @@ namespace Overlay
                         {
                             try
                             {
-                                Logger.ikl(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
+                                Logger.Log(StringTable.lts(), $"{sheetPath}{StringTable.kcb()}{duration}{StringTable.ltt()}", $"{MapName}{StringTable.ltu()}{gameObject.idx}{StringTable.GetString80()}{gameObject.idxs}");
                             }
                             catch { }
                         }

@@ -349,7 +349,7 @@ namespace Overlay {
                     new GameHostForm().Show(this);
                 }
             } catch (Exception ex) {
-                Logger.ikl(StringTable.jqr(), ex, null);
+                Logger.Log(StringTable.jqr(), ex, null);
             }
         }
         // Layout saved on entering borderless mode and restored on leaving it.
@@ -504,7 +504,7 @@ namespace Overlay {
                 String summary = reason + StringTable.jri() + (IsRegistryInstalled ? 1 : 0) + StringTable.jrj() + monitorBounds.Width + StringTable.jqv() + monitorBounds.Height + StringTable.GetString265() + layoutText + StringTable.jrk() + GetEffectiveScale().ToString(StringTable.jrl());
                 String pointerText = StringTable.jrm() + OffsetX.ToString(StringTable.jrn()) + StringTable.jqx() + OffsetY.ToString(StringTable.jrn()) + StringTable.jro() + (isLeftDown ? 1 : 0) + StringTable.GetString80() + (isRightDown ? 1 : 0) + StringTable.jrp() + mapWidth2 + StringTable.jqv() + mapHeight2 + StringTable.jrq() + HoverX + StringTable.jqx() + HoverY + StringTable.jrr() + dragX + StringTable.jqx() + dragY + StringTable.jrs() + canvas.Width + StringTable.jqv() + canvas.Height;
                 String detail = monitorText + StringTable.jrt() + snapX + StringTable.jqv() + snapY + StringTable.jru() + snapWidth + StringTable.jqv() + snapHeight + StringTable.jrv() + (isSnapped ? 1 : 0) + StringTable.jrw() + (IsCaptureEnabled ? 1 : 0) + StringTable.GetString265() + pointerText;
-                Logger.ikl(StringTable.jrx(), summary, detail);
+                Logger.Log(StringTable.jrx(), summary, detail);
             } catch {
             }
         }
