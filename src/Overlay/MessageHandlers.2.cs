@@ -455,7 +455,7 @@ namespace Overlay {
             /// Removal goes through the network session using the current player id together with
             /// the item id.
             /// </summary>
-            internal void RemoveGameItem() => NetworkSession.hpk().hpk(OverlayForm.Instance().playerId, Id);
+            internal void RemoveGameItem() => NetworkSession.GetInstance().AddWithAmount(OverlayForm.Instance().playerId, Id);
         }
 
         private sealed class ForwardToPanelGssWithFlag {

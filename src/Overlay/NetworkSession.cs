@@ -11,6 +11,4 @@ public static class NetworkSession
     public static NotificationHub Instance() => NotificationHub.Instance;
 
     public static NotificationHub Current() => NotificationHub.Instance;
-
-    public static NotificationHub hpk() => NotificationHub.Instance;
 }

@@ -199,7 +199,6 @@ public class NotificationHub
 
     // The names the message handlers and the board call the notes by, through NetworkSession.
     public bool HasPending() => this.HasEntries;
-    public void hpk(long key, long amount) => this.AddWithAmount(key, amount);
     public void SendScore(long key, int count) => this.AddWithCount(key, count);
     public List<TimedEntry> GetStatusEffects(long key) => this.GetEntries(key);
     public void Refresh() => this.Update();
