@@ -21,13 +21,13 @@ public sealed class HotkeyService : IDisposable
     private IntPtr hook = IntPtr.Zero;
 
     /// <summary>Sets the handler that receives each key press.</summary>
-    public void iuz(Action<Keys> handler)
+    public void SetKeyHandler(Action<Keys> handler)
     {
         keyHandler = handler;
     }
 
     /// <summary>Starts the hook; a second start while running does nothing.</summary>
-    public void iuz()
+    public void Start()
     {
         if (hook != IntPtr.Zero)
         {
@@ -46,7 +46,7 @@ public sealed class HotkeyService : IDisposable
     }
 
     /// <summary>Stops the hook.</summary>
-    public void ivb()
+    public void Stop()
     {
         if (hook == IntPtr.Zero)
         {
@@ -58,7 +58,7 @@ public sealed class HotkeyService : IDisposable
 
     public void Dispose()
     {
-        ivb();
+        Stop();
         keyHandler = null;
     }
 

@@ -513,16 +513,16 @@ namespace Overlay {
         private void OnHotkeyTriggered(Keys key) => HandleFunctionKey(key);
         private void InitHotkeys() {
             hotkeys = new HotkeyService();
-            hotkeys.iuz(OnHotkeyTriggered);
+            hotkeys.SetKeyHandler(OnHotkeyTriggered);
 #if LOST_PARTS // q is lost: no file defines it and nothing shows what q.abr did (README, "Parts left out").
             hotkeys.ivb(_ => q.abr());
 #endif
         }
         public void StartHotkeys() {
-            hotkeys?.iuz();
+            hotkeys?.Start();
         }
         public void StopHotkeys() {
-            hotkeys?.ivb();
+            hotkeys?.Stop();
         }
         /// <summary>
         /// This replaces any size that is already pending. If the canvas handle can't be read, the
