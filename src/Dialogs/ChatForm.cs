@@ -1102,7 +1102,7 @@ namespace Dialogs
                     contextThreadKey = thread.GetName();
                     // When this flag is set, a custom popup menu replaces the ContextMenuStrip.
                     // The thread key is saved first so either path deletes the right thread.
-                    if (Quavarex.Program.cyo())
+                    if (Quavarex.Program.LacksNativeDarkTheme())
                     {
                         PopupMenu.ShowMenu(Cursor.Position, new (string, Action)[]
                         {
@@ -1427,7 +1427,7 @@ namespace Dialogs
                 {
                     contextMessage = message;
                     contextMessagePanel = rowPanel;
-                    if (Quavarex.Program.cyo())
+                    if (Quavarex.Program.LacksNativeDarkTheme())
                     {
                         PopupMenu.ShowMenu(Cursor.Position, new (string, Action)[]
                         {
@@ -2495,7 +2495,7 @@ namespace Dialogs
                             menuItem.Enabled = group.GetIsOwner();
                         }
                     }
-                    if (Quavarex.Program.cyo())
+                    if (Quavarex.Program.LacksNativeDarkTheme())
                     {
                         List<(string, Action)> items = new List<(string, Action)>
                         {

@@ -25,7 +25,7 @@ namespace Quavarex
         /// Windows 10 1809, or not Windows): then the program draws its own popup menus and
         /// control styles.
         /// </summary>
-        public static bool cyo()
+        public static bool LacksNativeDarkTheme()
         {
             OperatingSystem os = Environment.OSVersion;
             return os.Platform != PlatformID.Win32NT || os.Version.Major < 10 || os.Version.Build < 17763;

@@ -169,15 +169,15 @@ public static class WindowDarkMode
             catch { }
         }
 
-        // The scrollbar theme and the ipu step take turns on the cyo flag: exactly one of the two
+        // The scrollbar theme and the ipu step take turns on the LacksNativeDarkTheme flag: exactly one of the two
         // runs.
-        if (!Quavarex.Program.cyo())
+        if (!Quavarex.Program.LacksNativeDarkTheme())
         {
             EnsurePreferredAppMode();
             ApplyThemeRecursive(form);
         }
         CategoryIcons.ApplyIconByTitle(form);
-        if (Quavarex.Program.cyo())
+        if (Quavarex.Program.LacksNativeDarkTheme())
             ControlInitializer.ipu(form);
         // Runs after the steps above, so it also reaches controls they added.
         ControlBorderPainter.ApplyFlatBorder(form);
@@ -204,7 +204,7 @@ public static class WindowDarkMode
         if (c == null)
             return;
 
-        if (Quavarex.Program.cyo())
+        if (Quavarex.Program.LacksNativeDarkTheme())
             return;
 
         if (!IsWindows())
