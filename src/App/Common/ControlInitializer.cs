@@ -13,7 +13,7 @@ namespace App.Common
     {
         private static readonly ConditionalWeakTable<Control, ScrollOverlay> overlays = new ConditionalWeakTable<Control, ScrollOverlay>();
 
-        public static void ipu(Form form)
+        public static void AttachScrollOverlays(Form form)
         {
             AttachRecursive(form);
         }

@@ -169,7 +169,7 @@ public static class WindowDarkMode
             catch { }
         }
 
-        // The scrollbar theme and the ipu step take turns on the LacksNativeDarkTheme flag: exactly one of the two
+        // The scrollbar theme and the AttachScrollOverlays step take turns on the LacksNativeDarkTheme flag: exactly one of the two
         // runs.
         if (!Quavarex.Program.LacksNativeDarkTheme())
         {
@@ -178,7 +178,7 @@ public static class WindowDarkMode
         }
         CategoryIcons.ApplyIconByTitle(form);
         if (Quavarex.Program.LacksNativeDarkTheme())
-            ControlInitializer.ipu(form);
+            ControlInitializer.AttachScrollOverlays(form);
         // Runs after the steps above, so it also reaches controls they added.
         ControlBorderPainter.ApplyFlatBorder(form);
 
