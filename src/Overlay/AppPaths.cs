@@ -52,13 +52,13 @@ namespace Overlay
         }
 
         /// <summary>The preview page of one of the browser window's choices.</summary>
-        public static string abb(int a)
+        public static string GetPreviewPageUrl(int a)
         {
             return WithWebBase(StringTable.PreviewPageUrl()) + a;
         }
 
         /// <summary>The service that answers whether the program is current, and its version.</summary>
-        public static string abc()
+        public static string GetStatusCheckUrl()
         {
             return WithWebBase(StringTable.StatusCheckUrl());
         }

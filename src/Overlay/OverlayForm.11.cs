@@ -837,7 +837,7 @@ namespace Overlay
                 // The five-second limit keeps a slow service from holding up the caller.
                 hsv.Timeout = TimeSpan.FromSeconds(5);
 
-                var hsw = await hsv.GetStringAsync(AppPaths.abc());
+                var hsw = await hsv.GetStringAsync(AppPaths.GetStatusCheckUrl());
 
                 using var hsx = JsonDocument.Parse(hsw);
                 var hsy = hsx.RootElement;

@@ -231,12 +231,12 @@ namespace App.Ui
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             private void LoadCefUrl(int index)
             {
-                ((CefSharp.WinForms.ChromiumWebBrowser)this.browser).LoadUrl(AppPaths.abb(index));
+                ((CefSharp.WinForms.ChromiumWebBrowser)this.browser).LoadUrl(AppPaths.GetPreviewPageUrl(index));
             }
 
             private void LoadWebViewUrl(int index)
             {
-                ((Microsoft.Web.WebView2.WinForms.WebView2)this.browser).Source = new Uri(AppPaths.abb(index));
+                ((Microsoft.Web.WebView2.WinForms.WebView2)this.browser).Source = new Uri(AppPaths.GetPreviewPageUrl(index));
             }
 
             private void OnOptionChanged(object sender, EventArgs e)
