@@ -24,7 +24,7 @@ namespace Overlay {
         /// The pattern's text is hidden in the string table like every other string; its first
         /// group is the value ExtractValue returns.
         /// </summary>
-        private static readonly Regex dec = new Regex(StringTable.ExtractValuePattern());
+        private static readonly Regex ValuePattern = new Regex(StringTable.ExtractValuePattern());
 
         /// <summary>
         /// GameItem keeps its data in public fields, so the item lists of the payloads are read
@@ -344,7 +344,7 @@ namespace Overlay {
         }
 
         public static string ExtractValue(string a) {
-            var match = dec.Match(a);
+            var match = ValuePattern.Match(a);
             // A successful match without a capture group falls through to the default string.
             if (match.Success && match.Groups.Count > 1) {
                 return match.Groups[1].Value.Trim();
