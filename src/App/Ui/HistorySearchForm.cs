@@ -22,7 +22,7 @@ namespace App.Ui
         readonly ComboBox scope;
         readonly Button go;
         readonly ListView list;
-        readonly RichTextBox ctx;
+        readonly RichTextBox context;
         readonly Label status;
         readonly List<(string File, int Line)> hits = new List<(string, int)>();
         int generation; // 검색이 겹칠 때 예전 결과가 새 결과를 덮지 않게 하는 표시예요.
@@ -99,7 +99,7 @@ namespace App.Ui
                 Text = "키워드를 넣고 찾기를 누르세요",
             };
 
-            ctx = new RichTextBox
+            context = new RichTextBox
             {
                 Dock = DockStyle.Bottom,
                 Height = 118,
@@ -139,7 +139,7 @@ namespace App.Ui
             var sep = new Panel { Dock = DockStyle.Bottom, Height = 6, BackColor = Color.Transparent };
             Controls.Add(list);
             Controls.Add(sep);
-            Controls.Add(ctx);
+            Controls.Add(context);
             Controls.Add(status);
             Controls.Add(top);
 
@@ -221,9 +221,9 @@ namespace App.Ui
             // The list, the context pane and hits are cleared together because hits is indexed by
             // list row; ShowContext relies on row i matching hits[i].
             list.Items.Clear();
-            ctx.Clear();
-            ctx.ForeColor = Mute;
-            ctx.Text = PlaceholderText;
+            context.Clear();
+            context.ForeColor = Mute;
+            context.Text = PlaceholderText;
             hits.Clear();
 
             // The scan runs off the UI thread and touches no controls; everything it collects is
@@ -380,25 +380,25 @@ namespace App.Ui
                 // Up to ten lines either side of the hit, clipped at the start and end of the
                 // file; a file that has since shrunk can leave the range empty.
                 int from = Math.Max(0, Line - 10), to = Math.Min(all.Length - 1, Line + 10);
-                ctx.Clear();
-                ctx.ForeColor = TextColor;
+                context.Clear();
+                context.ForeColor = TextColor;
                 for (int k = from; k <= to; k++)
                 {
                     // The text length before appending marks where the hit line starts, so only
                     // that line is selected for highlighting.
-                    int at = ctx.TextLength;
-                    ctx.AppendText(all[k] + StringTable.GetString72());
+                    int at = context.TextLength;
+                    context.AppendText(all[k] + StringTable.GetString72());
                     if (k == Line)
                     {
-                        ctx.Select(at, all[k].Length);
-                        ctx.SelectionBackColor = Highlight;
-                        ctx.SelectionColor = Color.White;
+                        context.Select(at, all[k].Length);
+                        context.SelectionBackColor = Highlight;
+                        context.SelectionColor = Color.White;
                     }
                 }
                 // Collapsing the selection and scrolling to the caret returns the view to the top
                 // of the context block.
-                ctx.Select(0, 0);
-                ctx.ScrollToCaret();
+                context.Select(0, 0);
+                context.ScrollToCaret();
             }
             catch
             {
