@@ -20,7 +20,7 @@ namespace Dialogs
         }
 
         /// <summary>Corner radius in pixels.</summary>
-        public int oht
+        public int CornerRadius
         {
             get { return cornerRadius; }
             set { cornerRadius = value; Invalidate(); }

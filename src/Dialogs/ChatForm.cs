@@ -1209,7 +1209,7 @@ namespace Dialogs
             BubbleLabel dateBubble = new BubbleLabel
             {
                 Padding = new Padding(12, 5, 12, 5),
-                oht = 12,
+                CornerRadius = 12,
                 BackColor = Color.FromArgb(52, 52, 52)
             };
 
@@ -1264,7 +1264,7 @@ namespace Dialogs
                 MaximumSize = new Size((int)(messagePanel.Width * 0.7), 0),
                 MinimumSize = new Size(80, 35),
                 Padding = new Padding(12, 8, 12, 8),
-                oht = 15,
+                CornerRadius = 15,
                 BackColor = (message.GetIsPinned() ? Color.FromArgb(76, 175, 80) : Color.FromArgb(65, 65, 65))
             };
 
