@@ -1020,7 +1020,7 @@ namespace Overlay
                     ByteReader.ReadUInt16(data, offset);
                     offset += 864u;
                     consumed += 864u;
-                    sheet.aje(index, new RgbBitmap(35u, 35u, null));
+                    sheet.AddFrame(index, new RgbBitmap(35u, 35u, null));
                     continue;
                 }
                 else if (encoding == 57)
@@ -1029,12 +1029,12 @@ namespace Overlay
                     // This sets the offset to a fixed position in the file, not a relative skip.
                     offset = 3927u;
                     consumed = 3927u;
-                    sheet.aje(index, new RgbBitmap(35u, 35u, null));
+                    sheet.AddFrame(index, new RgbBitmap(35u, 35u, null));
                     continue;
                 }
                 else if (encoding == 197)
                 {
-                    sheet.aje(index, new RgbBitmap(35u, 35u, null));
+                    sheet.AddFrame(index, new RgbBitmap(35u, 35u, null));
                     // This code stops reading all remaining tiles.
                     break;
                 }
@@ -1092,7 +1092,7 @@ namespace Overlay
                             break;
                         }
                     }
-                    sheet.aje(index, new RgbBitmap(tileWidth, tileHeight, pixels));
+                    sheet.AddFrame(index, new RgbBitmap(tileWidth, tileHeight, pixels));
                 }
             }
             return sheet;

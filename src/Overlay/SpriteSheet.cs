@@ -10,7 +10,7 @@ namespace Overlay
         private readonly Dictionary<uint, List<RgbBitmap>> frames = new Dictionary<uint, List<RgbBitmap>>();
 
         /// <summary>Appends a frame to set <paramref name="a"/>.</summary>
-        public void aje(uint a, RgbBitmap b)
+        public void AddFrame(uint a, RgbBitmap b)
         {
             if (!frames.TryGetValue(a, out List<RgbBitmap> list))
             {
@@ -24,17 +24,6 @@ namespace Overlay
         public RgbBitmap GetFrame(uint a, int b)
         {
             return frames[a][b];
-        }
-
-        /// <summary>GetFrame under the names some windows call it by.</summary>
-        public RgbBitmap Puts(uint a, int b)
-        {
-            return GetFrame(a, b);
-        }
-
-        public RgbBitmap aje(uint a, int b)
-        {
-            return GetFrame(a, b);
         }
     }
 }

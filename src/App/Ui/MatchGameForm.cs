@@ -106,7 +106,7 @@ namespace App.Ui
         {
             open = ResourceLoader.GetTileSet(StringTable.GaugeSheetPath(), 0u);
             matcoinsheet = ResourceLoader.GetTileSet(StringTable.TileSheetPath(), 0u);
-            matcoinsheet.Puts(0u, 17).Draw(picturebox2);
+            matcoinsheet.GetFrame(0u, 17).Draw(picturebox2);
             ConfigureSlots();
             RedrawGauges();
             init = true;
@@ -158,10 +158,10 @@ namespace App.Ui
             catch
             {
             }
-            open.Puts(0u, 3).Draw(timeGauge, 0, 37, 25, 37);
-            open.Puts(0u, 3).Draw(timeGauge, 0, 0, 25, 37 - limit);
-            open.Puts(0u, 4).Draw(scorebar, 0, 0, 175, 27);
-            open.Puts(0u, 4).Draw(scorebar, 0, 28, 5 + total, 27);
+            open.GetFrame(0u, 3).Draw(timeGauge, 0, 37, 25, 37);
+            open.GetFrame(0u, 3).Draw(timeGauge, 0, 0, 25, 37 - limit);
+            open.GetFrame(0u, 4).Draw(scorebar, 0, 0, 175, 27);
+            open.GetFrame(0u, 4).Draw(scorebar, 0, 28, 5 + total, 27);
         }
 
         public ItemSlot[] GetSlots()
@@ -407,7 +407,7 @@ namespace App.Ui
             {
                 for (int j = 0; j < 5; j++)
                 {
-                    matcoinsheet.Puts(0u, answer[i, j]).Draw(picturebox2, 11 + 36 * j, 11 + 36 * i, 0, 0, 47 + 36 * j, 47 + 36 * i);
+                    matcoinsheet.GetFrame(0u, answer[i, j]).Draw(picturebox2, 11 + 36 * j, 11 + 36 * i, 0, 0, 47 + 36 * j, 47 + 36 * i);
                 }
             }
         }
