@@ -248,10 +248,10 @@ namespace Overlay
     {
         // RGBA字节数组
         private bool HaveExist;
-        private byte[] Mimg;
+        private byte[] pixels;
         private int width;
         private int height;
-        private Bitmap pic;
+        private Bitmap cachedBitmap;
         public RgbBitmap(uint width, uint height, byte[] msbyte)
         {
             try
@@ -266,7 +266,7 @@ namespace Overlay
                 this.height = (int)height;
 
                 // 现在存储RGBA数据，每像素4字节
-                this.Mimg = new byte[this.width * this.height * 4];
+                this.pixels = new byte[this.width * this.height * 4];
 
                 // Pixel data is copied only when there are at least width*height*3 bytes. With
                 // shorter or null input, the buffer stays all zero but the object still counts as
@@ -280,10 +280,10 @@ namespace Overlay
                         {
                             int srcIndex = (y * this.width + x) * 3; // RGB: R, G, B
                             int dstIndex = (y * this.width + x) * 4; // RGBA: R, G, B, A
-                            this.Mimg[dstIndex] = msbyte[srcIndex];
-                            this.Mimg[dstIndex + 1] = msbyte[srcIndex + 1];
-                            this.Mimg[dstIndex + 2] = msbyte[srcIndex + 2];
-                            this.Mimg[dstIndex + 3] = 255; // Alpha = 255
+                            this.pixels[dstIndex] = msbyte[srcIndex];
+                            this.pixels[dstIndex + 1] = msbyte[srcIndex + 1];
+                            this.pixels[dstIndex + 2] = msbyte[srcIndex + 2];
+                            this.pixels[dstIndex + 3] = 255; // Alpha = 255
                         }
                     }
                 }
@@ -297,24 +297,24 @@ namespace Overlay
         }
         public RgbBitmap()
         {
-            Mimg = null;
+            pixels = null;
             HaveExist = false;
         }
         Bitmap GetPic()
         {
-            if (this.pic == null)
+            if (this.cachedBitmap == null)
             {
-                this.pic = BitmapManager(Mimg, this.width, this.height);
+                this.cachedBitmap = BitmapManager(pixels, this.width, this.height);
                 // Magenta (255,0,255) is made fully transparent. The bitmap is built once and
-                // cached, so later changes to Mimg will not show.
-                this.pic.MakeTransparent(Color.FromArgb(255, 0, 255)); // 设置洋红色为透明
+                // cached, so later changes to pixels will not show.
+                this.cachedBitmap.MakeTransparent(Color.FromArgb(255, 0, 255)); // 设置洋红色为透明
             }
-            return this.pic;
+            return this.cachedBitmap;
         }
         public void DisplayIn(PictureBox pic)
         {
             // 确保使用的Bitmap格式为Format32bppArgb (允许透明度)
-            if (Mimg != null)
+            if (pixels != null)
             {
                 Bitmap bmp = GetPic();
                 Bitmap resizedBmp = new Bitmap(this.width, this.height, PixelFormat.Format32bppArgb);
@@ -337,7 +337,7 @@ namespace Overlay
         /// <param name="pic">目标PictureBox控件</param>
         public void DisplayTransparent(PictureBox pic)
         {
-            if (Mimg != null)
+            if (pixels != null)
             {
                 Bitmap bmp = GetPic();
 
@@ -394,7 +394,7 @@ namespace Overlay
         }
         public void DisplayRegion(PictureBox pic, int sx, int sy, int sw, int sh)
         {
-            if (Mimg != null)
+            if (pixels != null)
             {
                 Bitmap bmp = GetPic();
 
@@ -463,7 +463,7 @@ namespace Overlay
         }
         public void DisplayRegionAt(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
         {
-            if (Mimg != null)
+            if (pixels != null)
             {
                 Bitmap bmp = GetPic();
 
