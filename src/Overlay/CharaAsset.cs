@@ -1121,24 +1121,24 @@ namespace Overlay
     }
     public class TileGrid
     {
-        private Tile[,] arc;
+        private Tile[,] cells;
         public readonly int Columns;
         public readonly int Rows;
         public TileGrid(int width, int height)
         {
             // Cells are indexed by column first, then row.
-            arc = new Tile[width, height];
+            cells = new Tile[width, height];
             this.Columns = width;
             this.Rows = height;
         }
         public void SetCell(int widthIndex, int heightIndex, Tile tile)
         {
             // Indices outside Columns by Rows throw IndexOutOfRangeException.
-            arc[widthIndex, heightIndex] = tile;
+            cells[widthIndex, heightIndex] = tile;
         }
         public Tile[,] GetCells()
         {
-            return arc;
+            return cells;
         }
         public object Clone()
         {
