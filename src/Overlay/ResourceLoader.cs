@@ -671,7 +671,7 @@ namespace Overlay
                     offset += 4u;
                 }
                 SpriteSheet2 sheet = new SpriteSheet2();
-                sheet.ajy(data, frameOffsets, index, System.IO.Path.GetFileNameWithoutExtension(path));
+                sheet.SetData(data, frameOffsets, index, System.IO.Path.GetFileNameWithoutExtension(path));
                 return sheet;
             }
             catch

@@ -14,7 +14,7 @@ namespace Overlay
         private string name;
         private readonly ConcurrentDictionary<uint, PixelImage> images = new ConcurrentDictionary<uint, PixelImage>();
 
-        public void ajy(byte[] data, uint[] frameOffsets, uint kind, string name)
+        public void SetData(byte[] data, uint[] frameOffsets, uint kind, string name)
         {
             this.data = data;
             this.frameOffsets = frameOffsets;
