@@ -11,7 +11,7 @@ namespace Overlay
     {
         private readonly Dictionary<uint, SpriteSource> sources = new Dictionary<uint, SpriteSource>();
 
-        public void ajg(uint index, SpriteSource source)
+        public void SetSource(uint index, SpriteSource source)
         {
             sources[index] = source;
         }

@@ -315,7 +315,7 @@ namespace Overlay
                         {
                             extraValue = 0u;
                         }
-                        result.ajg(startIndex, new SpriteSource(entryName, startIndex, endIndex, extraValue));
+                        result.SetSource(startIndex, new SpriteSource(entryName, startIndex, endIndex, extraValue));
                     }
                     return result;
                 }
