@@ -13,7 +13,7 @@ namespace Overlay
         private readonly Dictionary<(uint, uint), List<SpriteData>> partsByFrame = new Dictionary<(uint, uint), List<SpriteData>>();
         private readonly Dictionary<uint, List<Frame>> frames = new Dictionary<uint, List<Frame>>();
 
-        public void akq(uint setId, SpriteData part)
+        public void AddPart(uint setId, SpriteData part)
         {
             if (!parts.TryGetValue(setId, out List<SpriteData> list))
             {
@@ -29,7 +29,7 @@ namespace Overlay
             frameParts.Add(part);
         }
 
-        public void akq(uint setId, Frame frame)
+        public void AddFrame(uint setId, Frame frame)
         {
             if (!frames.TryGetValue(setId, out List<Frame> list))
             {

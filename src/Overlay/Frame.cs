@@ -13,13 +13,13 @@ namespace Overlay
         private readonly Dictionary<int, List<uint>> positions = new Dictionary<int, List<uint>>();
         private uint[] idArray = Array.Empty<uint>();
 
-        public void aki(uint id)
+        public void AddId(uint id)
         {
             ids.Add(id);
             idArray = ids.ToArray();
         }
 
-        public void aki(int position, uint id)
+        public void AddFrameId(int position, uint id)
         {
             if (!positions.TryGetValue(position, out List<uint> list))
             {

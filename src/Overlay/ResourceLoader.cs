@@ -434,7 +434,7 @@ namespace Overlay
                                 }
                                 // The order of the arguments here differs from LoadImageSetVerbose
                                 // because the two layouts place the fields differently.
-                                result.akq(setId, new SpriteData((uint)j, (uint)k, name, title, kind, paramA, paramB, paramC, paramD, paramE, paramF, (int)paramG, (int)paramH, signedParam, paramI, setId, values));
+                                result.AddPart(setId, new SpriteData((uint)j, (uint)k, name, title, kind, paramA, paramB, paramC, paramD, paramE, paramF, (int)paramG, (int)paramH, signedParam, paramI, setId, values));
                             }
                         }
                         uint sequenceCount = ByteReader.ReadUInt32(data, offset);
@@ -448,9 +448,9 @@ namespace Overlay
                             {
                                 uint frameIndex = ByteReader.ReadUInt16(data, offset);
                                 offset += 2u;
-                                frame.aki(frameIndex);
+                                frame.AddId(frameIndex);
                             }
-                            result.akq(setId, frame);
+                            result.AddFrame(setId, frame);
                         }
                         // A 4-byte field after the sequences is skipped without being read.
                         offset += 4u;
@@ -591,17 +591,17 @@ namespace Overlay
                                     // one merged frame under its frame number k.
                                     if (name == StringTable.GetString41() || name == StringTable.GetString42())
                                     {
-                                        mergedFrame.aki(k, ByteReader.ReadUInt32(data, offset));
+                                        mergedFrame.AddFrameId(k, ByteReader.ReadUInt32(data, offset));
                                     }
                                     offset += 4u;
                                 }
-                                result.akq(setId, new SpriteData((uint)j, (uint)k, name, title, kind, paramA, paramB, paramC, paramD, paramE, paramI, (int)paramF, (int)paramG, signedParam, paramH, setId, values));
+                                result.AddPart(setId, new SpriteData((uint)j, (uint)k, name, title, kind, paramA, paramB, paramC, paramD, paramE, paramI, (int)paramF, (int)paramG, signedParam, paramH, setId, values));
                             }
                         }
                         // The merged frame is added only when it received values at position 0.
                         if (mergedFrame != null && mergedFrame.GetFrameCount(0) > 0)
                         {
-                            result.akq(setId, mergedFrame);
+                            result.AddFrame(setId, mergedFrame);
                         }
                         uint sequenceCount = ByteReader.ReadUInt32(data, offset);
                         offset += 4u;
@@ -614,15 +614,15 @@ namespace Overlay
                             {
                                 uint frameIndex = ByteReader.ReadUInt16(data, offset);
                                 offset += 2u;
-                                frame.aki(frameIndex);
+                                frame.AddId(frameIndex);
                             }
                             // An empty sequence still gets one index 0, so no stored frame is
                             // empty.
                             if (frameIndexCount == 0)
                             {
-                                frame.aki(0u);
+                                frame.AddId(0u);
                             }
-                            result.akq(setId, frame);
+                            result.AddFrame(setId, frame);
                         }
                         offset += 4u;
                     }
