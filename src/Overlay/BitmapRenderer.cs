@@ -41,7 +41,7 @@ namespace Overlay
         }
 
         /// <summary>A new bitmap of the same size holding the bitmap drawn at the given opacity (0..1).</summary>
-        public ID2D1Bitmap czc(ID2D1Bitmap bitmap, float amount)
+        public ID2D1Bitmap FadeBitmap(ID2D1Bitmap bitmap, float amount)
         {
             Size size = bitmap.Size;
             using (ID2D1BitmapRenderTarget target = renderTarget.CreateCompatibleRenderTarget(size, null, null, CompatibleRenderTargetOptions.None))
