@@ -275,7 +275,7 @@ public partial class OverlayForm : Form
     private static int chatFontSize { get => BannerFontSize; set => BannerFontSize = value; }
     internal static bool bks { get => WorkStarted; set => WorkStarted = value; }
     internal System.Windows.Forms.RichTextBox ChatBox => chatLog;
-    private BitmapRenderer BitmapTools => layoutState;
+    private BitmapRenderer BitmapTools => bitmapRenderer;
     private int boardOffsetY => pixelOffsetY;
     private int offsetY => pixelOffsetY;
     private int mouseX => boardMouseX;

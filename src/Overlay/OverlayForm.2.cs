@@ -102,7 +102,7 @@ namespace Overlay {
         public Vortice.Direct2D1.ID2D1Bitmap ApplyEffect(Vortice.Direct2D1.ID2D1Bitmap bitmap, float amount) {
             if (bitmap == null) return null;
             try {
-                return layoutState.FadeBitmap(bitmap, amount);
+                return bitmapRenderer.FadeBitmap(bitmap, amount);
             } catch {
                 return null;
             }

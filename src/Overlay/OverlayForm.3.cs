@@ -19,7 +19,7 @@ namespace Overlay {
         private IDXGISwapChain swapChain;
         public ID2D1RenderTarget RenderTarget;
         private ID2D1DeviceContext d2dContext;
-        private BitmapRenderer layoutState;
+        private BitmapRenderer bitmapRenderer;
         private bool hasPendingSize;
         private int pendingWidth;
         private int pendingHeight;
@@ -220,9 +220,9 @@ namespace Overlay {
                     // If the target does not expose a device context, d2dContext is left null and
                     // callers must handle that.
                     try { d2dContext = RenderTarget.QueryInterface<ID2D1DeviceContext>(); } catch { d2dContext = null; }
-                    // layoutState is created again on every rebuild so it always holds the
+                    // bitmapRenderer is created again on every rebuild so it always holds the
                     // current render target; ReleaseResources also clears it.
-                    layoutState = new BitmapRenderer(RenderTarget, wicFactory);
+                    bitmapRenderer = new BitmapRenderer(RenderTarget, wicFactory);
                 }
 
                 // Called last so the bounds are computed against the new swap chain and snap
@@ -282,7 +282,7 @@ namespace Overlay {
                 if (overlayResource10 != null) { try { overlayResource10.Dispose(); } catch { } overlayResource10 = null; }
                 // Dropped so that the next RebuildSwapChain creates a new BitmapRenderer on the
                 // new render target.
-                layoutState = null;
+                bitmapRenderer = null;
             } catch (Exception ex) {
                 try { Logger.Error("游戏", ex, MapName ?? "未知"); } catch { }
             }

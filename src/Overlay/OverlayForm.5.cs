@@ -1168,7 +1168,7 @@ namespace Overlay
 
         public Vortice.Direct2D1.ID2D1Bitmap CreateBitmap2(byte[] a, int b, int e)
         {
-            return layoutState?.CreateBitmap(a, b, e, Vortice.DXGI.Format.B8G8R8A8_UNorm);
+            return bitmapRenderer?.CreateBitmap(a, b, e, Vortice.DXGI.Format.B8G8R8A8_UNorm);
         }
 
         // 位图回收入池，池满时直接释放
