@@ -46,14 +46,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i1] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 3.5f + (float)random.NextDouble() * 2f,
-						cjo = 13f + (float)random.NextDouble() * 7f,
-						cjp = 0.5882353f,
-						cjq = 14f + (float)random.NextDouble() * 12f,
-						cjs = 0f,
-						cjr = 0f
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 3.5f + (float)random.NextDouble() * 2f,
+						VelocityY = 13f + (float)random.NextDouble() * 7f,
+						Alpha = 0.5882353f,
+						Size = 14f + (float)random.NextDouble() * 12f,
+						Phase = 0f,
+						Angle = 0f
 					};
 				}
 				break;
@@ -65,14 +65,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i2] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 0f,
-						cjo = 1f + (float)random.NextDouble() * 2f,
-						cjp = 0.7058824f,
-						cjq = 2f + (float)random.NextDouble() * 2f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjr = 0f
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 0f,
+						VelocityY = 1f + (float)random.NextDouble() * 2f,
+						Alpha = 0.7058824f,
+						Size = 2f + (float)random.NextDouble() * 2f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Angle = 0f
 					};
 				}
 				break;
@@ -84,16 +84,16 @@ public partial class OverlayForm : Form
 				{
 					particles[i3] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 0.5f + (float)random.NextDouble() * 1f,
-						cjo = 1f + (float)random.NextDouble() * 1f,
-						cjp = 0.5882353f,
-						cjq = 0f,
-						cjt = 3f + (float)random.NextDouble() * 3f,
-						cju = 2f + (float)random.NextDouble() * 1f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjr = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 0.5f + (float)random.NextDouble() * 1f,
+						VelocityY = 1f + (float)random.NextDouble() * 1f,
+						Alpha = 0.5882353f,
+						Size = 0f,
+						Width = 3f + (float)random.NextDouble() * 3f,
+						Height = 2f + (float)random.NextDouble() * 1f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Angle = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -105,13 +105,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i4] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
-						cjo = -0.35f - (float)random.NextDouble() * 0.4f,
-						cjp = 0.5f,
-						cjq = 1f + (float)random.NextDouble() * 2f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.3f + (float)random.NextDouble() * 0.6f,
+						VelocityY = -0.35f - (float)random.NextDouble() * 0.4f,
+						Alpha = 0.5f,
+						Size = 1f + (float)random.NextDouble() * 2f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -123,16 +123,16 @@ public partial class OverlayForm : Form
 				{
 					particles[i5] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 0.6f + (float)random.NextDouble() * 1.2f,
-						cjo = 1.2f + (float)random.NextDouble() * 1.3f,
-						cjp = 0.82f,
-						cjt = 4f + (float)random.NextDouble() * 4f,
-						cju = 2.5f + (float)random.NextDouble() * 1.5f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjq = (float)random.NextDouble()
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 0.6f + (float)random.NextDouble() * 1.2f,
+						VelocityY = 1.2f + (float)random.NextDouble() * 1.3f,
+						Alpha = 0.82f,
+						Width = 4f + (float)random.NextDouble() * 4f,
+						Height = 2.5f + (float)random.NextDouble() * 1.5f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Angle = (float)(random.NextDouble() * Math.PI * 2.0),
+						Size = (float)random.NextDouble()
 					};
 				}
 				break;
@@ -144,13 +144,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i6] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.5f + (float)random.NextDouble() * 1f,
-						cjo = -0.5f + (float)random.NextDouble() * 1f,
-						cjp = 1f,
-						cjq = 1.5f + (float)random.NextDouble() * 2f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.5f + (float)random.NextDouble() * 1f,
+						VelocityY = -0.5f + (float)random.NextDouble() * 1f,
+						Alpha = 1f,
+						Size = 1.5f + (float)random.NextDouble() * 2f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -162,14 +162,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i29] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
-						cjo = -0.4f + (float)random.NextDouble() * 0.8f,
-						cjq = 12f + (float)random.NextDouble() * 24f,
-						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjp = 0.5f + (float)random.NextDouble() * 0.4f
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.4f + (float)random.NextDouble() * 0.8f,
+						VelocityY = -0.4f + (float)random.NextDouble() * 0.8f,
+						Size = 12f + (float)random.NextDouble() * 24f,
+						Angle = (float)(random.NextDouble() * Math.PI * 2.0),
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Alpha = 0.5f + (float)random.NextDouble() * 0.4f
 					};
 				}
 				// Styles 29 and 7 reset flashLevel so a flash left over from the previous style
@@ -184,12 +184,12 @@ public partial class OverlayForm : Form
 				{
 					particles[i7] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 4f + (float)random.NextDouble() * 2f,
-						cjo = 16f + (float)random.NextDouble() * 8f,
-						cjp = 0.627451f,
-						cjq = 16f + (float)random.NextDouble() * 12f
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 4f + (float)random.NextDouble() * 2f,
+						VelocityY = 16f + (float)random.NextDouble() * 8f,
+						Alpha = 0.627451f,
+						Size = 16f + (float)random.NextDouble() * 12f
 					};
 				}
 				flashLevel = 0f;
@@ -202,13 +202,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i8] = new Particle
 					{
-						cjl = random.Next(0, Math.Max(1, width)),
-						cjm = random.Next(0, Math.Max(1, height)),
-						cjn = -0.5f + (float)random.NextDouble() * 1f,
-						cjo = -0.3f + (float)random.NextDouble() * 0.6f,
-						cjp = 0.6f + (float)random.NextDouble() * 0.4f,
-						cjq = 55f + (float)random.NextDouble() * 85f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, Math.Max(1, width)),
+						Y = random.Next(0, Math.Max(1, height)),
+						VelocityX = -0.5f + (float)random.NextDouble() * 1f,
+						VelocityY = -0.3f + (float)random.NextDouble() * 0.6f,
+						Alpha = 0.6f + (float)random.NextDouble() * 0.4f,
+						Size = 55f + (float)random.NextDouble() * 85f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -220,13 +220,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i9] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = 0f,
-						cjo = 0f,
-						cjp = 0.4f + (float)random.NextDouble() * 0.6f,
-						cjq = 0.8f + (float)random.NextDouble() * 1.6f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = 0f,
+						VelocityY = 0f,
+						Alpha = 0.4f + (float)random.NextDouble() * 0.6f,
+						Size = 0.8f + (float)random.NextDouble() * 1.6f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				// Clearing burstLife makes style 9 wait for a fresh random burst instead of
@@ -248,13 +248,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i11] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
-						cjo = -0.5f - (float)random.NextDouble() * 0.7f,
-						cjp = 0.7f + (float)random.NextDouble() * 0.3f,
-						cjq = 2.5f + (float)random.NextDouble() * 2.5f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.4f + (float)random.NextDouble() * 0.8f,
+						VelocityY = -0.5f - (float)random.NextDouble() * 0.7f,
+						Alpha = 0.7f + (float)random.NextDouble() * 0.3f,
+						Size = 2.5f + (float)random.NextDouble() * 2.5f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -266,13 +266,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i12] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
-						cjo = 1.5f + (float)random.NextDouble() * 2.5f,
-						cjp = 0.4f + (float)random.NextDouble() * 0.4f,
-						cjq = 1f + (float)random.NextDouble() * 2f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = -0.3f + (float)random.NextDouble() * 0.6f,
+						VelocityY = 1.5f + (float)random.NextDouble() * 2.5f,
+						Alpha = 0.4f + (float)random.NextDouble() * 0.4f,
+						Size = 1f + (float)random.NextDouble() * 2f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -282,11 +282,11 @@ public partial class OverlayForm : Form
 				particles = new Particle[ParticleCount];
 				for (int i13 = 0; i13 < ParticleCount; i13++)
 				{
-					// Style 13 only sets cjp here; its positions are handled by UpdateParticles,
+					// Style 13 only sets Alpha here; its positions are handled by UpdateParticles,
 					// which StepFrame calls in place of the shared loop.
 					particles[i13] = new Particle
 					{
-						cjp = 0f
+						Alpha = 0f
 					};
 				}
 				break;
@@ -313,12 +313,12 @@ public partial class OverlayForm : Form
 				{
 					particles[i15] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 6f + (float)random.NextDouble() * 4f,
-						cjo = 12f + (float)random.NextDouble() * 6f,
-						cjp = 0.55f + (float)random.NextDouble() * 0.45f,
-						cjq = 28f + (float)random.NextDouble() * 30f
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 6f + (float)random.NextDouble() * 4f,
+						VelocityY = 12f + (float)random.NextDouble() * 6f,
+						Alpha = 0.55f + (float)random.NextDouble() * 0.45f,
+						Size = 28f + (float)random.NextDouble() * 30f
 					};
 				}
 				break;
@@ -330,14 +330,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i16] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -1f + (float)random.NextDouble() * 2f,
-						cjo = -0.6f + (float)random.NextDouble() * 1.2f,
-						cjp = 1f,
-						cjq = 4f + (float)random.NextDouble() * 3f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjr = (float)random.NextDouble()
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -1f + (float)random.NextDouble() * 2f,
+						VelocityY = -0.6f + (float)random.NextDouble() * 1.2f,
+						Alpha = 1f,
+						Size = 4f + (float)random.NextDouble() * 3f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Angle = (float)random.NextDouble()
 					};
 				}
 				break;
@@ -349,14 +349,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i17] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.2f + (float)random.NextDouble() * 0.4f,
-						cjo = -0.8f - (float)random.NextDouble() * 0.8f,
-						cjp = 0.9f,
-						cjq = 10f + (float)random.NextDouble() * 8f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjr = (float)random.NextDouble()
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.2f + (float)random.NextDouble() * 0.4f,
+						VelocityY = -0.8f - (float)random.NextDouble() * 0.8f,
+						Alpha = 0.9f,
+						Size = 10f + (float)random.NextDouble() * 8f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0),
+						Angle = (float)random.NextDouble()
 					};
 				}
 				break;
@@ -368,12 +368,12 @@ public partial class OverlayForm : Form
 				{
 					particles[i18] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = 1.5f + (float)random.NextDouble() * 2f,
-						cjo = 0.2f + (float)random.NextDouble() * 0.5f,
-						cjp = 0.3f + (float)random.NextDouble() * 0.4f,
-						cjq = 1.5f + (float)random.NextDouble() * 2.5f
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = 1.5f + (float)random.NextDouble() * 2f,
+						VelocityY = 0.2f + (float)random.NextDouble() * 0.5f,
+						Alpha = 0.3f + (float)random.NextDouble() * 0.4f,
+						Size = 1.5f + (float)random.NextDouble() * 2.5f
 					};
 				}
 				break;
@@ -385,12 +385,12 @@ public partial class OverlayForm : Form
 				{
 					particles[i19] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 3.5f + (float)random.NextDouble() * 2f,
-						cjo = 13f + (float)random.NextDouble() * 7f,
-						cjp = 0.5882353f,
-						cjq = 12f + (float)random.NextDouble() * 10f
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 3.5f + (float)random.NextDouble() * 2f,
+						VelocityY = 13f + (float)random.NextDouble() * 7f,
+						Alpha = 0.5882353f,
+						Size = 12f + (float)random.NextDouble() * 10f
 					};
 				}
 				break;
@@ -402,13 +402,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i20] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
-						cjo = -0.7f - (float)random.NextDouble() * 0.8f,
-						cjp = 0.7f + (float)random.NextDouble() * 0.3f,
-						cjq = 8f + (float)random.NextDouble() * 8f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.3f + (float)random.NextDouble() * 0.6f,
+						VelocityY = -0.7f - (float)random.NextDouble() * 0.8f,
+						Alpha = 0.7f + (float)random.NextDouble() * 0.3f,
+						Size = 8f + (float)random.NextDouble() * 8f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -420,14 +420,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i21] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.3f + (float)random.NextDouble() * 0.6f,
-						cjo = -0.8f - (float)random.NextDouble() * 0.9f,
-						cjp = 0.8f + (float)random.NextDouble() * 0.2f,
-						cjq = 8f + (float)random.NextDouble() * 6f,
-						cjr = (float)random.NextDouble(),
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.3f + (float)random.NextDouble() * 0.6f,
+						VelocityY = -0.8f - (float)random.NextDouble() * 0.9f,
+						Alpha = 0.8f + (float)random.NextDouble() * 0.2f,
+						Size = 8f + (float)random.NextDouble() * 6f,
+						Angle = (float)random.NextDouble(),
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -439,16 +439,16 @@ public partial class OverlayForm : Form
 				{
 					particles[i22] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = -1f + (float)random.NextDouble() * 2f,
-						cjo = 1.5f + (float)random.NextDouble() * 2.5f,
-						cjt = 3f + (float)random.NextDouble() * 4f,
-						cju = 5f + (float)random.NextDouble() * 5f,
-						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjq = (float)random.NextDouble(),
-						cjp = 0.9f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = -1f + (float)random.NextDouble() * 2f,
+						VelocityY = 1.5f + (float)random.NextDouble() * 2.5f,
+						Width = 3f + (float)random.NextDouble() * 4f,
+						Height = 5f + (float)random.NextDouble() * 5f,
+						Angle = (float)(random.NextDouble() * Math.PI * 2.0),
+						Size = (float)random.NextDouble(),
+						Alpha = 0.9f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -460,13 +460,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i23] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 6f + (float)random.NextDouble() * 5f,
-						cjo = 5f + (float)random.NextDouble() * 5f,
-						cjp = 0.85f,
-						cjq = 2f + (float)random.NextDouble() * 3f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 6f + (float)random.NextDouble() * 5f,
+						VelocityY = 5f + (float)random.NextDouble() * 5f,
+						Alpha = 0.85f,
+						Size = 2f + (float)random.NextDouble() * 3f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -478,14 +478,14 @@ public partial class OverlayForm : Form
 				{
 					particles[i24] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, height),
-						cjn = -0.4f + (float)random.NextDouble() * 0.8f,
-						cjo = -0.6f - (float)random.NextDouble() * 0.9f,
-						cjp = 0.6f + (float)random.NextDouble() * 0.3f,
-						cjq = 8f + (float)random.NextDouble() * 14f,
-						cjr = (float)random.NextDouble(),
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, height),
+						VelocityX = -0.4f + (float)random.NextDouble() * 0.8f,
+						VelocityY = -0.6f - (float)random.NextDouble() * 0.9f,
+						Alpha = 0.6f + (float)random.NextDouble() * 0.3f,
+						Size = 8f + (float)random.NextDouble() * 14f,
+						Angle = (float)random.NextDouble(),
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -497,13 +497,13 @@ public partial class OverlayForm : Form
 				{
 					particles[i25] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(0, Math.Max(1, (int)(height * 0.5f))),
-						cjn = 1.5f + (float)random.NextDouble() * 2f,
-						cjo = 0f,
-						cjp = 1f,
-						cjq = 6f + (float)random.NextDouble() * 7f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(0, Math.Max(1, (int)(height * 0.5f))),
+						VelocityX = 1.5f + (float)random.NextDouble() * 2f,
+						VelocityY = 0f,
+						Alpha = 1f,
+						Size = 6f + (float)random.NextDouble() * 7f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -515,16 +515,16 @@ public partial class OverlayForm : Form
 				{
 					particles[i26] = new Particle
 					{
-						cjl = random.Next(0, width),
-						cjm = random.Next(-height, height),
-						cjn = 0.5f + (float)random.NextDouble() * 1.2f,
-						cjo = 1f + (float)random.NextDouble() * 1.2f,
-						cjt = 3f + (float)random.NextDouble() * 3f,
-						cju = 2f + (float)random.NextDouble() * 1.5f,
-						cjr = (float)(random.NextDouble() * Math.PI * 2.0),
-						cjq = (float)random.NextDouble(),
-						cjp = 0.85f,
-						cjs = (float)(random.NextDouble() * Math.PI * 2.0)
+						X = random.Next(0, width),
+						Y = random.Next(-height, height),
+						VelocityX = 0.5f + (float)random.NextDouble() * 1.2f,
+						VelocityY = 1f + (float)random.NextDouble() * 1.2f,
+						Width = 3f + (float)random.NextDouble() * 3f,
+						Height = 2f + (float)random.NextDouble() * 1.5f,
+						Angle = (float)(random.NextDouble() * Math.PI * 2.0),
+						Size = (float)random.NextDouble(),
+						Alpha = 0.85f,
+						Phase = (float)(random.NextDouble() * Math.PI * 2.0)
 					};
 				}
 				break;
@@ -619,112 +619,112 @@ public partial class OverlayForm : Form
 			// ref updates the array element in place; Particle is probably a struct, and a plain
 			// copy would then drop every change.
 			ref Particle particle = ref particles[i];
-			particle.cjl += particle.cjn;
-			particle.cjm += particle.cjo;
+			particle.X += particle.VelocityX;
+			particle.Y += particle.VelocityY;
 			// Subtracting the pointer delta moves particles opposite to the drag.
-			particle.cjl -= deltaX;
-			particle.cjm -= deltaY;
+			particle.X -= deltaX;
+			particle.Y -= deltaY;
 			switch (hoverIndex)
 			{
 				case 2:
-					particle.cjl += (float)Math.Sin(time + particle.cjs) * 2f;
-					particle.cjl += sway * 0.5f;
+					particle.X += (float)Math.Sin(time + particle.Phase) * 2f;
+					particle.X += sway * 0.5f;
 					break;
 				case 3:
 				case 5:
 				case 22:
 				case 26:
-					particle.cjl += (float)Math.Sin(time + particle.cjs) * 4f;
-					particle.cjl += sway;
-					// cjr is advanced as a spin angle, and gusts make it turn faster.
-					particle.cjr += 0.02f + gust * 0.01f;
+					particle.X += (float)Math.Sin(time + particle.Phase) * 4f;
+					particle.X += sway;
+					// Angle is advanced as a spin angle, and gusts make it turn faster.
+					particle.Angle += 0.02f + gust * 0.01f;
 					break;
 				case 23:
-					particle.cjl += sway * 1.5f;
-					particle.cjl += (float)Math.Sin(time * 2f + particle.cjs) * 1.5f;
+					particle.X += sway * 1.5f;
+					particle.X += (float)Math.Sin(time * 2f + particle.Phase) * 1.5f;
 					break;
 				case 20:
 				case 21:
 				case 24:
-					particle.cjl += (float)Math.Sin(time * 0.6f + particle.cjs) * 1.2f;
+					particle.X += (float)Math.Sin(time * 0.6f + particle.Phase) * 1.2f;
 					break;
 				case 11:
-					particle.cjl += (float)Math.Sin(time * 0.7f + particle.cjs) * 1.6f;
-					particle.cjl += sway * 0.7f;
+					particle.X += (float)Math.Sin(time * 0.7f + particle.Phase) * 1.6f;
+					particle.X += sway * 0.7f;
 					break;
 				case 17:
-					particle.cjl += (float)Math.Sin(time * 0.5f + particle.cjs) * 0.8f;
+					particle.X += (float)Math.Sin(time * 0.5f + particle.Phase) * 0.8f;
 					break;
 				case 4:
-					particle.cjl += (float)Math.Sin(time + particle.cjs) * 0.8f;
+					particle.X += (float)Math.Sin(time + particle.Phase) * 0.8f;
 					break;
 				case 6:
-					particle.cjl += (float)Math.Sin(time + particle.cjs) * 1.2f;
-					particle.cjm += (float)Math.Cos(time * 0.8f + particle.cjs) * 0.8f;
+					particle.X += (float)Math.Sin(time + particle.Phase) * 1.2f;
+					particle.Y += (float)Math.Cos(time * 0.8f + particle.Phase) * 0.8f;
 					break;
 				case 8:
-					particle.cjl += (float)Math.Sin(time * 0.3f + particle.cjs) * 0.5f;
-					particle.cjm += (float)Math.Cos(time * 0.22f + particle.cjs) * 0.35f;
+					particle.X += (float)Math.Sin(time * 0.3f + particle.Phase) * 0.5f;
+					particle.Y += (float)Math.Cos(time * 0.22f + particle.Phase) * 0.35f;
 					break;
 				case 29:
-					particle.cjr += 0.09f;
-					particle.cjl += (float)Math.Sin(time * 0.8f + particle.cjs) * 1.4f;
-					particle.cjm += (float)Math.Cos(time * 0.7f + particle.cjs) * 1.0f;
+					particle.Angle += 0.09f;
+					particle.X += (float)Math.Sin(time * 0.8f + particle.Phase) * 1.4f;
+					particle.Y += (float)Math.Cos(time * 0.7f + particle.Phase) * 1.0f;
 					break;
 			}
 
-			// Style 8 wraps on a 300 px margin beyond every edge, so its large particles (cjq
+			// Style 8 wraps on a 300 px margin beyond every edge, so its large particles (Size
 			// 55..140) leave the view fully before they reappear on the other side; it skips the
 			// generic respawn below.
 			if (hoverIndex == 8)
 			{
-				if (particle.cjl > width + 300)
+				if (particle.X > width + 300)
 				{
-					particle.cjl = -300f;
+					particle.X = -300f;
 				}
-				else if (particle.cjl < -300f)
+				else if (particle.X < -300f)
 				{
-					particle.cjl = width + 300;
+					particle.X = width + 300;
 				}
 
-				if (particle.cjm > height + 300)
+				if (particle.Y > height + 300)
 				{
-					particle.cjm = -300f;
+					particle.Y = -300f;
 				}
-				else if (particle.cjm < -300f)
+				else if (particle.Y < -300f)
 				{
-					particle.cjm = height + 300;
+					particle.Y = height + 300;
 				}
 				continue;
 			}
 
 			// A particle falling past the bottom respawns just above the top at a random x.
-			if (particle.cjm > height + 20)
+			if (particle.Y > height + 20)
 			{
-				particle.cjm = random.Next(-50, 0);
-				particle.cjl = random.Next(0, width);
+				particle.Y = random.Next(-50, 0);
+				particle.X = random.Next(0, width);
 			}
 
 			// Only the rising styles respawn from the bottom; falling styles keep their y above
 			// the top, since they were seeded there on purpose.
-			if (particle.cjm < -20f
+			if (particle.Y < -20f
 				&& (hoverIndex == 4 || hoverIndex == 6 || hoverIndex == 11 || hoverIndex == 17
 					|| hoverIndex == 20 || hoverIndex == 21 || hoverIndex == 24 || hoverIndex == 29))
 			{
-				particle.cjm = height + random.Next(0, 20);
-				particle.cjl = random.Next(0, width);
+				particle.Y = height + random.Next(0, 20);
+				particle.X = random.Next(0, width);
 			}
 
 			// Horizontal wrap uses a 20 px margin, so the particle reenters just off the opposite
 			// edge.
-			if (particle.cjl > width + 20)
+			if (particle.X > width + 20)
 			{
-				particle.cjl = random.Next(-20, 0);
+				particle.X = random.Next(-20, 0);
 			}
 
-			if (particle.cjl < -20f)
+			if (particle.X < -20f)
 			{
-				particle.cjl = width + random.Next(0, 20);
+				particle.X = width + random.Next(0, 20);
 			}
 		}
 
@@ -803,24 +803,24 @@ public partial class OverlayForm : Form
 		for (int i = 0; i < ParticleCount; i++)
 		{
 			ref Particle particle = ref particles[i];
-			if (particle.cjp <= 0f)
+			if (particle.Alpha <= 0f)
 			{
 				if (random.NextDouble() < 0.01)
 				{
-					particle.cjl = random.Next(0, Math.Max(1, width));
-					particle.cjm = random.Next(0, Math.Max(1, height));
-					particle.cjn = -0.3f + (float)random.NextDouble() * 0.6f;
-					particle.cjo = -0.3f + (float)random.NextDouble() * 0.6f;
-					particle.cjq = 1.5f + (float)random.NextDouble() * 2f;
-					particle.cjr = (float)random.NextDouble();
-					particle.cjp = 1f;
+					particle.X = random.Next(0, Math.Max(1, width));
+					particle.Y = random.Next(0, Math.Max(1, height));
+					particle.VelocityX = -0.3f + (float)random.NextDouble() * 0.6f;
+					particle.VelocityY = -0.3f + (float)random.NextDouble() * 0.6f;
+					particle.Size = 1.5f + (float)random.NextDouble() * 2f;
+					particle.Angle = (float)random.NextDouble();
+					particle.Alpha = 1f;
 				}
 				continue;
 			}
 
-			particle.cjl += particle.cjn;
-			particle.cjm += particle.cjo;
-			particle.cjp -= 0.008f;
+			particle.X += particle.VelocityX;
+			particle.Y += particle.VelocityY;
+			particle.Alpha -= 0.008f;
 		}
 	}
 
@@ -844,27 +844,27 @@ public partial class OverlayForm : Form
 			float turn = ((float)random.NextDouble() - 0.5f) * 0.2f;
 			float cos = (float)Math.Cos(turn);
 			float sin = (float)Math.Sin(turn);
-			float velocityX = particle.cjn * cos - particle.cjo * sin;
-			particle.cjo = particle.cjn * sin + particle.cjo * cos;
-			particle.cjn = velocityX;
-			particle.cjl += particle.cjn;
-			particle.cjm += particle.cjo + (float)Math.Sin(time * 3f + particle.cjs) * 0.5f;
-			if (particle.cjl > width + 20)
+			float velocityX = particle.VelocityX * cos - particle.VelocityY * sin;
+			particle.VelocityY = particle.VelocityX * sin + particle.VelocityY * cos;
+			particle.VelocityX = velocityX;
+			particle.X += particle.VelocityX;
+			particle.Y += particle.VelocityY + (float)Math.Sin(time * 3f + particle.Phase) * 0.5f;
+			if (particle.X > width + 20)
 			{
-				particle.cjl = -20f;
+				particle.X = -20f;
 			}
-			else if (particle.cjl < -20f)
+			else if (particle.X < -20f)
 			{
-				particle.cjl = width + 20;
+				particle.X = width + 20;
 			}
 
-			if (particle.cjm > height + 20)
+			if (particle.Y > height + 20)
 			{
-				particle.cjm = -20f;
+				particle.Y = -20f;
 			}
-			else if (particle.cjm < -20f)
+			else if (particle.Y < -20f)
 			{
-				particle.cjm = height + 20;
+				particle.Y = height + 20;
 			}
 		}
 	}
