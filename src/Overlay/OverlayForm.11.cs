@@ -20,9 +20,9 @@ namespace Overlay
 {
     public partial class OverlayForm : Form
     {
-        private bool bfq;
-        private bool byk;
-        private readonly Dictionary<int, List<((byte, byte, byte), (byte, byte, byte))>> bsb = new();
+        private bool batchingEnabled;
+        private bool validationSent;
+        private readonly Dictionary<int, List<((byte, byte, byte), (byte, byte, byte))>> colorReplacements = new();
         private readonly HashSet<int> movingObjectIds = new();
 
         private sealed partial class ComponentDisposer
@@ -455,15 +455,15 @@ namespace Overlay
             if (!isMoving || gameObject.idx == 602)
             {
                 // For the player's own object, animation 132 holds on its last frame instead of
-                // looping. The validation query is sent only once, while byk stays set.
+                // looping. The validation query is sent only once, while validationSent stays set.
                 if (gameObject.idxs == 132 && gameObject.no == playerId)
                 {
                     int lastFrame = animations[gameObject.idxs].GetIds().Length;
                     if (gameObject.animationCount >= lastFrame)
                     {
-                        if (!byk)
+                        if (!validationSent)
                         {
-                            byk = true;
+                            validationSent = true;
                             Dictionary<string, string> query = new Dictionary<string, string>
                             {
                                 { StringTable.GetString426(), StringTable.jzu() }
@@ -487,11 +487,11 @@ namespace Overlay
                 }
             }
 
-            // Clearing byk once the player leaves animation 132 lets the query fire again the next
+            // Clearing validationSent once the player leaves animation 132 lets the query fire again the next
             // time 132 finishes.
-            if (gameObject.idxs != 132 && byk && gameObject.no == playerId)
+            if (gameObject.idxs != 132 && validationSent && gameObject.no == playerId)
             {
-                byk = false;
+                validationSent = false;
             }
 
             if (gameObject.animationCount >= frameIds.Length)
@@ -510,9 +510,9 @@ namespace Overlay
             }
 
             bool drawn = false;
-            // Batching is used only when bfq is set and a render target exists. A single
+            // Batching is used only when batchingEnabled is set and a render target exists. A single
             // colour-keyed layer (Id bit 4) switches the whole frame to individual sprites.
-            bool batched = bfq && RenderTarget != null;
+            bool batched = batchingEnabled && RenderTarget != null;
             if (batched)
             {
                 for (int i = 0; i < layers.Count; i++)
@@ -653,7 +653,7 @@ namespace Overlay
                         }
                     }
 
-                    if (gameObject.colorVariant > 0 && bsb.TryGetValue(gameObject.colorVariant, out var replacements))
+                    if (gameObject.colorVariant > 0 && colorReplacements.TryGetValue(gameObject.colorVariant, out var replacements))
                     {
                         foreach (var (oldColor, newColor) in replacements)
                         {
