@@ -191,9 +191,9 @@ public partial class OverlayForm : Form
     private Dictionary<string, ID2D1Bitmap> iconBitmaps = new();
     private readonly Dictionary<string, int> hitCounts = new();
     private readonly HashSet<string> visitedKeys = new();
-    private uint emptyHandle = uint.MaxValue;
-    private uint emptyIndex = uint.MaxValue;
-    private float lastOpacity = -1f;
+    private uint cachedHoverX = uint.MaxValue;
+    private uint cachedHoverY = uint.MaxValue;
+    private float cachedScale = -1f;
 
     private readonly Stopwatch drawStopwatch = new();
     private readonly Dictionary<string, double> durations = new();

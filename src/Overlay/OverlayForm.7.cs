@@ -20,8 +20,8 @@ namespace Overlay
 		private int cachedHeight;
 		private int overlayWidth;
 		private int overlayHeight;
-		private bool cap;
-		private string can;
+		private bool mapCacheValid;
+		private string cachedMapName;
 		private int errorCount;
 		private int overlayDrawCount;
 		private int lastOverlayDrawCount;
@@ -574,11 +574,11 @@ namespace Overlay
 					cachedDevice = RenderTarget;
 					cachedWidth = num3;
 					cachedHeight = num4;
-					cap = false;
+					mapCacheValid = false;
 				}
 				// The map layer is redrawn only when the cache is invalid or the scroll position,
 				// map or scale has changed. Otherwise the bitmap from the last draw is reused.
-				if (!cap || emptyHandle != HoverX || emptyIndex != HoverY || can != MapName || lastOpacity != GetEffectiveScale())
+				if (!mapCacheValid || cachedHoverX != HoverX || cachedHoverY != HoverY || cachedMapName != MapName || cachedScale != GetEffectiveScale())
 				{
 					if (TimingEnabled)
 					{
@@ -610,14 +610,14 @@ namespace Overlay
 							flag3 = false;
 						}
 					}
-					emptyHandle = HoverX;
-					emptyIndex = HoverY;
-					can = MapName;
-					lastOpacity = GetEffectiveScale();
+					cachedHoverX = HoverX;
+					cachedHoverY = HoverY;
+					cachedMapName = MapName;
+					cachedScale = GetEffectiveScale();
 					// The result counts as valid only if drawing and EndDraw succeeded, no tile
 					// errors were recorded, and caching is enabled. Any other outcome forces a
 					// redraw on the next frame.
-					cap = flag3 && errorCount == 0 && !DisableCache;
+					mapCacheValid = flag3 && errorCount == 0 && !DisableCache;
 					if (TimingEnabled)
 					{
 						drawStopwatch.Stop();
