@@ -592,7 +592,7 @@ namespace Overlay
 						try
 						{
 							((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget).Clear(new global::Vortice.Mathematics.Color4((global::System.Numerics.Vector4)new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget, 1, ref drawArgs);
+							DrawTileLayer((global::Vortice.Direct2D1.ID2D1RenderTarget)cacheTarget, 1, ref drawArgs);
 						}
 						catch
 						{
@@ -662,7 +662,7 @@ namespace Overlay
 						try
 						{
 							((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget).Clear(new global::Vortice.Mathematics.Color4((global::System.Numerics.Vector4)new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget, 2, ref drawArgs);
+							DrawTileLayer((global::Vortice.Direct2D1.ID2D1RenderTarget)overlayTarget, 2, ref drawArgs);
 						}
 						catch
 						{
@@ -687,7 +687,7 @@ namespace Overlay
 				}
 				else
 				{
-					cca(RenderTarget, 2, ref drawArgs);
+					DrawTileLayer(RenderTarget, 2, ref drawArgs);
 				}
 				// This count decides on the next frame whether the overlay target is used.
 				lastOverlayDrawCount = overlayDrawCount;
@@ -705,7 +705,7 @@ namespace Overlay
 		/// outline. A tile that fails to draw counts in errorCount; each layer-2 draw counts in
 		/// overlayDrawCount.
 		/// </summary>
-		private void cca(global::Vortice.Direct2D1.ID2D1RenderTarget target, int layer, ref DrawArgs args)
+		private void DrawTileLayer(global::Vortice.Direct2D1.ID2D1RenderTarget target, int layer, ref DrawArgs args)
 		{
 			if (layer == 2 && showTileOverlay && outlineBrush == null)
 			{
