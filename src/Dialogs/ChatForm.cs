@@ -118,9 +118,9 @@ namespace Dialogs
             // exists. The form still works on its own without one.
             if (OverlayForm.Instance() != null)
             {
-                OverlayForm.Instance().cca(this, threadMenu);
-                OverlayForm.Instance().cca(this, messageMenu);
-                OverlayForm.Instance().cca(this, groupMenu);
+                OverlayForm.Instance().RestoreOnMenuClose(this, threadMenu);
+                OverlayForm.Instance().RestoreOnMenuClose(this, messageMenu);
+                OverlayForm.Instance().RestoreOnMenuClose(this, groupMenu);
             }
             // KeyPreview lets the form see Escape before child controls, so Escape hides the
             // window from any focused field.

@@ -718,7 +718,7 @@ namespace Overlay {
     /// A window hands its context menu over: when the menu closes, the window is restored and
     /// activated again (the main window may have minimised it while it was pinned).
     /// </summary>
-    public void cca(Form window, ContextMenuStrip menu) {
+    public void RestoreOnMenuClose(Form window, ContextMenuStrip menu) {
         ContextMenuState state = new ContextMenuState { Window = window };
         menu.Closed += state.RestoreAndActivate;
     }
