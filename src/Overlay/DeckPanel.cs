@@ -9,14 +9,14 @@ namespace Overlay
     /// <summary>
     /// The window of a game item that holds other items: one deck slot (ItemSlot mode 6) per place,
     /// filled from the items by slot number. OverlayForm.OpenGameItemWindow shows it and keeps it in
-    /// OverlayForm.bli under its key; a new item list for that key reloads it through hkw.
+    /// OverlayForm.GameItemWindows under its key; a new item list for that key reloads it through hkw.
     /// </summary>
     public class DeckPanel : BaseForm
     {
         /// <summary>The slots, index = slot number.</summary>
         public ItemSlot[] hkr;
 
-        /// <summary>The key in OverlayForm.bli, sent with every move in or out of this window.</summary>
+        /// <summary>The key in OverlayForm.GameItemWindows, sent with every move in or out of this window.</summary>
         public string hko;
 
         /// <summary>Id of the item whose window this is.</summary>

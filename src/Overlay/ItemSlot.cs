@@ -567,7 +567,7 @@ namespace Overlay
         private static DeckPanel? FindVisibleDeck()
         {
             // Returns the first visible deck in dictionary enumeration order.
-            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.bli)
+            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.GameItemWindows)
                 if (kvp.Value != null && kvp.Value.Visible)
                     return kvp.Value;
             return null;
@@ -1207,7 +1207,7 @@ namespace Overlay
         private DeckPanel? FindOwnerDeck(GameItem? dragged)
         {
             if (dragged == null) return null;
-            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.bli)
+            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.GameItemWindows)
             {
                 DeckPanel holder = kvp.Value;
                 // The owner is the deck whose hks maps the item's num to an item with the same id.

@@ -389,7 +389,7 @@ namespace Overlay {
             internal void UpdateRoom() {
                 // Does nothing when no panel is registered under the key, or when the registered
                 // one is null or disposed.
-                if (OverlayForm.bli.TryGetValue(RoomKey, out DeckPanel form) && form != null && !form.IsDisposed) form.hkw(Items);
+                if (OverlayForm.GameItemWindows.TryGetValue(RoomKey, out DeckPanel form) && form != null && !form.IsDisposed) form.hkw(Items);
             }
         }
 

@@ -57,7 +57,7 @@ namespace Overlay
 
             internal void OnFormClosed(object s, FormClosedEventArgs a)
             {
-                bli.Remove(Key);
+                GameItemWindows.Remove(Key);
             }
         }
 

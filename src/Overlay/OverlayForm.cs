@@ -681,13 +681,13 @@ namespace Overlay {
     /// <summary>
     /// The game-item windows by key. Each removes itself when it closes (FormClosedRemover).
     /// </summary>
-    public static Dictionary<string, DeckPanel> bli = new Dictionary<string, DeckPanel>();
+    public static Dictionary<string, DeckPanel> GameItemWindows = new Dictionary<string, DeckPanel>();
     /// <summary>
     /// Shows the window of an item's slots. A window already open under the key takes the new items
     /// instead of a second window being made.
     /// </summary>
     public static void OpenGameItemWindow(string key, string caption, Dictionary<int, Quavarex.GameItem> items, int count, string itemId) {
-        if (bli.TryGetValue(key, out DeckPanel open) && open != null && !open.IsDisposed) {
+        if (GameItemWindows.TryGetValue(key, out DeckPanel open) && open != null && !open.IsDisposed) {
             open.hkw(items);
             RestoreWindow(open);
             return;
@@ -695,19 +695,19 @@ namespace Overlay {
         DeckPanel deck = new DeckPanel(key, itemId, caption, items, count);
         FormClosedRemover remover = new FormClosedRemover { Key = key };
         deck.FormClosed += remover.OnFormClosed;
-        bli[key] = deck;
+        GameItemWindows[key] = deck;
         deck.Show(Current);
     }
     /// <summary>Closes the windows opened by the item with this id.</summary>
     public static void CloseGameItemWindow(string itemId) {
-        foreach (DeckPanel deck in new List<DeckPanel>(bli.Values)) {
+        foreach (DeckPanel deck in new List<DeckPanel>(GameItemWindows.Values)) {
             if (deck != null && !deck.IsDisposed && deck.hkp == itemId) {
                 deck.Close();
             }
         }
     }
     public static void CloseGameItemWindows() {
-        foreach (DeckPanel deck in new List<DeckPanel>(bli.Values)) {
+        foreach (DeckPanel deck in new List<DeckPanel>(GameItemWindows.Values)) {
             if (deck != null && !deck.IsDisposed) {
                 deck.Close();
             }
