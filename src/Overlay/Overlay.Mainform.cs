@@ -273,7 +273,6 @@ public partial class OverlayForm : Form
     private static bool settingFlag12 { get => EchoKeys; set => EchoKeys = value; }
     private static bool settingFlag13 { get => PauseOnFocus; set => PauseOnFocus = value; }
     private static int chatFontSize { get => BannerFontSize; set => BannerFontSize = value; }
-    internal static bool bks { get => WorkStarted; set => WorkStarted = value; }
     internal System.Windows.Forms.RichTextBox ChatBox => chatLog;
     private BitmapRenderer BitmapTools => bitmapRenderer;
     private int boardOffsetY => pixelOffsetY;
