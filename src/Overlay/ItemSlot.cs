@@ -410,7 +410,7 @@ namespace Overlay
             {
                 // A deck item in Mode 6 goes back to an empty inventory slot. A free inventory
                 // item goes into the first empty slot of the visible deck.
-                if (OverlayForm.bqx && OverlayForm.blg == null)
+                if (OverlayForm.bqx && OverlayForm.PickedSlot == null)
                 {
                     if (Item != null && Item.state == StringTable.GetString83() && Mode == 6)
                     {
@@ -443,7 +443,7 @@ namespace Overlay
                 // A free inventory item moves to the first open panel. The return is reached even
                 // when no slot is empty, so the pick-and-place below is skipped while a panel is
                 // open.
-                if (OverlayForm.bqt && OverlayForm.blg == null && IsInventorySlot() && Item != null)
+                if (OverlayForm.bqt && OverlayForm.PickedSlot == null && IsInventorySlot() && Item != null)
                 {
                     ItemSlot[]? panelSlots = FindOpenPanelSlots();
                     if (panelSlots != null)
@@ -463,33 +463,33 @@ namespace Overlay
                     }
                 }
 
-                // The first right click marks this slot as the source in blg. A right click on the
+                // The first right click marks this slot as the source in PickedSlot. A right click on the
                 // same slot cancels, and one on another slot delivers the item there.
-                if (OverlayForm.blg == null)
+                if (OverlayForm.PickedSlot == null)
                 {
                     if (Item != null &&
                         (Item.cnt > 0 || Item.state == StringTable.GetString83() ||
                          Item.state == StringTable.GetString86()) &&
                         Item.wear != 1 && (Item.state != StringTable.GetString53() || Mode == 4))
                     {
-                        OverlayForm.blg = this;
-                        OverlayForm.blh = SourceId;
+                        OverlayForm.PickedSlot = this;
+                        OverlayForm.PickedSourceId = SourceId;
                         iconPictureBox.BackColor = SelectedColor;
                     }
                 }
                 else
                 {
-                    if (OverlayForm.blg == this)
+                    if (OverlayForm.PickedSlot == this)
                     {
                         ClearSelection();
                     }
                     else
                     {
                         // The source is captured before ClearSelection, because ClearSelection
-                        // sets blg to null. scrollOffset takes the source's SourceId for the same
+                        // sets PickedSlot to null. scrollOffset takes the source's SourceId for the same
                         // reason as during a drag.
-                        ItemSlot selected = OverlayForm.blg;
-                        OverlayForm.Instance().scrollOffset = OverlayForm.blh;
+                        ItemSlot selected = OverlayForm.PickedSlot;
+                        OverlayForm.Instance().scrollOffset = OverlayForm.PickedSourceId;
                         ClearSelection();
                         ReceiveItem(selected.Item);
                     }
@@ -690,10 +690,10 @@ namespace Overlay
 
         public static void ClearSelection()
         {
-            if (OverlayForm.blg != null)
+            if (OverlayForm.PickedSlot != null)
             {
-                OverlayForm.blg.RefreshSlot();
-                OverlayForm.blg = null;
+                OverlayForm.PickedSlot.RefreshSlot();
+                OverlayForm.PickedSlot = null;
             }
         }
 
@@ -1077,11 +1077,11 @@ namespace Overlay
                         // single item moves at once with count 1.
                         if (item.cnt >= 2)
                         {
-                            OverlayForm.bkl = new MergeQuantityDialog();
-                            OverlayForm.bkl.FirstItemId = item.num;
-                            OverlayForm.bkl.SecondItemId = SlotNumber;
-                            OverlayForm.bkl.Show();
-                            OverlayForm.bkl.Focus();
+                            OverlayForm.MergeDialog = new MergeQuantityDialog();
+                            OverlayForm.MergeDialog.FirstItemId = item.num;
+                            OverlayForm.MergeDialog.SecondItemId = SlotNumber;
+                            OverlayForm.MergeDialog.Show();
+                            OverlayForm.MergeDialog.Focus();
                             return;
                         }
 
@@ -1105,11 +1105,11 @@ namespace Overlay
 
                         if (item.cnt >= 2)
                         {
-                            OverlayForm.bkl = new MergeQuantityDialog();
-                            OverlayForm.bkl.FirstItemId = item.num;
-                            OverlayForm.bkl.SecondItemId = SlotNumber; // slot เป้าหมาย
-                            OverlayForm.bkl.Show();
-                            OverlayForm.bkl.Focus();
+                            OverlayForm.MergeDialog = new MergeQuantityDialog();
+                            OverlayForm.MergeDialog.FirstItemId = item.num;
+                            OverlayForm.MergeDialog.SecondItemId = SlotNumber; // slot เป้าหมาย
+                            OverlayForm.MergeDialog.Show();
+                            OverlayForm.MergeDialog.Focus();
                             return;
                         }
 

@@ -303,9 +303,9 @@ public partial class OverlayForm : Form
     public static bool bqt;
     public static bool bqx;
     /// <summary>The inventory slot picked up by a first right click, and its source id.</summary>
-    public static ItemSlot blg;
-    public static int blh;
-    public static Dialogs.MergeQuantityDialog bkl;
+    public static ItemSlot PickedSlot;
+    public static int PickedSourceId;
+    public static Dialogs.MergeQuantityDialog MergeDialog;
 
     /// <summary>Chat from players farther than GetCellCount() tiles is dropped unless all chats are shown.</summary>
     public bool LimitChatRange => !ShowAllChats;
