@@ -457,9 +457,9 @@ namespace Dialogs
                         (selectProp.ValueKind == JsonValueKind.True ||
                          (selectProp.ValueKind == JsonValueKind.Number && selectProp.GetInt32() != 0)))
                     {
-                        // When OverlayForm.bss is false, a select click is dropped rather than
+                        // When OverlayForm.MapSelectEnabled is false, a select click is dropped rather than
                         // falling back to a move.
-                        if (!OverlayForm.bss) return;
+                        if (!OverlayForm.MapSelectEnabled) return;
                         GameActions.dbj(x, y);
                     }
                     else

@@ -298,7 +298,7 @@ public partial class OverlayForm : Form
     public static bool IsFullscreen;
     public static bool StackChat;
     public static bool WorkStarted;
-    public static bool bss;
+    public static bool MapSelectEnabled;
     public static bool brm;
     public static bool bqt;
     public static bool bqx;
