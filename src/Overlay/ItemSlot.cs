@@ -410,7 +410,7 @@ namespace Overlay
             {
                 // A deck item in Mode 6 goes back to an empty inventory slot. A free inventory
                 // item goes into the first empty slot of the visible deck.
-                if (OverlayForm.bqx && OverlayForm.PickedSlot == null)
+                if (OverlayForm.RightClickDeckMove && OverlayForm.PickedSlot == null)
                 {
                     if (Item != null && Item.state == StringTable.GetString83() && Mode == 6)
                     {
@@ -434,7 +434,7 @@ namespace Overlay
 
                 // Slots outside the inventory grid return their placed item to the inventory on
                 // right click.
-                if (OverlayForm.bqt && IsReturnableState())
+                if (OverlayForm.RightClickPanelMove && IsReturnableState())
                 {
                     ReturnToInventory();
                     return;
@@ -443,7 +443,7 @@ namespace Overlay
                 // A free inventory item moves to the first open panel. The return is reached even
                 // when no slot is empty, so the pick-and-place below is skipped while a panel is
                 // open.
-                if (OverlayForm.bqt && OverlayForm.PickedSlot == null && IsInventorySlot() && Item != null)
+                if (OverlayForm.RightClickPanelMove && OverlayForm.PickedSlot == null && IsInventorySlot() && Item != null)
                 {
                     ItemSlot[]? panelSlots = FindOpenPanelSlots();
                     if (panelSlots != null)

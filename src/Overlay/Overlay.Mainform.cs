@@ -300,8 +300,8 @@ public partial class OverlayForm : Form
     public static bool WorkStarted;
     public static bool MapSelectEnabled;
     public static bool brm;
-    public static bool bqt;
-    public static bool bqx;
+    public static bool RightClickPanelMove;
+    public static bool RightClickDeckMove;
     /// <summary>The inventory slot picked up by a first right click, and its source id.</summary>
     public static ItemSlot PickedSlot;
     public static int PickedSourceId;
