@@ -324,7 +324,7 @@ public partial class OverlayForm : Form
     public Control AnimationOwner => this;
 
     private bool hideOwnMessages;
-    private PopupForm audioPlayer;
+    private PopupForm popup;
     private bool isDragging;
     private long dragStartTicks;
 
@@ -900,10 +900,10 @@ public partial class OverlayForm : Form
         {
             // A live popup means this call closes it: the field is cleared before Close so that
             // re-entrant calls see no popup, and the drag state is reset.
-            if (audioPlayer != null && !audioPlayer.IsDisposed)
+            if (popup != null && !popup.IsDisposed)
             {
                 // 開いている場合は閉じる
-                PopupForm x = audioPlayer; audioPlayer = null;
+                PopupForm x = popup; popup = null;
                 try { x.Close(); x.Dispose(); } catch { }
                 isDragging = false; dragStartTicks = 0;
                 try { WindowState = FormWindowState.Normal; Activate(); } catch { }
@@ -914,7 +914,7 @@ public partial class OverlayForm : Form
             // minimized.
             Rectangle garden = base.Bounds;
             PopupForm tmd = new PopupForm(OnPopupCommand, DisableBlockControl, OnPopupKey, initial);
-            audioPlayer = tmd;
+            popup = tmd;
             tmd.Bounds = garden;
             tmd.Show();
             tmd.Activate();
@@ -954,7 +954,7 @@ public partial class OverlayForm : Form
     /// </summary>
     private void DisableBlockControl()
     {
-        audioPlayer = null;
+        popup = null;
         isDragging = false;
         dragStartTicks = 0;
         try { WindowState = FormWindowState.Normal; Activate(); } catch { }

@@ -439,11 +439,11 @@ namespace Quavarex.Tests
             // Closing the popup hands the main window back (the popup is let go); the command
             // typed again then opens a new one instead of closing the old.
             program.OnUi(() => popup.Close());
-            program.WaitFor(() => Get<object>("audioPlayer") == null && Form.WindowState == FormWindowState.Normal);
+            program.WaitFor(() => Get<object>("popup") == null && Form.WindowState == FormWindowState.Normal);
             Type(StringTable.GetString497());
             PopupForm second = program.WaitForForm<PopupForm>(f => f != popup);
             Type(StringTable.GetString497());
-            program.WaitFor(() => second.IsDisposed && Get<object>("audioPlayer") == null);
+            program.WaitFor(() => second.IsDisposed && Get<object>("popup") == null);
         }
 
         // ---- The board's mouse ----
