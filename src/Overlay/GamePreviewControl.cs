@@ -368,7 +368,7 @@ public class GamePreviewControl : UserControl {
             fileIndex = CurrentItem.fileNum;
         }
         var folder = StringTable.GetString107();
-        var bank = OverlayForm.PickAudioBank(fileIndex, target.happycity);
+        var bank = OverlayForm.PickImageSet(fileIndex, target.happycity);
         if (bank == null) {
             return;
         }

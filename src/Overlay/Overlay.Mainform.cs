@@ -104,7 +104,7 @@ public partial class OverlayForm : Form
 
     public Dictionary<string, AudioBank> SecondaryImages = new();
 
-    private Dictionary<string, CachedBitmap> sounds = new();
+    private Dictionary<string, CachedBitmap> cachedBitmaps = new();
 
     private List<EffectSource> effects = new();
 
@@ -741,13 +741,13 @@ public partial class OverlayForm : Form
         if (result != null) { ResourceLoader.ObjectImages = result; }
     }
 
-    private void LoadPrimarySounds()
+    private void LoadPrimaryEntryIndex()
     {
         CachedBitmap? result = ResourceLoader.LoadEntryIndex(ResourceLoader.MapFolder);
         if (result != null) ResourceLoader.EntryIndexB = result;
     }
 
-    private void LoadSecondarySounds()
+    private void LoadSecondaryEntryIndex()
     {
         CachedBitmap? result = ResourceLoader.LoadEntryIndex(ResourceLoader.TileFolder);
         if (result != null) ResourceLoader.EntryIndexA = result;

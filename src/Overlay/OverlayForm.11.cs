@@ -380,7 +380,7 @@ namespace Overlay
             }
 
             int spriteIndex = gameObject.idx;
-            // These six indices always set happycity before the bank is chosen, so PickAudioBank
+            // These six indices always set happycity before the bank is chosen, so PickImageSet
             // receives true for them whatever the flag held before.
             if (spriteIndex is 0 or 1 or 2 or 1000 or 1001 or 1002)
             {
@@ -388,7 +388,7 @@ namespace Overlay
             }
 
             string basePath = StringTable.GetString107();
-            AudioBank bank = PickAudioBank(spriteIndex, gameObject.happycity);
+            AudioBank bank = PickImageSet(spriteIndex, gameObject.happycity);
             if (bank == null)
             {
                 return;
@@ -402,10 +402,10 @@ namespace Overlay
             }
 
             string bitmapKey = string.Concat(basePath, StringTable.GetString110(), header.Path, StringTable.GetString111());
-            if (!sounds.TryGetValue(bitmapKey, out CachedBitmap cachedBitmap))
+            if (!cachedBitmaps.TryGetValue(bitmapKey, out CachedBitmap cachedBitmap))
             {
                 cachedBitmap = LoadCachedBitmap(bitmapKey);
-                sounds.TryAdd(bitmapKey, cachedBitmap);
+                cachedBitmaps.TryAdd(bitmapKey, cachedBitmap);
             }
 
             // An out-of-range animation falls back to defaultAni, and then to 2 if that is also
@@ -750,7 +750,7 @@ namespace Overlay
         /// (5 to 8), others in the primary ones (1 to 4); the first set with the index wins. Null
         /// when none has it.
         /// </summary>
-        public static AudioBank PickAudioBank(int spriteIndex, bool happycity)
+        public static AudioBank PickImageSet(int spriteIndex, bool happycity)
         {
             OverlayForm form = Instance();
             AudioBank[] banks = happycity

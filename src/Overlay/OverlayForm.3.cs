@@ -341,8 +341,8 @@ namespace Overlay {
             MapName = CurrentProfile ?? StringTable.GetString31();
             LoadPrimaryProfile();
             LoadSecondaryProfile();
-            LoadPrimarySounds();
-            LoadSecondarySounds();
+            LoadPrimaryEntryIndex();
+            LoadSecondaryEntryIndex();
             RebuildTileGrid();
             MarkRedrawPending();
         }
