@@ -94,7 +94,7 @@ public partial class OverlayForm : Form
 
     private readonly Stopwatch frameTimer = new();
 
-    private int hoverIndex = -1;
+    private int sceneMode = -1;
 
     private int lastIntensityPercent = -1;
 

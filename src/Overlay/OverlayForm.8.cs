@@ -28,9 +28,9 @@ public partial class OverlayForm : Form
 	/// </summary>
 	private void BuildScene(int type)
 	{
-		// StepFrame branches on hoverIndex, so it must match the style just built, or the frame
+		// StepFrame branches on sceneMode, so it must match the style just built, or the frame
 		// logic runs against particles seeded for another style.
-		hoverIndex = type;
+		sceneMode = type;
 		lastIntensityPercent = Intensity;
 		int width = canvas.Width;
 		int height = canvas.Height;
@@ -557,17 +557,17 @@ public partial class OverlayForm : Form
 	/// </summary>
 	private void StepFrame()
 	{
-		if (hoverIndex == 10 && fadeProgress < 1f)
+		if (sceneMode == 10 && fadeProgress < 1f)
 		{
 			// 0.012 per frame reaches full fade after about 84 frames, capped at 1.
 			fadeProgress = Math.Min(1f, fadeProgress + 0.012f);
 		}
-		if (hoverIndex == 13)
+		if (sceneMode == 13)
 		{
 			UpdateParticles();
 			return;
 		}
-		if (hoverIndex == 16)
+		if (sceneMode == 16)
 		{
 			MoveParticles();
 			return;
@@ -624,7 +624,7 @@ public partial class OverlayForm : Form
 			// Subtracting the pointer delta moves particles opposite to the drag.
 			particle.X -= deltaX;
 			particle.Y -= deltaY;
-			switch (hoverIndex)
+			switch (sceneMode)
 			{
 				case 2:
 					particle.X += (float)Math.Sin(time + particle.Phase) * 2f;
@@ -676,7 +676,7 @@ public partial class OverlayForm : Form
 			// Style 8 wraps on a 300 px margin beyond every edge, so its large particles (Size
 			// 55..140) leave the view fully before they reappear on the other side; it skips the
 			// generic respawn below.
-			if (hoverIndex == 8)
+			if (sceneMode == 8)
 			{
 				if (particle.X > width + 300)
 				{
@@ -708,8 +708,8 @@ public partial class OverlayForm : Form
 			// Only the rising styles respawn from the bottom; falling styles keep their y above
 			// the top, since they were seeded there on purpose.
 			if (particle.Y < -20f
-				&& (hoverIndex == 4 || hoverIndex == 6 || hoverIndex == 11 || hoverIndex == 17
-					|| hoverIndex == 20 || hoverIndex == 21 || hoverIndex == 24 || hoverIndex == 29))
+				&& (sceneMode == 4 || sceneMode == 6 || sceneMode == 11 || sceneMode == 17
+					|| sceneMode == 20 || sceneMode == 21 || sceneMode == 24 || sceneMode == 29))
 			{
 				particle.Y = height + random.Next(0, 20);
 				particle.X = random.Next(0, width);
@@ -730,7 +730,7 @@ public partial class OverlayForm : Form
 
 		// Flash for style 7: it decays 12% per frame, and a 0.4% chance per frame sets it back to
 		// 0.55.
-		if (hoverIndex == 7)
+		if (sceneMode == 7)
 		{
 			flashLevel *= 0.88f;
 			if (flashLevel < 0.02f)
@@ -746,7 +746,7 @@ public partial class OverlayForm : Form
 		}
 
 		// Style 29 flashes more often (3% per frame) but fainter, at 0.3..0.6, and fades faster.
-		if (hoverIndex == 29)
+		if (sceneMode == 29)
 		{
 			flashLevel *= 0.8f;
 			if (flashLevel < 0.02f)
@@ -761,7 +761,7 @@ public partial class OverlayForm : Form
 			return;
 		}
 
-		if (hoverIndex == 9)
+		if (sceneMode == 9)
 		{
 			// A live bolt moves by its velocity and dies after 50 frames (1 / 0.02).
 			if (burstLife > 0f)

@@ -23,20 +23,20 @@ namespace Overlay
             // switching off, and later frames return at once.
             if (EffectMode == 0)
             {
-                if (hoverIndex != 0)
+                if (sceneMode != 0)
                 {
-                    // Zeroing hoverIndex here makes a later switch back to any mode differ from
-                    // hoverIndex again, which forces BuildScene to run.
-                    hoverIndex = 0;
+                    // Zeroing sceneMode here makes a later switch back to any mode differ from
+                    // sceneMode again, which forces BuildScene to run.
+                    sceneMode = 0;
                     ParticleCount = 0;
                     particles = null;
                 }
                 return;
             }
-            // hoverIndex is the mode the current particles were built for, so a change of either
+            // sceneMode is the mode the current particles were built for, so a change of either
             // the mode or the intensity percent rebuilds the particle array before anything is
             // stepped or drawn.
-            if (EffectMode != hoverIndex || Intensity != lastIntensityPercent) BuildScene(EffectMode);
+            if (EffectMode != sceneMode || Intensity != lastIntensityPercent) BuildScene(EffectMode);
             // With smoothing on, the drawn count eases toward Intensity2 instead of jumping, while
             // lastParticleCount stays the built size and the array is never resized here.
             if (smoothingEnabled && lastParticleCount > 0)
@@ -74,7 +74,7 @@ namespace Overlay
             // while the array is null or below the built size can be zero.
             bool hasParticles = particles != null && ParticleCount > 0;
 
-            switch (hoverIndex)
+            switch (sceneMode)
             {
                 case 1:
                     // Returning here still runs the finally block, so the saved transform is
