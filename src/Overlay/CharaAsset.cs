@@ -430,7 +430,7 @@ namespace Overlay
             }
         }
         /// <summary>
-        /// DrawTo and Draw (and amr) are the names the windows call DisplayIn, DisplayRegion and
+        /// DrawTo and Draw are the names the windows call DisplayIn, DisplayRegion and
         /// DisplayRegionAt by.
         /// </summary>
         public void DrawTo(PictureBox pic)
@@ -456,10 +456,6 @@ namespace Overlay
         public void Draw(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
         {
             DisplayRegionAt(pic, dx, dy, sx, sy, sw, sh);
-        }
-        public void amr(PictureBox pic)
-        {
-            DisplayIn(pic);
         }
         public void DisplayRegionAt(PictureBox pic, int dx, int dy, int sx, int sy, int sw, int sh)
         {

@@ -157,7 +157,7 @@ namespace Overlay
                         CurrentSprite = ResourceLoader.GetTileSet(
                             StringTable.GetString57() + Item.fileName + StringTable.GetString56(), 0u);
 
-                    CurrentSprite.GetFrame(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).amr(iconPictureBox);
+                    CurrentSprite.GetFrame(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).DisplayIn(iconPictureBox);
 
                     iconPictureBox.Invalidate();
                 }
