@@ -157,7 +157,7 @@ namespace Overlay
                         CurrentSprite = ResourceLoader.GetTileSet(
                             StringTable.GetString57() + Item.fileName + StringTable.GetString56(), 0u);
 
-                    CurrentSprite.aje(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).amr(iconPictureBox);
+                    CurrentSprite.GetFrame(0u, GetFrameIndex(Item.fileName.ToLower(), Item.fileNum)).DisplayIn(iconPictureBox);
 
                     iconPictureBox.Invalidate();
                 }
@@ -410,7 +410,7 @@ namespace Overlay
             {
                 // A deck item in Mode 6 goes back to an empty inventory slot. A free inventory
                 // item goes into the first empty slot of the visible deck.
-                if (OverlayForm.bqx && OverlayForm.blg == null)
+                if (OverlayForm.RightClickDeckMove && OverlayForm.PickedSlot == null)
                 {
                     if (Item != null && Item.state == StringTable.GetString83() && Mode == 6)
                     {
@@ -434,7 +434,7 @@ namespace Overlay
 
                 // Slots outside the inventory grid return their placed item to the inventory on
                 // right click.
-                if (OverlayForm.bqt && IsReturnableState())
+                if (OverlayForm.RightClickPanelMove && IsReturnableState())
                 {
                     ReturnToInventory();
                     return;
@@ -443,7 +443,7 @@ namespace Overlay
                 // A free inventory item moves to the first open panel. The return is reached even
                 // when no slot is empty, so the pick-and-place below is skipped while a panel is
                 // open.
-                if (OverlayForm.bqt && OverlayForm.blg == null && IsInventorySlot() && Item != null)
+                if (OverlayForm.RightClickPanelMove && OverlayForm.PickedSlot == null && IsInventorySlot() && Item != null)
                 {
                     ItemSlot[]? panelSlots = FindOpenPanelSlots();
                     if (panelSlots != null)
@@ -463,33 +463,33 @@ namespace Overlay
                     }
                 }
 
-                // The first right click marks this slot as the source in blg. A right click on the
+                // The first right click marks this slot as the source in PickedSlot. A right click on the
                 // same slot cancels, and one on another slot delivers the item there.
-                if (OverlayForm.blg == null)
+                if (OverlayForm.PickedSlot == null)
                 {
                     if (Item != null &&
                         (Item.cnt > 0 || Item.state == StringTable.GetString83() ||
                          Item.state == StringTable.GetString86()) &&
                         Item.wear != 1 && (Item.state != StringTable.GetString53() || Mode == 4))
                     {
-                        OverlayForm.blg = this;
-                        OverlayForm.blh = SourceId;
+                        OverlayForm.PickedSlot = this;
+                        OverlayForm.PickedSourceId = SourceId;
                         iconPictureBox.BackColor = SelectedColor;
                     }
                 }
                 else
                 {
-                    if (OverlayForm.blg == this)
+                    if (OverlayForm.PickedSlot == this)
                     {
                         ClearSelection();
                     }
                     else
                     {
                         // The source is captured before ClearSelection, because ClearSelection
-                        // sets blg to null. scrollOffset takes the source's SourceId for the same
+                        // sets PickedSlot to null. scrollOffset takes the source's SourceId for the same
                         // reason as during a drag.
-                        ItemSlot selected = OverlayForm.blg;
-                        OverlayForm.Instance().scrollOffset = OverlayForm.blh;
+                        ItemSlot selected = OverlayForm.PickedSlot;
+                        OverlayForm.Instance().scrollOffset = OverlayForm.PickedSourceId;
                         ClearSelection();
                         ReceiveItem(selected.Item);
                     }
@@ -567,7 +567,7 @@ namespace Overlay
         private static DeckPanel? FindVisibleDeck()
         {
             // Returns the first visible deck in dictionary enumeration order.
-            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.bli)
+            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.GameItemWindows)
                 if (kvp.Value != null && kvp.Value.Visible)
                     return kvp.Value;
             return null;
@@ -690,10 +690,10 @@ namespace Overlay
 
         public static void ClearSelection()
         {
-            if (OverlayForm.blg != null)
+            if (OverlayForm.PickedSlot != null)
             {
-                OverlayForm.blg.RefreshSlot();
-                OverlayForm.blg = null;
+                OverlayForm.PickedSlot.RefreshSlot();
+                OverlayForm.PickedSlot = null;
             }
         }
 
@@ -1077,11 +1077,11 @@ namespace Overlay
                         // single item moves at once with count 1.
                         if (item.cnt >= 2)
                         {
-                            OverlayForm.bkl = new MergeQuantityDialog();
-                            OverlayForm.bkl.FirstItemId = item.num;
-                            OverlayForm.bkl.SecondItemId = SlotNumber;
-                            OverlayForm.bkl.Show();
-                            OverlayForm.bkl.Focus();
+                            OverlayForm.MergeDialog = new MergeQuantityDialog();
+                            OverlayForm.MergeDialog.FirstItemId = item.num;
+                            OverlayForm.MergeDialog.SecondItemId = SlotNumber;
+                            OverlayForm.MergeDialog.Show();
+                            OverlayForm.MergeDialog.Focus();
                             return;
                         }
 
@@ -1105,11 +1105,11 @@ namespace Overlay
 
                         if (item.cnt >= 2)
                         {
-                            OverlayForm.bkl = new MergeQuantityDialog();
-                            OverlayForm.bkl.FirstItemId = item.num;
-                            OverlayForm.bkl.SecondItemId = SlotNumber; // slot เป้าหมาย
-                            OverlayForm.bkl.Show();
-                            OverlayForm.bkl.Focus();
+                            OverlayForm.MergeDialog = new MergeQuantityDialog();
+                            OverlayForm.MergeDialog.FirstItemId = item.num;
+                            OverlayForm.MergeDialog.SecondItemId = SlotNumber; // slot เป้าหมาย
+                            OverlayForm.MergeDialog.Show();
+                            OverlayForm.MergeDialog.Focus();
                             return;
                         }
 
@@ -1207,7 +1207,7 @@ namespace Overlay
         private DeckPanel? FindOwnerDeck(GameItem? dragged)
         {
             if (dragged == null) return null;
-            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.bli)
+            foreach (KeyValuePair<string, DeckPanel> kvp in OverlayForm.GameItemWindows)
             {
                 DeckPanel holder = kvp.Value;
                 // The owner is the deck whose Items maps the item's num to an item with the same id.

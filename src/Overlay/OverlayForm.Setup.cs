@@ -94,7 +94,7 @@ public partial class OverlayForm : Form
 
     private readonly Stopwatch frameTimer = new();
 
-    private int hoverIndex = -1;
+    private int sceneMode = -1;
 
     private int lastIntensityPercent = -1;
 
@@ -104,7 +104,7 @@ public partial class OverlayForm : Form
 
     public Dictionary<string, AudioBank> SecondaryImages = new();
 
-    private Dictionary<string, CachedBitmap> sounds = new();
+    private Dictionary<string, CachedBitmap> cachedBitmaps = new();
 
     private List<EffectSource> effects = new();
 
@@ -191,9 +191,9 @@ public partial class OverlayForm : Form
     private Dictionary<string, ID2D1Bitmap> iconBitmaps = new();
     private readonly Dictionary<string, int> hitCounts = new();
     private readonly HashSet<string> visitedKeys = new();
-    private uint emptyHandle = uint.MaxValue;
-    private uint emptyIndex = uint.MaxValue;
-    private float lastOpacity = -1f;
+    private uint cachedHoverX = uint.MaxValue;
+    private uint cachedHoverY = uint.MaxValue;
+    private float cachedScale = -1f;
 
     private readonly Stopwatch drawStopwatch = new();
     private readonly Dictionary<string, double> durations = new();
@@ -273,9 +273,8 @@ public partial class OverlayForm : Form
     private static bool settingFlag12 { get => EchoKeys; set => EchoKeys = value; }
     private static bool settingFlag13 { get => PauseOnFocus; set => PauseOnFocus = value; }
     private static int chatFontSize { get => BannerFontSize; set => BannerFontSize = value; }
-    internal static bool bks { get => WorkStarted; set => WorkStarted = value; }
     internal System.Windows.Forms.RichTextBox ChatBox => chatLog;
-    private BitmapRenderer BitmapTools => layoutState;
+    private BitmapRenderer BitmapTools => bitmapRenderer;
     private int boardOffsetY => pixelOffsetY;
     private int offsetY => pixelOffsetY;
     private int mouseX => boardMouseX;
@@ -299,14 +298,14 @@ public partial class OverlayForm : Form
     public static bool IsFullscreen;
     public static bool StackChat;
     public static bool WorkStarted;
-    public static bool bss;
+    public static bool MapSelectEnabled;
     public static bool brm;
-    public static bool bqt;
-    public static bool bqx;
+    public static bool RightClickPanelMove;
+    public static bool RightClickDeckMove;
     /// <summary>The inventory slot picked up by a first right click, and its source id.</summary>
-    public static ItemSlot blg;
-    public static int blh;
-    public static Dialogs.MergeQuantityDialog bkl;
+    public static ItemSlot PickedSlot;
+    public static int PickedSourceId;
+    public static Dialogs.MergeQuantityDialog MergeDialog;
 
     /// <summary>Chat from players farther than GetCellCount() tiles is dropped unless all chats are shown.</summary>
     public bool LimitChatRange => !ShowAllChats;
@@ -325,7 +324,7 @@ public partial class OverlayForm : Form
     public Control AnimationOwner => this;
 
     private bool hideOwnMessages;
-    private PopupForm audioPlayer;
+    private PopupForm popup;
     private bool isDragging;
     private long dragStartTicks;
 
@@ -742,13 +741,13 @@ public partial class OverlayForm : Form
         if (result != null) { ResourceLoader.ObjectImages = result; }
     }
 
-    private void LoadPrimarySounds()
+    private void LoadPrimaryEntryIndex()
     {
         CachedBitmap? result = ResourceLoader.LoadEntryIndex(ResourceLoader.MapFolder);
         if (result != null) ResourceLoader.EntryIndexB = result;
     }
 
-    private void LoadSecondarySounds()
+    private void LoadSecondaryEntryIndex()
     {
         CachedBitmap? result = ResourceLoader.LoadEntryIndex(ResourceLoader.TileFolder);
         if (result != null) ResourceLoader.EntryIndexA = result;
@@ -901,10 +900,10 @@ public partial class OverlayForm : Form
         {
             // A live popup means this call closes it: the field is cleared before Close so that
             // re-entrant calls see no popup, and the drag state is reset.
-            if (audioPlayer != null && !audioPlayer.IsDisposed)
+            if (popup != null && !popup.IsDisposed)
             {
                 // 開いている場合は閉じる
-                PopupForm x = audioPlayer; audioPlayer = null;
+                PopupForm x = popup; popup = null;
                 try { x.Close(); x.Dispose(); } catch { }
                 isDragging = false; dragStartTicks = 0;
                 try { WindowState = FormWindowState.Normal; Activate(); } catch { }
@@ -915,7 +914,7 @@ public partial class OverlayForm : Form
             // minimized.
             Rectangle garden = base.Bounds;
             PopupForm tmd = new PopupForm(OnPopupCommand, DisableBlockControl, OnPopupKey, initial);
-            audioPlayer = tmd;
+            popup = tmd;
             tmd.Bounds = garden;
             tmd.Show();
             tmd.Activate();
@@ -955,7 +954,7 @@ public partial class OverlayForm : Form
     /// </summary>
     private void DisableBlockControl()
     {
-        audioPlayer = null;
+        popup = null;
         isDragging = false;
         dragStartTicks = 0;
         try { WindowState = FormWindowState.Normal; Activate(); } catch { }

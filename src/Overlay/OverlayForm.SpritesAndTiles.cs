@@ -20,8 +20,8 @@ namespace Overlay
 		private int cachedHeight;
 		private int overlayWidth;
 		private int overlayHeight;
-		private bool cap;
-		private string can;
+		private bool mapCacheValid;
+		private string cachedMapName;
 		private int errorCount;
 		private int overlayDrawCount;
 		private int lastOverlayDrawCount;
@@ -574,11 +574,11 @@ namespace Overlay
 					cachedDevice = RenderTarget;
 					cachedWidth = num3;
 					cachedHeight = num4;
-					cap = false;
+					mapCacheValid = false;
 				}
 				// The map layer is redrawn only when the cache is invalid or the scroll position,
 				// map or scale has changed. Otherwise the bitmap from the last draw is reused.
-				if (!cap || emptyHandle != HoverX || emptyIndex != HoverY || can != MapName || lastOpacity != GetEffectiveScale())
+				if (!mapCacheValid || cachedHoverX != HoverX || cachedHoverY != HoverY || cachedMapName != MapName || cachedScale != GetEffectiveScale())
 				{
 					if (TimingEnabled)
 					{
@@ -592,7 +592,7 @@ namespace Overlay
 						try
 						{
 							cacheTarget.Clear(new global::Vortice.Mathematics.Color4(new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca(cacheTarget, 1, ref drawArgs);
+							DrawTileLayer(cacheTarget, 1, ref drawArgs);
 						}
 						catch
 						{
@@ -610,14 +610,14 @@ namespace Overlay
 							flag3 = false;
 						}
 					}
-					emptyHandle = HoverX;
-					emptyIndex = HoverY;
-					can = MapName;
-					lastOpacity = GetEffectiveScale();
+					cachedHoverX = HoverX;
+					cachedHoverY = HoverY;
+					cachedMapName = MapName;
+					cachedScale = GetEffectiveScale();
 					// The result counts as valid only if drawing and EndDraw succeeded, no tile
 					// errors were recorded, and caching is enabled. Any other outcome forces a
 					// redraw on the next frame.
-					cap = flag3 && errorCount == 0 && !DisableCache;
+					mapCacheValid = flag3 && errorCount == 0 && !DisableCache;
 					if (TimingEnabled)
 					{
 						drawStopwatch.Stop();
@@ -662,7 +662,7 @@ namespace Overlay
 						try
 						{
 							overlayTarget.Clear(new global::Vortice.Mathematics.Color4(new global::System.Numerics.Vector4(0f, 0f, 0f, 0f)));
-							cca(overlayTarget, 2, ref drawArgs);
+							DrawTileLayer(overlayTarget, 2, ref drawArgs);
 						}
 						catch
 						{
@@ -687,7 +687,7 @@ namespace Overlay
 				}
 				else
 				{
-					cca(RenderTarget, 2, ref drawArgs);
+					DrawTileLayer(RenderTarget, 2, ref drawArgs);
 				}
 				// This count decides on the next frame whether the overlay target is used.
 				lastOverlayDrawCount = overlayDrawCount;
@@ -705,7 +705,7 @@ namespace Overlay
 		/// outline. A tile that fails to draw counts in errorCount; each layer-2 draw counts in
 		/// overlayDrawCount.
 		/// </summary>
-		private void cca(global::Vortice.Direct2D1.ID2D1RenderTarget target, int layer, ref DrawArgs args)
+		private void DrawTileLayer(global::Vortice.Direct2D1.ID2D1RenderTarget target, int layer, ref DrawArgs args)
 		{
 			if (layer == 2 && showTileOverlay && outlineBrush == null)
 			{
