@@ -211,7 +211,7 @@ namespace Overlay
         /// <summary>Puts item <paramref name="b"/> (-1: none) into slot <paramref name="a"/> of the trade window.</summary>
         public static void SetTradeSlot(int a, int b) => Send(StringTable.TradeSlotType(), Slot(a), Item(b));
 
-        /// <summary>Asks for the profile page's data before the monster window opens.</summary>
+        /// <summary>Asks for the entries of the phrase picker (the friend list); the server answers with its phrases message.</summary>
         public static void RequestPhraseList() => Send(StringTable.ProfileDataRequestType());
 
         /// <summary>Deletes a private conversation.</summary>

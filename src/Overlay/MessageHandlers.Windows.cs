@@ -670,7 +670,7 @@ namespace Overlay {
                 }
                 else if (dialog == StringTable.lxu()) {
                     if (MessageDialog.ShowConfirm(StringTable.GetString267() + Name + StringTable.lxv(), StringTable.lxw()) == DialogResult.Yes) {
-                        // This overload takes no value and is used only after the user confirms.
+                        // The reset takes no value and is sent only after the user confirms.
                         GameActions.ResetSlotLevel(Slot);
                     }
                 }
