@@ -521,13 +521,14 @@ namespace Overlay
         }
         public void Release()
         {
-            // Release clears the pixel data and disposes the GPU bitmap but leaves the Bitmap
-            // reference set. GetBitmap will therefore keep returning the disposed object.
+            // Release clears the pixel data and disposes the GPU bitmap; the Bitmap reference is
+            // cleared too, so GetBitmap never returns the disposed object.
             Pixels = null;
             premultipliedCache = null;
             if (Bitmap != null)
             {
                 Bitmap.Dispose();
+                Bitmap = null;
             }
         }
         public void SetPixels(byte[] pixels, int width, int height)
@@ -536,6 +537,7 @@ namespace Overlay
             Width = width;
             Height = height;
             Stride = width * 4;
+            premultipliedCache = null;
         }
         public byte[] GetPremultipliedPixels()
         {
