@@ -455,9 +455,9 @@ public class GamePreviewControl : UserControl {
                 // a part number of at least 1, the colored flag set, and a color entry. Pure white
                 // means no tint.
                 if ((sprite.Id & 4u) is 4u) {
-                    pixels = spriteSheetCache[sheetPath].GetImage(duration).ExtractColorKeyRegion((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
+                    pixels = spriteSheetCache[sheetPath]?.GetImage(duration)?.ExtractColorKeyRegion((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
                 } else {
-                    pixels = spriteSheetCache[sheetPath].GetImage(duration).ExtractPixels((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
+                    pixels = spriteSheetCache[sheetPath]?.GetImage(duration)?.ExtractPixels((int)sprite.OffsetX, (int)sprite.OffsetY, width, height);
                     if (pixels != null && pixels.Length > 0 && sprite.Height >= 1 && target.itemColord != null && (int)sprite.Height < target.itemColord.Length && target.itemColord[(int)sprite.Height] && target.itemColor != null && target.itemColor.TryGetValue((int)sprite.Height, out var color) && color != null) {
                         int blue = color.b;
                         int green = color.g;

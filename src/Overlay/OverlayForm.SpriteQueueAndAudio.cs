@@ -36,7 +36,7 @@ target.EY=height;
 // and the buffer holds width*height*4 BGRA bytes. A cached null entry skips the part.
 if(!spritePool.TryGet(key,out ID2D1Bitmap? cached))
 {if((part.Id&4)==4)
-{filter.Pixels=sheet.GetImage(imageIndex).ExtractColorKeyRegion((int)part.OffsetX,(int)part.OffsetY,filter.Width,height);}else{filter.Pixels=sheet.GetImage(imageIndex).ExtractPixels((int)part.OffsetX,(int)part.OffsetY,filter.Width,height);if(filter.Pixels!=null&&part.Height>=1&&filter.Width>0&&height>0&&filter.Pixels.Length>=filter.Width*height*4&&target.itemColord[(int)part.Height])
+{filter.Pixels=sheet?.GetImage(imageIndex)?.ExtractColorKeyRegion((int)part.OffsetX,(int)part.OffsetY,filter.Width,height);}else{filter.Pixels=sheet?.GetImage(imageIndex)?.ExtractPixels((int)part.OffsetX,(int)part.OffsetY,filter.Width,height);if(filter.Pixels!=null&&part.Height>=1&&filter.Width>0&&height>0&&filter.Pixels.Length>=filter.Width*height*4&&target.itemColord[(int)part.Height])
 {int red=0,green=0,blue=0;if(target.itemColor!=null&&target.itemColor.TryGetValue((int)layer,out ItemColorTable color))
 {red=color?.r??0;green=color?.g??0;blue=color?.b??0;}part.SourceTop=red;part.SourceRight=green;part.SourceBottom=blue;filter.RedOffset=(byte)(part.SourceTop);filter.GreenOffset=(byte)(part.SourceRight);filter.BlueOffset=(byte)(part.SourceBottom);Parallel.For(0,height,filter.ApplyBrightness);}}if(filter.Pixels!=null&&filter.Width>0&&height>0&&filter.Pixels.Length>=filter.Width*height*4)
 {Vortice.DCommon.PixelFormat pixelFormat=new Vortice.DCommon.PixelFormat(Vortice.DXGI.Format.B8G8R8A8_UNorm,Vortice.DCommon.AlphaMode.Premultiplied);BitmapProperties properties=new BitmapProperties(pixelFormat);unsafe{fixed(byte*pixels=filter.Pixels)
