@@ -245,7 +245,8 @@ namespace Quavarex.Tests
                 StringTable.GetResultFlag2(), true, StringTable.GetResultField8(), 3, StringTable.GetResultFlag4(), true));
             Dialogs.CharacterStatusForm pet = program.WaitForForm<Dialogs.CharacterStatusForm>();
             program.WaitFor(() => AllControls(pet).OfType<Label>().Any(l => l.Text == "Momo")
-                && AllControls(pet).OfType<ProgressBar>().Single().Value == 40 && AllControls(pet).OfType<ProgressBar>().Single().Maximum == 80);
+                && AllControls(pet).OfType<ProgressBar>().Single().Value == 40 && AllControls(pet).OfType<ProgressBar>().Single().Maximum == 80
+                && AllControls(pet).OfType<Label>().Any(l => l.Text == StringTable.kzd() + 3));
             program.Receive("\"" + StringTable.PetStateType() + "\"");
             program.Send(ProgramFixture.Json(StringTable.GetString426(), StringTable.QuestItemsType(), StringTable.ListKey(),
                 new System.Collections.Generic.Dictionary<string, object> { { "2", new { id = "collar", num = 2, type = 9, wear = 1 } } }));
